@@ -23,5 +23,6 @@ namespace WelveVo.Entities
         /// The parent id builds a department tree. Null marks a root.
         /// </summary>
         public int? ParentDepartmentID { get; set; }
+        public int? CraftID { get; set; }
     }
 }

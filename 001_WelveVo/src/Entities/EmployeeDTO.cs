@@ -108,6 +108,7 @@ namespace WelveVo.Entities
         /// </summary>
         /// <value>The current domain identifier.</value>
         public int CurrentDomainID { get; set; }
+        public int? EmployeeRoleID { get; set; }
 
         /// <summary>
         /// Division ids are stored together with their names so division info can be shown offline

@@ -3,6 +3,7 @@ using WelveVo.Helpers;
 using WelveVo.Models.Agreement;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;
+using WelveVo.Models.EmployeeTimeCard;
 using WelveVo.Models.GIS;
 using WelveVo.Models.WorkOrder;
 using System;
@@ -1752,6 +1753,13 @@ namespace WelveVo.Mappers
             {
                 Id = t.ResolutionID,
                 Text = t.ResolutionName
+            };
+
+        public static Func<RAMCraftDTO, LookupVM> Map_RAMCraftDTO_LookupVM =
+            t => new LookupVM
+            {
+                Id = t.CraftID ?? 0,
+                Text = t.CraftName
             };
 
         public static Func<CraftDTO, LookupVM> Map_CraftDTO_LookupVM =

@@ -158,7 +158,7 @@ namespace WelveVo.Repository
                     query = request.Sort.Direction == DataSourceRequestSortDirection.Ascending ? query.OrderBy(a => a.AssetName) : query.OrderByDescending(a => a.AssetName);
                     break;
                 case ("ASSETCODE"):
-                    query = request.Sort.Direction == DataSourceRequestSortDirection.Ascending ? query.OrderBy(a => a.AssetCode) : query.OrderByDescending(a => a.AssetCode);
+                    query = request.Sort.Direction == DataSourceRequestSortDirection.Ascending ? query.OrderBy(a => a.AssetNumber) : query.OrderByDescending(a => a.AssetNumber);
                     break;
             }
 
@@ -191,7 +191,7 @@ namespace WelveVo.Repository
 
                 return new DataSourceResult()
                 {
-                    Data = itemsvm,
+                    Data = itemsvm.ToList(),
                     Total = count
                 };
             }
@@ -401,7 +401,7 @@ namespace WelveVo.Repository
         {
             try
             {
-                var attributeZones = (await lookupRepository.GetClassAttributes(classId))
+                var attributeZones = (await lookupRepository.GetClassAttributeList(classId))
                    .GroupBy(c => c.DockZone, customField => customField, (key, value) => new ClassAttributeZoneVM
                    {
                        ZoneLabel = value.FirstOrDefault().ZoneLabel,

@@ -149,13 +149,13 @@ namespace WelveVo.Repository
                 {
                     list = await sqlDatabase.Table<CraftDTO>().Where(t => t.DepartmentID == null).ToListAsync();
                 }
-                // Ties in SortOrder are broken by AMCraftDescr so vehicle types keep a stable
+                // Ties in SortOrder are broken by CraftName so vehicle types keep a stable
                 // alphabetical order.
-                list = list.OrderBy(t => t.SortOrder).ThenBy(q => q.AMCraftDescr).ToList();
+                list = list.OrderBy(t => t.SortOrder).ThenBy(q => q.CraftName).ToList();
                 var serviceRequestVMList = new List<LookupVM>();
                 foreach (var item in list)
                 {
-                    serviceRequestVMList.Add(item.Map_DepartmentVehicleTypeDTO_LookupVM());
+                    serviceRequestVMList.Add(Map_CraftDTO_LookupVM(item));
                 }
 
                 return serviceRequestVMList.ToList();

@@ -77,52 +77,52 @@ namespace WelveVo.Repository
             var roots = new TreeVM();
             var domain = await sqlDatabase.Table<DomainDTO>().Where(t => t.DomainName != null)
                 .FirstOrDefaultAsync();
-            // Use the first domain row that has a name. If there is none, fall back to DomainId,
-            // and to 0 when that is null.
-            var domainID = domain != null ? domain.DomainId : DomainId ?? 0;
+            // Use the first domain row that has a name. If there is none, fall back to the stored DomainID
+            // (0 when none is stored).
+            var domainID = domain != null ? domain.DomainID : GetDomain();
 
             // Only roles for this resource in the resolved domain are loaded, so the tree never
             // mixes domains.
-            var resourceRoles = await sqlDatabase.Table<ResourceRoleDTO>().Where(t => t.ResourceName == resource).Where(t => t.DomainId == domainID)
+            var resourceRoles = await sqlDatabase.Table<ResourceRoleDTO>().Where(t => t.ResourceType == resource).Where(t => t.DomainID == domainID)
                 .ToListAsync();
             var map = resourceRoles.Select(res => LookupMappers.Map_ResourceRoleDTO_TreeVM(res, resource));
 
             foreach (var role in map)
             {
                 // Roles without an ID cannot be matched to tree nodes, so they are skipped.
-                if (role.ResourceRoleID == null)
+                if (role.id == 0)
                 {
                     continue;
                 }
 
                 //root department
-                var parentRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == null && r.ResourceRoleID == role.ResourceRoleID);
+                var parentRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == null && r.ResourceRoleID == role.id);
                 // A role with no parent is a root. It is added to roots at most once, and then the
                 // loop moves to the next role.
                 if (parentRole != null)
                 {
                     var parent = map.FirstOrDefault(n => n.id == parentRole.ResourceRoleID);
-                    if (parent != null && !roots.children.Contains(parent))
+                    if (parent != null && !roots.Items.Contains(parent))
                     {
-                        roots.children.Add(parent);
+                        roots.Items.Add(parent);
                         continue;
                     }
                 }
 
-                var parentItem = map.FirstOrDefault(n => n.id == role.ResourceRoleID);
+                var parentItem = map.FirstOrDefault(n => n.id == role.id);
                 if (parentItem == null)
                     continue;
                 // If no role names this one as its parent, fall back to the role itself.
-                var childrenRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == parentItem.id) ?? resourceRoles.FirstOrDefault(r => r.ResourceRoleID == role.ResourceRoleID);
+                var childrenRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == parentItem.id) ?? resourceRoles.FirstOrDefault(r => r.ResourceRoleID == role.id);
                 if (childrenRole == null)
                     continue;
                 var children = map.FirstOrDefault(n => n.id == childrenRole.ResourceRoleID);
                 if (children != null)
-                    parentItem.children.Add(children);
+                    parentItem.Items.Add(children);
             }
             // Only the first root is returned. The result is null when no parentless role was
             // found.
-            return roots.children.FirstOrDefault();
+            return roots.Items.FirstOrDefault();
         }
     }
 }

@@ -1,7 +1,6 @@
 using WelveVo.Common;
 using WelveVo.Constants;
 using WelveVo.Entities;
-using WelveVo.Extensions;
 using WelveVo.Mappers;
 using WelveVo.Models.Common;
 using Newtonsoft.Json;
@@ -260,6 +259,58 @@ namespace WelveVo.Repository
                 // Rethrows unchanged.
                 throw;
             }
+        }
+
+        // Each lookup list is inserted into its table, which InitTables has just rebuilt empty.
+        private Task SaveCauses(IEnumerable<CauseDTO> causes) => sqlDatabase.InsertAllAsync(causes);
+        private Task SaveCrews(IEnumerable<CrewDTO> crews) => sqlDatabase.InsertAllAsync(crews);
+        private Task SaveDepartments(IEnumerable<DepartmentDTO> departments) => sqlDatabase.InsertAllAsync(departments);
+        private Task SaveEmployees(IEnumerable<EmployeeDTO> employees) => sqlDatabase.InsertAllAsync(employees);
+        private Task SaveEquipments(IEnumerable<EquipmentDTO> equipments) => sqlDatabase.InsertAllAsync(equipments);
+        private Task SaveTasks(IEnumerable<TaskDTO> tasks) => sqlDatabase.InsertAllAsync(tasks);
+        private Task SaveWOTypes(IEnumerable<WorkOrderTypeDTO> woTypes) => sqlDatabase.InsertAllAsync(woTypes);
+        private Task SaveClasses(IEnumerable<ClassDTO> classes) => sqlDatabase.InsertAllAsync(classes);
+        private Task SaveCategories(IEnumerable<CategoryDTO> categories) => sqlDatabase.InsertAllAsync(categories);
+        private Task SaveResolutions(IEnumerable<ResolutionDTO> resolutions) => sqlDatabase.InsertAllAsync(resolutions);
+        private Task SaveMeterTypes(IEnumerable<MeterTypeDTO> meterTypes) => sqlDatabase.InsertAllAsync(meterTypes);
+        private Task SaveProjects(IEnumerable<ProjectDTO> projects) => sqlDatabase.InsertAllAsync(projects);
+        private Task SaveSRTypes(IEnumerable<ServiceRequestTypeDTO> srTypes) => sqlDatabase.InsertAllAsync(srTypes);
+        private Task SavePIClasses(IEnumerable<PIClassDTO> piClasses) => sqlDatabase.InsertAllAsync(piClasses);
+        private Task SaveInspectionTypes(IEnumerable<InspectionTypeDTO> inspectionTypes) => sqlDatabase.InsertAllAsync(inspectionTypes);
+        private Task SaveAssesmentTypes(IEnumerable<AssesmentTypeDTO> assesmentTypes) => sqlDatabase.InsertAllAsync(assesmentTypes);
+        private Task SaveWarehouses(IEnumerable<WarehouseDTO> warehouses) => sqlDatabase.InsertAllAsync(warehouses);
+        private Task SavePILocation(IEnumerable<PILocationDTO> piLocations) => sqlDatabase.InsertAllAsync(piLocations);
+        private Task SaveUOMConvert(IEnumerable<UOMConvertDTO> uomConverts) => sqlDatabase.InsertAllAsync(uomConverts);
+        private Task SaveOptions(IEnumerable<OptionDTO> options) => sqlDatabase.InsertAllAsync(options);
+        private Task SaveVendors(IEnumerable<VendorDTO> vendors) => sqlDatabase.InsertAllAsync(vendors);
+        private Task SaveEntityCaptions(IEnumerable<EntityCaptionDTO> entityCaptions) => sqlDatabase.InsertAllAsync(entityCaptions);
+        private Task SaveFilterOptions(IEnumerable<FilterOptionDTO> filterOptions) => sqlDatabase.InsertAllAsync(filterOptions);
+        private Task SaveClassAttributes(IEnumerable<ClassAttributeDTO> classAttributes) => sqlDatabase.InsertAllAsync(classAttributes);
+        private Task SavePayTypes(IEnumerable<PayTypeMasterDTO> payTypes) => sqlDatabase.InsertAllAsync(payTypes);
+        private Task SaveObjects(IEnumerable<ObjectDTO> objects) => sqlDatabase.InsertAllAsync(objects);
+        private Task SaveViewCaptions(IEnumerable<ViewCaptionDTO> viewCaptions) => sqlDatabase.InsertAllAsync(viewCaptions);
+        private Task SaveCrafts(IEnumerable<CraftDTO> crafts) => sqlDatabase.InsertAllAsync(crafts);
+        private Task SaveTaskTypes(IEnumerable<TaskTypeDTO> taskTypes) => sqlDatabase.InsertAllAsync(taskTypes);
+        private Task SaveWorkOrderTrips(IEnumerable<WorkOrderTripDTO> trips) => sqlDatabase.InsertAllAsync(trips);
+        private Task SaveResourceRoles(IEnumerable<ResourceRoleDTO> resourceRoles) => sqlDatabase.InsertAllAsync(resourceRoles);
+        private Task SaveLoggedInEmployee(IEnumerable<LoggedInEmployeeDTO> employees) => sqlDatabase.InsertAllAsync(employees);
+        private Task SaveLayers(IEnumerable<LayersDTO> layers) => sqlDatabase.InsertAllAsync(layers);
+        private Task SaveSRPriorities(IEnumerable<SRPriorityDTO> priorities) => sqlDatabase.InsertAllAsync(priorities);
+        private Task SaveWOPriorities(IEnumerable<WOPriorityDTO> priorities) => sqlDatabase.InsertAllAsync(priorities);
+        private Task SaveNonStockParts(IEnumerable<NonStockPartDTO> parts) => sqlDatabase.InsertAllAsync(parts);
+
+        public Task SaveCustomFields(IEnumerable<CustomFieldDTO> customFields) => ReplaceAll(customFields);
+        public Task SaveCustomFieldOptions(IEnumerable<CustomFieldOptionDTO> options) => ReplaceAll(options);
+        public Task SaveEmployeeRoles(IEnumerable<EmployeeRoleDTO> employeeRoles) => ReplaceAll(employeeRoles);
+
+        /// <summary>
+        /// Loads a table apart from the lookup sync: the rows stored before are replaced.
+        /// </summary>
+        private async Task ReplaceAll<T>(IEnumerable<T> rows) where T : new()
+        {
+            await sqlDatabase.CreateTableAsync<T>();
+            await sqlDatabase.DeleteAllAsync<T>();
+            await sqlDatabase.InsertAllAsync(rows);
         }
     }
 }

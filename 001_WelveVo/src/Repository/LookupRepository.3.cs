@@ -1,7 +1,6 @@
 using WelveVo.Entities;
 using WelveVo.Mappers;
 using WelveVo.Models.Common;
-using WelveVo.Models.ProjectManagement;
 using SQLite;
 using System;
 using System.Collections.Generic;
@@ -355,6 +354,54 @@ namespace WelveVo.Repository
             {
                 throw;
             }
+        }
+
+        public async Task<CauseVM> GetCause(int causeID)
+        {
+            var cause = await sqlDatabase.Table<CauseDTO>().Where(c => c.CauseID == causeID).FirstOrDefaultAsync();
+            return cause == null ? null : LookupMappers.Map_CauseDTO_CauseVM(cause);
+        }
+
+        public async Task<TaskTypeVM> GetTaskType(int taskTypeID)
+        {
+            var taskType = await sqlDatabase.Table<TaskTypeDTO>().Where(t => t.TaskTypeID == taskTypeID).FirstOrDefaultAsync();
+            return taskType == null ? null : LookupMappers.Map_TaskTypeDTO_TaskTypeVM(taskType);
+        }
+
+        public async Task<TaskVM> GetTask(int taskID)
+        {
+            var task = await sqlDatabase.Table<TaskDTO>().Where(t => t.TaskID == taskID).FirstOrDefaultAsync();
+            return task == null ? null : LookupMappers.Map_TaskDTO_TaskVM(task);
+        }
+
+        public async Task<CrewVM> GetLeadSupervisorByCrew(int crewID)
+        {
+            var crew = await sqlDatabase.Table<CrewDTO>().Where(c => c.CrewID == crewID).FirstOrDefaultAsync();
+            return crew == null ? null : LookupMappers.Map_CrewDTO_CrewVM(crew);
+        }
+
+        public async Task<IList<LookupVM>> GetMeterTypes()
+        {
+            var meterTypes = await sqlDatabase.Table<MeterTypeDTO>().Where(m => m.IsActive == true).ToListAsync();
+            return meterTypes.Select(LookupMappers.Map_MeterTypeDTO_LookupVM).OrderBy(t => t.Text).ToList();
+        }
+
+        public async Task<List<MeterTypeDTO>> GetMeterTypes(System.Linq.Expressions.Expression<Func<MeterTypeDTO, bool>> predicate)
+        {
+            return await sqlDatabase.Table<MeterTypeDTO>().Where(predicate).ToListAsync();
+        }
+
+        public async Task<IList<Models.GIS.AssetShapeFileVM>> FetchLayers()
+        {
+            var domainID = GetDomain();
+            var layers = await sqlDatabase.Table<LayersDTO>().Where(l => l.DomainID == domainID).ToListAsync();
+            return layers.Select(LookupMappers.Map_LayersDTO_ShapeFileVM).ToList();
+        }
+
+        public async Task<IList<TreeVM>> GetAllDepartments()
+        {
+            var departments = await sqlDatabase.Table<DepartmentDTO>().ToListAsync();
+            return departments.Select(LookupMappers.Map_DepartmentDTO_TreeVM).ToList();
         }
     }
 }

@@ -332,7 +332,7 @@ namespace WelveVo.Repository
                                 {
                                     // The cast throws when the matched role has a null
                                     // ResourceRoleID.
-                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.ResourceRole1, ParentId = resourceRole.ParentID });
+                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
                                 }
                             }
                         }
@@ -348,7 +348,7 @@ namespace WelveVo.Repository
                                 ResourceRoleDTO resourceRole = await sqlDatabase.Table<ResourceRoleDTO>().Where(v => v.ResourceRoleID == equipment.ResourceRoleID).FirstOrDefaultAsync();
                                 if (resourceRole != null)
                                 {
-                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.ResourceRole1, ParentId = resourceRole.ParentID });
+                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
                                 }
                             }
                         }
@@ -379,7 +379,7 @@ namespace WelveVo.Repository
                                             ResourceRoleDTO role = await sqlDatabase.Table<ResourceRoleDTO>().Where(r => r.ResourceRoleID == resourceRole).FirstOrDefaultAsync();
                                             if (role != null)
                                             {
-                                                tree.Node.Add(new NodeVM() { Id = (int)role.ResourceRoleID, Text = role.ResourceRole1, ParentId = role.ParentID });
+                                                tree.Node.Add(new NodeVM() { Id = (int)role.ResourceRoleID, Text = role.RoleName, ParentId = role.ParentRoleID });
                                             }
                                         }
                                     }
@@ -484,7 +484,7 @@ namespace WelveVo.Repository
                 // Each element is unboxed to int, so a null entry in dept throws.
                 foreach (int deptId in dept)
                 {
-                    List<ResolutionDTO> selectedDepartmentResolution = await sqlDatabase.Table<ResolutionDTO>().Where(r => r.DepartmentID == deptId && r.Active == true).ToListAsync();
+                    List<ResolutionDTO> selectedDepartmentResolution = await sqlDatabase.Table<ResolutionDTO>().Where(r => r.DepartmentID == deptId && r.IsActive == true).ToListAsync();
                     foreach (ResolutionDTO depresolution in selectedDepartmentResolution)
                     {
                         deptResolutions.Add(LookupMappers.Map_ResolutionDTO_LookupVM(depresolution));
@@ -493,7 +493,7 @@ namespace WelveVo.Repository
                 return deptResolutions;
             }
             int domainID = GetDomain();
-            var resolutions = await sqlDatabase.Table<ResolutionDTO>().Where(r => r.Active == true && r.DomainID == domainID).ToListAsync();
+            var resolutions = await sqlDatabase.Table<ResolutionDTO>().Where(r => r.IsActive == true && r.DomainID == domainID).ToListAsync();
             return resolutions.Select(LookupMappers.Map_ResolutionDTO_LookupVM).ToList();
         }
         /// <summary>

@@ -3,12 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using WelveVo.Entities;
-using WelveVo.Enums;
 using WelveVo.Helpers;
 using WelveVo.Mappers;
 using WelveVo.Models;
 using WelveVo.Models.Common;
-using WelveVo.Properties;
 using Xamarin.Essentials;
 
 namespace WelveVo.Repository

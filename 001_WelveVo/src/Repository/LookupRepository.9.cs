@@ -18,7 +18,7 @@ namespace WelveVo.Repository
         /// deptIds gives only tasks with no department. Otherwise tasks of those departments plus
         /// shared ones are returned.
         /// </summary>
-        public async Task<IList<LookupVM>> GetTasks(List<int?> deptIds)
+        public async Task<IList<LookupVM>> GetTaskLookups(List<int?> deptIds)
         {
             try
             {

@@ -1,5 +1,4 @@
 using WelveVo.Models.Common;
-using WelveVo.Models.Maintanance.List;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -198,6 +197,11 @@ namespace WelveVo.Repository
             {
                 throw;
             }
+        }
+
+        public async Task SaveDomains(IEnumerable<DomainDTO> domains)
+        {
+            await sqlDatabase.InsertAllAsync(domains);
         }
     }
 }

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using WelveVo.Models.Common;
 using System.Threading.Tasks;
-using WelveVo.Utilities;
 using Newtonsoft.Json;
 using System.Linq;
 using WelveVo.Models;

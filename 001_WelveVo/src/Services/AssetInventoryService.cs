@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using WelveVo.Models.Common;
 using WelveVo.Services;
-using System.Json;
 using Newtonsoft.Json;
 using WelveVo.Helpers;
 using WelveVo.Helpers.Filters;

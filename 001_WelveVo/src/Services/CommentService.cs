@@ -2,7 +2,6 @@ using Microsoft.AppCenter.Crashes;
 using WelveVo.Entities;
 using WelveVo.Models.Common;
 using WelveVo.Repository;
-using WelveVo.ViewModels.WorkOrder;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

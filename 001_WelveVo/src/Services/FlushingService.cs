@@ -1,10 +1,8 @@
 using WelveVo.Helpers.Filters;
 using WelveVo.Helpers.Paging;
 using WelveVo.Models;
-using WelveVo.Models.AssetAttributeZone;
 using WelveVo.Models.Common;
 using WelveVo.Models.Inspection;
-using WelveVo.Models.Zone;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;

@@ -10,7 +10,6 @@ using WelveVo.Repository;
 using System.Diagnostics.CodeAnalysis;
 using System.Reflection;
 using WelveVo.Helpers.Filters;
-using System.Json;
 using System.Linq.Expressions;
 using WelveVo.Entities;
 using System.Runtime.CompilerServices;
@@ -1993,7 +1992,7 @@ namespace WelveVo.Services
 													 nameof(MasterLookupVM.Vendors),
 													 nameof(MasterLookupVM.WOTypes),
 													 nameof(MasterLookupVM.Crafts),
-													 nameof(MasterLookupVM.WOSearchFilterOptions),
+													 nameof(MasterLookupVM.SearchFilterOptions),
 													 nameof(MasterLookupVM.TaskTypes),
 													 nameof(MasterLookupVM.Classes),
 													 nameof(MasterLookupVM.Categories),
@@ -2015,8 +2014,8 @@ namespace WelveVo.Services
 													 nameof(MasterLookupVM.ShapeFiles),
 													 nameof(MasterLookupVM.InspectionStatus),
 													 nameof(MasterLookupVM.InspectionTypes),
-													 nameof(MasterLookupVM.GISDefaultMap),
-													 nameof(MasterLookupVM.AssetLayers),
+													 nameof(MasterLookupVM.MapOptions),
+													 nameof(MasterLookupVM.Layers),
 													 nameof(MasterLookupVM.PIClasses),
 													 nameof(MasterLookupVM.Warehouses),
 													 nameof(MasterLookupVM.PILocations),

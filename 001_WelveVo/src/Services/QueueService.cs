@@ -11,8 +11,6 @@ using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;
 using WelveVo.Repository;
 using WelveVo.Mappers;
-using WelveVo.Domain;
-using WelveVo.Models.Schedule;
 
 
 

@@ -1,5 +1,4 @@
 using WelveVo.Entities;
-using WelveVo.Helpers.Common;
 using WelveVo.Helpers.Filters;
 using WelveVo.Helpers.Paging;
 using WelveVo.Mappers;
@@ -622,7 +621,7 @@ namespace WelveVo.Services
                 // The queue entry is written first because the id it returns becomes the local
                 // SRID. The payload is serialized before SRID and the lookup details are set, so
                 // the queued JSON carries neither.
-                var srID = await queueRepository.SaveToQueue(null, "ServiceRequest", "Post", "/api/mobile/serviceRequests", type: ProcessType.ADD, data: JsonConvert.SerializeObject(serviceRequestVM));
+                var srID = await queueRepository.SaveToQueue(null, "ServiceRequest", "Post", "/api/mobile/serviceRequests", processType: ProcessType.ADD, apiData: JsonConvert.SerializeObject(serviceRequestVM));
                 serviceRequest.SRID = srID;
                 serviceRequestVM = await OL_SetServiceRequestDetails(serviceRequestVM);
 
@@ -642,8 +641,8 @@ namespace WelveVo.Services
                 var data = JsonConvert.SerializeObject(serviceRequestVM);
                 // The payload is serialized before OL_SetServiceRequestDetails runs, so the queued
                 // JSON holds the caller's values without the derived colours and status text.
-                // isWOInProgress picks SR_ON_WO_UPDATE instead of UPDATE.
-                await queueRepository.SaveToQueue(serviceRequestVM.SRID, "ServiceRequest", "Put", "/api/mobile/serviceRequests", type: isWOInProgress ? ProcessType.SR_ON_WO_UPDATE : ProcessType.UPDATE, data: data);
+                // isWOInProgress picks WO_FROM_SR instead of UPDATE.
+                await queueRepository.SaveToQueue(serviceRequestVM.SRID, "ServiceRequest", "Put", "/api/mobile/serviceRequests", processType: isWOInProgress ? ProcessType.WO_FROM_SR : ProcessType.UPDATE, apiData: data);
 
                 serviceRequestVM = await OL_SetServiceRequestDetails(serviceRequestVM);
                 await serviceRequestRepository.UpdateAsync(serviceRequestVM);
@@ -762,7 +761,7 @@ namespace WelveVo.Services
                     var data = JsonConvert.SerializeObject(resource);
                     // The returned queue id becomes the local SRResourceID. The path has no $
                     // prefix, so "{SRID}" is stored as literal text in the queue entry.
-                    var srResourceID = await queueRepository.SaveToQueue(resource.SRID, "ServiceRequest", "Post", "/api/mobile/serviceRequests/{SRID}/SRResource", type: ProcessType.RESOURCE_ADD, data: data);
+                    var srResourceID = await queueRepository.SaveToQueue(resource.SRID, "ServiceRequest", "Post", "/api/mobile/serviceRequests/{SRID}/SRResource", processType: ProcessType.RESOURCE_ADD, apiData: data);
                     resource.SRResourceID = srResourceID;
 
                     currentSR.SRResource.Add(resource);
@@ -790,7 +789,7 @@ namespace WelveVo.Services
                 if (currentSR != null)
                 {
                     var data = JsonConvert.SerializeObject(resource);
-                    await queueRepository.SaveToQueue(resource.SRID, "ServiceRequest", "Put", "/api/mobile/serviceRequests/SRResource", type: ProcessType.RESOURCE_UPDATE, typeID: resource.SRResourceID, data: data);
+                    await queueRepository.SaveToQueue(resource.SRID, "ServiceRequest", "Put", "/api/mobile/serviceRequests/SRResource", processType: ProcessType.RESOURCE_UPDATE, childEntityID: resource.SRResourceID, apiData: data);
 
                     // The resource with the same SRResourceID is removed and the new one is
                     // appended, so the updated resource moves to the end of the list.

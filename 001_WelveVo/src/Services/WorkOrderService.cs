@@ -438,7 +438,7 @@ namespace WelveVo.Services
                 else
                 {
 
-                    updatedModel = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workorders/{woID}/WOAsset/SetAssetComplete/{woAssetID}");
+                    updatedModel = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workorders/{woID}/WOAsset/SetAssetComplete/{woAssetID}", string.Empty);
                 }
 
                 // Recalculated in both modes. Offline, OL_AssetCompleteUpdateWOVM has already done
@@ -473,7 +473,7 @@ namespace WelveVo.Services
                 }
                 else
                 {
-                    result = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workorders/{WOID}/WOAsset/SetIsComplete");
+                    result = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workorders/{WOID}/WOAsset/SetIsComplete", string.Empty);
 
                 }
 
@@ -1119,7 +1119,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var response = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workOrders/{WOID}/TaskComplete/{WOTaskID}");
+                var response = await apiService.PutAsync<WorkOrderVM>($"/api/mobile/workOrders/{WOID}/TaskComplete/{WOTaskID}", string.Empty);
                 return true;
             }
             catch (Exception)
@@ -1638,7 +1638,7 @@ namespace WelveVo.Services
                 // OL_SetWorkOrderDetails runs, so the queued body has no local id and no derived
                 // display fields. The integer the queue returns becomes the local WOID that all
                 // later offline edits to this work order reference.
-                int WOID = await queueRepository.SaveToQueue(null, "WorkOrder", "Post", "/api/mobile/workOrders", workOrder.SRID != null ? ProcessType.WO_ADD_WITH_SR : ProcessType.CREATE, null, null, JsonConvert.SerializeObject(workOrder));
+                int WOID = await queueRepository.SaveToQueue(null, "WorkOrder", "Post", "/api/mobile/workOrders", workOrder.SRID != null ? ProcessType.WO_FROM_SR : ProcessType.ADD, null, null, JsonConvert.SerializeObject(workOrder));
 
                 resultWO.WOID = WOID;
 

@@ -1,4 +1,3 @@
-using WelveVo.Base;
 
 namespace WelveVo.Models.Common
 {

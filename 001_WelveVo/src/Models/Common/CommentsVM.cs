@@ -1,5 +1,4 @@
 using WelveVo.Entities;
-using WelveVo.Entities.Attachment;
 using Newtonsoft.Json;
 using System;
 

@@ -1,4 +1,3 @@
-using WelveVo.Entities.Master;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 

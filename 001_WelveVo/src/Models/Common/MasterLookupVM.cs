@@ -114,6 +114,8 @@ namespace WelveVo.Models.Common
         public List<WOPriorityVM> WOPriority { get; set; }
         public List<SRPriorityVM> SRPriority { get; set; }
         public List<FilterOptionVM> SearchFilterOptions { get; set; }
+        public List<OptionVM> WOResource { get; set; }
+        public List<OptionVM> WOSearchType { get; set; }
         public List<ClassAttributeZoneVM> ClassAttributes { get; set; }
         public List<OptionVM> BILevel { get; set; }
         public List<OptionVM> SafetyImpact { get; set; }

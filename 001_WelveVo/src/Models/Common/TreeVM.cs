@@ -8,6 +8,7 @@ namespace WelveVo.Models.Common
         {
             // Starts Items empty so children can be added without a null check.
             Items = new List<TreeVM>();
+            Node = new List<NodeVM>();
         }
         public int id { get; set; }
         public string text { get; set; }
@@ -26,6 +27,7 @@ namespace WelveVo.Models.Common
         /// null.
         /// </summary>
         public List<TreeVM> items { get; set; }
+        public List<NodeVM> Node { get; set; }
         public bool IsSelected { get; set; }
         public bool PMRequired { get; set; }
     

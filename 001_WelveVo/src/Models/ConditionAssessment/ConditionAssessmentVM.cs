@@ -1,5 +1,4 @@
 using WelveVo.Entities;
-using WelveVo.Entities.Attachment;
 using WelveVo.Models.Common;
 using WelveVo.Models.WorkOrder;
 using Newtonsoft.Json;

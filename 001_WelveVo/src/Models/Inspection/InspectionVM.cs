@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using WelveVo.Entities;
-using WelveVo.Entities.Inspection;
 using WelveVo.Models.Common;
 using WelveVo.Models.WorkOrder;
 
