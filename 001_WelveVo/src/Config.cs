@@ -73,6 +73,17 @@ namespace WelveVo
         public static int Map_Level_Of_Detail = 14;
         public static string HTTPS = "https://";
         public static string HTTP = "http://";
+        // Caption keys of the service request screen (a key with no caption shows as itself), and its icon font.
+        public static string BtnOk = "BtnOk";
+        public static string BtnConfirmCancel = "BtnConfirmCancel";
+        public static string LblDate = "LblDate";
+        public static string LblNo = "LblNo";
+        public static string LblNoTypeMapped = "LblNoTypeMapped";
+        public static string MsgSRStatusConfirm = "MsgSRStatusConfirm";
+        public static string TitleServiceRequestConfirm = "TitleServiceRequestConfirm";
+        public static string DeleteServiceRequestMsg = "DeleteServiceRequestMsg";
+        public static string TitleDeleteServiceRequest = "TitleDeleteServiceRequest";
+        public static string fontName = "quarevik.ttf";
         public static int? DomainID = null;
         public static Stopwatch spt;
 

@@ -362,7 +362,7 @@ namespace WelveVo.Droid
                     var activeFilter = new EntityFilter { Logic = "and" };
                     activeFilter.CustomFilters.Add(new EntityFilterItem
                     {
-                        Operator = OperatorComparer.EqualsTo,
+                        Operator = OperatorComparer.Equals,
                         Property = new string[] { "IsActive" },
                         Value = "True"
                     });

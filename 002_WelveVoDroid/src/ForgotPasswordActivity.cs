@@ -237,7 +237,7 @@ namespace WelveVo.Droid
                     // A null response shows no message at all, so the screen stays as it was.
                     if (response != null)
                     {
-                        if (response.StatusCode == ResetPasswordStatusCode.OK)
+                        if (response.StatusCode == ResetPasswordStatusCode.RESETPASSWORDSUCCESS)
                         {
                             // Takes the first server message. If StatusMessages is empty,
                             // FirstOrDefault gives null and ToString throws, so the shared error
@@ -292,11 +292,11 @@ namespace WelveVo.Droid
                     Preferences.Set("Password", string.Empty);
                     switch (UserSecurityQuestion.StatusCode)
                     {
-                        case SecurityQuestionStatusCode.OK:
-                        case SecurityQuestionStatusCode.EMAIL_SENT_USER_NAME_RESET:
+                        case SecurityQuestionStatusCode.RESETPASSWORDSUCCESS:
+                        case SecurityQuestionStatusCode.PASSWORDEMAILSENT:
                             DialogAlert.ShowConfirmationPositiveClick(this, QuarevikAMCaption.Get("Common", "MsgPasswordEmailSent").ToLabel("MsgPasswordEmailSent", Config.LOGIN_MESSAGES["PASSWORD_EMAIL_SENT"]).ToLabel("MsgPasswordEmailSent", Config.LOGIN_MESSAGES["PASSWORD_EMAIL_SENT"]), "Success", () => { });
                             break;
-                        case SecurityQuestionStatusCode.ANSWER_QUESTION:
+                        case SecurityQuestionStatusCode.SECURITYQUESTIONPRESENT:
                             var intent = new Intent(this, typeof(SecurityQuestionActivity));
                             // The whole reply is passed on as JSON. SecurityQuestionActivity
                             // deserializes it and later sends it back with the answer added, so
@@ -304,11 +304,11 @@ namespace WelveVo.Droid
                             intent.PutExtra("usersecurityquestion", JsonConvert.SerializeObject(UserSecurityQuestion));
                             this.StartActivity(intent);
                             break;
-                        case SecurityQuestionStatusCode.INVALID_USERNAME:
+                        case SecurityQuestionStatusCode.USERNAMENOTFOUND:
                             DialogAlert.ShowConfirmationPositiveClick(this, QuarevikAMCaption.Get("Common", "MsgUserNameNotFound").ToLabel("MsgUserNameNotFound", Config.LOGIN_MESSAGES["USER_NOT_FOUND"]).ToLabel("MsgUserNameNotFound", Config.LOGIN_MESSAGES["USER_NOT_FOUND"]), "Error", () => { });
 
                             break;
-                        case SecurityQuestionStatusCode.ACCESS_DENINED:
+                        case SecurityQuestionStatusCode.RESETPASSWORDNOTALLOWED:
                             DialogAlert.ShowConfirmationPositiveClick(this, QuarevikAMCaption.Get("Common", "MsgAccessDenied").ToLabel("MsgAccessDenied", Config.LOGIN_MESSAGES["ACCESS_DENIED"]).ToLabel("MsgAccessDenied", Config.LOGIN_MESSAGES["ACCESS_DENIED"]), "Error", () => { });
                             break;
                     }

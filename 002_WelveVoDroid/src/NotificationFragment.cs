@@ -302,7 +302,7 @@ namespace WelveVo.Droid
                     CustomFilters.Add(new EntityFilterItem()
                     {
                         Property = new string[] { "EntityType" },
-                        Operator = OperatorComparer.DoesNotEqualTo,
+                        Operator = OperatorComparer.NotEqual,
                         Value = "WO"
                     });
                 }
@@ -310,7 +310,7 @@ namespace WelveVo.Droid
                  CustomFilters.Add(new EntityFilterItem()
                 {
                     Property = new string[] { "Read" },
-                    Operator = OperatorComparer.DoesNotEqualTo,
+                    Operator = OperatorComparer.NotEqual,
                     Value = "True"
                 });
 
@@ -332,7 +332,7 @@ namespace WelveVo.Droid
                     CustomFilters.Add(new EntityFilterItem()
                     {
                         Property = new string[] { "EntityType" },
-                        Operator = OperatorComparer.DoesNotEqualTo,
+                        Operator = OperatorComparer.NotEqual,
                         Value = "WO"
                     });
                                         

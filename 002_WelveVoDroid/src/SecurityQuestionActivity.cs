@@ -191,8 +191,8 @@ namespace WelveVo.Droid
                 if (response != null) {
                     switch (response.StatusCode)
                     {
-                        case SecurityQuestionStatusCode.OK:
-                        case SecurityQuestionStatusCode.EMAIL_SENT_USER_NAME_RESET:
+                        case SecurityQuestionStatusCode.RESETPASSWORDSUCCESS:
+                        case SecurityQuestionStatusCode.PASSWORDEMAILSENT:
                                     // Navigation to login happens only when the user confirms the
                                     // dialog. Until then this screen stays open under the message.
                                     DialogAlert.ShowConfirmationPositiveClick(this, QuarevikAMCaption.Get("Common", "MsgPasswordEmailSent").ToLabel("MsgPasswordEmailSent", Config.LOGIN_MESSAGES["PASSWORD_EMAIL_SENT"]).ToLabel("MsgPasswordEmailSent", Config.LOGIN_MESSAGES["PASSWORD_EMAIL_SENT"]), "Success", () => {
@@ -203,13 +203,13 @@ namespace WelveVo.Droid
                                     this.FinishAffinity();
                                         });
                                     break;
-                        case SecurityQuestionStatusCode.INCORRECT_ANSWER:
+                        case SecurityQuestionStatusCode.INVALIDANSWER:
                                     // After a wrong answer the screen stays open so the user can
                                     // try again with the same question.
                                     DialogAlert.ShowConfirmationPositiveClick(this, QuarevikAMCaption.Get("Common", "MsgInvalidAnswer").ToLabel("MsgInvalidAnswer", Config.LOGIN_MESSAGES["INCORRECT_PASSWORD_ANSWER"]), "Invaild Answer.", () => { });
 
                                     break;
-                        case SecurityQuestionStatusCode.ACCESS_DENINED:
+                        case SecurityQuestionStatusCode.RESETPASSWORDNOTALLOWED:
 
                                     // On access denied, confirming the dialog closes only this
                                     // screen and returns to the username form.

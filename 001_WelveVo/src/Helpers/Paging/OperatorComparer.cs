@@ -14,6 +14,8 @@ namespace WelveVo.Helpers.Paging
         GreaterThanOrEqual = 16,
         LessThan = 20,
         LessThanOrEqual = 21,
-        NotEqual = 35
+        NotEqual = 35,
+        // The record's bit field shares a bit with the value (asset tree filters).
+        BitFieldIncludesAny = 36
     }
 }
