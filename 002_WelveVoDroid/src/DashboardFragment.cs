@@ -520,7 +520,7 @@ namespace WelveVo.Droid
                 {
                     // The Service Request tab is marked as checked so that the bottom navigation
                     // matches the list that was just shown.
-                    activity.bottomNavigation.Menu.FindItem(Resource.Id.nav_sr).SetChecked(true);
+                    activity.bottomNavigation.Menu.FindItem(Resource.Id.mnuSR).SetChecked(true);
                     activity.ResetNavItem((int)QuarevikAMModules.ServiceRequest);
                 }
                 // The progress dialog is dismissed on both the success path and the error path, so
@@ -663,7 +663,7 @@ namespace WelveVo.Droid
                 if (activity != null)
                 {
                     activity.ResetNavItem((int)QuarevikAMModules.WorkOrder);
-                    activity.bottomNavigation.Menu.FindItem(Resource.Id.nav_workorder).SetChecked(true);
+                    activity.bottomNavigation.Menu.FindItem(Resource.Id.mnuWO).SetChecked(true);
                 }
 
                 ProgressBarLoader.Dismiss(progressBar);

@@ -1,0 +1,114 @@
+// Stand-in for the product's web API (host name in the app's "ServerUrl" setting) and for the GIS
+// feature service its map reads. A stand-in: ASP.NET Core minimal API, data in memory from seed.json.
+//   dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
+// Tests start the same app in-process: ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" }),
+// StartAsync(), then read the bound address from app.Urls.
+// Bodies are written and read with Newtonsoft.Json and the library's model classes, as ApiService
+// does. Requests are served one at a time, so handlers use the store without locks. An error answers
+// 500 with its message as plain text (ApiService shows that text); a missing bearer token answers 401.
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.AspNetCore.Hosting;
+using Microsoft.AspNetCore.Http;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
+using Newtonsoft.Json;
+
+namespace WelveVo.Server
+{
+    public static class ServerApp
+    {
+        public const string DefaultUrl = "http://127.0.0.1:5080";
+
+        /// <summary>Paths served without a bearer token: sign-in, password recovery, ADFS info, version check.</summary>
+        static readonly string[] Anonymous =
+        {
+            "/api/authentication/Login", "/api/authentication/forget-password", "/api/authentication/security-question",
+            "/api/authentication/reset-password", "/api/authentication/company-adfs-info",
+            "/api/mobile/LookUps/Phone/AppVersion/", "/api/mobile/LookUps/AppVersion/"
+        };
+
+        public static void Main(string[] args) => Build(args).Run();
+
+        public static WebApplication Build(string[] args, string seedPath = null)
+        {
+            var builder = WebApplication.CreateBuilder(new WebApplicationOptions { Args = args, ContentRootPath = AppContext.BaseDirectory });
+            builder.Logging.ClearProviders();
+            builder.Logging.AddSimpleConsole(o => o.SingleLine = true).SetMinimumLevel(LogLevel.Warning)
+                .AddFilter("Microsoft.Hosting.Lifetime", LogLevel.Information);
+            if (string.IsNullOrEmpty(builder.Configuration["urls"]))
+                builder.WebHost.UseUrls(DefaultUrl);
+
+            var store = Store.Load(seedPath ?? Path.Combine(AppContext.BaseDirectory, "seed.json"));
+            builder.Services.AddSingleton(store);
+            var app = builder.Build();
+            var gate = new SemaphoreSlim(1, 1);
+
+            app.Use(async (context, next) =>
+            {
+                var path = context.Request.Path.Value ?? string.Empty;
+                await gate.WaitAsync();
+                try
+                {
+                    if (path.StartsWith("/api/", StringComparison.OrdinalIgnoreCase) && !Anonymous.Any(a => path.StartsWith(a, StringComparison.OrdinalIgnoreCase)))
+                    {
+                        var session = store.Resolve(context.Request);
+                        if (session == null)
+                        {
+                            context.Response.StatusCode = 401;
+                            await context.Response.WriteAsync("No bearer token.");
+                            return;
+                        }
+                        context.Items["session"] = session;
+                    }
+                    await next();
+                }
+                catch (Exception ex)
+                {
+                    Console.Error.WriteLine("[server] " + path + ": " + ex);
+                    context.Response.StatusCode = 500;
+                    await context.Response.WriteAsync("An error has occurred: " + ex.Message);
+                }
+                finally
+                {
+                    gate.Release();
+                    // The log line leaves out the query of the log-in, which carries the password.
+                    var query = path.EndsWith("/Login", StringComparison.OrdinalIgnoreCase) ? string.Empty : context.Request.QueryString.Value;
+                    Console.WriteLine($"[server] {context.Request.Method} {path}{query} -> {context.Response.StatusCode}");
+                }
+            });
+
+            AuthEndpoints.Map(app, store);
+            LookupEndpoints.Map(app, store);
+            FeatureService.Map(app, store);
+            return app;
+        }
+
+        public static IResult Json(object value, int statusCode = 200) =>
+            Results.Content(JsonConvert.SerializeObject(value), "application/json", Encoding.UTF8, statusCode);
+
+        /// <summary>An error ApiService turns into a QuarevikAMException carrying this message.</summary>
+        public static IResult Fail(string message, int statusCode = 500) => Results.Content(message, "text/plain", Encoding.UTF8, statusCode);
+
+        public static async Task<string> Text(HttpRequest request)
+        {
+            using (var reader = new StreamReader(request.Body, Encoding.UTF8))
+                return await reader.ReadToEndAsync();
+        }
+
+        public static async Task<T> Body<T>(HttpRequest request)
+        {
+            var text = await Text(request);
+            return string.IsNullOrWhiteSpace(text) ? default(T) : JsonConvert.DeserializeObject<T>(text);
+        }
+
+        /// <summary>Makes a seed path such as "/arcgis/rest/services" absolute on the host the request came to.</summary>
+        public static string Absolute(HttpRequest request, string path) =>
+            path != null && path.StartsWith("/") ? $"{request.Scheme}://{request.Host}{path}" : path;
+    }
+}

@@ -1,0 +1,170 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using WelveVo.Helpers;
+using WelveVo.Models.Common;
+using WelveVo.Server;
+using WelveVo.Services;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace WelveVo.Tests.Server
+{
+    /// <summary>The server stand-in, started in-process on a free loopback port for the tests of one class.</summary>
+    public sealed class ServerFixture : IDisposable
+    {
+        public WebApplication App { get; }
+        public Store Store { get; }
+        public string HostPort { get; }
+
+        public ServerFixture()
+        {
+            _ = TestEnvironment.DataFolder;
+            App = ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" });
+            App.StartAsync().GetAwaiter().GetResult();
+            HostPort = new Uri(App.Urls.First()).Authority;
+            Store = App.Services.GetRequiredService<Store>();
+        }
+
+        public void Dispose() => App.DisposeAsync().AsTask().GetAwaiter().GetResult();
+    }
+
+    /// <summary>
+    /// The jobs the library runs without the UI, against the server stand-in: the log-in stops at the
+    /// licence check, the password recovery, and, behind the check from a written session, the master
+    /// look-ups, the dashboard and the map's layer list.
+    /// </summary>
+    [Collection("App")]
+    public class ServerJobTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture server;
+
+        public ServerJobTests(ServerFixture server)
+        {
+            this.server = server;
+            Config.IS_OFFLINE = false;
+            Preferences.Set("ServerUrl", server.HostPort);
+            Preferences.Set("IsSSL", Config.HTTP);
+            Preferences.Remove("Token");
+            Preferences.Set("IsAuthenticated", false);
+        }
+
+        /// <summary>The session a log-in would have stored, as jdoe in his first domain.</summary>
+        void WriteSession()
+        {
+            var user = server.Store.FindUser("jdoe");
+            var domain = server.Store.Company.Domains.First(d => d.DomainID == user.DomainIDs[0]);
+            Preferences.Set("Token", "test-session");
+            Preferences.Set("Username", user.UserName);
+            Preferences.Set("IsAuthenticated", true);
+            Preferences.Set("DomainCached", true);
+            Preferences.Set("DomainID", domain.DomainID);
+            Preferences.Set("DomainName", domain.DomainName);
+            Preferences.Set("CompanyCode", server.Store.Company.CompanyCode);
+            AuthService.Instance.SetCachedData();
+        }
+
+        [Fact]
+        public async Task LogInWithAWrongPasswordIsRefused()
+        {
+            Assert.False(await AuthService.Instance.LogIn("jdoe", "not-the-password"));
+            Assert.Equal(Config.LOGIN_MESSAGES["INCORRECT_USERNAME_PASSWORD"], Config.LOGIN_STATUS);
+        }
+
+        [Fact]
+        public async Task LogInWithTheRightPasswordStopsAtTheLicenceCheck()
+        {
+            Assert.False(await AuthService.Instance.LogIn("jdoe", server.Store.FindUser("jdoe").Password));
+            Assert.Equal(Config.LOGIN_MESSAGES["LICENSE_EXPIRED"], Config.LOGIN_STATUS);
+            Assert.False(Preferences.Get("IsAuthenticated", false));
+            Assert.False(Preferences.ContainsKey("Token"));
+        }
+
+        [Fact]
+        public async Task ForgotPasswordAsksTheQuestionAndChecksTheAnswer()
+        {
+            var user = server.Store.FindUser("asmith");
+            var question = await AuthService.Instance.ForgotPassword(new MUserEmailVM { Username = user.Email });
+            Assert.Equal(SecurityQuestionStatusCode.SECURITYQUESTIONPRESENT, question.StatusCode);
+            Assert.Equal(user.PasswordQuestion, question.PasswordQuestion);
+
+            question.PasswordAnswer = "wrong";
+            Assert.Equal(SecurityQuestionStatusCode.INVALIDANSWER, (await AuthService.Instance.ResetPassword(question)).StatusCode);
+            question.PasswordAnswer = user.PasswordAnswer;
+            Assert.Equal(SecurityQuestionStatusCode.RESETPASSWORDSUCCESS, (await AuthService.Instance.ResetPassword(question)).StatusCode);
+        }
+
+        [Fact]
+        public async Task ResetPasswordMakesTheNewPasswordTheValidOne()
+        {
+            var user = server.Store.FindUser("mlee");
+            var reset = await AuthService.Instance.ChangePassword(new MResetUserPasswordVM { UserID = user.UserID, NewPassword = "Fresh2025x", ConfirmPassword = "Fresh2025x" });
+            Assert.Equal(ResetPasswordStatusCode.RESETPASSWORDSUCCESS, reset.StatusCode);
+            Assert.NotEmpty(reset.StatusMessages);
+
+            Assert.False(await AuthService.Instance.LogIn(user.UserName, "Fresh2025x"));
+            Assert.Equal(Config.LOGIN_MESSAGES["LICENSE_EXPIRED"], Config.LOGIN_STATUS);
+        }
+
+        [Fact]
+        public async Task MasterLookupsLoadTheSeedAndStoreTheSession()
+        {
+            WriteSession();
+            var user = server.Store.FindUser("jdoe");
+            var lookups = await LookupService.Instance.FetchMasterLookups(true);
+
+            Assert.Same(Config.MasterLookups, lookups);
+            Assert.Equal(server.Store.Lookups.WOStatus.Select(s => s.OptionID), lookups.WOStatus.Select(s => s.OptionID));
+            Assert.Equal(server.Store.Lookups.Crews.Where(c => c.DomainID == 1).Select(c => c.CrewName), lookups.Crews.Select(c => c.CrewName));
+            Assert.Equal(user.EmployeeID, Preferences.Get("EmployeeID", 0));
+            Assert.Equal("John Doe", Preferences.Get("EmployeeName", string.Empty));
+            Assert.Equal(user.UserID, Preferences.Get("UserID", 0));
+            var permissions = JsonConvert.DeserializeObject<Dictionary<string, Dictionary<string, bool>>>(Preferences.Get("Permissions", string.Empty));
+            Assert.True(permissions["WorkOrder"]["View"]);
+            Assert.StartsWith("http://" + server.HostPort + "/arcgis/", lookups.MapOptions.DataSourceDefinition);
+        }
+
+        [Fact]
+        public async Task MasterLookupsRefreshOnlyTheNamedEmptyLists()
+        {
+            WriteSession();
+            Config.MasterLookups = new MasterLookupVM { Causes = new List<CauseVM> { new CauseVM { CauseID = 99 } } };
+
+            await LookupService.Instance.FetchMasterLookups(false, new[] { nameof(MasterLookupVM.Crews), nameof(MasterLookupVM.Causes) });
+
+            Assert.Equal(server.Store.Lookups.Crews.Count(c => c.DomainID == 1), Config.MasterLookups.Crews.Count);
+            Assert.Equal(99, Assert.Single(Config.MasterLookups.Causes).CauseID);
+        }
+
+        [Fact]
+        public async Task DashboardCountsMyRecordsInTheStore()
+        {
+            WriteSession();
+            var stats = await LookupService.Instance.FetchDashboardStats();
+
+            // jdoe (employee 101) in domain 1: WO-1001/1002 new, WO-1003 open, WO-1005 closed today;
+            // SR-1001 new, SR-1002 open, SR-1003 WO in progress, SR-1004 closed today.
+            var wo = stats["My Work Order"];
+            Assert.Equal((2, 1, 1), (wo.New, wo.Active, wo.Closed));
+            var sr = stats["My Service Request"];
+            Assert.Equal((1, 1, 1, 1), (sr.New, sr.Active, sr.Closed, sr.WOInProgress));
+            Assert.Equal("Open,Hold,Deny", sr.srActiveStatus);
+        }
+
+        [Fact]
+        public async Task MapOptionsFromTheLookupsReachTheFeatureService()
+        {
+            WriteSession();
+            await LookupService.Instance.FetchMasterLookups(true);
+            await QuarevikAMMapPreferences.SetMapOptions();
+
+            var layers = await GisService.Instance.GetAllGISLayers(Config.EsriServerUrl, null);
+
+            Assert.Equal("Assets", Assert.Single(layers.layers).name);
+        }
+    }
+}
