@@ -23,7 +23,6 @@ using WelveVo.Helpers.Filters;
 using WelveVo.Helpers.Paging;
 using WelveVo.Models.Common;
 using WelveVo.Models.Warehouse;
-using WelveVo.PCL.Helpers;
 using WelveVo.Services;
 
 namespace WelveVo.Droid

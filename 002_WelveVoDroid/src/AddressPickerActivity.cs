@@ -7,14 +7,11 @@ using Android.OS;
 using Android.Support.V7.App;
 using Android.Widget;
 using Android.Support.V7.Widget;
-using WelveVo.Droid.ScannerService;
 using WelveVo.Services;
 using WelveVo.Helpers;
-using Field = WelveVo.Helpers.Field;
 using WelveVo.Models.Common;
 using Xamarin.Essentials;
 using Newtonsoft.Json;
-using WelveVo.Shared.Models.Address;
 using Android.Content.PM;
 using SearchView = Android.Support.V7.Widget.SearchView;
 

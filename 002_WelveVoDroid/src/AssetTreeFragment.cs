@@ -17,7 +17,6 @@ using Android.Support.V4.App;
 using Android.Support.V7.App;
 using WelveVo.Models.Common;
 using System.Collections.Generic;
-using WelveVo.Models.Common.Enums;
 using WelveVo.Helpers;
 using WelveVo.Droid.AndroidHelper;
 using static Android.Support.V7.Widget.SearchView;

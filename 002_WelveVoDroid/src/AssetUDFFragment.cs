@@ -14,7 +14,6 @@ using Android.Widget;
 using Newtonsoft.Json;
 using WelveVo.CustomValidator;
 using WelveVo.Helpers;
-using WelveVo.Interface;
 using WelveVo.Models;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;

@@ -5,7 +5,6 @@ using Android.OS;
 using Android.Support.V4.App;
 using Android.Support.V7.App;
 using Android.Views;
-using WelveVo.Droid.CommonCode;
 using WelveVo.Helpers;
 using WelveVo.Models.AssetInventory;
 using Newtonsoft.Json;

@@ -15,7 +15,6 @@ using Android.Widget;
 using Esri.ArcGISRuntime.Mapping;
 using Newtonsoft.Json;
 using WelveVo.Droid.Adapters.ConditionAssessment.WelveVo.Droid;
-using WelveVo.Droid.Helpers;
 using WelveVo.Helpers;
 using WelveVo.Models.ConditionAssessment;
 using WelveVo.Models.WorkOrder;

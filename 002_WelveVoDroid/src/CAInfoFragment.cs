@@ -16,7 +16,6 @@ using Microsoft.AppCenter.Analytics;
 using WelveVo.Models;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
-using WelveVo.Models.Asset;
 
 namespace WelveVo.Droid
 {

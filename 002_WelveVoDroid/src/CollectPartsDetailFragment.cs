@@ -15,7 +15,6 @@ using FluentValidation.Results;
 using Newtonsoft.Json;
 using WelveVo.CustomValidator;
 using WelveVo.Helpers;
-using WelveVo.Message;
 using WelveVo.Models;
 using WelveVo.Models.Common;
 using WelveVo.Models.Warehouse;

@@ -9,7 +9,6 @@ using Android.Text;
 using Android.Views;
 using FluentValidation.Results;
 using WelveVo.CustomValidator;
-using WelveVo.Enums;
 using WelveVo.Helpers;
 using WelveVo.Models;
 using WelveVo.Models.Common;

@@ -20,7 +20,6 @@ using WelveVo.Models.Inspection;
 using WelveVo.Models.ServiceRequest;
 using WelveVo.Models.WorkOrder;
 using WelveVo.Services;
-using WelveVo.ViewAdapters;
 using System.Threading.Tasks;
 using Android.Graphics;
 

@@ -15,7 +15,6 @@ using WelveVo.Mappers;
 using WelveVo.Models.Common;
 using WelveVo.Models.GIS;
 using WelveVo.Models.ServiceRequest;
-using WelveVo.Models.User;
 using WelveVo.Models.WorkOrder;
 using System;
 using System.Collections.Generic;

@@ -11,8 +11,6 @@ using Android.Support.V4.Content;
 using Android.Support.V4.Content.Res;
 using Android.Views;
 using Android.Widget;
-using WelveVo.ArcgisIntegration.Models.Helpers;
-using WelveVo.ArcgisIntegration.Requests;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Droid.Models;
 using WelveVo.Helpers;

@@ -15,7 +15,6 @@ using WelveVo.Models.Common;
 using WelveVo.Models.ServiceRequest;
 using Android.Support.V4.App;
 using Newtonsoft.Json;
-using WelveVo.Models.ServiceAgreement;
 using Android.Support.Design.Widget;
 
 namespace WelveVo.Droid

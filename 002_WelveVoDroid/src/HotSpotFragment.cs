@@ -15,7 +15,6 @@ using Android.Views;
 using Android.Widget;
 using Esri.ArcGISRuntime.Portal;
 using Newtonsoft.Json;
-using WelveVo.Droid.Activities.Common;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Entities;
 using WelveVo.Helpers;

@@ -4,8 +4,6 @@ using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.Views;
 using Android.Widget;
-using WelveVo.Helpers.Assets;
-using WelveVo.Models.Assets;
 using System.Collections.Generic;
 using System;
 using WelveVo.Helpers;

@@ -7,7 +7,6 @@ using Android.Support.V7.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using WelveVo.Droid.CommonCode;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
 using WelveVo.Services;

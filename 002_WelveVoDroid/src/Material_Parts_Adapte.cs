@@ -14,7 +14,6 @@ using Java.Util;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
 using WelveVo.Models.WorkOrder;
-using WelveVo.Service;
 using System;
 using System.Collections.Generic;
 using System.Linq;

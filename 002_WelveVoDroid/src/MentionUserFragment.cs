@@ -9,6 +9,7 @@ using WelveVo.Models.Common;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using SearchView = Android.Support.V7.Widget.SearchView;
 
 namespace WelveVo.Droid
 {

@@ -11,7 +11,6 @@ using Java.Lang;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
-using WelveVo.Models.Sync.TransactionModels;
 using static Android.Widget.CompoundButton;
 
 namespace WelveVo.Droid

@@ -18,7 +18,6 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using Microsoft.AppCenter.Crashes;
 using Newtonsoft.Json;
-using WelveVo.Board;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Helpers;
 using WelveVo.Helpers.Filters;

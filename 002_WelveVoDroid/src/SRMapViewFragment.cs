@@ -11,7 +11,6 @@ using Android.Widget;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Helpers;
 using WelveVo.Models.ServiceRequest;
-using WelveVo.Droid.Helpers;
 using Android.Support.V7.Widget;
 
 #endregion

@@ -7,8 +7,6 @@ using Android.Views;
 using Android.Widget;
 using Microsoft.AppCenter.Analytics;
 using Newtonsoft.Json;
-using WelveVo.Activities.Checkin;
-using WelveVo.Activities.Worked;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
 using WelveVo.Models.WorkOrder;

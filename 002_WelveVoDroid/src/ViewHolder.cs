@@ -5,7 +5,6 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using WelveVo.Droid.AndroidHelper;
-using WelveVo.Models.Search;
 using System;
 using View = Android.Views.View;
 

@@ -4,7 +4,6 @@ using Android.OS;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using WelveVo.Droid.Activities.Common;
 using WelveVo.Helpers;
 using WelveVo.Models;
 using WelveVo.Models.Common;

@@ -8,7 +8,6 @@ using Android.Support.V4.Content;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using WelveVo.Droid.Manager.ConditionAssessment;
 using WelveVo.Helpers;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.ConditionAssessment;

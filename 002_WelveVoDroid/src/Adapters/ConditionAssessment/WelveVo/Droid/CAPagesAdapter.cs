@@ -5,8 +5,6 @@ using Android.OS;
 using Android.Runtime;
 using Android.Support.V4.App;
 using Java.Lang;
-using WelveVo.Droid.Fragments.ConditionAssessment;
-using WelveVo.Droid.Fragments.WorkOrders;
 using WelveVo.Helpers;
 using WelveVo.Models.ConditionAssessment;
 

@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using Xamarin.Essentials;
 
-namespace WelveVo.Droid
+namespace WelveVo.Helpers
 {
     /// <summary>
     /// Reads the user's permissions that the master-lookup sync stores under "Permissions"
