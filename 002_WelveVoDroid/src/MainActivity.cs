@@ -1080,7 +1080,7 @@ namespace WelveVo.Droid
                 {
                     Intent intent = new Intent(this, typeof(DomainSelectActivity));
                     intent.PutExtra("SwitchDomain", true);
-                    StartActivity(intent);
+                    StartActivityForResult(intent, 950);
                 }
                 else
                 {
