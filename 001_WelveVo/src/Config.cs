@@ -83,6 +83,7 @@ namespace WelveVo
         public static string TitleServiceRequestConfirm = "TitleServiceRequestConfirm";
         public static string DeleteServiceRequestMsg = "DeleteServiceRequestMsg";
         public static string TitleDeleteServiceRequest = "TitleDeleteServiceRequest";
+        public static string ServiceRequestDeleteFailMsg = "ServiceRequestDeleteFailMsg";
         public static string fontName = "quarevik.ttf";
         public static int? DomainID = null;
         public static Stopwatch spt;

@@ -12,6 +12,7 @@ using System.Linq;
 using WelveVo.Droid.AndroidHelper;
 using WelveVo.Helpers;
 using Esri.ArcGISRuntime.Data;
+using Field = Esri.ArcGISRuntime.Data.Field;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;
 using WelveVo.Models.GIS;

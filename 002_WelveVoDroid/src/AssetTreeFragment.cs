@@ -6,7 +6,6 @@ using Android.Views;
 using Android.Widget;
 using WelveVo.Services;
 using WelveVo.Droid;
-using AssetInventory.Droid.AndroidHelper;
 using System.Threading.Tasks;
 using System;
 using Android.Graphics.Drawables;

@@ -503,7 +503,7 @@ namespace WelveVo.Droid
         {
             try
             {
-                await lookupService.FetchMasterLookups(false, "CAStatus");
+                await lookupService.FetchMasterLookups(false, new[] { "CAStatus" });
                 var listCompleted = new string[] { "close" };
 
                 // A closed assessment locks the spinner and hides the arrow. Any other status

@@ -435,7 +435,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "SRStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "Close" ,
                                      FilterType = "Status",
                                      FilterName = "Not Close",
@@ -443,7 +443,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "SRStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "Cancel" ,
                                      FilterType = "Status",
                                      FilterName = "Not Cancel",
@@ -451,7 +451,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "SRStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "New" ,
                                      FilterType = "Status",
                                      FilterName = "Not New",
@@ -459,7 +459,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "SRStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "WO In Progress" ,
                                      FilterType = "Status",
                                      FilterName = "Not WO In Progress",
@@ -489,7 +489,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Greater_Than_Or_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.GreaterThanOrEqual,
                                      Value = currentDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Min Date",
@@ -497,7 +497,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Greater_Than,
+                                     Operator = Helpers.Paging.OperatorComparer.GreaterThan,
                                      Value = tommorrowDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Max Date",
@@ -596,7 +596,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "WOStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "Close" ,
                                      FilterType = "Status",
                                      FilterName = "Not Close",
@@ -604,7 +604,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "WOStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "Cancel" ,
                                      FilterType = "Status",
                                      FilterName = "Not Cancel",
@@ -612,7 +612,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "WOStatus" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Not_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.NotEqual,
                                      Value = "New" ,
                                      FilterType = "Status",
                                      FilterName = "Not New",
@@ -638,7 +638,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Greater_Than_Or_Equal_To,
+                                     Operator = Helpers.Paging.OperatorComparer.GreaterThanOrEqual,
                                      Value = currentDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Min Date",
@@ -646,7 +646,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.Is_Greater_Than,
+                                     Operator = Helpers.Paging.OperatorComparer.GreaterThan,
                                      Value = tommorrowDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Max Date",

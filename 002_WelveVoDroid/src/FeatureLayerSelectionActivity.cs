@@ -12,7 +12,6 @@ using Android.Support.V4.Content.Res;
 using Android.Views;
 using Android.Widget;
 using WelveVo.Droid.AndroidHelper;
-using WelveVo.Droid.Models;
 using WelveVo.Helpers;
 using static Esri.ArcGISRuntime.Security.UserCredential;
 

@@ -258,7 +258,7 @@ namespace WelveVo.Droid
                     // ChildFilterActivity leaves its choice in the shared list; the counts follow.
                     filters = QuarevikAMFilter.filters ?? new List<EntityFilter>();
                     QuarevikAMFilter.selectedDepts = SelectedDepartments();
-                    adapter?.NotifyDataSetChanged();
+                    RefreshCounts();
                 }
             }
             catch (Exception ex)
@@ -266,6 +266,15 @@ namespace WelveVo.Droid
                 var message = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
             }
+        }
+
+        /// <summary>
+        /// Rebinds the category rows, whose counts FilterAdapter reads from the shared filters.
+        /// </summary>
+        void RefreshCounts()
+        {
+            if (adapter != null)
+                rvFilterCategories.SetAdapter(adapter);
         }
 
         void ApplyFilters()
@@ -305,7 +314,7 @@ namespace WelveVo.Droid
                 QuarevikAMFilter.selectedWarehouse = 0;
                 QuarevikAMFilter.parentFilterApplied = false;
                 DeptIDs.Clear();
-                adapter?.NotifyDataSetChanged();
+                RefreshCounts();
             }
             catch (Exception ex)
             {

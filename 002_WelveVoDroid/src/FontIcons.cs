@@ -15,35 +15,35 @@ namespace WelveVo.Droid.AndroidHelper
     {
         public const int DefaultSize = 16;
 
-        public static void SetDrawableLeftIcon(Context context, TextView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetDrawableLeftIcon(this Context context, TextView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             SetDrawableLeftIcon(context, view, iconResId, CustomColor.GetColor(context, colorResId), size, fontName);
 
-        public static void SetDrawableLeftIcon(Context context, TextView view, int iconResId, string colorHex, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetDrawableLeftIcon(this Context context, TextView view, int iconResId, string colorHex, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             SetDrawableLeftIcon(context, view, iconResId, ParseColor(colorHex), size, fontName);
 
-        public static void SetDrawableLeftIcon(Context context, TextView view, int iconResId, Color color, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetDrawableLeftIcon(this Context context, TextView view, int iconResId, Color color, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             view.SetCompoundDrawablesWithIntrinsicBounds(new FontDrawable(context, iconResId, color, size, fontName), null, null, null);
 
-        public static void SetDrawableRightIcon(Context context, TextView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetDrawableRightIcon(this Context context, TextView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             view.SetCompoundDrawablesWithIntrinsicBounds(null, null, Icon(context, iconResId, colorResId, size, fontName), null);
 
-        public static void SetFabImageDrawable(Context context, FloatingActionButton fab, int iconResId, int colorResId, int size = 20, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetFabImageDrawable(this Context context, FloatingActionButton fab, int iconResId, int colorResId, int size = 20, string fontName = FontDrawable.DefaultFont) =>
             fab.SetImageDrawable(Icon(context, iconResId, colorResId, size, fontName));
 
-        public static void SetIconForImageView(Context context, ImageView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetIconForImageView(this Context context, ImageView view, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             view.SetImageDrawable(Icon(context, iconResId, colorResId, size, fontName));
 
         /// <summary>glyph is the character itself (a QuarevikFont constant).</summary>
-        public static void SetIconForImageView(Context context, ImageView view, string glyph, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetIconForImageView(this Context context, ImageView view, string glyph, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             view.SetImageDrawable(new FontDrawable(context, glyph, CustomColor.GetColor(context, colorResId), size, fontName));
 
-        public static void SetImageButtonIcon(Context context, ImageButton button, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetImageButtonIcon(this Context context, ImageButton button, int iconResId, int colorResId, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             button.SetImageDrawable(Icon(context, iconResId, colorResId, size, fontName));
 
-        public static void SetMenuIcon(Context context, IMenuItem item, int iconResId, int colorResId, int size = 24, string fontName = FontDrawable.DefaultFont) =>
+        public static void SetMenuIcon(this Context context, IMenuItem item, int iconResId, int colorResId, int size = 24, string fontName = FontDrawable.DefaultFont) =>
             item?.SetIcon(Icon(context, iconResId, colorResId, size, fontName));
 
-        public static void SetTVTextColor(Context context, TextView view, int colorResId) => view.SetTextColor(CustomColor.GetColor(context, colorResId));
+        public static void SetTVTextColor(this Context context, TextView view, int colorResId) => view.SetTextColor(CustomColor.GetColor(context, colorResId));
 
         static FontDrawable Icon(Context context, int iconResId, int colorResId, int size, string fontName) =>
             new FontDrawable(context, iconResId, CustomColor.GetColor(context, colorResId), size, fontName);

@@ -5,7 +5,6 @@ using Android.App;
 using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
-using WelveVo.Droid.Models;
 using Esri.ArcGISRuntime.Data;
 using WelveVo.Droid.AndroidHelper;
 using Android.Graphics.Drawables;

@@ -257,7 +257,7 @@ namespace WelveVo.Droid
         {
             try
             {
-                await lookupService.FetchMasterLookups(false, "SRStatus");
+                await lookupService.FetchMasterLookups(false, new[] { "SRStatus" });
                 // Requests already in one of these statuses are shown read-only. The spinner lists
                 // every status so the current value can still be selected and displayed.
                 string[] ActiveStatusList = { "wo in progress", "close", "cancel" };

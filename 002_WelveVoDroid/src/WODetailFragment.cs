@@ -400,7 +400,7 @@ namespace WelveVo.Droid
         {
             try
             {
-                await lookupService.FetchMasterLookups(false, "WOStatus");
+                await lookupService.FetchMasterLookups(false, new[] { "WOStatus" });
                 WOStatusEnable();
                 AndroidPickerView androidPicker = new AndroidPickerView(this.Activity);
                 androidPicker.SetStatusPicker(spnWOStatus, WOStatus, wOrderModel.WOStatus);

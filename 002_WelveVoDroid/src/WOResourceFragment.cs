@@ -277,7 +277,7 @@ namespace WelveVo.Droid
             base.OnActivityResult(requestCode, resultCode, data);
             try
             {
-                if (resultCode == (int)Result.Ok)
+                if (resultCode == (int)Android.App.Result.Ok)
                 {
                     if (requestCode == 444)
                     {

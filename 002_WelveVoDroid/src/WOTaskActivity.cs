@@ -14,6 +14,7 @@ using Android.Views;
 using Android.Widget;
 using Newtonsoft.Json;
 using WelveVo.Helpers;
+using WelveVo.Helpers.Extensions;
 using WelveVo.Models.WorkOrder;
 using WelveVo.Services;
 
@@ -61,8 +62,8 @@ namespace WelveVo.Droid
 
                 tabLayout = FindViewById<TabLayout>(Resource.Id.woTaskTabs);
                 tabLayout.TabSelected += (sender, e) => ShowTab(e.Tab.Position);
-                tabLayout.AddTab(tabLayout.NewTab().SetText(QuarevikAMCaption.Get("WorkOrder", "LblScheduled")), true);
-                tabLayout.AddTab(tabLayout.NewTab().SetText(QuarevikAMCaption.Get("WorkOrder", "LblCompleted")), false);
+                tabLayout.AddTab(tabLayout.NewTab().SetText(QuarevikAMCaption.Get("WorkOrder", "LblScheduled").ToLabel("LblScheduled", GetString(Resource.String.wo_task_tab_scheduled))), true);
+                tabLayout.AddTab(tabLayout.NewTab().SetText(QuarevikAMCaption.Get("WorkOrder", "LblCompleted").ToLabel("LblCompleted", GetString(Resource.String.wo_task_tab_completed))), false);
                 if (currentFragment == null)
                 {
                     ShowTab(0);
@@ -195,7 +196,7 @@ namespace WelveVo.Droid
 
             if (result == null || !string.IsNullOrEmpty(result.ErrorMessage))
             {
-                DialogAlert.Show(this, result?.ErrorMessage ?? QuarevikAMCaption.Get("Common", "MsgNoExist"), QuarevikAMCaption.Get("Common", "TitleError"));
+                DialogAlert.Show(this, result?.ErrorMessage ?? QuarevikAMCaption.Get("Common", "MsgNoExist").ToLabel("MsgNoExist", GetString(Resource.String.wo_msg_not_saved)), QuarevikAMCaption.Get("Common", "TitleError"));
                 return null;
             }
             workOrder = result;

@@ -12,7 +12,6 @@ using System;
 using WelveVo.Models.WorkOrder;
 using Android.Graphics;
 using System.Linq;
-using AssetInventory.Droid.AndroidHelper;
 using Newtonsoft.Json;
 using FragmentTransaction = Android.Support.V4.App.FragmentTransaction;
 

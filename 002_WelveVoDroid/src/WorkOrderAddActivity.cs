@@ -16,6 +16,7 @@ using FluentValidation.Results;
 using Newtonsoft.Json;
 using WelveVo.CustomValidator;
 using WelveVo.Helpers;
+using WelveVo.Helpers.Extensions;
 using WelveVo.Models.Common;
 using WelveVo.Models.Inspection;
 using WelveVo.Models.WorkOrder;
@@ -264,11 +265,7 @@ namespace WelveVo.Droid
                 if (isAddNew)
                 {
                     isUserAllowed = QuarevikAMPermission.IsUserAllowed("WorkOrder", Config.ACTION_ADD);
-                    autoNumberFormat = await workOrderService.GetNextNumber();
-                    if (autoNumberFormat != null && string.IsNullOrWhiteSpace(workOrder.WONumber))
-                    {
-                        workOrder.WONumber = autoNumberFormat.NextID;
-                    }
+                    await GetAutoNumberFormatAsync();
                     // A new order without a department takes the signed-in employee's.
                     LoggedInEmployeeVM employee = Config.MasterLookups.LoggedInEmployee;
                     if (workOrder.ParentDivisionID == null && employee != null && employee.EmployeeID > 0)
@@ -306,6 +303,28 @@ namespace WelveVo.Droid
             catch (Exception ex)
             {
                 ProgressBarLoader.Dismiss(progress);
+                string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
+            }
+        }
+
+        /// <summary>
+        /// A number the service cannot give is reported, and the form stays usable with the
+        /// number typed by hand.
+        /// </summary>
+        private async Task GetAutoNumberFormatAsync()
+        {
+            try
+            {
+                autoNumberFormat = await workOrderService.GetNextNumber();
+                if (autoNumberFormat != null && autoNumberFormat.AutoGenerate && string.IsNullOrWhiteSpace(workOrder.WONumber))
+                {
+                    workOrder.WONumber = autoNumberFormat.NextID;
+                }
+            }
+            catch (Exception ex)
+            {
+                autoNumberFormat = null;
                 string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
             }
@@ -708,7 +727,7 @@ namespace WelveVo.Droid
         {
             if (!isUserAllowed)
             {
-                DialogAlert.Show(this, QuarevikAMCaption.Get("Common", "MsgAccessDenied"), QuarevikAMCaption.Get("Common", "TitleError"));
+                DialogAlert.Show(this, QuarevikAMCaption.Get("Common", "MsgAccessDenied").ToLabel("MsgAccessDenied", GetString(Resource.String.wo_msg_access_denied)), QuarevikAMCaption.Get("Common", "TitleError"));
                 return;
             }
             ReadTextFields();
@@ -756,7 +775,7 @@ namespace WelveVo.Droid
 
                 if (saved == null)
                 {
-                    ShowErrorMessages(new List<string> { QuarevikAMCaption.Get("Common", "MsgNoExist") });
+                    ShowErrorMessages(new List<string> { QuarevikAMCaption.Get("Common", "MsgNoExist").ToLabel("MsgNoExist", GetString(Resource.String.wo_msg_not_saved)) });
                     return;
                 }
                 if (!string.IsNullOrEmpty(saved.ErrorMessage))

@@ -266,6 +266,8 @@ namespace Android.App
         public void AddFlags(WindowManagerFlags flags) => Flags |= flags;
         public void SetLayout(int width, int height) { Attributes.Width = width; Attributes.Height = height; }
         public void SetWindowAnimations(int resId) => Attributes.WindowAnimations = resId;
+        public Android.Graphics.Drawables.Drawable BackgroundDrawable { get; private set; }
+        public void SetBackgroundDrawable(Android.Graphics.Drawables.Drawable drawable) => BackgroundDrawable = drawable;
     }
 
     public class Dialog : Java.Lang.Object, IDialogInterface
@@ -436,6 +438,70 @@ namespace Android.App
     }
 
     public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
+
+    /// <summary>A date picker: its "date" field holds the date as yyyy-MM-dd (the device types another); OK reports it.</summary>
+    public class DatePickerDialog : AlertDialog
+    {
+        public class DateSetEventArgs : EventArgs
+        {
+            public DateSetEventArgs(int year, int monthOfYear, int dayOfMonth) { Year = year; MonthOfYear = monthOfYear; DayOfMonth = dayOfMonth; }
+            public int Year { get; }
+            /// <summary>0-based, as on Android.</summary>
+            public int MonthOfYear { get; }
+            public int DayOfMonth { get; }
+            public DateTime Date => new DateTime(Year, MonthOfYear + 1, DayOfMonth);
+        }
+
+        readonly EditText field;
+        public event EventHandler<DateSetEventArgs> DateSet;
+
+        public DatePickerDialog(Context context, EventHandler<DateSetEventArgs> callBack, int year, int monthOfYear, int dayOfMonth) : base(context)
+        {
+            field = new EditText(context) { Id = ResourceTable.GetId("id", "date") };
+            UpdateDate(year, monthOfYear, dayOfMonth);
+            SetView(field);
+            if (callBack != null) DateSet += callBack;
+            SetButton(-1, "OK", (s, e) =>
+            {
+                var d = DateTime.ParseExact(field.Text.Trim(), "yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+                DateSet?.Invoke(this, new DateSetEventArgs(d.Year, d.Month - 1, d.Day));
+            });
+            SetButton(-2, "Cancel", null);
+        }
+
+        public void UpdateDate(int year, int monthOfYear, int dayOfMonth) =>
+            field.Text = new DateTime(year, monthOfYear + 1, dayOfMonth).ToString("yyyy-MM-dd", System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    /// <summary>A time picker: its "time" field holds the time as HH:mm (the device types another); OK reports it.</summary>
+    public class TimePickerDialog : AlertDialog
+    {
+        public class TimeSetEventArgs : EventArgs
+        {
+            public TimeSetEventArgs(int hourOfDay, int minute) { HourOfDay = hourOfDay; Minute = minute; }
+            public int HourOfDay { get; }
+            public int Minute { get; }
+        }
+
+        readonly EditText field;
+        public event EventHandler<TimeSetEventArgs> TimeSet;
+
+        public TimePickerDialog(Context context, EventHandler<TimeSetEventArgs> callBack, int hourOfDay, int minute, bool is24HourView) : base(context)
+        {
+            field = new EditText(context) { Id = ResourceTable.GetId("id", "time") };
+            UpdateTime(hourOfDay, minute);
+            SetView(field);
+            if (callBack != null) TimeSet += callBack;
+            SetButton(-1, "OK", (s, e) =>
+            {
+                var t = TimeSpan.ParseExact(field.Text.Trim(), @"h\:mm", System.Globalization.CultureInfo.InvariantCulture);
+                TimeSet?.Invoke(this, new TimeSetEventArgs(t.Hours, t.Minutes));
+            });
+            SetButton(-2, "Cancel", null);
+        }
+
+        public void UpdateTime(int hourOfDay, int minute) => field.Text = $"{hourOfDay:00}:{minute:00}";
+    }
 
     /// <summary>The stand-in's "system": activity stack, dialogs, toasts and the UI thread.</summary>
     public static class DeviceHost

@@ -200,7 +200,12 @@ namespace Android.Support.V4.App
         int curState;
         static int nextBackStackId;
 
-        internal FragmentManager(FragmentActivity activity, Fragment parent) { this.activity = activity; this.parent = parent; curState = parent?.state ?? 0; }
+        internal FragmentManager(FragmentActivity activity, Fragment parent)
+        {
+            this.activity = activity; this.parent = parent;
+            // A manager first asked for after the activity has started catches up with the activity's state.
+            curState = parent?.state ?? (activity == null ? 0 : activity.state >= 3 ? Fragment.RESUMED : activity.state == 2 ? Fragment.STARTED : activity.state == 1 ? Fragment.CREATED : Fragment.INITIALIZING);
+        }
 
         internal FragmentActivity HostActivity => activity ?? parent?.Activity;
 

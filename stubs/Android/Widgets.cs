@@ -118,8 +118,10 @@ namespace Android.Widget
         /// <summary>The error shown on the field (null when none).</summary>
         public string Error { get => error; set => error = value; }
         public InputTypes InputType { get; set; } = InputTypes.ClassText;
-        public void SetTextColor(Color color) { }
-        public void SetTextColor(ColorStateList colors) { }
+        /// <summary>The text colour last set (ARGB).</summary>
+        public int CurrentTextColor { get; private set; } = Color.Black.ToArgb();
+        public void SetTextColor(Color color) => CurrentTextColor = color.ToArgb();
+        public void SetTextColor(ColorStateList colors) { if (colors != null) CurrentTextColor = colors.DefaultColor; }
         public float TextSize { get; set; } = 14f;
         public Typeface Typeface { get; set; }
         public void SetTypeface(Typeface tf, TypefaceStyle style) => Typeface = tf;
@@ -137,6 +139,7 @@ namespace Android.Widget
         public void SetCompoundDrawablesWithIntrinsicBounds(int left, int top, int right, int bottom) =>
             compound = new[] { left, top, right, bottom }.Select(r => r == 0 ? null : new Drawable { ResourceId = r }).ToArray();
         public void SetCompoundDrawables(Drawable left, Drawable top, Drawable right, Drawable bottom) => compound = new[] { left, top, right, bottom };
+        public Drawable[] GetCompoundDrawables() => (Drawable[])compound.Clone();
 
         static InputTypes ParseInputType(string s)
         {
@@ -714,6 +717,8 @@ namespace Android.Widget
         public Spinner(Context context) : base(context) { }
         public Spinner(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public void SetSelection(int position, bool animate) => SetSelection(position);
+        public Drawable PopupBackground { get; private set; }
+        public void SetPopupBackgroundDrawable(Drawable background) => PopupBackground = background;
     }
 
     public class AutoCompleteTextView : EditText

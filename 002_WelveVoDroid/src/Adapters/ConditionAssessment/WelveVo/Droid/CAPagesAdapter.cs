@@ -91,7 +91,7 @@ namespace WelveVo.Droid.Adapters.ConditionAssessment.WelveVo.Droid
                 case 3:
                     // The detail list gets a snapshot of the details taken when the page is
                     // created.
-                    return new CADetailListTabFragment(null, assessmentVM.CAAssessmentDetails.ToList(), assessmentVM, isUserAllowed: isUserAllowed, canEdit: canEdit);
+                    return new CADetailListTabFragment(null, assessmentVM.CAAssessmentDetails.ToList(), assessmentVM, _isAddnew: false, _canEdit: canEdit, _isUserAllowed: isUserAllowed);
                 default:
                     return new CAInfoFragment(assessmentVM, canEdit, isUserAllowed);
             }

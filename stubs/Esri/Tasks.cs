@@ -1,0 +1,177 @@
+// Stand-in for ArcGIS Runtime's Esri.ArcGISRuntime.Tasks, .Tasks.Geocoding and .Tasks.Offline namespaces, not the real thing.
+// There is no geocoding, tile export or geodatabase sync service here:
+// - LocatorTask answers every geocode, suggest and reverse-geocode with an empty result (no address is made up);
+// - an ExportTileCacheJob or GenerateGeodatabaseJob starts, then fails with an error saying the service is not
+//   available; no file is written.
+// Jobs report their status changes through JobChanged after the host operation in progress (as a phone would,
+// off the caller's stack).
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading;
+using System.Threading.Tasks;
+using Android.App;
+using Esri.ArcGISRuntime.Data;
+using Esri.ArcGISRuntime.Geometry;
+using Esri.ArcGISRuntime.Http;
+using Esri.ArcGISRuntime.Security;
+
+namespace Esri.ArcGISRuntime.Tasks
+{
+    public enum JobStatus { NotStarted = 0, Started = 1, Paused = 2, Succeeded = 3, Failed = 4, Canceling = 5 }
+
+    public abstract class Job
+    {
+        readonly object gate = new object();
+        internal readonly TaskCompletionSource<object> done = new TaskCompletionSource<object>();
+
+        public JobStatus Status { get; private set; } = JobStatus.NotStarted;
+        public Exception Error { get; private set; }
+        public event EventHandler JobChanged;
+
+        public void Start()
+        {
+            lock (gate)
+            {
+                if (Status != JobStatus.NotStarted) return;
+                Status = JobStatus.Started;
+            }
+            DeviceHost.Post(() =>
+            {
+                try { JobChanged?.Invoke(this, EventArgs.Empty); }
+                finally
+                {
+                    Task<object> run;
+                    try { run = RunAsync(); } catch (Exception e) { run = Task.FromException<object>(e); }
+                    run.ContinueWith(t => DeviceHost.Post(() => Finish(t)), CancellationToken.None, TaskContinuationOptions.ExecuteSynchronously, TaskScheduler.Default);
+                }
+            });
+        }
+
+        void Finish(Task<object> run)
+        {
+            if (run.IsCompletedSuccessfully) Status = JobStatus.Succeeded;
+            else { Error = run.Exception?.InnerException ?? new OperationCanceledException(); Status = JobStatus.Failed; }
+            try { JobChanged?.Invoke(this, EventArgs.Empty); }
+            finally { if (Error == null) done.TrySetResult(run.Result); else done.TrySetException(Error); }
+        }
+
+        internal abstract Task<object> RunAsync();
+    }
+
+    public abstract class Job<T> : Job
+    {
+        /// <summary>Starts the job when it has not started, and waits for its result (throws its error when it fails).</summary>
+        public async Task<T> GetResultAsync()
+        {
+            Start();
+            return (T)await done.Task;
+        }
+    }
+}
+
+namespace Esri.ArcGISRuntime.Tasks.Geocoding
+{
+    public sealed class GeocodeResult
+    {
+        internal GeocodeResult() { }
+        public string Label { get; internal set; }
+        public MapPoint DisplayLocation { get; internal set; }
+    }
+
+    public sealed class SuggestResult
+    {
+        internal SuggestResult() { }
+        public string Label { get; internal set; }
+    }
+
+    /// <summary>A geocode service. There is none here: every search finds nothing.</summary>
+    public sealed class LocatorTask
+    {
+        LocatorTask(Uri uri) { Uri = uri; }
+
+        public Uri Uri { get; }
+
+        public static Task<LocatorTask> CreateAsync(Uri uri) => Task.FromResult(new LocatorTask(uri ?? throw new ArgumentNullException(nameof(uri))));
+
+        public Task<IReadOnlyList<GeocodeResult>> GeocodeAsync(string searchText) => Task.FromResult<IReadOnlyList<GeocodeResult>>(new GeocodeResult[0]);
+        public Task<IReadOnlyList<SuggestResult>> SuggestAsync(string searchText) => Task.FromResult<IReadOnlyList<SuggestResult>>(new SuggestResult[0]);
+        public Task<IReadOnlyList<GeocodeResult>> ReverseGeocodeAsync(MapPoint location) => Task.FromResult<IReadOnlyList<GeocodeResult>>(new GeocodeResult[0]);
+    }
+}
+
+namespace Esri.ArcGISRuntime.Tasks.Offline
+{
+    public sealed class ExportTileCacheParameters
+    {
+        public Geometry.Geometry AreaOfInterest { get; set; }
+        public float CompressionQuality { get; set; }
+        public IList<int> LevelIds { get; } = new List<int>();
+    }
+
+    public sealed class ExportTileCacheJob : Job<TileCache>
+    {
+        readonly Uri service;
+        internal ExportTileCacheJob(Uri service) { this.service = service; }
+        internal override Task<object> RunAsync() =>
+            throw new NotSupportedException($"Exporting tiles from {service} is not available: this stand-in has no tile export service.");
+    }
+
+    public sealed class ExportTileCacheTask
+    {
+        readonly Uri service;
+        ExportTileCacheTask(Uri service) { this.service = service; }
+
+        public static Task<ExportTileCacheTask> CreateAsync(Uri serviceUri, Credential credential) =>
+            Task.FromResult(new ExportTileCacheTask(serviceUri ?? throw new ArgumentNullException(nameof(serviceUri))));
+
+        public ExportTileCacheJob ExportTileCache(ExportTileCacheParameters parameters, string downloadFilePath) =>
+            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new ExportTileCacheJob(service);
+    }
+
+    public sealed class GenerateLayerOption
+    {
+        public GenerateLayerOption(long layerId) { LayerId = layerId; }
+        public long LayerId { get; }
+    }
+
+    public sealed class GenerateGeodatabaseParameters
+    {
+        public bool ReturnAttachments { get; set; } = true;
+        public IList<GenerateLayerOption> LayerOptions { get; } = new List<GenerateLayerOption>();
+    }
+
+    public sealed class GenerateGeodatabaseJob : Job<Geodatabase>
+    {
+        readonly Uri service;
+        internal GenerateGeodatabaseJob(Uri service) { this.service = service; }
+        internal override Task<object> RunAsync() =>
+            throw new NotSupportedException($"Creating an offline geodatabase from {service} is not available: this stand-in has no geodatabase sync (createReplica) service.");
+    }
+
+    /// <summary>A feature service's sync operations. CreateAsync reads the service's description (its layers).</summary>
+    public sealed class GeodatabaseSyncTask
+    {
+        readonly Uri service;
+        readonly List<long> layerIds;
+        GeodatabaseSyncTask(Uri service, List<long> layerIds) { this.service = service; this.layerIds = layerIds; }
+
+        public static async Task<GeodatabaseSyncTask> CreateAsync(Uri serviceUri)
+        {
+            if (serviceUri == null) throw new ArgumentNullException(nameof(serviceUri));
+            var info = await Rest.GetAsync(serviceUri, null, null).ConfigureAwait(false);
+            var ids = info.Arr("layers").Select(l => long.TryParse(l.Str("id"), out var id) ? id : -1).Where(id => id >= 0).ToList();
+            return new GeodatabaseSyncTask(serviceUri, ids);
+        }
+
+        public Task<GenerateGeodatabaseParameters> CreateDefaultGenerateGeodatabaseParametersAsync(Envelope extent)
+        {
+            var parameters = new GenerateGeodatabaseParameters();
+            foreach (var id in layerIds) parameters.LayerOptions.Add(new GenerateLayerOption(id));
+            return Task.FromResult(parameters);
+        }
+
+        public GenerateGeodatabaseJob GenerateGeodatabase(GenerateGeodatabaseParameters parameters, string pathToGeodatabase) =>
+            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new GenerateGeodatabaseJob(service);
+    }
+}
