@@ -7,7 +7,7 @@ namespace WelveVo.Droid
     /// </summary>
     public static class AESEncrypt
     {
-        public static string DecryptStringAES(string cipherText)
+        public static string DecryptStringAES(this string cipherText)
         {
             return cipherText ?? string.Empty;
         }

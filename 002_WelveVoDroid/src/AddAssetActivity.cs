@@ -40,7 +40,7 @@ namespace WelveVo.Droid
         LookupService lookupService;
         AssetVM asset;
         AutoNumberFormatVM autoNumber;
-        bool addNew, addNewChild, showAddress;
+        bool addNew, addNewChild, showAddress = true;
         ProgressDialog progress;
         MobileBarcodeScanner scanner;
 
@@ -199,12 +199,25 @@ namespace WelveVo.Droid
             }
         }
 
+        /// <summary>
+        /// The next number in the class's series. A number that cannot be fetched is reported and
+        /// typed instead.
+        /// </summary>
         private async Task FetchNumber(int classId)
         {
-            autoNumber = await assetInventoryService.GetNextNumber(classId);
-            if (autoNumber != null && (autoNumber.AutoGenerate || autoNumber.IsLocked))
+            try
             {
-                asset.AssetNumber = autoNumber.NextID;
+                autoNumber = await assetInventoryService.GetNextNumber(classId);
+                if (autoNumber != null && (autoNumber.AutoGenerate || autoNumber.IsLocked))
+                {
+                    asset.AssetNumber = autoNumber.NextID;
+                }
+            }
+            catch (Exception ex)
+            {
+                autoNumber = null;
+                string message = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
             }
         }
 

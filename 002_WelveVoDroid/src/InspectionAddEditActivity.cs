@@ -111,7 +111,7 @@ namespace WelveVo.Droid
                 await lookupService.FetchMasterLookups(false, new string[] { "InspectionTypes", "InspectionStatus", "Employees" });
                 if (isAddNew && !isCreateFromAssets)
                 {
-                    autoNumber = await inspectionService.GetNextNumber();
+                    await FetchNextNumber();
                     if (string.IsNullOrEmpty(inspection.InspectionNumber) && autoNumber != null && (autoNumber.AutoGenerate || autoNumber.IsLocked))
                     {
                         inspection.InspectionNumber = autoNumber.NextID;
@@ -135,6 +135,24 @@ namespace WelveVo.Droid
             catch (Exception ex)
             {
                 ProgressBarLoader.Dismiss(progress);
+                string message = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
+            }
+        }
+
+        /// <summary>
+        /// As on the assessment screen, a number that cannot be fetched is reported and the
+        /// number is typed instead.
+        /// </summary>
+        private async Task FetchNextNumber()
+        {
+            try
+            {
+                autoNumber = await inspectionService.GetNextNumber();
+            }
+            catch (Exception ex)
+            {
+                autoNumber = null;
                 string message = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
             }

@@ -189,6 +189,10 @@ namespace WelveVo.Droid
                 double value = Math.Max(0, WOFormHelper.ParseDouble(change.value, out isValid) ?? 0);
                 if (!isValid) return;
                 var part = selectedParts[change.position];
+                // Binding a row writes the model's value into its boxes, and the row reports that
+                // back; an unchanged value needs nothing.
+                double current = change.key == "ETActUnits" ? part.ActualUnits : part.EstimatedUnits;
+                if (current == value) return;
                 bool hadBarcode = part.CollectPartDetail && part.ActualUnits > 0;
                 if (change.key == "ETActUnits")
                 {
@@ -204,9 +208,11 @@ namespace WelveVo.Droid
                 }
                 bool hasBarcode = part.CollectPartDetail && part.ActualUnits > 0;
                 bool stepped = change.value == value.ToString("N2");
-                if (stepped || hadBarcode != hasBarcode || !isValid)
+                if (stepped || hadBarcode != hasBarcode)
                 {
-                    adapter.UpdateItem(part, change.position);
+                    // Redrawn after the current event, not while the row is being bound.
+                    int position = change.position;
+                    rvSelected.Post(() => adapter.UpdateItem(part, position));
                 }
             }
             catch (Exception ex)

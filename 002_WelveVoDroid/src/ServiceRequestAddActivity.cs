@@ -128,8 +128,18 @@ namespace WelveVo.Droid
         {
             if (string.IsNullOrEmpty(serviceRequest.SRNumber))
             {
-                autoNumber = await serviceRequestService.GetNextNumber();
-                serviceRequest.SRNumber = autoNumber != null ? autoNumber.NextID : null;
+                try
+                {
+                    autoNumber = await serviceRequestService.GetNextNumber();
+                    serviceRequest.SRNumber = autoNumber != null ? autoNumber.NextID : null;
+                }
+                catch (Exception ex)
+                {
+                    // Reported, and the number is typed instead, as on the assessment screen.
+                    autoNumber = null;
+                    string message = QuarevikAMExceptionHelper.Handle(ex);
+                    DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
+                }
             }
             if (currentSRID > 0 && !serviceRequest.ParentSRID.HasValue)
             {

@@ -52,10 +52,12 @@ namespace WelveVo.Droid
         private bool isUserAllowed;
         private bool hasUDF;
         /// <summary>
-        /// True while the pickers are being filled. Selections raised by filling them are not
-        /// user changes and leave the model as it is.
+        /// True while pickers are being filled. Selections raised by filling them are not user
+        /// changes and leave the model as it is.
         /// </summary>
         private bool isBinding = true;
+        /// <summary>True only while the form is first filled from the order.</summary>
+        private bool isInitialFill = true;
 
         private Android.Support.V7.Widget.Toolbar toolbar;
         private Button btnSave;
@@ -465,37 +467,75 @@ namespace WelveVo.Droid
             supervisors = WOFormHelper.BindPicker(this, spnSupervisor, lookupService.GetSupervisors("WorkOrder"), r => r.Id == basicInfo.SupervisorID);
             leadWorkers = WOFormHelper.BindPicker(this, spnLeadWorker, lookupService.GetLeadWorkers("WorkOrder"), r => r.Id == basicInfo.LeadWorkerID);
             requesters = WOFormHelper.BindPicker(this, spnRequester, lookupService.GetEmployeeLookupVM(e => e.IsActive != false), r => r.Id == basicInfo.RequestedBy);
+            isInitialFill = false;
 
             spnPriority.Post(() => isBinding = false);
         }
 
         /// <summary>
-        /// Division, type, task and crew lists depend on the department. A held value that is not
-        /// in a rebuilt list is cleared.
+        /// Division, type, task and crew lists depend on the department (and tasks on the type).
+        /// While the form is first filled, the order's own values stay selected even when the
+        /// lists no longer offer them; after the user changes a department or type, a held value
+        /// that is not in the rebuilt list is cleared.
         /// </summary>
         private void BindDepartmentChildren()
         {
-            var divisionList = basicInfo.ParentDivisionID.GetValueOrDefault() > 0 ? lookupService.GetDepartments(basicInfo.ParentDivisionID) : new List<LookupVM>();
-            if (!divisionList.Any(d => d.Id == basicInfo.DivisionID)) { basicInfo.DivisionID = null; basicInfo.Division = null; }
+            var divisionList = basicInfo.ParentDivisionID.GetValueOrDefault() > 0 ? lookupService.GetDepartments(basicInfo.ParentDivisionID).ToList() : new List<LookupVM>();
+            int? divisionID = basicInfo.DivisionID; string division = basicInfo.Division;
+            KeepOrClear(divisionList, ref divisionID, ref division);
+            basicInfo.DivisionID = divisionID; basicInfo.Division = division;
             divisions = WOFormHelper.BindPicker(this, spnDivision, divisionList, r => r.Id == basicInfo.DivisionID);
 
             var deptIds = SelectedDepartmentIds();
-            var typeList = lookupService.GetWOTypes(deptIds, false);
-            if (!typeList.Any(t => t.Id == basicInfo.WOTypeID)) { basicInfo.WOTypeID = null; basicInfo.WOType = null; }
+            var typeList = lookupService.GetWOTypes(deptIds, false).ToList();
+            int? typeID = basicInfo.WOTypeID; string type = basicInfo.WOType;
+            KeepOrClear(typeList, ref typeID, ref type);
+            basicInfo.WOTypeID = typeID; basicInfo.WOType = type;
             types = WOFormHelper.BindPicker(this, spnType, typeList, r => r.Id == basicInfo.WOTypeID);
 
             BindMainTasks();
 
-            var crewList = deptIds.Any() ? lookupService.GetCrews(deptIds) : lookupService.GetCrews(null, true);
-            if (!crewList.Any(c => c.Id == basicInfo.CrewID)) { basicInfo.CrewID = null; basicInfo.Crew = null; }
+            var crewList = (deptIds.Any() ? lookupService.GetCrews(deptIds) : lookupService.GetCrews(null, true)).ToList();
+            int? crewID = basicInfo.CrewID; string crew = basicInfo.Crew;
+            KeepOrClear(crewList, ref crewID, ref crew);
+            basicInfo.CrewID = crewID; basicInfo.Crew = crew;
             crews = WOFormHelper.BindPicker(this, spnCrew, crewList, r => r.Id == basicInfo.CrewID);
         }
 
         private void BindMainTasks()
         {
-            var taskList = lookupService.GetWOTasks(SelectedDepartmentIds(), basicInfo.WOTypeID);
-            if (!taskList.Any(t => t.Id == basicInfo.MainTaskID)) { basicInfo.MainTaskID = null; basicInfo.MainTask = null; }
+            var taskList = lookupService.GetWOTasks(SelectedDepartmentIds(), basicInfo.WOTypeID).ToList();
+            int? taskID = basicInfo.MainTaskID; string task = basicInfo.MainTask;
+            KeepOrClear(taskList, ref taskID, ref task);
+            basicInfo.MainTaskID = taskID; basicInfo.MainTask = task;
             mainTasks = WOFormHelper.BindPicker(this, spnMainTask, taskList, r => r.Id == basicInfo.MainTaskID);
+        }
+
+        /// <summary>
+        /// Dependent pickers rebuilt after a user change raise selections of their own; those are
+        /// not user changes either.
+        /// </summary>
+        private void RebindWithoutEvents(Action rebind)
+        {
+            isBinding = true;
+            rebind();
+            spnPriority.Post(() => isBinding = false);
+        }
+
+        private void KeepOrClear(List<LookupVM> list, ref int? id, ref string text)
+        {
+            int held = id.GetValueOrDefault();
+            if (held <= 0 || list.Any(r => r.Id == held))
+                return;
+            if (isInitialFill)
+            {
+                list.Insert(0, new LookupVM { Id = held, Text = text });
+            }
+            else
+            {
+                id = null;
+                text = null;
+            }
         }
 
         private void BindPickerEvents()
@@ -516,7 +556,7 @@ namespace WelveVo.Droid
                 basicInfo.ParentDivision = row?.Text;
                 basicInfo.DivisionID = null;
                 basicInfo.Division = null;
-                BindDepartmentChildren();
+                RebindWithoutEvents(BindDepartmentChildren);
             };
             spnDivision.ItemSelected += (sender, e) =>
             {
@@ -533,7 +573,7 @@ namespace WelveVo.Droid
                 if (id == basicInfo.WOTypeID) return;
                 basicInfo.WOTypeID = id;
                 basicInfo.WOType = row?.Text;
-                BindMainTasks();
+                RebindWithoutEvents(BindMainTasks);
             };
             spnMainTask.ItemSelected += async (sender, e) =>
             {

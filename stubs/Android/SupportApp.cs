@@ -48,6 +48,7 @@ namespace Android.Support.V4.App
         public int Id => containerId;
         public bool IsAdded { get; internal set; }
         public bool IsHidden { get; internal set; }
+        public bool IsVisible => IsAdded && !IsHidden && View != null && View.Visibility == ViewStates.Visible;
         public bool IsRemoving { get; internal set; }
         public Resources Resources => Resources.Instance;
         public LayoutInflater LayoutInflater => LayoutInflater.From(Activity);

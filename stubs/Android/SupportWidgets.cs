@@ -221,7 +221,9 @@ namespace Android.Support.V7.Widget
         /// <summary>Setting the adapter makes and binds one view holder per item (its ItemView becomes child N).</summary>
         public void SetAdapter(Adapter adapter)
         {
+            this.adapter?.views.Remove(this);
             this.adapter = adapter;
+            adapter?.views.Add(this);
             Rebuild();
         }
         public Adapter GetAdapter() => adapter;

@@ -588,6 +588,11 @@ namespace Android.Widget
             ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, GetItemIdAtPosition(position)));
         }
         internal virtual void OnSelected() { }
+        /// <summary>Raises ItemSelected for the item selected now (a selection made right after the adapter was set is kept).</summary>
+        internal void RaiseSelected()
+        {
+            if (selected >= 0) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(selected), selected, GetItemIdAtPosition(selected)));
+        }
         internal void ResetSelection(bool raise)
         {
             selected = Count > 0 ? 0 : -1;
@@ -702,7 +707,7 @@ namespace Android.Widget
         internal override void OnAdapterSet()
         {
             ResetSelection(false);
-            Android.App.DeviceHost.Post(() => { if (Count > 0) ResetSelection(true); });
+            Android.App.DeviceHost.Post(() => { if (Count > 0) RaiseSelected(); });
         }
         internal override View MakeItemView(IAdapter a, int position) => ((ISpinnerAdapter)a).GetDropDownView(position, null, this);
         internal override void OnDataChanged()
