@@ -363,7 +363,9 @@ namespace Android.Support.V4.App
                         manager.AddFragment(f);
                         break;
                     case Cmd.Replace:
-                        op.Replaced = manager.added.Where(x => x.containerId == op.ContainerId && x != f).ToList();
+                        // As the Support Library of the app's time did: every fragment in the container goes,
+                        // the new one too when it is already there, so replacing a fragment by itself remakes its view.
+                        op.Replaced = manager.added.Where(x => x.containerId == op.ContainerId).ToList();
                         foreach (var old in op.Replaced) manager.RemoveFragment(old, AddToStack);
                         f.containerId = op.ContainerId;
                         if (op.Tag != null) f.Tag = op.Tag;
@@ -385,7 +387,7 @@ namespace Android.Support.V4.App
                     case Cmd.Add: manager.RemoveFragment(f, false); break;
                     case Cmd.Replace:
                         manager.RemoveFragment(f, false);
-                        foreach (var old in op.Replaced) manager.AddFragment(old);
+                        foreach (var old in op.Replaced.Where(x => x != f)) manager.AddFragment(old);
                         break;
                     case Cmd.Remove: manager.AddFragment(f); break;
                 }

@@ -508,7 +508,7 @@ namespace Android.Views
             Add(doc.Root, menu, 0);
         }
 
-        static void Add(XElement parent, IMenu menu, int groupId)
+        void Add(XElement parent, IMenu menu, int groupId)
         {
             foreach (var e in parent.Elements())
             {
@@ -522,6 +522,8 @@ namespace Android.Views
                 if (A("checked") == "true") item.SetChecked(true);
                 var icon = A("icon");
                 if (icon != null) item.SetIcon(ResourceTable.ParseReference(icon));
+                var actionLayout = A("actionLayout");
+                if (actionLayout != null) item.SetActionView(LayoutInflater.From(context).Inflate(ResourceTable.ParseReference(actionLayout), null, false));
             }
         }
     }

@@ -116,7 +116,8 @@ namespace WelveVo.Device
             var act = DeviceHost.CurrentActivity;
             var nav = Visible(act.Window.DecorView).OfType<BottomNavigationView>().FirstOrDefault(b => b.Menu.FindItem(id) != null);
             if (nav != null) nav.SelectItem(id);
-            else if (!DeviceHost.SelectOptionsItem(id)) throw new ArgumentException("no menu item '" + name + "'");
+            else if (act.OptionsMenu?.FindItem(id) == null) throw new ArgumentException("no menu item '" + name + "'");
+            else DeviceHost.SelectOptionsItem(id);
         }
 
         static void Start(string activity, string extras)
