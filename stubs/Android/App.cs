@@ -166,7 +166,7 @@ namespace Android.App
             IsFinishing = true;
             DeviceHost.Finish(this);
         }
-        public void FinishAffinity() => DeviceHost.FinishAll();
+        public void FinishAffinity() => DeviceHost.FinishAffinity(this);
         public void RunOnUiThread(Action action) => DeviceHost.RunOnUiThread(action);
         public bool RequestWindowFeature(WindowFeatures featureId) => true;
         public virtual void InvalidateOptionsMenu() { if (state >= 3) BuildOptionsMenu(); }
@@ -640,7 +640,13 @@ namespace Android.App
 
         internal static void Finish(Activity act) => Run(() => Destroy(act, true));
 
-        internal static void FinishAll() => Run(() => { foreach (var a in Activities.Reverse()) Destroy(a, false); });
+
+        /// <summary>Finishes this activity and those below it in the task; activities started above it stay.</summary>
+        internal static void FinishAffinity(Activity act) => Run(() =>
+        {
+            var list = Activities.ToList();
+            foreach (var a in list.Take(list.IndexOf(act) + 1).Reverse()) Destroy(a, false);
+        });
 
         static void Destroy(Activity act, bool deliverResult)
         {

@@ -22,16 +22,20 @@ using Toolbar = Android.Support.V7.Widget.Toolbar;
 
 namespace WelveVo.Device
 {
-    public sealed class Phone
+    public sealed class Phone : IDisposable
     {
         readonly UiContext ui = new UiContext();
+        readonly SynchronizationContext previousContext;
         int toastsShown, errorsShown;
 
         /// <summary>Lays the app's data folder and resources, creates the Application class and starts the launcher.</summary>
         public Phone(string dataFolder, bool startLauncher = true)
         {
+            previousContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
             DeviceHost.UiContext = ui;
+            toastsShown = DeviceHost.Toasts.Count;
+            errorsShown = DeviceHost.Errors.Count;
             MainThread.Context = ui;
             FileSystem.AppDataDirectory = Path.GetFullPath(dataFolder);
             var app = typeof(WelveVo.Droid.Resource).Assembly;
@@ -39,6 +43,13 @@ namespace WelveVo.Device
             Run(() => DeviceHost.StartApplication(Resolve(app, AppManifest.ApplicationName)));
             if (startLauncher)
                 Run(() => DeviceHost.Start(Resolve(app, AppManifest.LauncherActivityName)));
+        }
+
+        /// <summary>Switches the phone off: every activity finishes, its dialogs close.</summary>
+        public void Dispose()
+        {
+            Run(() => { foreach (var a in DeviceHost.Activities.Reverse()) a.Finish(); });
+            SynchronizationContext.SetSynchronizationContext(previousContext);
         }
 
         static Type Resolve(System.Reflection.Assembly app, string javaName) =>

@@ -1,0 +1,172 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using WelveVo.Device;
+using WelveVo.Server;
+using WelveVo.Tests.Server;
+using Xamarin.Essentials;
+using Xunit;
+
+namespace WelveVo.Tests.Jobs
+{
+    /// <summary>
+    /// The start, account and dashboard jobs as a user runs them: the app's own screens on the device
+    /// host, against the server stand-in, on the test data folder. Past the log-in (whose licence
+    /// answer stays in force) a job begins from the session a log-in would have written.
+    /// </summary>
+    [Collection("App")]
+    public class AccountJobTests : IClassFixture<ServerFixture>
+    {
+        readonly ServerFixture server;
+
+        public AccountJobTests(ServerFixture server)
+        {
+            this.server = server;
+            _ = TestEnvironment.DataFolder;
+            Config.IS_OFFLINE = false;
+            Preferences.Clear();
+        }
+
+        Phone Boot(bool withServer = true)
+        {
+            if (withServer)
+            {
+                Preferences.Set("ServerUrl", server.HostPort);
+                Preferences.Set("IsSSL", Config.HTTP);
+            }
+            return new Phone(TestEnvironment.DataFolder);
+        }
+
+        /// <summary>The session a log-in would have stored, as jdoe in Lakeside Water, and the main screen.</summary>
+        Phone BootBehindLogIn(params string[] extraPreferences)
+        {
+            var phone = Boot();
+            foreach (var line in new[] { "pref Token test-session", "pref Username jdoe", "pref IsAuthenticated:bool true", "pref DomainCached:bool true",
+                "pref DomainID:int 1", "pref DomainName Lakeside Water", "pref CompanyCode LAKESIDE" }.Concat(extraPreferences))
+                phone.Execute(line);
+            return phone;
+        }
+
+        static string Line(string screen, string id) =>
+            screen.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(id + " ")) ?? throw new Xunit.Sdk.XunitException(id + " not on screen:\n" + screen);
+
+        [Fact]
+        public void SettingTheServerShowsTheLoginButton()
+        {
+            using var phone = Boot(withServer: false);
+            Assert.DoesNotContain("btnLogin", phone.Screen());
+
+            phone.Execute("tap btnSetting");
+            phone.Execute("type edtServerUrl " + server.HostPort);
+            var login = phone.Execute("tap btnSaveServer");
+
+            Assert.StartsWith("== LoginActivity", login);
+            Assert.Contains("btnLogin", login);
+            Assert.Equal(server.HostPort, Preferences.Get("ServerUrl", string.Empty));
+            Assert.Equal("http://", Preferences.Get("IsSSL", string.Empty));
+        }
+
+        [Fact]
+        public void LogInStopsAtTheLicenceAnswer()
+        {
+            using var phone = Boot();
+            Assert.Contains("-- dialog", phone.Execute("tap btnLogin"));
+            phone.Execute("dialog OK");
+
+            phone.Execute("type edtUsername jdoe");
+            phone.Execute("type edtPassword wrong");
+            Assert.Contains("Incorrect Username or Password.", phone.Execute("tap btnLogin"));
+            phone.Execute("dialog OK");
+
+            phone.Execute("type edtPassword " + server.Store.FindUser("jdoe").Password);
+            var answer = phone.Execute("tap btnLogin");
+            Assert.Contains("Your License has Expired.", answer);
+            Assert.StartsWith("== LoginActivity", answer);
+            Assert.False(Preferences.Get("IsAuthenticated", false));
+        }
+
+        [Fact]
+        public void ForgotPasswordChecksTheAnswerAndReturnsToLogin()
+        {
+            using var phone = Boot();
+            phone.Execute("tap txtForgotPwd");
+            phone.Execute("type fld_username jdoe");
+            Assert.Contains(server.Store.FindUser("jdoe").PasswordQuestion, phone.Execute("tap toolbar_save"));
+
+            phone.Execute("type fld_answer wrong");
+            Assert.Contains("Invaild Answer.", phone.Execute("tap toolbar_save"));
+            phone.Execute("dialog OK");
+
+            phone.Execute("type fld_answer " + server.Store.FindUser("jdoe").PasswordAnswer);
+            Assert.Contains("-- dialog: Success", phone.Execute("tap toolbar_save"));
+            Assert.StartsWith("== LoginActivity", phone.Execute("dialog OK"));
+        }
+
+        [Fact]
+        public void ResetPasswordSetsTheNewPassword()
+        {
+            using var phone = Boot();
+            var user = server.Store.FindUser("asmith");
+            phone.Execute("pref UserID:int " + user.UserID);
+            phone.Execute("start ForgotPasswordActivity isChangepwd:bool=true");
+            phone.Execute("type fld_password Renewed2026");
+            phone.Execute("type fld_confirmpassword Renewed2026");
+
+            Assert.StartsWith("== LoginActivity", phone.Execute("tap toolbar_save"));
+            Assert.Equal("Renewed2026", user.Password);
+        }
+
+        [Fact]
+        public void SwitchingTheCityReloadsTheDashboard()
+        {
+            using var phone = BootBehindLogIn();
+            Assert.Contains("menu_city_switch(Lakeside Water)", phone.Execute("start MainActivity"));
+
+            Assert.Contains("Lakeside Parks", phone.Execute("menu menu_city_switch"));
+            var dashboard = phone.Execute("row lstDomains 0");
+
+            Assert.Contains("menu_city_switch(Lakeside Parks)", dashboard);
+            Assert.Equal(2, Preferences.Get("DomainID", 0));
+            var counts = Dashboard(Preferences.Get("Token", string.Empty));
+            Assert.Contains("\"" + counts["My Work Order"]["New"] + "\"", Line(dashboard, "myWoNew"));
+            Assert.Contains("\"" + counts["My Service Request"]["Active"] + "\"", Line(dashboard, "mySrActive"));
+        }
+
+        JObject Dashboard(string token)
+        {
+            using var http = new HttpClient();
+            http.DefaultRequestHeaders.Add("Authorization", "bearer " + token);
+            return JObject.Parse(http.GetStringAsync("http://" + server.HostPort + "/api/mobile/LookUps/Dashboard").Result);
+        }
+
+        [Fact]
+        public void RemovingALoggedInUserFreesASeat()
+        {
+            using var phone = BootBehindLogIn("pref isMaxUser:bool true");
+            var seats = phone.Execute("start LoggedInUsersActivity");
+            var others = server.Store.LoggedInUsers.Where(u => u.DomainID == 1).ToList();
+            var rowName = Line(seats, "row 0:").Split(':', 2)[1].Trim().Split(' ')[0];
+            var first = Assert.Single(others, u => u.UserName == rowName);
+            Assert.Equal(others.Count, seats.Split('\n').Count(l => l.TrimStart().StartsWith("row ")));
+
+            phone.Execute("row lstLoggedInUsers 0");
+            var after = phone.Execute("dialog OK");
+
+            Assert.DoesNotContain(server.Store.LoggedInUsers, u => u.UserID == first.UserID && u.DomainID == 1);
+            Assert.StartsWith("== MainActivity", after);
+        }
+
+        [Fact]
+        public void LoggingOutReturnsToLogin()
+        {
+            using var phone = BootBehindLogIn();
+            phone.Execute("start MainActivity");
+            var jdoe = server.Store.FindUser("jdoe");
+            server.Store.LoggedInUsers.Add(new WelveVo.Models.Common.UserVM { UserID = jdoe.UserID, UserName = jdoe.UserName, DomainID = 1 });
+
+            Assert.StartsWith("== LoginActivity", phone.Execute("menu mnulogout"));
+            Assert.DoesNotContain(server.Store.LoggedInUsers, u => u.UserID == jdoe.UserID && u.DomainID == 1);
+        }
+    }
+}
