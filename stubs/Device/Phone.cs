@@ -237,7 +237,7 @@ namespace WelveVo.Device
                         sb.AppendLine("    row " + i + ": " + string.Join(" | ", Visible(rows[i]).OfType<TextView>().Select(x => x.Text).Where(x => !string.IsNullOrWhiteSpace(x))));
                 }
                 if (v is BottomNavigationView nav)
-                    sb.AppendLine("    items: " + string.Join(" ", ((Android.Views.Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")" + (i.IsChecked ? "*" : string.Empty))));
+                    sb.AppendLine("    items: " + string.Join(" ", ((Android.Views.Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")" + (i.IsChecked ? "*" : string.Empty) + (i.IsEnabled ? string.Empty : "[disabled]"))));
             }
         }
     }

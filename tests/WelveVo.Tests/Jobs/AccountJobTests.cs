@@ -168,5 +168,42 @@ namespace WelveVo.Tests.Jobs
             Assert.StartsWith("== LoginActivity", phone.Execute("menu mnulogout"));
             Assert.DoesNotContain(server.Store.LoggedInUsers, u => u.UserID == jdoe.UserID && u.DomainID == 1);
         }
+
+        [Fact]
+        public void TheStartRestoresTheCachedSession()
+        {
+            Preferences.Set("DomainID", 2);
+            Preferences.Set("EmployeeName", "John Doe");
+            Preferences.Set("isOffline", true);
+            using var phone = Boot();
+
+            Assert.Equal(2, Config.DomainID);
+            Assert.Equal("John Doe", Config.CurrentEmployeeName);
+            Assert.True(Config.IS_OFFLINE);
+            var login = phone.Screen();
+            Assert.Contains("[disabled]", Line(login, "edtUsername"));
+            Assert.DoesNotContain("btnSetting", login);
+            Config.IS_OFFLINE = false;
+        }
+
+        [Fact]
+        public void TheBottomNavigationFollowsThePermissions()
+        {
+            var workOrder = server.Store.Roles["Administrator"]["WorkOrder"];
+            workOrder["View"] = false;
+            try
+            {
+                using var phone = BootBehindLogIn();
+                var items = Line(phone.Execute("start MainActivity"), "items:");
+                Assert.Contains("mnuWO(Work Orders)[disabled]", items);
+                Assert.Contains("mnuSR(Service Requests) ", items);
+                Assert.False(WelveVo.Helpers.QuarevikAMPermission.IsUserAllowed("WorkOrder", Config.ACTION_VIEW));
+                Assert.False(WelveVo.Helpers.QuarevikAMPermission.IsUserAllowed("NoSuchModule", Config.ACTION_VIEW));
+            }
+            finally
+            {
+                workOrder["View"] = true;
+            }
+        }
     }
 }
