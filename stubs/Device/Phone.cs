@@ -83,6 +83,11 @@ namespace WelveVo.Device
                 case "back": Run(DeviceHost.Back); break;
                 case "start": Run(() => Start(arg(1), parts.Length > 2 ? parts[2] : string.Empty)); break;
                 case "pref": Preference(arg(1), parts.Length > 2 ? parts[2] : string.Empty); break;
+                case "scan": Run(() => ZXing.Mobile.MobileBarcodeScanner.Supply(arg(1))); break;
+                case "push":
+                    var push = line.Trim().Substring(4).Trim().Split('|', 2);
+                    Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, null, true) ? null : "the app takes no push");
+                    break;
                 default: note = "unknown command: " + parts[0]; break;
             }
             return (note != null ? "! " + note + "\n" : string.Empty) + Screen();
