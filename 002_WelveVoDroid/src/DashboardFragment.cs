@@ -497,7 +497,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.GreaterThan,
+                                     Operator = Helpers.Paging.OperatorComparer.LessThan,
                                      Value = tommorrowDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Max Date",
@@ -646,7 +646,7 @@ namespace WelveVo.Droid
                                 new Helpers.Paging.EntityFilterItem
                                 {
                                      Property = new string[] { "StatusChangeDate" },
-                                     Operator = Helpers.Paging.OperatorComparer.GreaterThan,
+                                     Operator = Helpers.Paging.OperatorComparer.LessThan,
                                      Value = tommorrowDate.ToShortDateString(),
                                      FilterType = "StatusChangeDate",
                                      FilterName = "Max Date",

@@ -336,6 +336,8 @@ namespace Android.Support.V7.Widget
         public int PopupTheme { get; set; }
         public event EventHandler<NavigationClickEventArgs> NavigationClick;
         public void PerformNavigationClick() => NavigationClick?.Invoke(this, new NavigationClickEventArgs());
+        /// <summary>The device's "tap TOOLBAR" taps its navigation (up) button.</summary>
+        internal override bool OnPerformClick() { if (NavigationClick == null) return false; PerformNavigationClick(); return true; }
     }
 
     public class SearchView : LinearLayout

@@ -585,8 +585,10 @@ namespace Android.Widget
             if (selected == position) return;
             selected = position;
             OnSelected();
-            ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, GetItemIdAtPosition(position)));
+            // While a new adapter's ItemSelected is pending, that one event reports this selection (as on a device).
+            if (!raisePending) ItemSelected?.Invoke(this, new ItemSelectedEventArgs(this, GetChildAt(position), position, GetItemIdAtPosition(position)));
         }
+        internal bool raisePending;
         internal virtual void OnSelected() { }
         /// <summary>Raises ItemSelected for the item selected now (a selection made right after the adapter was set is kept).</summary>
         internal void RaiseSelected()
@@ -707,7 +709,8 @@ namespace Android.Widget
         internal override void OnAdapterSet()
         {
             ResetSelection(false);
-            Android.App.DeviceHost.Post(() => { if (Count > 0) RaiseSelected(); });
+            raisePending = true;
+            Android.App.DeviceHost.Post(() => { raisePending = false; if (Count > 0) RaiseSelected(); });
         }
         internal override View MakeItemView(IAdapter a, int position) => ((ISpinnerAdapter)a).GetDropDownView(position, null, this);
         internal override void OnDataChanged()

@@ -85,6 +85,7 @@ namespace WelveVo.Server
 
             AuthEndpoints.Map(app, store);
             LookupEndpoints.Map(app, store);
+            RecordEndpoints.Map(app, store);
             FeatureService.Map(app, store);
             return app;
         }

@@ -156,6 +156,25 @@ namespace WelveVo.Tests.Server
         }
 
         [Fact]
+        public async Task PagedWorkOrdersFilterInTheDomainKeepMineWhenAskedAndPage()
+        {
+            WriteSession();
+            DataSourceRequest Request(int page) => new DataSourceRequest
+            {
+                Page = page, PageSize = 1,
+                CustomFilters = { new Helpers.Filters.EntityFilter { Logic = "or", CustomFilters = {
+                    new Helpers.Paging.EntityFilterItem { Property = new[] { "WOStatus" }, Operator = Helpers.Paging.OperatorComparer.Equals, Value = "Open" },
+                    new Helpers.Paging.EntityFilterItem { Property = new[] { "WOStatus" }, Operator = Helpers.Paging.OperatorComparer.Equals, Value = "Hold" } } } }
+            };
+
+            // Open or on hold in domain 1: WO-1003 (jdoe leads it) and WO-1004 (not his); WO-2001 is in domain 2.
+            var mine = await WorkOrderService.Instance.FetchPagedWorkOrders(Request(1), "WODate", "desc", string.Empty, true);
+            Assert.Equal((1, "WO-1003"), (mine.Total, ((WelveVo.Models.WorkOrder.WorkOrderListVM)Assert.Single(mine.Data)).WONumber));
+            var all = await WorkOrderService.Instance.FetchPagedWorkOrders(Request(2), "WODate", "desc", string.Empty, false);
+            Assert.Equal((2, "WO-1004"), (all.Total, ((WelveVo.Models.WorkOrder.WorkOrderListVM)Assert.Single(all.Data)).WONumber));
+        }
+
+        [Fact]
         public async Task MapOptionsFromTheLookupsReachTheFeatureService()
         {
             WriteSession();
