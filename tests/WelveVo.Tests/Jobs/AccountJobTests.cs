@@ -205,5 +205,39 @@ namespace WelveVo.Tests.Jobs
                 workOrder["View"] = true;
             }
         }
+
+        static int Rows(string screen, string listId)
+        {
+            var lines = screen.Split('\n').ToList();
+            var at = lines.FindIndex(l => l.TrimStart().StartsWith(listId + " "));
+            return at < 0 ? 0 : lines.Skip(at + 1).TakeWhile(l => l.StartsWith("    row ")).Count();
+        }
+
+        [Fact]
+        public void DashboardOpensTheCountedRecordsAndShowsTheRecentOne()
+        {
+            using var phone = BootBehindLogIn();
+            var dashboard = phone.Execute("start MainActivity");
+            var counts = Dashboard("test-session");
+            Assert.Contains("\"" + counts["My Work Order"]["New"] + "\"", Line(dashboard, "myWoNew"));
+            Assert.Contains("\"" + counts["My Service Request"]["New"] + "\"", Line(dashboard, "mySrNew"));
+
+            phone.Execute("tap myWoNew");
+            var detail = phone.Execute("row recyclerView_common_list 0");
+            Assert.Contains("WODetailFragment", detail.Split('\n')[0]);
+            var number = Line(phone.Execute("tap workOrderToolbar"), "row 0:").Split('|')[1].Trim();
+
+            Assert.Contains("| " + number + " |", Line(phone.Execute("menu mnuDashboard"), "row 0:"));
+        }
+
+        [Theory]
+        [InlineData("myWoActive", "recyclerView_common_list"), InlineData("myWoClosed", "recyclerView_common_list")]
+        [InlineData("mySrNew", "recyclerView"), InlineData("mySrActive", "recyclerView"), InlineData("mySrClosed", "recyclerView")]
+        public void EachDashboardCountOpensAsManyRecords(string count, string list)
+        {
+            using var phone = BootBehindLogIn();
+            var shown = int.Parse(Line(phone.Execute("start MainActivity"), count).Split('"')[1]);
+            Assert.Equal(shown, Rows(phone.Execute("tap " + count), list));
+        }
     }
 }
