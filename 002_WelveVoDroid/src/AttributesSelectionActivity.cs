@@ -48,10 +48,10 @@ namespace WelveVo.Droid
                 SetContentView(Resource.Layout.activity_gis_attributes_selection);
                 FindViewById<Toolbar>(Resource.Id.attrSelectToolbar).SetBackgroundColor(Color.ParseColor("#2979C3"));
                 TextView title = FindViewById<TextView>(Resource.Id.attrSelectTitle);
-                title.Text = QuarevikAMCaption.Get("GIS", "TitleSelectFeature").ToLabel("TitleSelectFeature", GetString(Resource.String.map_title_select_feature));
+                title.Text = ScreenTitle;
                 title.SetTextColor(Color.White);
                 btnCancel = FindViewById<TextView>(Resource.Id.attrSelectCancel);
-                btnCancel.Text = QuarevikAMCaption.Get("Common", "BtnClose").ToLabel("BtnClose", GetString(Resource.String.map_btn_close));
+                btnCancel.Text = CloseText;
                 btnCancel.SetTextColor(Color.White);
                 btnCancel.Click += (sender, e) => Finish();
                 txtEmpty = FindViewById<TextView>(Resource.Id.attrSelectEmpty);
@@ -70,7 +70,7 @@ namespace WelveVo.Droid
                 recyclerView.SetLayoutManager(new LinearLayoutManager(this));
                 adapter = new SelectFeatureLayerAdapter(this, features, displayAttributes);
                 recyclerView.SetAdapter(adapter);
-                adapter.ItemClick += (sender, position) => ShowAttributes(position);
+                adapter.ItemClick += (sender, position) => OnRowTapped(position);
 
                 txtEmpty.Visibility = features.Any() ? ViewStates.Gone : ViewStates.Visible;
                 recyclerView.Visibility = features.Any() ? ViewStates.Visible : ViewStates.Gone;
@@ -93,7 +93,10 @@ namespace WelveVo.Droid
             return features[row].Attributes.ToDictionary(a => a.Key, a => Convert.ToString(a.Value, CultureInfo.CurrentCulture) ?? string.Empty);
         }
 
-        private void ShowAttributes(int position)
+        protected virtual string ScreenTitle => QuarevikAMCaption.Get("GIS", "TitleSelectFeature").ToLabel("TitleSelectFeature", GetString(Resource.String.map_title_select_feature));
+        protected virtual string CloseText => QuarevikAMCaption.Get("Common", "BtnClose").ToLabel("BtnClose", GetString(Resource.String.map_btn_close));
+
+        protected virtual void OnRowTapped(int position)
         {
             try
             {
