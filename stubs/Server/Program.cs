@@ -86,6 +86,10 @@ namespace WelveVo.Server
             AuthEndpoints.Map(app, store);
             LookupEndpoints.Map(app, store);
             RecordEndpoints.Map(app, store);
+            WorkOrderEndpoints.Map(app, store);
+            WorkOrderLineEndpoints.Map(app, store);
+            ServiceRequestEndpoints.Map(app, store);
+            AssetEndpoints.Map(app, store);
             FeatureService.Map(app, store);
             return app;
         }

@@ -15,41 +15,12 @@ namespace WelveVo.Tests.Jobs
     /// host, against the server stand-in, on the test data folder. Past the log-in (whose licence
     /// answer stays in force) a job begins from the session a log-in would have written.
     /// </summary>
-    [Collection("App")]
-    public class AccountJobTests : IClassFixture<ServerFixture>
+    /// <summary>The start, account and dashboard jobs.</summary>
+    public class AccountJobTests : JobTestBase
     {
-        readonly ServerFixture server;
-
-        public AccountJobTests(ServerFixture server)
+        public AccountJobTests(ServerFixture server) : base(server)
         {
-            this.server = server;
-            _ = TestEnvironment.DataFolder;
-            Config.IS_OFFLINE = false;
-            Preferences.Clear();
         }
-
-        Phone Boot(bool withServer = true)
-        {
-            if (withServer)
-            {
-                Preferences.Set("ServerUrl", server.HostPort);
-                Preferences.Set("IsSSL", Config.HTTP);
-            }
-            return new Phone(TestEnvironment.DataFolder);
-        }
-
-        /// <summary>The session a log-in would have stored, as jdoe in Lakeside Water, and the main screen.</summary>
-        Phone BootBehindLogIn(params string[] extraPreferences)
-        {
-            var phone = Boot();
-            foreach (var line in new[] { "pref Token test-session", "pref Username jdoe", "pref IsAuthenticated:bool true", "pref DomainCached:bool true",
-                "pref DomainID:int 1", "pref DomainName Lakeside Water", "pref CompanyCode LAKESIDE" }.Concat(extraPreferences))
-                phone.Execute(line);
-            return phone;
-        }
-
-        static string Line(string screen, string id) =>
-            screen.Split('\n').FirstOrDefault(l => l.TrimStart().StartsWith(id + " ")) ?? throw new Xunit.Sdk.XunitException(id + " not on screen:\n" + screen);
 
         [Fact]
         public void SettingTheServerShowsTheLoginButton()
@@ -204,13 +175,6 @@ namespace WelveVo.Tests.Jobs
             {
                 workOrder["View"] = true;
             }
-        }
-
-        static int Rows(string screen, string listId)
-        {
-            var lines = screen.Split('\n').ToList();
-            var at = lines.FindIndex(l => l.TrimStart().StartsWith(listId + " "));
-            return at < 0 ? 0 : lines.Skip(at + 1).TakeWhile(l => l.StartsWith("    row ")).Count();
         }
 
         [Fact]
