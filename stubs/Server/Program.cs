@@ -90,6 +90,8 @@ namespace WelveVo.Server
             WorkOrderLineEndpoints.Map(app, store);
             ServiceRequestEndpoints.Map(app, store);
             AssetEndpoints.Map(app, store);
+            InspectionEndpoints.Map(app, store);
+            NotificationEndpoints.Map(app, store);
             FeatureService.Map(app, store);
             return app;
         }
