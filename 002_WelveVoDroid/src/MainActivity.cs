@@ -983,7 +983,9 @@ namespace WelveVo.Droid
                 {
                     // Other results are forwarded only to the detail and map fragments listed
                     // below. Any other fragment drops them.
-                    var currentFragment = SupportFragmentManager.FindFragmentById(Resource.Id.main_activity_frame);
+                    // A detail opened from a list or the dashboard sits in their content_frame, over main_activity_frame.
+                    var currentFragment = SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) is Android.Support.V4.App.Fragment shown && shown.IsVisible
+                        ? shown : SupportFragmentManager.FindFragmentById(Resource.Id.main_activity_frame);
                     if (currentFragment != null && currentFragment is WODetailFragment)
                     {
                         //Reload WO Detail fragment on actvitiy result

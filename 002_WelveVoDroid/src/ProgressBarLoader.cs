@@ -13,6 +13,13 @@ namespace WelveVo.Droid
 
         public static ProgressDialog show(Context context, string message)
         {
+            // One dialog at a time: a nested show (a step inside another that waits) gets the one up,
+            // so its dismiss does not leave a second one behind.
+            if (progress != null && progress.IsShowing && progress.Context == context)
+            {
+                progress.SetMessage(message);
+                return progress;
+            }
             progress = new ProgressDialog(context) { Indeterminate = true };
             progress.SetMessage(message);
             progress.SetCancelable(false);

@@ -307,7 +307,7 @@ namespace WelveVo.Droid
                 // The picker is populated after SRStatus is rebuilt. The spinner's positions
                 // therefore match SRStatus indices, and SetServiceRequestStatus relies on that.
                 AndroidPickerView srAndroidPickerView = new AndroidPickerView(Activity);
-                srAndroidPickerView.SetStatusPicker(spnSRStatus, SRStatus, serviceRequest.SRStatus);
+                srAndroidPickerView.SetStatusPicker(spnSRStatus, SRStatus, serviceRequest.SRStatus, false);
 
                 // set status color
                 if (!string.IsNullOrWhiteSpace(serviceRequest.SRStatusColor))

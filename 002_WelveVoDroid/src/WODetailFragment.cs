@@ -403,7 +403,7 @@ namespace WelveVo.Droid
                 await lookupService.FetchMasterLookups(false, new[] { "WOStatus" });
                 WOStatusEnable();
                 AndroidPickerView androidPicker = new AndroidPickerView(this.Activity);
-                androidPicker.SetStatusPicker(spnWOStatus, WOStatus, wOrderModel.WOStatus);
+                androidPicker.SetStatusPicker(spnWOStatus, WOStatus, wOrderModel.WOStatus, false);
                 CustomColor.SpinnerPopupBg(Activity, spnWOStatus, ShapeType.Rectangle, 20, Resource.Color.White, Resource.Color.Gray, 0);
             }
             catch (Exception ex)

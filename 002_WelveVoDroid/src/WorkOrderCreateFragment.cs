@@ -97,7 +97,8 @@ namespace WelveVo.Droid
                 txtWOQuickPick.Click += (sender, e) =>
                 {
                     var intent = new Intent(this.Activity, typeof(WOQuickPickActivity));
-                    StartActivity(intent);
+                    // The list that asked (request 105) opens the work order the screen hands back.
+                    if (TargetFragment != null) TargetFragment.StartActivityForResult(intent, TargetRequestCode); else StartActivity(intent);
                     this.Dialog.Dismiss();
                 };
 

@@ -241,6 +241,8 @@ namespace Android.App
         public bool PerformOptionsItem(IMenuItem item)
         {
             if (item == null) return false;
+            // An item with an action view shows that view in the bar: a tap lands on the view.
+            if (item.ActionView != null && item.ActionView.PerformClick()) return true;
             if (item is MenuItem mi && mi.InvokeClick()) return true;
             if (OnOptionsItemSelected(item)) return true;
             foreach (var f in MenuFragments().ToList()) if (f.OnOptionsItemSelected(item)) return true;
@@ -664,8 +666,10 @@ namespace Android.App
             {
                 try
                 {
+                    // A fragment's request comes back through its activity as on a phone: the activity sees the
+                    // code with the fragment's index in the high bits, and its base hands the fragment its own code.
                     if (act.resultFragment != null) act.resultFragment.OnActivityResult(act.requestCode, (int)act.resultCode, act.resultData);
-                    else target.DeliverResult(act.requestCode, act.resultCode, act.resultData);
+                    target.DeliverResult(act.resultFragment != null ? (1 << 16) + (act.requestCode & 0xffff) : act.requestCode, act.resultCode, act.resultData);
                 }
                 catch (Exception e) { Report(e); }
             }

@@ -153,7 +153,12 @@ namespace Android.Support.V4.App
             View = view;
             if (view != null)
             {
-                PlaceView(view, container);
+                // A container not in the views yet (a page still being made commits into its own layout):
+                // as a phone runs a commit after the work in progress, the view goes in once it is there.
+                if (container == null && containerId != 0)
+                    DeviceHost.Post(() => { if (View == view && placedIn == null) PlaceView(view, manager?.FindContainer(containerId)); });
+                else
+                    PlaceView(view, container);
                 OnViewCreated(view, null);
             }
         }
@@ -429,7 +434,9 @@ namespace Android.Support.V4.App
             if (dismissed) return;
             dismissed = true;
             if (Dialog != null && Dialog.IsShowing) Dialog.Dismiss();
-            if (FragmentManager != null) FragmentManager.BeginTransaction().Remove(this).CommitAllowingStateLoss();
+            // As on a phone, the removal is committed after the work in progress (a handler may still use Activity).
+            var manager = FragmentManager;
+            if (manager != null) DeviceHost.Post(() => manager.BeginTransaction().Remove(this).CommitAllowingStateLoss());
         }
 
         internal override void CreateView()
@@ -573,6 +580,13 @@ namespace Android.Support.Design.Widget
     {
         public BottomSheetDialog(Context context) : base(context) { }
         public BottomSheetDialog(Context context, int theme) : base(context, theme) { }
+        /// <summary>As the library's dialog: the content sits in the sheet's frame, id design_bottom_sheet.</summary>
+        public override void SetContentView(Android.Views.View view)
+        {
+            var sheet = new FrameLayout(Context) { Id = ResourceTable.GetId("id", "design_bottom_sheet") };
+            if (view != null) { (view.Parent as ViewGroup)?.RemoveView(view); sheet.AddView(view); }
+            base.SetContentView(sheet);
+        }
     }
 
     public class BottomSheetDialogFragment : Android.Support.V4.App.DialogFragment

@@ -76,8 +76,10 @@ namespace WelveVo.Device
                 case "tap": Run(() => Find(arg(1)).PerformClick()); break;
                 case "type": Run(() => ((TextView)Find(arg(1))).Text = parts.Length > 2 ? parts[2] : string.Empty); break;
                 case "check": Run(() => Find(arg(1)).PerformClick()); break;
+                case "enter": Run(() => ((TextView)Find(arg(1))).OnEditorAction(Android.Views.InputMethods.ImeAction.Done)); break;
                 case "select": Run(() => Select(Find(arg(1)), int.Parse(arg(2)))); break;
                 case "row": Run(() => Row(Find(arg(1)), int.Parse(arg(2)))); break;
+                case "long": Run(() => (((RecyclerView)Find(arg(1))).GetChildAt(int.Parse(arg(2))) ?? throw new ArgumentException("no row " + arg(2))).PerformLongClick()); break;
                 case "menu": Run(() => Menu(arg(1))); break;
                 case "dialog": note = DeviceHost.TapDialogButton(line.Trim().Substring(6).Trim()) ? null : "no such dialog button"; ui.RunUntilIdle(e => DeviceHost.Errors.Add(e)); break;
                 case "back": Run(DeviceHost.Back); break;
@@ -95,12 +97,24 @@ namespace WelveVo.Device
 
         View Find(string name)
         {
-            var id = ResourceTable.GetId("id", name);
+            // A view without a resource name is shown, and found, by its number.
+            var id = int.TryParse(name, out var number) && number > 0 ? number : ResourceTable.GetId("id", name);
             var roots = new List<View>();
             if (DeviceHost.TopDialog != null) roots.Add(DeviceHost.TopDialog.Window.DecorView);
             if (DeviceHost.CurrentActivity != null) roots.Add(DeviceHost.CurrentActivity.Window.DecorView);
-            return roots.SelectMany(Visible).FirstOrDefault(v => v.Id == id && id != 0)
+            return roots.SelectMany(TopFirst).FirstOrDefault(v => v.Id == id && id != 0)
+                // Else a view inside a list row (a row's menu icon), the first row's first.
+                ?? roots.SelectMany(TopFirst).OfType<RecyclerView>().SelectMany(r => Enumerable.Range(0, r.ChildCount).Select(r.GetChildAt)).SelectMany(TopFirst).FirstOrDefault(v => v.Id == id && id != 0)
                 ?? throw new ArgumentException("no visible view '" + name + "'");
+        }
+
+        /// <summary>The visible views in touch order, as a phone hit-tests: a later sibling (a fragment laid over a list) first.</summary>
+        static IEnumerable<View> TopFirst(View root)
+        {
+            if (root == null || root.Visibility != ViewStates.Visible) yield break;
+            if (root is ViewGroup g && !(root is RecyclerView) && !(root is AdapterView))
+                foreach (var c in g.Children.AsEnumerable().Reverse().ToList()) foreach (var v in TopFirst(c)) yield return v;
+            yield return root;
         }
 
         static void Select(View view, int n)
@@ -130,7 +144,7 @@ namespace WelveVo.Device
         {
             var id = ResourceTable.GetId("id", name);
             var act = DeviceHost.CurrentActivity;
-            var nav = Visible(act.Window.DecorView).OfType<BottomNavigationView>().FirstOrDefault(b => b.Menu.FindItem(id) != null);
+            var nav = new[] { DeviceHost.TopDialog?.Window.DecorView, act.Window.DecorView }.SelectMany(Visible).OfType<BottomNavigationView>().FirstOrDefault(b => b.Menu.FindItem(id) != null);
             if (nav != null) nav.SelectItem(id);
             else if (act.OptionsMenu?.FindItem(id) == null) throw new ArgumentException("no menu item '" + name + "'");
             else DeviceHost.SelectOptionsItem(id);
@@ -196,6 +210,8 @@ namespace WelveVo.Device
                 var menu = act.OptionsMenu as Android.Views.Menu;
                 var items = menu?.Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")").ToList();
                 if (items != null && items.Count > 0) sb.AppendLine("  menu: " + string.Join(" ", items));
+                // Action views (a badge) show in the bar beside the menu.
+                foreach (var i in menu?.Items.Where(i => i.IsVisible && i.ActionView != null) ?? Enumerable.Empty<IMenuItem>()) Describe(i.ActionView, sb);
             }
             var dialog = DeviceHost.TopDialog;
             if (dialog != null)
@@ -224,7 +240,7 @@ namespace WelveVo.Device
             foreach (var v in Visible(root))
             {
                 var id = Name(v.Id);
-                var text = v is TextView t ? t.Text : v is Toolbar bar ? bar.Title : null;
+                var text = v is TextView t ? t.Text : v is Toolbar bar ? bar.Title : v is CollapsingToolbarLayout ct && ct.TitleEnabled ? ct.Title : null;
                 if (id == null && string.IsNullOrEmpty(text)) continue;
                 var state = new List<string>();
                 if (!v.Enabled) state.Add("disabled");

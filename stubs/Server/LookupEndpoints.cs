@@ -120,13 +120,12 @@ namespace WelveVo.Server
             app.MapGet("/api/mobile/Alerts/UnreadCount", (HttpContext context) =>
                 Json(store.Alerts.Count(a => a.UserID == Session.Of(context).User.UserID && !a.Read)));
 
-            // AlertService.GetUserAlerts: a DataSourceRequest (Page from 1, PageSize) -> DataSourceResult, newest first.
+            // AlertService.GetUserAlerts: a DataSourceRequest (CustomFilters such as Read != True, Page from 1, PageSize) -> DataSourceResult, newest first.
             app.MapPost("/api/mobile/Alerts/GetUserAlerts", async (HttpContext context) =>
             {
-                var request = await Body<JObject>(context.Request) ?? new JObject();
-                int page = Math.Max(1, (int?)request["Page"] ?? 1), size = Math.Max(1, (int?)request["PageSize"] ?? 50);
+                var request = await Body<DataSourceRequest>(context.Request);
                 var mine = store.Alerts.Where(a => a.UserID == Session.Of(context).User.UserID).OrderByDescending(a => a.CreatedDate).ToList();
-                return Json(new DataSourceResult { Data = mine.Skip((page - 1) * size).Take(size).ToList(), Total = mine.Count });
+                return Json(RecordEndpoints.Page(mine, a => a, request, context.Request));
             });
 
             // AlertService.ReadAlerts: the body is plain text "3,7"; True in the path marks all of the user's alerts.

@@ -10,6 +10,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Builder;
@@ -66,6 +67,9 @@ namespace WelveVo.Server
                         }
                         context.Items["session"] = session;
                     }
+                    // An id the app leaves out makes an empty segment ("LookUps//CustomFields"): read the path without it.
+                    if (path.Contains("//"))
+                        context.Request.Path = Regex.Replace(path, "/{2,}", "/");
                     await next();
                 }
                 catch (Exception ex)
@@ -83,6 +87,7 @@ namespace WelveVo.Server
                 }
             });
 
+            app.UseRouting();
             AuthEndpoints.Map(app, store);
             LookupEndpoints.Map(app, store);
             RecordEndpoints.Map(app, store);

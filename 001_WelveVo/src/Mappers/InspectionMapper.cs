@@ -110,7 +110,7 @@ namespace WelveVo.Mappers
               InspectionStatusInitial = s.InspectionStatusInitial,
               InspectionAssetName = s.Asset.AssetName != null ? s.Asset.AssetName : string.Empty,
               SupervisorName = s.SupervisorName,
-              AssetAddress = s.Asset.Address != null ? s.Asset.Address.ToString() : string.Empty,
+              AssetAddress = s.Asset.Address != null ? s.Asset.Address.Address : string.Empty,
               InspectionDate = s.InspectionDate,
               Comments = s.Comments,
               LeadWorkerName = s.LeadWorkerName,
