@@ -24,7 +24,7 @@ namespace WelveVo.Device
 {
     public sealed class Phone : IDisposable
     {
-        readonly UiContext ui = new UiContext();
+        readonly UiContext ui = new UiContext { WaitsForUser = () => DeviceHost.TopDialog is AlertDialogBase d && !(d is ProgressDialog) || ZXing.Mobile.MobileBarcodeScanner.IsScanning };
         readonly SynchronizationContext previousContext;
         int toastsShown, errorsShown;
 

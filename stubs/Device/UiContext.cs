@@ -23,6 +23,9 @@ namespace WelveVo.Device
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
 
+        /// <summary>True while the app waits for the user (a dialog asks): a handler awaiting the answer is not work to wait for.</summary>
+        public Func<bool> WaitsForUser { get; set; }
+
         /// <summary>Runs posted work on this thread until nothing is queued or running (or the timeout passes).</summary>
         public void RunUntilIdle(Action<Exception> onError, int quietMs = 150, int timeoutMs = 60000)
         {
@@ -32,7 +35,7 @@ namespace WelveVo.Device
                 var wait = Volatile.Read(ref operations) > 0 ? 1000 : quietMs;
                 if (!queue.TryTake(out var work, wait))
                 {
-                    if (Volatile.Read(ref operations) <= 0) return;
+                    if (Volatile.Read(ref operations) <= 0 || WaitsForUser?.Invoke() == true) return;
                     continue;
                 }
                 try { work.Item1(work.Item2); }

@@ -149,6 +149,14 @@ namespace WelveVo.Server
                 store.Assets[store.Assets.IndexOf(stored)] = asset;
                 return Json(Detail(store, asset));
             });
+            // FetchAddresses (the address picker of the asset, work order and service request forms): the master
+            // addresses whose street holds the typed text, the first pageSize.
+            app.MapGet("/api/mobile/LookUps/Phone/PagedAddressMaster/{pageSize:int}", (HttpContext c, int pageSize) =>
+            {
+                var text = ((string)c.Request.Query["address"] ?? string.Empty).Trim();
+                return Json((store.Lookups.MasterAddresses ?? new List<MasterAddressVM>())
+                    .Where(m => (m.Address ?? string.Empty).IndexOf(text, StringComparison.OrdinalIgnoreCase) >= 0).Take(Math.Max(1, pageSize)).ToList());
+            });
             // The app fires these after a save; nobody subscribes here.
             app.MapPost("/api/mobile/AssetInventory/FireNotifications/{id:int}", (int id) => Json("No notifications for asset " + id + "."));
 
