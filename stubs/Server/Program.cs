@@ -97,6 +97,9 @@ namespace WelveVo.Server
             AssetEndpoints.Map(app, store);
             InspectionEndpoints.Map(app, store);
             NotificationEndpoints.Map(app, store);
+            PartEndpoints.Map(app, store);
+            GisEndpoints.Map(app, store);
+            SyncEndpoints.Map(app, store);
             FeatureService.Map(app, store);
             return app;
         }
