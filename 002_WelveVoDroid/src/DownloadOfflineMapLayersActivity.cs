@@ -363,7 +363,7 @@ namespace WelveVo.Droid
                         {
                             // A layer can only be selected if the user has the "Sync" permission
                             // on it. Otherwise a warning names the layer.
-                            if (MapPreferences.GisUserPermission(hierarchySublayers[e].ID, "Sync"))
+                            if (MapPreferences.GisUserPermission(hierarchySublayers[e].ShapeFileID, "Sync"))
                             {
                                 listOfflineMapLayers_ItemClick(hierarchySublayers[e]);
                             }

@@ -118,7 +118,7 @@ namespace WelveVo.Droid
                         Intent intent = new Intent(Activity, typeof(DetailViewActivity));
                         intent.PutExtra("Module", "WOPart");
                         intent.PutExtra("MaterialResourceVM", JsonConvert.SerializeObject(parts[e]));
-                        Activity.StartActivity(intent);
+                        Activity.StartActivityForResult(intent, (int)Enum.ActivityResult.PartAdd);
                     }
                 };
                 // A long press offers a single Delete option. Index 0 of optionsList is that

@@ -846,6 +846,10 @@ namespace Android.Widget
             box.TextChanged += (s, e) => Changed?.Invoke(box.Text);
             box.EditorAction += (s, e) => Submitted?.Invoke(box.Text);
             owner.AddView(box);
+            // The close ("x") button a SearchView lays beside its text: it clears the query.
+            var close = new ImageView(owner.Context) { Id = ResourceTable.GetId("id", "search_close_btn") };
+            close.Click += (s, e) => box.Text = "";
+            owner.AddView(close);
             var hint = attrs?.GetAttributeValue(null, "queryHint");
             if (hint != null) Hint = ResourceTable.Resolve(hint);
             Iconified = attrs?.GetAttributeValue(null, "iconifiedByDefault") != "false";

@@ -86,6 +86,7 @@ namespace WelveVo.Device
                 case "start": Run(() => Start(arg(1), parts.Length > 2 ? parts[2] : string.Empty)); break;
                 case "pref": Preference(arg(1), parts.Length > 2 ? parts[2] : string.Empty); break;
                 case "scan": Run(() => ZXing.Mobile.MobileBarcodeScanner.Supply(arg(1))); break;
+                case "maptap": var at = arg(2).Split(' '); Run(() => ((Esri.ArcGISRuntime.UI.Controls.MapView)Find(arg(1))).PerformTap(double.Parse(at[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture))); break;
                 case "push":
                     var push = line.Trim().Substring(4).Trim().Split('|', 2);
                     Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, null, true) ? null : "the app takes no push");
@@ -113,7 +114,8 @@ namespace WelveVo.Device
         {
             if (root == null || root.Visibility != ViewStates.Visible) yield break;
             if (root is ViewGroup g && !(root is RecyclerView) && !(root is AdapterView))
-                foreach (var c in g.Children.AsEnumerable().Reverse().ToList()) foreach (var v in TopFirst(c)) yield return v;
+                // A pager's current page is on top of the pages it keeps beside it.
+                foreach (var c in g.Children.AsEnumerable().Reverse().OrderBy(c => root is ViewPager pager && c == pager.CurrentPageView ? 0 : 1).ToList()) foreach (var v in TopFirst(c)) yield return v;
             yield return root;
         }
 
@@ -257,6 +259,8 @@ namespace WelveVo.Device
                     for (int i = 0; i < rows.Count; i++)
                         sb.AppendLine("    row " + i + ": " + string.Join(" | ", Visible(rows[i]).OfType<TextView>().Select(x => x.Text).Where(x => !string.IsNullOrWhiteSpace(x))));
                 }
+                if (v is Esri.ArcGISRuntime.UI.Controls.MapView map)
+                    sb.AppendLine("    map: layers " + string.Join(" ", map.Map?.OperationalLayers.Select(l => l.Name + "(" + l.LoadStatus + ")") ?? new string[0]) + "; graphics " + map.GraphicsOverlays.Sum(o => o.Graphics.Count) + (map.LocationDisplay.IsEnabled ? "; location on" : ""));
                 if (v is BottomNavigationView nav)
                     sb.AppendLine("    items: " + string.Join(" ", ((Android.Views.Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")" + (i.IsChecked ? "*" : string.Empty) + (i.IsEnabled ? string.Empty : "[disabled]"))));
             }

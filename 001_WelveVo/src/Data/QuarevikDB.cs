@@ -27,7 +27,9 @@ namespace WelveVo.Data
             // until a path is set.
             if (_connection == null && !String.IsNullOrEmpty(Config.QUAREVIK_DB_PATH))
             {
-                _connection = new SQLiteAsyncConnection(Config.QUAREVIK_DB_PATH);
+                // Without FullMutex sqlite-net locks the connection around each call, so the
+                // concurrent InsertAll transactions of going offline do not interleave.
+                _connection = new SQLiteAsyncConnection(Config.QUAREVIK_DB_PATH, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             }
 
             return _connection;
