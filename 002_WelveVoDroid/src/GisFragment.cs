@@ -2007,7 +2007,7 @@ namespace WelveVo.Droid
                             {
                                 // The permission checked is "Add" for a new feature and "Edit" for
                                 // an existing one.
-                                hasPermission = MapPreferences.GisUserPermission(layer.ID, isAdd ? "Add" : "Edit");
+                                hasPermission = MapPreferences.GisUserPermission(layer.ShapeFileID, isAdd ? "Add" : "Edit");
                                 warningMsg = layer.ShapeFileName;
                                 if (!string.IsNullOrEmpty(layer.DisplayField))
                                 {
