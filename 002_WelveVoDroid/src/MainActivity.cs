@@ -697,8 +697,11 @@ namespace WelveVo.Droid
 
                 // Each tab switch adds a back stack entry named after the tab. SetNavItem uses the
                 // same tag to highlight the tab.
-                SupportFragmentManager.BeginTransaction().AddToBackStack(tag)
-                    .Replace(Resource.Id.main_activity_frame, activefragment, tag).Commit();
+                var transaction = SupportFragmentManager.BeginTransaction().AddToBackStack(tag);
+                // What the previous screen opened in its own frames (lists, details) goes with it.
+                foreach (var opened in SupportFragmentManager.Fragments.Where(f => f.Id != 0 && f.Id != Resource.Id.main_activity_frame))
+                    transaction.Remove(opened);
+                transaction.Replace(Resource.Id.main_activity_frame, activefragment, tag).Commit();
             }
             catch (Exception ex)
             {
@@ -744,8 +747,8 @@ namespace WelveVo.Droid
                             });
                         }
                     }
-                    //previous fragment found
-                    SupportFragmentManager.BeginTransaction().Replace(Resource.Id.main_activity_frame, currentFragment).Commit();
+                    //previous fragment found, back in its own frame (a detail lives in the frame of the list that opened it)
+                    SupportFragmentManager.BeginTransaction().Replace(currentFragment.Id != 0 ? currentFragment.Id : Resource.Id.main_activity_frame, currentFragment).Commit();
                     tag = currentFragment.Tag;
                     SetNavItem();
                 }
@@ -826,7 +829,12 @@ namespace WelveVo.Droid
                         hotSpotFragment.Show(SupportFragmentManager, hotSpotFragment.Tag);
                         break;
                     default:
-                        return base.OnOptionsItemSelected(item);
+                        // A detail opened over another of its kind (a child asset's) answers alone.
+                        var top = SupportFragmentManager.Fragments.LastOrDefault(f => f.HasOptionsMenu);
+                        if (top == null || SupportFragmentManager.Fragments.Count(f => f.GetType() == top.GetType()) < 2)
+                            return base.OnOptionsItemSelected(item);
+                        top.OnOptionsItemSelected(item);
+                        return true;
                 }
                 // Logout and hotspot are handled here and return false rather than true.
                 return false;
@@ -983,9 +991,9 @@ namespace WelveVo.Droid
                 {
                     // Other results are forwarded only to the detail and map fragments listed
                     // below. Any other fragment drops them.
-                    // A detail opened from a list or the dashboard sits in their content_frame, over main_activity_frame.
-                    var currentFragment = SupportFragmentManager.FindFragmentById(Resource.Id.content_frame) is Android.Support.V4.App.Fragment shown && shown.IsVisible
-                        ? shown : SupportFragmentManager.FindFragmentById(Resource.Id.main_activity_frame);
+                    // The detail or map on top, in whichever frame the screen that opened it gave it.
+                    var currentFragment = SupportFragmentManager.Fragments.LastOrDefault(f => f.IsVisible && (f is WODetailFragment || f is SRDetailFragment
+                        || f is AssetDetailFragment || f is EsriMapFragment || f is InspectionDetailFragment || f is CADetailFragment));
                     if (currentFragment != null && currentFragment is WODetailFragment)
                     {
                         //Reload WO Detail fragment on actvitiy result

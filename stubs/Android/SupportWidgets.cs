@@ -485,6 +485,7 @@ namespace Android.Support.Design.Widget
             public Behavior Behavior { get; set; }
         }
         public CoordinatorLayout(Context context) : base(context) { }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public CoordinatorLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 
@@ -506,6 +507,7 @@ namespace Android.Support.Design.Widget
         public class Behavior : CoordinatorLayout.Behavior { }
 
         public AppBarLayout(Context context) : base(context) { Orientation = Orientation.Vertical; }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public AppBarLayout(Context context, IAttributeSet attrs) : base(context, attrs) { Orientation = Orientation.Vertical; }
         public event EventHandler<OffsetChangedEventArgs> OffsetChanged;
         public bool Expanded { get; private set; } = true;
@@ -550,6 +552,8 @@ namespace Android.Support.Design.Widget
         public BottomNavigationView(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             menu = new Menu(Context);
+            // A bottom navigation's items are one exclusive checkable group.
+            menu.exclusiveGroups.Add(0);
             var m = attrs?.GetAttributeValue(null, "menu");
             if (m != null) InflateMenu(ResourceTable.ParseReference(m));
         }

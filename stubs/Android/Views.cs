@@ -243,6 +243,7 @@ namespace Android.Views
         public virtual void AddView(View child, LayoutParams @params) { child.LayoutParameters = @params; AddView(child); }
         public virtual void AddView(View child, int width, int height) => AddView(child, new LayoutParams(width, height));
         public virtual void AddView(View child, int index, LayoutParams @params) { child.LayoutParameters = @params; AddView(child, index); }
+        protected internal virtual LayoutParams GenerateLayoutParams(LayoutParams p) => p == null ? null : new MarginLayoutParams(p);
         public virtual void RemoveView(View view)
         {
             if (view != null && children.Remove(view)) view.ParentGroup = null;
@@ -308,11 +309,13 @@ namespace Android.Views
                 if (id != null) v.Id = ResourceTable.ParseReference(id);
                 var vis = Attr(e, "visibility");
                 if (vis != null) v.Visibility = vis == "gone" ? ViewStates.Gone : vis == "invisible" ? ViewStates.Invisible : ViewStates.Visible;
-                parent.AddView(v);
+                parent.AddView(v, parent.GenerateLayoutParams(v.LayoutParameters));
                 return;
             }
             if (e.Name.LocalName == "requestFocus") return;
-            parent.AddView(Create(e));
+            var child = Create(e);
+            // As Android does, an inflated child gets its parent's own LayoutParams type.
+            parent.AddView(child, parent.GenerateLayoutParams(child.LayoutParameters));
         }
 
         static string Attr(XElement e, string name) => (string)e.Attributes().FirstOrDefault(a => a.Name.LocalName == name);
@@ -444,7 +447,12 @@ namespace Android.Views
         public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
         public bool HasVisibleItems => items.Any(i => i.IsVisible);
         public void SetGroupVisible(int group, bool visible) { foreach (var i in items.Where(i => i.GroupId == group)) i.SetVisible(visible); }
-        public void SetGroupCheckable(int group, bool checkable, bool exclusive) { foreach (var i in items.Where(i => i.GroupId == group)) i.SetCheckable(checkable); }
+        internal readonly HashSet<int> exclusiveGroups = new HashSet<int>();
+        public void SetGroupCheckable(int group, bool checkable, bool exclusive)
+        {
+            foreach (var i in items.Where(i => i.GroupId == group)) i.SetCheckable(checkable);
+            if (exclusive) exclusiveGroups.Add(group); else exclusiveGroups.Remove(group);
+        }
         /// <summary>Selects the item as if tapped (through the host activity's options handling).</summary>
         public bool PerformIdentifierAction(int id, MenuPerformFlags flags)
         {
@@ -474,7 +482,13 @@ namespace Android.Views
         public IMenuItem SetTitle(Java.Lang.ICharSequence title) { TitleFormatted = title?.ToString(); return this; }
         public IMenuItem SetVisible(bool visible) { IsVisible = visible; return this; }
         public IMenuItem SetEnabled(bool enabled) { IsEnabled = enabled; return this; }
-        public IMenuItem SetChecked(bool isChecked) { IsChecked = isChecked; menu.RaiseChanged(this); return this; }
+        public IMenuItem SetChecked(bool isChecked)
+        {
+            // Checking an item of an exclusive group unchecks the others, as Android does.
+            if (isChecked && menu.exclusiveGroups.Contains(GroupId))
+                foreach (var other in menu.Items.OfType<MenuItem>().Where(i => i != this && i.GroupId == GroupId)) other.IsChecked = false;
+            IsChecked = isChecked; menu.RaiseChanged(this); return this;
+        }
         public IMenuItem SetCheckable(bool checkable) { IsCheckable = checkable; return this; }
         public IMenuItem SetIcon(Drawable icon) { Icon = icon; return this; }
         public IMenuItem SetIcon(int iconRes) { Icon = new Drawable { ResourceId = iconRes }; return this; }

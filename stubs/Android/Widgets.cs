@@ -344,6 +344,7 @@ namespace Android.Widget
         }
 
         public LinearLayout(Context context) : base(context) { }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public LinearLayout(Context context, IAttributeSet attrs) : base(context, attrs)
         {
             if (attrs?.GetAttributeValue(null, "orientation") == "vertical") Orientation = Orientation.Vertical;
@@ -367,6 +368,7 @@ namespace Android.Widget
         }
 
         public RelativeLayout(Context context) : base(context) { }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public GravityFlags Gravity { get; set; }
         public void SetGravity(GravityFlags gravity) => Gravity = gravity;
@@ -383,6 +385,7 @@ namespace Android.Widget
         }
 
         public FrameLayout(Context context) : base(context) { }
+        protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public FrameLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
     }
 

@@ -32,6 +32,18 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void ALeafListsMapPlotsItsAssets()
+        {
+            using var phone = BootBehindLogIn();
+            phone.Execute("start MainActivity");
+            phone.Execute("menu mnuAssets");
+            phone.Execute("row recyclerView 0");
+            var rows = Rows(phone.Execute("row recyclerView 0"), "recyclerView_id");
+
+            Assert.Contains("graphics " + rows, Line(phone.Execute("menu action_Map"), "map:"));
+        }
+
+        [Fact]
         public void ScanningACodeOpensItsAsset()
         {
             using var phone = BootBehindLogIn();
