@@ -242,7 +242,7 @@ namespace WelveVo.Droid
                             bundle.PutString("model", JsonConvert.SerializeObject(asset));
                             Intent intent = new Intent(Activity, typeof(AddAssetActivity));
                             intent.PutExtra("data", bundle);
-                            StartActivityForResult(intent, 210);
+                            Activity.StartActivityForResult(intent, 210);
                         }
                     }
                     catch (Exception ex)

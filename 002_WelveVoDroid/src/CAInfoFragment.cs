@@ -161,9 +161,8 @@ namespace WelveVo.Droid
 						{
 							Android.Content.Intent intent = new Android.Content.Intent(Activity, typeof(ConditionAssessmentAddActivity));
 							intent.PutExtra("conditionAssessment", JsonConvert.SerializeObject(assessmentVM));
-							// Request codes 496 and 310 have no OnActivityResult override in this
-							// class, so edits made in these editors are not applied here.
-							StartActivityForResult(intent, 496);
+							// The host hands the result of 496 to the assessment's detail.
+							Activity.StartActivityForResult(intent, 496);
 						}
 					}
 					catch (Exception ex)

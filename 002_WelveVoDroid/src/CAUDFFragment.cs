@@ -135,6 +135,11 @@ namespace WelveVo.Droid
                 DialogAlert.Show(Activity, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
             }
         }
+        internal void UpdateAssessment(WelveVo.Models.ConditionAssessment.ConditionAssessmentVM assessmentVM)
+        {
+            conditionAssessmentVM = assessmentVM;
+        }
+
         public override void OnActivityResult(int requestCode, int resultCode, Intent data)
         {
             base.OnActivityResult(requestCode, resultCode, data);

@@ -140,7 +140,7 @@ namespace WelveVo.Droid
                             intent.PutExtra("inspection", JsonConvert.SerializeObject(inspectionVM));
                             // Request code 496 identifies this editor's result to the host; it
                             // must stay distinct from 304 and 543 used elsewhere.
-                            StartActivityForResult(intent, 496);
+                            Activity.StartActivityForResult(intent, 496);
                         }
                     }
                     catch (Exception ec)

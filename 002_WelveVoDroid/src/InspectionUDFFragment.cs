@@ -82,7 +82,7 @@ namespace WelveVo.Droid
                             // "inspection"; the editor reads this exact key.
                             intent.PutExtra("Inspection", JsonConvert.SerializeObject(inspection));
                             // Request code 543 marks the attribute editor's result.
-                            StartActivityForResult(intent, 543);
+                            Activity.StartActivityForResult(intent, 543);
                         }
                         
                     }

@@ -422,11 +422,12 @@ namespace WelveVo.Droid
                         // The new address is put into the local model before the save. If the save
                         // throws, the model keeps the new address, but the screen is not redrawn.
                         serviceRequestVM.IncidentAddress = JsonConvert.DeserializeObject<AddressVM>(data.GetStringExtra("updateAddress"));
-                        await this.serviceRequestService.UpdateServiceRequest(serviceRequestVM);
+                        serviceRequestVM = await this.serviceRequestService.UpdateServiceRequest(serviceRequestVM);
 
                         // The fields are redrawn only after the server update finishes, so the
                         // screen shows the saved address.
                         UpadteSRInfo();
+                        (ParentFragment as SRDetailFragment)?.RefreshFragment(serviceRequestVM);
                         ProgressBarLoader.Dismiss(progress);
                     }
 
@@ -445,6 +446,7 @@ namespace WelveVo.Droid
 
 
                         this.UpadteSRInfo();
+                        (ParentFragment as SRDetailFragment)?.RefreshFragment(serviceRequestVM);
                     }
 
                 }

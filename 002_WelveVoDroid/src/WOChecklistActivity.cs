@@ -215,6 +215,8 @@ namespace WelveVo.Droid
             if (result.WOID != 0)
             {
                 workOrder = result;
+                // The service's answers carry no percent; the detail shows it from the lines, as GetWorkOrder does.
+                workOrder.PercentComplete = workOrderService.CalculatePercentComplete(workOrder);
             }
             ShowChecklist();
             Intent intent = new Intent(this, typeof(MainActivity));

@@ -738,7 +738,7 @@ namespace WelveVo.Droid
                         Intent intentChecklist = new Intent(Activity, typeof(WOChecklistActivity));
                         intentChecklist.SetFlags(ActivityFlags.ClearTop | ActivityFlags.SingleTop);
                         intentChecklist.PutExtra("WorkOrder", JsonConvert.SerializeObject(wOrderModel));
-                        Context.StartActivity(intentChecklist);
+                        Activity.StartActivityForResult(intentChecklist, 457);
                         break;
 
                     case Resource.Id.fabComment:

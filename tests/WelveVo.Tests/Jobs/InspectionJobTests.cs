@@ -22,11 +22,11 @@ namespace WelveVo.Tests.Jobs
         }
 
         /// <summary>The index of the list row that shows the text.</summary>
-        static int RowOf(string screen, string text) =>
+        internal static int RowOf(string screen, string text) =>
             int.Parse(screen.Split('\n').First(l => l.StartsWith("    row ") && l.Contains(text)).Trim().Split(' ', ':')[1]);
 
         /// <summary>The number id of the field shown after the label.</summary>
-        static string FieldAfter(string screen, string label)
+        internal static string FieldAfter(string screen, string label)
         {
             var lines = screen.Split('\n').ToList();
             return lines[lines.FindIndex(l => l.Contains("\"" + label + "\"")) + 1].Trim().Split(' ')[0];

@@ -59,6 +59,10 @@ namespace WelveVo.Droid.Adapters.ConditionAssessment.WelveVo.Droid
                     var f = @object as AssetWOFragment;
                     f?.UpdateAssessment(assessmentVM);
                 }
+                else if (@object is CAUDFFragment udf)
+                {
+                    udf.UpdateAssessment(assessmentVM);
+                }
                 else if (@object is CADetailListTabFragment)
                 {
                     var f = @object as CADetailListTabFragment;
