@@ -62,7 +62,7 @@ namespace WelveVo.Tests.Jobs
             var detail = phone.Execute("row recyclerView_id " + row);
             Assert.Contains("\"" + asset.AssetName + "\"", Line(detail, "txt_assetname"));
             Assert.Contains("-- dialog", phone.Execute("menu menu_asset_delete"));
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
 
             Assert.DoesNotContain(server.Store.Assets, a => a.AssetID == asset.AssetID);
         }

@@ -67,9 +67,9 @@ namespace WelveVo.Tests.Jobs
         public void ThePointToolSelectsAssetsForANewWorkOrder()
         {
             using var phone = OpenTool("llPoint");
-            Assert.Contains("\"2LblAsset(s)\"", Line(phone.Execute("maptap gisMapView -93.3452 44.9441"), "btnGisAssets"));
+            Assert.Contains("\"2 Asset(s)\"", Line(phone.Execute("maptap gisMapView -93.3452 44.9441"), "btnGisAssets"));
             var list = phone.Execute("tap btnGisAssets");
-            Assert.Contains("Selected assets (2)", list);
+            Assert.Contains("Selected Assets (2)", list);
             Assert.Contains("HYD-0003", Line(list, "row 1:"));
 
             var add = phone.Execute("tap gisAssetCreateWO");
@@ -104,7 +104,7 @@ namespace WelveVo.Tests.Jobs
             var layers = phone.Execute("tap llDownload");
             Assert.StartsWith("== DownloadOfflineMapLayersActivity", layers);
             Assert.Contains("row 0: Assets", layers);
-            Assert.DoesNotContain("MsgSyncLayerPermission", phone.Execute("row recyclerview 0"));
+            Assert.DoesNotContain("permission to sync", phone.Execute("row recyclerview 0"));
         }
     }
 }

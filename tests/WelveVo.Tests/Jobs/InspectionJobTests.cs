@@ -72,7 +72,7 @@ namespace WelveVo.Tests.Jobs
             var inspection = () => server.Store.Inspections.SingleOrDefault(i => i.InspectionNumber == "INS-501");
 
             phone.Execute("select inspectionstatus 2");
-            Assert.Contains("[disabled, selected: Close]", Line(phone.Execute("dialog BtnOk"), "inspectionstatus"));
+            Assert.Contains("[disabled, selected: Close]", Line(phone.Execute("dialog OK"), "inspectionstatus"));
             Assert.Equal("Close", inspection().InspectionStatus);
             Assert.Contains("selected: Open", Line(phone.Execute("menu action_reopeninspection"), "inspectionstatus"));
             Assert.Equal("Open", inspection().InspectionStatus);
@@ -84,7 +84,7 @@ namespace WelveVo.Tests.Jobs
             Assert.Equal("70", inspection().AttributeZones.SelectMany(z => z.CustomFields).Single(f => f.FieldID == 701).CustomFieldData[0].FieldValue);
 
             phone.Execute("menu action_deleteinspection");
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
             Assert.Null(inspection());
         }
 
@@ -141,7 +141,7 @@ namespace WelveVo.Tests.Jobs
 
             Assert.True(server.Store.ConditionAssessments.Any(c => c.AssesmentID == 601));
             phone.Execute("menu action_delete");
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
             Assert.DoesNotContain(server.Store.ConditionAssessments, c => c.AssesmentID == 601);
         }
     }

@@ -42,7 +42,7 @@ namespace WelveVo.Tests.Jobs
         {
             using var phone = PartsTab();
             phone.Execute("tap AddLL");
-            var picker = phone.Execute("dialog LblStockItem");
+            var picker = phone.Execute("dialog Stock Item");
             phone.Execute("row rVPartsList " + RowOf(picker, "rVPartsList", "P-702"));
             phone.Execute("tap btn_done");
             phone.Execute("type etestunit 3");
@@ -55,7 +55,7 @@ namespace WelveVo.Tests.Jobs
             Assert.Equal(before - 2, Stock(7021).InStock);
 
             phone.Execute("long partsRecyclerView " + at);
-            phone.Execute("dialog BtnDelete");
+            phone.Execute("dialog Delete");
             Assert.Equal(-1, RowOf(phone.Execute("dialog Yes"), "partsRecyclerView", "Repair clamp"));
             Assert.Equal(before, Stock(7021).InStock);
         }
@@ -65,7 +65,7 @@ namespace WelveVo.Tests.Jobs
         {
             using var phone = PartsTab();
             phone.Execute("tap AddLL");
-            phone.Execute("dialog LblNonStockItem");
+            phone.Execute("dialog Non-Stock Item");
             var number = Line(phone.Execute("tap NSPartAdd"), "edit_nsPartName").Split('"')[1];
             phone.Execute("type edit_nsPartDescription Curb stop key");
             phone.Execute("select spinner_nsVender 1");
@@ -88,11 +88,27 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void TheNonStockFormChecksTheNameAndATakenNumberItself()
+        {
+            using var phone = PartsTab();
+            phone.Execute("tap AddLL");
+            phone.Execute("dialog Non-Stock Item");
+            phone.Execute("tap NSPartAdd");
+            var count = server.Store.Lookups.NSParts.Count;
+            Assert.Contains("Part Name is required", phone.Execute("tap quarevik_toolbar_save"));
+            phone.Execute("dialog OK");
+            phone.Execute("type edit_nsPartName " + server.Store.Lookups.NSParts[0].PartNumber);
+            phone.Execute("type edit_nsPartDescription Meter coupling");
+            Assert.Contains("This part # already exists", phone.Execute("tap quarevik_toolbar_save"));
+            Assert.Equal(count, server.Store.Lookups.NSParts.Count);
+        }
+
+        [Fact]
         public void SerialNumbersAreCollectedForAPartAndReturnedToStock()
         {
             using var phone = PartsTab();
             phone.Execute("tap AddLL");
-            var picker = phone.Execute("dialog LblStockItem");
+            var picker = phone.Execute("dialog Stock Item");
             phone.Execute("row rVPartsList " + RowOf(picker, "rVPartsList", "P-701"));
             phone.Execute("tap btn_done");
             phone.Execute("type etActestunit 1");

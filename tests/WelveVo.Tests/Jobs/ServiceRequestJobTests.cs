@@ -121,12 +121,12 @@ namespace WelveVo.Tests.Jobs
             Assert.Equal("Open", Stored("SR-1004").SRStatus);
 
             Assert.Contains("[selected: On Hold]", Line(phone.Execute("select SRStatus 2"), "SRStatus"));
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
             Assert.Equal("Hold", Stored("SR-1004").SRStatus);
 
             OpenDetail(phone, "SR-1005");
             phone.Execute("menu action_delete");
-            var list = phone.Execute("dialog BtnOk");
+            var list = phone.Execute("dialog OK");
             Assert.DoesNotContain(server.Store.ServiceRequests, s => s.SRNumber == "SR-1005");
             Assert.DoesNotContain("SR-1005", list);
         }
@@ -145,7 +145,7 @@ namespace WelveVo.Tests.Jobs
             Assert.Contains(Stored("SR-1002").SRCustomer, c => c.Customer == "Paul Grant" && c.CustomerID > 0);
 
             phone.Execute("tap img_cust_menu");
-            phone.Execute("dialog BtnEdit");
+            phone.Execute("dialog Edit");
             phone.Execute("type edtCustomerPhone 555-0199");
             Assert.Contains("555-0199", RowLine(phone.Execute("tap btnSaveCustomer"), "recycler_cust", 0));
             Assert.Equal("555-0199", Stored("SR-1002").SRCustomer.OrderBy(c => c.SRCustomerID).First().Address.Phone1);

@@ -35,7 +35,7 @@ namespace WelveVo.Tests.Jobs
             // The work-order list now reads the local store the going-offline filled.
             var rows = Rows(phone.Execute("menu mnuWO"), "recyclerView_common_list");
             Assert.InRange(rows, 1, server.Store.WorkOrders.Count(w => w.DomainID == 1));
-            Assert.Contains("BtnSync", Line(phone.Execute("menu hotSpot"), "lblOffline"));
+            Assert.Contains("\"Sync\"", Line(phone.Execute("menu hotSpot"), "lblOffline"));
         }
 
         [Fact]
@@ -47,7 +47,7 @@ namespace WelveVo.Tests.Jobs
 
             Assert.Contains("-- dialog: Error", answer);
             Assert.Contains("An error has occurred due to invalid data.", answer);
-            Assert.DoesNotContain("MsgSyncComplete", answer);
+            Assert.DoesNotContain("Sync complete", answer);
             Assert.False(Config.IS_OFFLINE);
         }
 
@@ -59,7 +59,7 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap fabHotSpot");
             phone.Execute("tap imgSetting");
             phone.Execute("tap RLLookup");
-            Assert.Contains("toast: MsgLoadLookupsSuccess", phone.Execute("dialog Yes"));
+            Assert.Contains("toast: Lookups loaded", phone.Execute("dialog Yes"));
             Assert.Equal(server.Store.Lookups.WOTypes.Count(t => t.DomainID == null || t.DomainID == 1), Config.MasterLookups.WOTypes.Count);
 
             phone.Execute("tap fabHotSpot");

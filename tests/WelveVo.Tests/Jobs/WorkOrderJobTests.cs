@@ -111,9 +111,9 @@ namespace WelveVo.Tests.Jobs
             using var phone = OpenList();
             Open(phone, "WO-1001");
             phone.Execute("select spnStatus 4");
-            Assert.Contains("-- dialog: TitleUpdateMeterReading", phone.Execute("dialog BtnOk"));
+            Assert.Contains("-- dialog: PM Meter Readings", phone.Execute("dialog OK"));
             Assert.Equal("Close", server.Store.WorkOrders.Single(w => w.WOID == 1001).WOStatus);
-            Assert.Contains("HYD-0001", Line(phone.Execute("dialog BtnOk"), "row 0:"));
+            Assert.Contains("HYD-0001", Line(phone.Execute("dialog OK"), "row 0:"));
             phone.Execute("back");
             Assert.Contains("[disabled, selected: Closed]", Line(phone.Screen(), "spnStatus"));
             Assert.Contains("[selected: Open]", Line(phone.Execute("menu wo_Reopen"), "spnStatus"));
@@ -124,7 +124,7 @@ namespace WelveVo.Tests.Jobs
             Assert.Contains("\"154\"", Line(phone.Execute("menu wo_CalculateCost"), "wo_cost"));
 
             phone.Execute("menu wo_Delete");
-            var list = phone.Execute("dialog BtnOk");
+            var list = phone.Execute("dialog OK");
             Assert.DoesNotContain(server.Store.WorkOrders, w => w.WOID == 1004);
             Assert.DoesNotContain("| WO-1004 |", list);
         }

@@ -51,7 +51,7 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("select ddlTaskName 1");
             Assert.Contains("Inspect site", Line(phone.Execute("tap btnSaveTask"), "row 0:"));
             phone.Execute("row rvTasks 0");
-            Assert.Contains("MsgNoItemsAvailable", phone.Execute("tap btnCompleteTask"));
+            Assert.Contains("No items available", phone.Execute("tap btnCompleteTask"));
             Assert.Contains("Inspect site", Line(phone.Execute("select woTaskTabs 1"), "row 0:"));
             phone.Execute("back");
 
