@@ -88,8 +88,9 @@ namespace WelveVo.Device
                 case "scan": Run(() => ZXing.Mobile.MobileBarcodeScanner.Supply(arg(1))); break;
                 case "maptap": var at = arg(2).Split(' '); Run(() => ((Esri.ArcGISRuntime.UI.Controls.MapView)Find(arg(1))).PerformTap(double.Parse(at[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture))); break;
                 case "push":
-                    var push = line.Trim().Substring(4).Trim().Split('|', 2);
-                    Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, null, true) ? null : "the app takes no push");
+                    var push = line.Trim().Substring(4).Trim().Split('|', 3);
+                    var data = Com.OneSignal.OneSignal.AdditionalData(push.Length > 2 ? push[2] : null);
+                    Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, data, true) ? null : "the app takes no push");
                     break;
                 default: note = "unknown command: " + parts[0]; break;
             }

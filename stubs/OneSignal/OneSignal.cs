@@ -1,19 +1,27 @@
 // Stand-in for the OneSignal Xamarin SDK (Com.OneSignal, Com.OneSignal.Abstractions), not the real thing.
 // There is no push service: StartInit and the builder record the app id and the handlers, SetSubscription
-// records the choice, and IdsAvailable keeps the callback. Nothing registers the device, so no player id
-// exists until the device supplies one.
+// records the choice, and IdsAvailable keeps the callback. EndInit registers the device as the service
+// would: a player id and a push token are made once for this device and kept in onesignal.json in the
+// app's data folder (FileSystem.AppDataDirectory), so the next start gets the same ones; then the
+// IdsAvailable callbacks run with them.
 //
 // DEVICE API (static, in Com.OneSignal.OneSignal):
 //   OneSignal.DeliverPush(title, body, additionalData, opened)   a push arrives: the received handler runs, and
 //                                                                 the opened handler too when opened is true
 //                                                                 (the device's `push` command)
-//   OneSignal.SupplyIds(playerId, pushToken)                    registration ids arrive: the IdsAvailable
-//                                                                 callbacks run
+//   OneSignal.AdditionalData(json)                              a push's data (a JSON object) as the payload's
+//                                                                 additionalData: strings, numbers, bools, nested
+//                                                                 objects as dictionaries and arrays as lists
 //   OneSignal.AppId / OneSignal.Subscribed / OneSignal.Pushes   what the app set up, and the pushes delivered
+//   OneSignal.PlayerId / OneSignal.PushToken                    the ids of this device's registration
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Security.Cryptography;
+using System.Text.Json;
 using Com.OneSignal.Abstractions;
+using Xamarin.Essentials;
 
 namespace Com.OneSignal.Abstractions
 {
@@ -91,7 +99,21 @@ namespace Com.OneSignal
             callback(id, token);
         }
 
-        internal static void Init(Builder builder) { lock (gate) setup = builder; }
+        /// <summary>Registers the device: this device's ids, made at its first registration and kept in its data folder.</summary>
+        internal static void Init(Builder builder)
+        {
+            var file = Path.Combine(FileSystem.AppDataDirectory, "onesignal.json");
+            var ids = File.Exists(file) ? JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(file)) : null;
+            if (ids == null || !ids.ContainsKey("PlayerId"))
+            {
+                ids = new Dictionary<string, string> { ["PlayerId"] = Guid.NewGuid().ToString(), ["PushToken"] = Convert.ToHexString(RandomNumberGenerator.GetBytes(32)).ToLowerInvariant() };
+                Directory.CreateDirectory(FileSystem.AppDataDirectory);
+                File.WriteAllText(file, JsonSerializer.Serialize(ids));
+            }
+            List<IdsAvailableCallback> waiting;
+            lock (gate) { setup = builder; playerId = ids["PlayerId"]; pushToken = ids["PushToken"]; waiting = idsCallbacks.ToList(); idsCallbacks.Clear(); }
+            foreach (var c in waiting) c(ids["PlayerId"], ids["PushToken"]);
+        }
 
         // ---- device API ----
 
@@ -100,6 +122,9 @@ namespace Com.OneSignal
         /// <summary>The last SetSubscription choice (null when the app has not made one).</summary>
         public static bool? Subscribed { get; private set; }
         public static IReadOnlyList<OSNotification> Pushes { get { lock (gate) return pushes.ToList(); } }
+        /// <summary>The player id and push token of the last registration (null before one).</summary>
+        public static string PlayerId { get { lock (gate) return playerId; } }
+        public static string PushToken { get { lock (gate) return pushToken; } }
 
         /// <summary>Delivers a push to the app's handlers: received always, opened too when opened is true.
         /// Returns false when the app has not initialised OneSignal (the push is dropped) or has unsubscribed.</summary>
@@ -128,12 +153,24 @@ namespace Com.OneSignal
             return true;
         }
 
-        /// <summary>Supplies the registration ids a push service would give, and runs the waiting IdsAvailable callbacks.</summary>
-        public static void SupplyIds(string playerID, string pushToken)
+        /// <summary>A push's data (a JSON object) as the payload's additionalData; null for no data.</summary>
+        public static Dictionary<string, object> AdditionalData(string json)
         {
-            List<IdsAvailableCallback> waiting;
-            lock (gate) { playerId = playerID; OneSignal.pushToken = pushToken; waiting = idsCallbacks.ToList(); idsCallbacks.Clear(); }
-            foreach (var c in waiting) c(playerID, pushToken);
+            if (string.IsNullOrWhiteSpace(json)) return null;
+            using var document = JsonDocument.Parse(json);
+            if (document.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("a push's data is a JSON object: " + json);
+            return (Dictionary<string, object>)Value(document.RootElement);
         }
+
+        static object Value(JsonElement e) => e.ValueKind switch
+        {
+            JsonValueKind.Object => e.EnumerateObject().ToDictionary(p => p.Name, p => Value(p.Value)),
+            JsonValueKind.Array => e.EnumerateArray().Select(Value).ToList(),
+            JsonValueKind.String => e.GetString(),
+            JsonValueKind.Number => e.TryGetInt64(out var n) ? n : e.GetDouble(),
+            JsonValueKind.True => true,
+            JsonValueKind.False => false,
+            _ => null
+        };
     }
 }

@@ -47,6 +47,7 @@ namespace WelveVo.Server
                 device.UserDeviceID = known?.UserDeviceID ?? store.UserDevices.Select(d => d.UserDeviceID).DefaultIfEmpty().Max() + 1;
                 store.UserDevices.Remove(known);
                 store.UserDevices.Add(device);
+                Console.WriteLine($"[server] push device of user {device.UserID}: player {device.PlayerID}, token {device.Token}, notifications {(device.IsEnabled ? "on" : "off")}");
                 return Json(device);
             });
 

@@ -2,9 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Android.App;
 using Com.OneSignal;
-using WelveVo.Device;
 using WelveVo.Models;
 using WelveVo.Tests.Server;
 using Xunit;
@@ -41,29 +39,35 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void TheDeviceRegistersAndAPushRefreshesTheListAndOpensTheAlerts()
+        public void TheStartRegistersTheDeviceAndLogOutTurnsItsPushesOff()
         {
-            OneSignal.SupplyIds("player-ntf", "push-token-ntf");
+            server.Store.UserDevices.Clear();
             using var phone = BootBehindLogIn();
             phone.Execute("start MainActivity");
-            var device = Assert.Single(server.Store.UserDevices, d => d.PlayerID == "player-ntf");
-            Assert.True(device.UserID == 1 && device.IsEnabled && device.Token == "push-token-ntf");
+            var device = Assert.Single(server.Store.UserDevices);
+            Assert.True(device.PlayerID == OneSignal.PlayerId && device.Token == OneSignal.PushToken && device.UserID == 1 && device.IsEnabled);
 
-            // The server changes a work order and alerts the user; the push names the record.
-            Assert.Contains("| WO-1002 |", phone.Execute("menu mnuWO"));
-            var wo = server.Store.WorkOrders.Single(w => w.WONumber == "WO-1002");
-            wo.WODescription = "Valve replaced, crew left the site";
-            server.Store.Alerts.Add(new NotificationAlertVM { NotificationAlertID = 99, UserID = 1, Text = "WO-1002 was updated", EntityType = "WO", EntityID = wo.WOID, CreatedDate = DateTime.Now });
-            OneSignal.DeliverPush("WO-1002 was updated", "Status changed", new Dictionary<string, object> { ["AlertData"] = "{\"EntityID\":\"" + wo.WOID + "\",\"EntityType\":\"WO\"}" });
-            ((UiContext)DeviceHost.UiContext).RunUntilIdle(e => throw e);
-            var list = phone.Screen();
-            Assert.Contains("Valve replaced, crew left the site", list);
-            Assert.Contains("\"" + Unread().Count + "\"", Line(list, "txtNotificationCount"));
+            phone.Execute("menu mnulogout");
+            Assert.False(Assert.Single(server.Store.UserDevices, d => d.PlayerID == OneSignal.PlayerId).IsEnabled);
+        }
 
-            // Tapping a push opens the alert list.
-            var alerts = phone.Execute("push WO-1002 was updated|Status changed");
+        [Fact]
+        public void APushWithARecordsDataRefetchesItAndOpensTheAlerts()
+        {
+            using var phone = BootBehindLogIn();
+            phone.Execute("start MainActivity");
+            var row = phone.Execute("menu mnuWO").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("row ") && l.Contains("| WO-1004 |"));
+            phone.Execute("row recyclerView_common_list " + row.Split(':')[0].Substring(4));
+            phone.Execute("menu mnuDashboard");
+
+            // The server changes the work order and alerts the user; the push's data names the record.
+            var wo = server.Store.WorkOrders.Single(w => w.WONumber == "WO-1004");
+            wo.WODescription = "Parts came in, valve swapped";
+            server.Store.Alerts.Add(new NotificationAlertVM { NotificationAlertID = 99, UserID = 1, Text = "WO-1004 was updated", EntityType = "WO", EntityID = wo.WOID, CreatedDate = DateTime.Now });
+            var alerts = phone.Execute("push WO-1004 was updated|Parts came in|{\"AlertData\":\"{\\\"EntityID\\\":" + wo.WOID + ",\\\"EntityType\\\":\\\"WO\\\"}\"}");
             Assert.Contains("NotificationFragment", alerts.Split('\n')[0]);
-            Assert.Contains("WO-1002 was updated |", alerts);
+            Assert.Contains("WO-1004 was updated |", alerts);
+            Assert.Contains("Parts came in, valve swapped", Line(phone.Execute("menu mnuDashboard"), "row 0:"));
         }
 
         [Fact]
