@@ -506,6 +506,12 @@ namespace WelveVo.Droid
                         //refresh list to get new maintenance tasks
                         await ((InspectionListFragment)currentFragment).RefreshList();
                     }
+                    // A detail open on the pushed record loads it again.
+                    var detail = SupportFragmentManager.Fragments.LastOrDefault(f => f.IsVisible && (f is WODetailFragment || f is SRDetailFragment));
+                    if (detail is WODetailFragment woDetail && entityType == "WO" && woDetail.WOID == entityID)
+                        woDetail.RefreshFragment(await workOrderService.GetWorkOrder(entityID, false));
+                    else if (detail is SRDetailFragment srDetail && entityType == "SR" && srDetail.SRID == entityID)
+                        srDetail.RefreshFragment(await serviceRequestService.GetServiceRequest(entityID, false));
                 }
             }
             catch (Exception)

@@ -73,7 +73,7 @@ namespace WelveVo.Droid
 
         #region FIELD
         // Initialize Models
-        private int SRID;
+        internal int SRID;
         private ServiceRequestVM serviceRequest;
         private LookupService lookupService = null;
         private ServiceRequestService serviceRequestService = null;

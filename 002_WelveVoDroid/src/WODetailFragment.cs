@@ -74,7 +74,7 @@ namespace WelveVo.Droid
         private TextView txt_Days_Active;
         private TextView wo_Percentage;
         private TextView wo_Days_Active;
-        private int WOID;
+        internal int WOID;
         private WorkOrderVM wOrderModel;
         private LookupService lookupService;
         private WorkOrderService wOService;

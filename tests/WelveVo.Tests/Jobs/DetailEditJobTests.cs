@@ -33,7 +33,7 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap btnUdfSave");
 
             phone.Execute("select inspectionstatus 2");
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
 
             var inspection = server.Store.Inspections.Single(i => i.InspectionNumber == "INS-501");
             Assert.Equal("Close", inspection.InspectionStatus);
@@ -71,7 +71,7 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap btn_Save");
 
             phone.Execute("select SRStatus 1");
-            phone.Execute("dialog BtnOk");
+            phone.Execute("dialog OK");
 
             var request = server.Store.ServiceRequests.Single(s => s.SRNumber == "SR-1001");
             Assert.Equal("Open", request.SRStatus);
