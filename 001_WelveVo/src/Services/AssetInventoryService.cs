@@ -1305,7 +1305,7 @@ namespace WelveVo.Services
                 // work-order asset's LastReading below is what lets a later offline validation
                 // compare against it. Readings with no stored work order, or whose asset is not on
                 // it, are only queued.
-                assetReadingVM.AssetReadingID = await queueRepository.SaveToQueue(assetReadingVM.AssetID, "AssetInventory", "Post", "/api/mobile/AssetInventory/Reading", ProcessType.ADD, null, null, JsonConvert.SerializeObject(assetReadingVM));
+                assetReadingVM.AssetReadingID = await queueRepository.SaveToQueue(assetReadingVM.AssetID, "AssetInventory", "Post", "/api/mobile/AssetInventory/Reading", ProcessType.METERREADING_ADD, null, null, JsonConvert.SerializeObject(assetReadingVM));
                 if (assetReadingVM.WOID.HasValue)
                 {
                     var wo = await workOrderRepository.GetAsync(assetReadingVM.WOID.Value);

@@ -386,10 +386,9 @@ namespace WelveVo.Services
                             }
                         }
                         break;
-                    // Other asset process types send nothing here, and result stays null.
                     case EntityType.AssetInventory:
-                        //here may be ADD or COMMENT_ADD, so check item.ProcessType
-                        if (item.ProcessType == ProcessType.ADD || item.ProcessType == ProcessType.COMMENT_ADD)
+                        //here may be ADD, UPDATE or COMMENT_ADD, so check item.ProcessType
+                        if (item.ProcessType == ProcessType.ADD || item.ProcessType == ProcessType.UPDATE || item.ProcessType == ProcessType.COMMENT_ADD)
                         {
                             result = await ConfigureApiCall<AssetVM>(item);
 
