@@ -161,7 +161,7 @@ namespace WelveVo.Droid
                 {
                     var resetMeter = new ResetMeterFragment();
                     resetMeter.assetId = assetId;
-                    resetMeter.meterType = meterTypes.Where(m => m.Id > 0).ToList();
+                    resetMeter.meterType = meterTypes.ToList();
                     resetMeter.Show(SupportFragmentManager, "ResetMeterFragment");
                 }
                 catch (Exception ex)

@@ -402,7 +402,7 @@ namespace WelveVo.Droid
                     }
                     else
                     {
-                        DialogAlert.Show(this, QuarevikAMCaption.Get("Common", "TitleWarning"), QuarevikAMCaption.Get("Common", "WarningMsg"), QuarevikAMCaption.Get("Common", "TitleError"), null);
+                        DialogAlert.Show(this, QuarevikAMCaption.Get("Common", "WarningMsg"), QuarevikAMCaption.Get("Common", "TitleWarning"), QuarevikAMCaption.Get("Common", "TitleError"), null);
                     }
                 }
             }

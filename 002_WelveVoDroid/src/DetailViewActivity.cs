@@ -378,6 +378,10 @@ namespace WelveVo.Droid
                     line.TotalCost = line.UnitCost.HasValue && actual.HasValue ? (double?)Math.Round(line.UnitCost.Value * actual.Value, 2) : null;
                     if (pendingIssueDetails != null)
                         line.PartsIssueDetail = pendingIssueDetails;
+                    // Collected numbers beyond the new count no longer apply.
+                    int rows = (int)Math.Ceiling(actual.GetValueOrDefault());
+                    if (line.PartsIssueDetail != null && line.PartsIssueDetail.Count > rows)
+                        line.PartsIssueDetail = line.PartsIssueDetail.Take(rows).ToList();
                     result = await workOrderService.UpdateMaterialResourceUnits(line.WOResourceID, line);
                 }
                 ProgressBarLoader.Dismiss(progress);

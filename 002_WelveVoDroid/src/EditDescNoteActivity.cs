@@ -425,14 +425,15 @@ namespace WelveVo.Droid
                         break;
                 }
 
-                var valid = srValidator.Validate(serviceRequest).IsValid;
-                if (valid)
+                var validateResult = srValidator.Validate(serviceRequest);
+                if (validateResult.IsValid)
                 {
                     serviceRequestVM = await serviceRequestService.UpdateServiceRequest(serviceRequest);
                     return true;
                 }
-                else
-                    return false;
+                ProgressBarLoader.Dismiss(progress);
+                DialogAlert.ShowErrorMessages(this, validateResult.Errors.Select(e => e.ErrorMessage).ToList(), () => { });
+                return false;
             }
             catch (Exception ex)
             {

@@ -212,9 +212,9 @@ namespace WelveVo.Droid
                     {
                         SRCustomerAdapter.UpdateList(srCustomers);
                     }
-                    // These handlers are attached on every SetData call that finds customers.
-                    // After n calls, one tap runs the handler n times.
-                    SRCustomerAdapter.callHandler += (object sender, string e) =>
+                    // The handlers are assigned, not added, so a redraw replaces them and one tap
+                    // runs each once.
+                    SRCustomerAdapter.callHandler = (object sender, string e) =>
                     {
                         {
                             try
@@ -235,7 +235,7 @@ namespace WelveVo.Droid
                             }
                         }
                     };
-                    SRCustomerAdapter.optionHandler += (object sen, int pos) =>
+                    SRCustomerAdapter.optionHandler = (object sen, int pos) =>
                         {
                             if (canEdit == true && Config.IS_OFFLINE == false && isUserAllowed == true)
                             {

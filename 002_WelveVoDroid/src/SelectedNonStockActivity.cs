@@ -144,7 +144,7 @@ namespace WelveVo.Droid
                                     DateTimeOffset.TryParse(((EditText)matView.FindViewById(Resource.Id.et_nonstocktPartTransactionDate)).Text, out tranDate);
                                     // Unlike the TryParse above, Parse throws on an empty or
                                     // invalid date, so a blank transaction date fails the save.
-                                    var transactiondate = DateTimeOffset.Parse(((EditText)matView.FindViewById(Resource.Id.et_nonstocktPartTransactionDate)).Text).UtcDateTime;
+                                    materialResourceVM.ResourceDate = DateTimeOffset.Parse(((EditText)matView.FindViewById(Resource.Id.et_nonstocktPartTransactionDate)).Text).UtcDateTime;
                                 }
                                 materialResourceListVM.Add(materialResourceVM);
                             }

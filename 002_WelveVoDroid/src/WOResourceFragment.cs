@@ -329,6 +329,7 @@ namespace WelveVo.Droid
                     if (resourceAdapter != null)
                     {
                         resourceAdapter.UpdateList(woResourceVM);
+                        SetTotalCost();
                     }
                     else
                     {

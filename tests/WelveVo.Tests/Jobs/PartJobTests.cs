@@ -81,10 +81,11 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("type et_nonstocktPartsCost 12.5");
             phone.Execute("type et_nonstocktPartsEstimatedUnit 2");
             phone.Execute("type et_nonstocktPartsActualUnit 2");
+            phone.Execute("type et_nonstocktPartTransactionDate 11/02/2026");
             phone.Execute("select selectedNonstockParts_AccountNo 1");
 
             var tab = phone.Execute("tap selectedNonStockParts_Save");
-            Assert.True(RowOf(tab, "partsRecyclerView", number + " | Curb stop key | 2.00 | 2.00 | $12.50 | $25.00") >= 0, tab);
+            Assert.Contains(tab.Split('\n'), l => l.Contains(": 11/02/2026 ") && l.Contains(number + " | Curb stop key | 2.00 | 2.00 | $12.50 | $25.00"));
         }
 
         [Fact]

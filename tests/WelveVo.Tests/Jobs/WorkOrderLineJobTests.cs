@@ -81,7 +81,9 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap fabAddTime");
             phone.Execute("type etTimeHours 2");
             phone.Execute("tap btnSaveTime");
-            Assert.Contains("    row 1: John Doe | Regular", phone.Execute("select viewpager 2"));
+            var resources = phone.Execute("select viewpager 2");
+            Assert.Contains("    row 1: John Doe | Regular", resources);
+            Assert.Contains("\"$ 302.00\"", Line(resources, "tcst"));
 
             phone.Execute("select viewpager 4");
             phone.Execute("tap AddLL");
