@@ -3,7 +3,9 @@
 // Tree nodes (TreeView/Category|Class/{parentId}, 0 = top level) are the domain's categories or classes;
 // a tree filter (an item of FilterType "Tree Filter" on CategoryID/ClassID) and AssetCount take the
 // node with everything below it. Meter readings live with the app (started empty); a reading of a
-// meter type with IsHigher must not be lower than the asset's latest earlier one of that type.
+// meter type with IsHigher must not be lower than the asset's latest earlier one of that type, taken
+// since that meter's last reset (ResetReading). The asset detail carries the feature service's
+// feature whose FACILITYID is the asset's number (GISVariables), when there is one.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -16,6 +18,7 @@ using WelveVo.Mappers;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;
 using WelveVo.Models.GIS;
+using WelveVo.Models.WorkOrder;
 using static WelveVo.Server.ServerApp;
 
 namespace WelveVo.Server
@@ -25,6 +28,9 @@ namespace WelveVo.Server
         public static void Map(WebApplication app, Store store)
         {
             var readings = new List<AssetReadingVM>();
+            // A reset keeps the highest reading id of its moment: readings up to it no longer bind later ones.
+            var resets = new List<(int AssetID, string MeterType, int LastID)>();
+            int NextReadingId() => readings.Select(r => r.AssetReadingID).Concat(resets.Select(r => r.LastID)).DefaultIfEmpty(0).Max() + 1;
             int Domain(HttpContext c) => Session.Of(c).DomainID;
             IEnumerable<AssetVM> Assets(HttpContext c) => store.Assets.Where(a => a.DomainID == Domain(c));
             AssetVM Find(HttpContext c, int id) => Assets(c).FirstOrDefault(a => a.AssetID == id);
@@ -128,6 +134,7 @@ namespace WelveVo.Server
                 asset.UniqueValue = string.IsNullOrEmpty(asset.UniqueValue) ? asset.AssetNumber : asset.UniqueValue;
                 asset.ChildAssets = new List<AssetVM>();
                 asset.AttributeZones = new List<ClassAttributeZoneVM>();
+                asset.LastInsertedID = asset.AssetID;
                 store.Assets.Add(asset);
                 return Json(Detail(store, asset));
             });
@@ -168,16 +175,16 @@ namespace WelveVo.Server
             {
                 var reading = await Body<AssetReadingVM>(c.Request);
                 if (reading == null || Find(c, reading.AssetID) == null) return Fail("Asset " + reading?.AssetID + " not found.", 404);
-                return Json(Validate(store, readings, reading));
+                return Json(Validate(store, readings, resets, reading));
             });
             app.MapPost("/api/mobile/AssetInventory/Reading", async (HttpContext c) =>
             {
                 var reading = await Body<AssetReadingVM>(c.Request);
                 var asset = reading == null ? null : Find(c, reading.AssetID);
                 if (asset == null) return Fail("Asset " + reading?.AssetID + " not found.", 404);
-                var check = Validate(store, readings, reading);
+                var check = Validate(store, readings, resets, reading);
                 if (!check.IsReadingValid || !check.IsReadingDateValid) return Fail(check.IsReadingValid ? check.InvalidReadingDateMsg : check.InvalidReadingMsg);
-                reading.AssetReadingID = readings.Select(r => r.AssetReadingID).DefaultIfEmpty(0).Max() + 1;
+                reading.AssetReadingID = NextReadingId();
                 reading.AssetName = asset.AssetName;
                 reading.AssetNumber = asset.AssetNumber;
                 readings.Add(reading);
@@ -191,7 +198,7 @@ namespace WelveVo.Server
                 reading.AssetReadingID = readingId;
                 reading.AssetID = stored.AssetID;
                 reading.MeterType = stored.MeterType;
-                var check = Validate(store, readings, reading);
+                var check = Validate(store, readings, resets, reading);
                 if (!check.IsReadingValid || !check.IsReadingDateValid) return Fail(check.IsReadingValid ? check.InvalidReadingDateMsg : check.InvalidReadingMsg);
                 stored.Reading = reading.Reading;
                 stored.ReadingDate = reading.ReadingDate;
@@ -201,6 +208,51 @@ namespace WelveVo.Server
             app.MapDelete("/api/mobile/AssetInventory/{id:int}/Reading/{readingId:int}", (HttpContext c, int id, int readingId) =>
                 Find(c, id) == null ? Fail("Asset " + id + " not found.", 404)
                     : Json(readings.RemoveAll(r => r.AssetID == id && r.AssetReadingID == readingId) > 0));
+            // ResetMeterType: the asset's meters of the types sent start over.
+            app.MapPost("/api/mobile/AssetInventory/{id:int}/ResetReading", async (HttpContext c, int id) =>
+            {
+                var asset = Find(c, id);
+                if (asset == null) return Fail("Asset " + id + " not found.", 404);
+                var meters = (await Body<List<MeterTypeVM>>(c.Request) ?? new List<MeterTypeVM>()).Select(t => store.Lookups.MeterTypes?.FirstOrDefault(m =>
+                    m.MeterTypeID == t.MeterTypeID || string.Equals(m.MeterType, t.MeterType, StringComparison.OrdinalIgnoreCase))).ToList();
+                if (meters.Count == 0 || meters.Contains(null)) return Fail("Unknown meter type.", 400);
+                var last = NextReadingId() - 1;
+                resets.AddRange(meters.Distinct().Select(m => (id, m.MeterType, last)));
+                return Json("Meter " + string.Join(", ", meters.Select(m => m.MeterType).Distinct()) + " of " + asset.AssetNumber + " reset.");
+            });
+            // UpdateMeterReadingWOAssets (a PM work order's close): every reading under the rules above, or none.
+            app.MapPut("/api/mobile/AssetInventory/MeterReadingWOAssets", async (HttpContext c) =>
+            {
+                var added = new List<AssetReadingVM>();
+                foreach (var reading in await Body<List<AssetReadingVM>>(c.Request) ?? new List<AssetReadingVM>())
+                {
+                    var asset = Find(c, reading.AssetID);
+                    if (asset == null) return Fail("Asset " + reading.AssetID + " not found.", 404);
+                    reading.AssetReadingID = 0;
+                    var check = Validate(store, readings.Concat(added).ToList(), resets, reading);
+                    if (!check.IsReadingValid || !check.IsReadingDateValid) return Fail(asset.AssetNumber + ": " + (check.IsReadingValid ? check.InvalidReadingDateMsg : check.InvalidReadingMsg));
+                    reading.AssetReadingID = NextReadingId() + added.Count;
+                    reading.AssetName = asset.AssetName;
+                    reading.AssetNumber = asset.AssetNumber;
+                    added.Add(reading);
+                }
+                readings.AddRange(added);
+                return Json(true);
+            });
+            // UpdateNextReading: the PM's next run starts from the asset's latest reading of the meter; the
+            // asset's line on the PM's work orders carries it (GetMeterReadingWOAssets offers it).
+            app.MapPut("/api/mobile/AssetInventory/UpdateNextReading", async (HttpContext c) =>
+            {
+                foreach (var pm in await Body<List<WOAssetsWithPMDetailsVM>>(c.Request) ?? new List<WOAssetsWithPMDetailsVM>())
+                {
+                    var latest = readings.Where(r => r.AssetID == pm.AssetID && string.Equals(r.MeterType, pm.MeterType, StringComparison.OrdinalIgnoreCase))
+                        .OrderByDescending(r => r.ReadingDate).ThenByDescending(r => r.AssetReadingID).FirstOrDefault();
+                    if (Find(c, pm.AssetID) == null || latest == null) return Fail("No " + pm.MeterType + " reading of asset " + pm.AssetID + ".", 404);
+                    foreach (var line in store.WorkOrders.Where(w => w.PMID == pm.PMID && w.DomainID == Domain(c)).SelectMany(w => w.WorkOrderAssets ?? new List<WorkOrderAssetVM>()).Where(a => a.AssetID == pm.AssetID))
+                        line.MeterReading = new WorkOrderMReadingVM { MeterType = latest.MeterType, Reading = latest.Reading, Date = latest.ReadingDate, Comments = latest.Comments };
+                }
+                return Json(true);
+            });
         }
 
         static int Depth(List<(int Id, int? Parent, string Text, bool PM)> nodes, int id)
@@ -291,14 +343,15 @@ namespace WelveVo.Server
             }).ToList();
             asset.CorrectiveCount = asset.WorkOrders.Count(w => !string.Equals(w.WOType, "Preventive", StringComparison.OrdinalIgnoreCase));
             asset.PreventativeCount = asset.WorkOrders.Count(w => string.Equals(w.WOType, "Preventive", StringComparison.OrdinalIgnoreCase));
+            asset.GISVariables = FeatureService.Attributes(store, stored);
             return asset;
         }
 
         /// <summary>
         /// A reading may not lie in the future, and a meter type counting up (IsHigher) may not go below
-        /// the asset's latest earlier reading of that type (nor above a later one).
+        /// the asset's latest earlier reading of that type since the meter's last reset (nor above a later one).
         /// </summary>
-        static MAssetReadingValidVM Validate(Store store, List<AssetReadingVM> readings, AssetReadingVM reading)
+        static MAssetReadingValidVM Validate(Store store, List<AssetReadingVM> readings, List<(int AssetID, string MeterType, int LastID)> resets, AssetReadingVM reading)
         {
             var result = new MAssetReadingValidVM { IsReadingValid = true, IsReadingDateValid = true };
             if (reading.ReadingDate > DateTime.Now.AddMinutes(5))
@@ -320,7 +373,9 @@ namespace WelveVo.Server
             }
             else if (meter.IsHigher == true)
             {
-                var same = readings.Where(r => r.AssetID == reading.AssetID && r.MeterType == meter.MeterType && r.AssetReadingID != reading.AssetReadingID).ToList();
+                int since(int id) => resets.Count(x => x.AssetID == reading.AssetID && x.MeterType == meter.MeterType && x.LastID < (id == 0 ? int.MaxValue : id));
+                var same = readings.Where(r => r.AssetID == reading.AssetID && r.MeterType == meter.MeterType && r.AssetReadingID != reading.AssetReadingID
+                    && since(r.AssetReadingID) == since(reading.AssetReadingID)).ToList();
                 var before = same.Where(r => r.ReadingDate <= reading.ReadingDate).OrderByDescending(r => r.ReadingDate).FirstOrDefault();
                 var after = same.Where(r => r.ReadingDate > reading.ReadingDate).OrderBy(r => r.ReadingDate).FirstOrDefault();
                 if (before != null && reading.Reading < before.Reading)

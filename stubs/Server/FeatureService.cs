@@ -107,6 +107,18 @@ namespace WelveVo.Server
             });
         }
 
+        /// <summary>An asset detail's GISVariables: the layer's fields and the asset's feature (FACILITYID = its number, in its domain); null without one.</summary>
+        public static GISAttributesVM Attributes(Store store, AssetVM asset)
+        {
+            var feature = Features(store).FirstOrDefault(f => Equals(f.attributes["DomainID"], asset.DomainID)
+                && string.Equals(f.attributes["FACILITYID"] as string, asset.AssetNumber, StringComparison.OrdinalIgnoreCase));
+            return feature.attributes == null ? null : new GISAttributesVM
+            {
+                fields = Fields.Select(f => new Field { name = f.name, alias = f.name, type = f.type, length = f.length ?? 0 }).ToList(),
+                features = new List<Features> { new Features { attributes = feature.attributes } }
+            };
+        }
+
         static IEnumerable<object> FieldInfo(List<string> outFields) =>
             Fields.Where(f => outFields == null || outFields.Contains(f.name, StringComparer.OrdinalIgnoreCase))
                 .Select(f => f.length == null ? (object)new { f.name, f.type, alias = f.name } : new { f.name, f.type, alias = f.name, f.length });

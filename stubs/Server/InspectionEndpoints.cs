@@ -14,6 +14,7 @@ using WelveVo.Mappers;
 using WelveVo.Models.Common;
 using WelveVo.Models.ConditionAssessment;
 using WelveVo.Models.Inspection;
+using WelveVo.Models.WorkOrder;
 using static WelveVo.Server.ServerApp;
 
 namespace WelveVo.Server
@@ -78,6 +79,18 @@ namespace WelveVo.Server
             });
             app.MapDelete("/api/mobile/inspection/{id:int}", (HttpContext context, int id) =>
                 Inspection(context, id) is InspectionVM found ? Json(store.Inspections.Remove(found)) : Fail("Inspection " + id + " not found.", 404));
+
+            // AddWOToInspection (also replayed from the offline queue): the work orders join the inspection's list.
+            app.MapPost("/api/mobile/inspection/Test", async (HttpContext context) =>
+            {
+                var test = await Body<WorkOrderTestVM>(context.Request) ?? new WorkOrderTestVM();
+                var inspection = Inspection(context, test.TestId);
+                if (inspection == null) return Fail("Inspection " + test.TestId + " not found.", 404);
+                var linked = Linked(store, inspection.DomainID, inspection.WorkOrders, test);
+                if (linked == null) return Fail("Work order " + string.Join(", ", test.WOIds ?? new List<int>()) + " not found.", 404);
+                inspection.WorkOrders = linked;
+                return Json(inspection);
+            });
 
             app.MapGet("/api/mobile/Inspection/AttributeZones/{typeId:int}", (HttpContext context, int typeId) =>
                 Json(Zones(Session.Of(context).DomainID, typeId)));
@@ -149,6 +162,17 @@ namespace WelveVo.Server
                 store.ConditionAssessments[store.ConditionAssessments.IndexOf(stored)] = assessment;
                 return Json(assessment);
             });
+            // AddWOToConditionAssessment: the work orders join the assessment's list.
+            app.MapPost("/api/mobile/ConditionAssessments/Test", async (HttpContext context) =>
+            {
+                var test = await Body<WorkOrderTestVM>(context.Request) ?? new WorkOrderTestVM();
+                var assessment = Assessment(context, test.TestId);
+                if (assessment == null) return Fail("Condition assessment " + test.TestId + " not found.", 404);
+                var linked = Linked(store, assessment.DomainID, assessment.WorkOrders, test);
+                if (linked == null) return Fail("Work order " + string.Join(", ", test.WOIds ?? new List<int>()) + " not found.", 404);
+                assessment.WorkOrders = linked;
+                return Json(assessment);
+            });
             // CanDelete: an assessment with work orders linked to it stays.
             app.MapGet("/api/mobile/ConditionAssessments/CanDelete/{id:int}", (HttpContext context, int id) =>
                 Assessment(context, id) is ConditionAssessmentVM found ? Json(!(found.WorkOrders ?? new List<WelveVo.Models.WorkOrder.WorkOrderListVM>()).Any()) : Fail("Condition assessment " + id + " not found.", 404));
@@ -195,6 +219,17 @@ namespace WelveVo.Server
                     }).OrderBy(f => f.SortOrder).ToList();
                 return Json(fields);
             });
+        }
+
+        /// <summary>The linked work orders with those the test names (WOIds, WOId) added, or null when one is not in the domain.</summary>
+        static List<WorkOrderListVM> Linked(Store store, int domainId, IEnumerable<WorkOrderListVM> linked, WorkOrderTestVM test)
+        {
+            var found = (test.WOIds ?? new List<int>()).Append(test.WOId).Where(id => id > 0).Distinct()
+                .Select(id => store.WorkOrders.FirstOrDefault(w => w.WOID == id && w.DomainID == domainId)).ToList();
+            if (found.Count == 0 || found.Contains(null)) return null;
+            var list = (linked ?? new List<WorkOrderListVM>()).ToList();
+            list.AddRange(found.Where(w => list.All(l => l.WOID != w.WOID)).Select(WorkOrderMapper.Map_WorkOrderVM_WorkOrderListVM));
+            return list;
         }
 
         static T Copy<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));

@@ -38,13 +38,19 @@ namespace WelveVo.Server
                 return Json(Page(records, ServiceRequestMappers.Map_ServiceRequestVM_ServiceRequestLisVM, await Body<DataSourceRequest>(context.Request), context.Request));
             });
 
-            // GetWorkOrder / GetServiceRequest: the record of the session's domain, or 404.
+            // GetWorkOrder / GetServiceRequest: the record of the session's domain (a request with its linked work order's fields), or 404.
             app.MapGet("/api/mobile/workorders/{id:int}", (HttpContext context, int id) =>
                 store.WorkOrders.FirstOrDefault(w => w.WOID == id && w.DomainID == Session.Of(context).DomainID) is WorkOrderVM wo
                     ? Json(wo) : Fail("Work order " + id + " not found.", 404));
             app.MapGet("/api/mobile/serviceRequests/{id:int}", (HttpContext context, int id) =>
                 store.ServiceRequests.FirstOrDefault(s => s.SRID == id && s.DomainID == Session.Of(context).DomainID) is ServiceRequestVM sr
-                    ? Json(sr) : Fail("Service request " + id + " not found.", 404));
+                    ? Linked(store, sr) : Fail("Service request " + id + " not found.", 404));
+        }
+
+        static IResult Linked(Store store, ServiceRequestVM sr)
+        {
+            ServiceRequestEndpoints.LinkedWorkOrder(store, sr);
+            return Json(sr);
         }
 
         static bool IsUserIdRequired(HttpRequest request) =>

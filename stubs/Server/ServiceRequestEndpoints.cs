@@ -24,12 +24,14 @@ namespace WelveVo.Server
             // GetNextNumber: the number after the highest "SR-n" of the store.
             app.MapGet("/api/mobile/serviceRequests/nextNumber", () => Json(NextNumber("SR-", store.ServiceRequests.Select(s => s.SRNumber))));
 
-            // CreateServiceRequest: the next id (and the next number when the one sent is taken), kept in the session's domain.
+            // CreateServiceRequest: the next id (also as LastInsertedID, for the offline queue) and the next number when the
+            // one sent is taken, kept in the session's domain.
             app.MapPost("/api/mobile/serviceRequests", async (HttpContext context) =>
             {
                 var session = Session.Of(context);
                 var sr = await Body<ServiceRequestVM>(context.Request);
                 sr.SRID = store.ServiceRequests.Select(s => s.SRID).DefaultIfEmpty(0).Max() + 1;
+                sr.LastInsertedID = sr.SRID;
                 sr.DomainID = session.DomainID;
                 if (string.IsNullOrWhiteSpace(sr.SRNumber) || store.ServiceRequests.Any(s => s.SRNumber == sr.SRNumber))
                 {
@@ -335,6 +337,21 @@ namespace WelveVo.Server
             sr.ModifiedDate = DateTime.Now;
             sr.ErrorMessage = null;
             sr.OldEntity = null;
+            LinkedWorkOrder(store, sr);
+        }
+
+        /// <summary>The linked work order as the request's work-order tab shows it: number, status, task, priority, people, description.</summary>
+        public static void LinkedWorkOrder(Store store, ServiceRequestVM sr)
+        {
+            var wo = sr.WOID > 0 ? store.WorkOrders.FirstOrDefault(w => w.WOID == sr.WOID && w.DomainID == sr.DomainID) : null;
+            if (wo == null) return;
+            sr.WONumber = wo.WONumber;
+            (sr.WOStatus, sr.WOStatusColor, sr.WOStatusInitial) = (wo.WOStatus, wo.WOStatusColor, wo.WOStatusInitial);
+            (sr.TaskID, sr.TaskName, sr.WODate, sr.WOType, sr.WODesc) = (wo.MainTaskID, wo.MainTask, wo.WODate, wo.WOType, wo.WODescription);
+            (sr.WOPriority, sr.WOPriorityColor) = (wo.WOPriority, wo.WOPriorityColor);
+            (sr.WODepartment, sr.WODivision, sr.WOSupervisor, sr.WOLead) = (wo.ParentDivision, wo.Division, wo.Supervisor, wo.LeadWorker);
+            sr.WOAddress = wo.Address?.Address1;
+            sr.WOAsset = string.Join(", ", (wo.WorkOrderAssets ?? new List<WelveVo.Models.WorkOrder.WorkOrderAssetVM>()).Select(a => a.AssetName));
         }
 
         /// <summary>A request with a parent joins its chain: every member carries the whole chain, root first.</summary>

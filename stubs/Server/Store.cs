@@ -67,6 +67,8 @@ namespace WelveVo.Server
         public List<PartVM> Parts { get; set; }
         public List<NotificationAlertVM> Alerts { get; set; }
         public List<CommentsVM> Comments { get; set; }
+        /// <summary>The checklist lines each task brings to a work order (WO-6, "add from task checklists").</summary>
+        public List<TaskChecklistVM> TaskChecklists { get; set; }
         /// <summary>Work-order quick-pick templates by user name.</summary>
         public Dictionary<string, List<WOQuickPickVM>> WOQuickPicks { get; set; }
         public List<UserDeviceVM> UserDevices { get; set; } = new List<UserDeviceVM>();

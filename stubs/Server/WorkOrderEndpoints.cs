@@ -25,7 +25,8 @@ namespace WelveVo.Server
             // GetNextNumber: the number after the highest "WO-n" of the store.
             app.MapGet("/api/mobile/workorders/nextNumber", () => Json(NextNumber(store)));
 
-            // CreateWorkOrder: the next id (and the next number when the one sent is empty or taken), kept in the session's domain.
+            // CreateWorkOrder: the next id (also as LastInsertedID, which the offline queue moves children to) and the
+            // next number when the one sent is empty or taken, kept in the session's domain.
             app.MapPost("/api/mobile/workorders", async (HttpContext context) =>
             {
                 var wo = await Body<WorkOrderVM>(context.Request);
@@ -236,6 +237,7 @@ namespace WelveVo.Server
             Address(store, wo, null);
             FollowLinkedRequest(store, wo);
             Derive(store, session, wo);
+            wo.LastInsertedID = wo.WOID;
             store.WorkOrders.Add(wo);
             return wo;
         }

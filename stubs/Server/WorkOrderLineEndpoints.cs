@@ -174,6 +174,38 @@ namespace WelveVo.Server
                 wo.WorkOrderCheckList.Remove(wo.WorkOrderCheckList.First(c => c.WOCheckListID == id));
                 return Saved(context, wo);
             });
+            // GetTaskChecklist: the checklist lines of the tasks sent (tasks of the order's domain) whose text or description
+            // holds the search text of the path; a line the order's checklist already has comes selected.
+            app.MapPut("/api/mobile/workOrders/TaskChecklist/{woId:int}/{search?}", async (HttpContext context, int woId, string search) =>
+            {
+                var wo = Find(context, woId);
+                if (wo == null) return Missing(woId);
+                var taskIds = await Body<List<int>>(context.Request) ?? new List<int>();
+                bool holds(string text) => (text ?? string.Empty).IndexOf((search ?? string.Empty).Trim(), StringComparison.OrdinalIgnoreCase) >= 0;
+                return Json(TaskChecklists(store, wo).Where(t => taskIds.Contains(t.TaskID) && (holds(t.TaskText) || holds(t.TaskDesc))).Select(t => new TaskChecklistVM
+                {
+                    TaskCheckListID = t.TaskCheckListID, TaskID = t.TaskID, TaskText = t.TaskText, TaskDesc = t.TaskDesc,
+                    IsSelected = (wo.WorkOrderCheckList ?? new List<WorkOrderCheckListVM>()).Any(c => string.Equals(c.CheckListText, t.TaskText, StringComparison.OrdinalIgnoreCase))
+                }).ToList());
+            });
+            // AddTaskChecklist: the task checklist lines by id join the order's checklist, open; a text it has already is skipped.
+            app.MapPut("/api/mobile/workOrders/{woId:int}/TaskList", async (HttpContext context, int woId) =>
+            {
+                var wo = Find(context, woId);
+                if (wo == null) return Missing(woId);
+                var ids = (await Body<List<int>>(context.Request) ?? new List<int>()).Distinct().ToList();
+                var lines = ids.Select(id => TaskChecklists(store, wo).FirstOrDefault(t => t.TaskCheckListID == id)).ToList();
+                if (lines.Contains(null)) return Fail("Task checklist " + ids[lines.IndexOf(null)] + " not found.", 404);
+                wo.WorkOrderCheckList = wo.WorkOrderCheckList ?? new List<WorkOrderCheckListVM>();
+                foreach (var line in lines.Where(t => !wo.WorkOrderCheckList.Any(c => string.Equals(c.CheckListText, t.TaskText, StringComparison.OrdinalIgnoreCase))))
+                    wo.WorkOrderCheckList.Add(new WorkOrderCheckListVM
+                    {
+                        WOID = woId, WOCheckListID = NextId(store.WorkOrders.SelectMany(w => w.WorkOrderCheckList ?? new List<WorkOrderCheckListVM>()).Select(c => c.WOCheckListID)),
+                        CheckListText = line.TaskText, CheckListDesc = line.TaskDesc, CheckListCheck1 = false, CheckListCheck2 = false,
+                        SortOrder = (wo.WorkOrderCheckList.Max(c => c.SortOrder) ?? 0) + 1
+                    });
+                return Saved(context, wo);
+            });
             // CompleteWOChecklists: every item is completed (CheckListCheck2) and gets the pass mark asked for (CheckListCheck1), as the offline path does.
             app.MapPut("/api/mobile/workOrders/CompleteWOChecklist/{woId:int}", async (HttpContext context, int woId) =>
             {
@@ -308,6 +340,10 @@ namespace WelveVo.Server
         }
 
         static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
+
+        /// <summary>The task checklist lines of the tasks in the work order's domain.</summary>
+        static IEnumerable<TaskChecklistVM> TaskChecklists(Store store, WorkOrderVM wo) =>
+            (store.TaskChecklists ?? new List<TaskChecklistVM>()).Where(t => store.Lookups.Tasks.Any(k => k.TaskID == t.TaskID && k.DomainID == wo.DomainID));
 
         static int NextResourceId(Store store) => NextId(store.WorkOrders.SelectMany(w => w.WorkOrderResource).Select(r => r.WOResourceID));
 
