@@ -161,7 +161,8 @@ namespace WelveVo.Droid
                 {
                     var resetMeter = new ResetMeterFragment();
                     resetMeter.assetId = assetId;
-                    resetMeter.meterType = meterTypes.Where(m => m.Id > 0).ToList();
+                    // A copy with the picker's blank first entry, which ResetMeterAdapter drops.
+                    resetMeter.meterType = meterTypes.ToList();
                     resetMeter.Show(SupportFragmentManager, "ResetMeterFragment");
                 }
                 catch (Exception ex)
