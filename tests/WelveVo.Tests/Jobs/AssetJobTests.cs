@@ -44,6 +44,7 @@ namespace WelveVo.Tests.Jobs
 
             Assert.Contains("AssetDetailFragment", detail.Split('\n')[0]);
             Assert.Contains("\"" + asset.AssetName + "\"", Line(detail, "txt_assetname"));
+            Assert.Contains("EditText \"" + asset.AssetNumber + "\" [disabled]", phone.Execute("select viewpager 6"));
         }
 
         [Fact]
@@ -95,7 +96,7 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void AMeterReadingIsAddedCorrectedAndDeleted()
+        public void AMeterReadingIsAddedResetCorrectedAndDeleted()
         {
             using var phone = BootBehindLogIn();
             phone.Execute("start MainActivity");
@@ -108,6 +109,10 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("type edtMeterReading 100");
             Assert.Contains("at least the last reading", phone.Execute("tap btnSaveReading"));
             phone.Execute("dialog OK");
+            phone.Execute("tap btnResetMeter");
+            phone.Execute("row lvwGenericMMT 0");
+            phone.Execute("tap txtSave");
+            Assert.Contains("| 100 | Hours", Line(phone.Execute("tap btnSaveReading"), "row 0:"));
 
             phone.Execute("row lvMeterReadings 0");
             phone.Execute("dialog Edit");
@@ -116,8 +121,7 @@ namespace WelveVo.Tests.Jobs
 
             phone.Execute("row lvMeterReadings 0");
             phone.Execute("dialog Delete");
-            var empty = phone.Execute("dialog Yes");
-            Assert.Equal(0, Rows(empty, "lvMeterReadings"));
+            Assert.Equal(1, Rows(phone.Execute("dialog Yes"), "lvMeterReadings"));
         }
     }
 }

@@ -106,7 +106,7 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void StatusCloseReopenCostAndDelete()
+        public void StatusCloseWithPMReadingsReopenCostAndDelete()
         {
             using var phone = OpenList();
             Open(phone, "WO-1001");
@@ -114,7 +114,10 @@ namespace WelveVo.Tests.Jobs
             Assert.Contains("-- dialog: TitleUpdateMeterReading", phone.Execute("dialog BtnOk"));
             Assert.Equal("Close", server.Store.WorkOrders.Single(w => w.WOID == 1001).WOStatus);
             Assert.Contains("HYD-0001", Line(phone.Execute("dialog BtnOk"), "row 0:"));
-            phone.Execute("back");
+            phone.Execute("type edtMeterReading 134.5");
+            phone.Execute("tap btnSaveReading");
+            phone.Execute("tap btnSavePMReadings");
+            Assert.Equal(134.5, server.Store.WorkOrders.Single(w => w.WOID == 1001).WorkOrderAssets.Single().MeterReading.Reading);
             Assert.Contains("[disabled, selected: Closed]", Line(phone.Screen(), "spnStatus"));
             Assert.Contains("[selected: Open]", Line(phone.Execute("menu wo_Reopen"), "spnStatus"));
             Assert.Equal("Open", server.Store.WorkOrders.Single(w => w.WOID == 1001).WOStatus);

@@ -65,6 +65,19 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void TaskChecklistLinesJoinTheChecklist()
+        {
+            using var phone = OpenWorkOrder(1);
+            phone.Execute("tap fabChecklist");
+            phone.Execute("tap btnChecklistFromTasks");
+            phone.Execute("type etTaskChecklistSearch number of turns");
+            phone.Execute("tap btnTaskChecklistSearch");
+            phone.Execute("row rvTaskChecklist 0");
+            Assert.Contains("Exercise the valve", Line(phone.Execute("tap btnTaskChecklistAdd"), "row 0:"));
+            Assert.Equal("Exercise the valve", server.Store.WorkOrders.Single(w => w.WOID == 1002).WorkOrderCheckList.Single().CheckListText);
+        }
+
+        [Fact]
         public void ResourcesTimeAndMiscCostsAreAdded()
         {
             using var phone = OpenWorkOrder(0);
@@ -104,6 +117,7 @@ namespace WelveVo.Tests.Jobs
             var detail = phone.Execute("tap btnSaveWorkOrder");
             Assert.StartsWith("== MainActivity [SRListFragment, SRDetailFragment", detail);
             Assert.Contains(number, Line(detail, "txtWONumber"));
+            Assert.Contains("\"Repair main break\"", Line(detail, "txtWOTask"));
             Assert.Equal(1001, server.Store.WorkOrders.Single(w => w.WONumber == number).SRID);
         }
     }

@@ -7,6 +7,7 @@ using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using WelveVo.Helpers;
 using WelveVo.Models.Common;
+using WelveVo.Models.WorkOrder;
 using WelveVo.Server;
 using WelveVo.Services;
 using Xamarin.Essentials;
@@ -172,6 +173,38 @@ namespace WelveVo.Tests.Server
             Assert.Equal((1, "WO-1003"), (mine.Total, ((WelveVo.Models.WorkOrder.WorkOrderListVM)Assert.Single(mine.Data)).WONumber));
             var all = await WorkOrderService.Instance.FetchPagedWorkOrders(Request(2), "WODate", "desc", string.Empty, false);
             Assert.Equal((2, "WO-1004"), (all.Total, ((WelveVo.Models.WorkOrder.WorkOrderListVM)Assert.Single(all.Data)).WONumber));
+        }
+
+        [Fact]
+        public async Task AnOfflineWorkOrdersMiscCostFollowsItToItsServerId()
+        {
+            WriteSession();
+            await LookupService.Instance.FetchMasterLookups(true);
+            await LookupService.Instance.LoadLookups();
+            await QueueService.Instance.Init();
+            await Repository.WorkOrderRepository.Instance.InitTables();
+            Config.IS_OFFLINE = true;
+            var wo = await WorkOrderService.Instance.CreateWorkOrder(new WorkOrderVM { WODescription = "Leak found offline", WOStatus = "New", ParentDivisionID = 1 });
+            await WorkOrderService.Instance.CreateWOMiscCost(new MiscCostVM { EntityID = wo.WOID, Description = "Cones", MiscUnits = 2, MiscUnitCost = 5 });
+            Config.IS_OFFLINE = false;
+
+            await QueueService.Instance.SyncData();
+
+            var created = server.Store.WorkOrders.Single(w => w.WODescription == "Leak found offline");
+            Assert.Equal("Cones", Assert.Single(created.WorkOrderMiscCost).Description);
+        }
+
+        [Fact]
+        public async Task AWorkOrderIsLinkedBackOnItsInspectionAndAssessment()
+        {
+            WriteSession();
+            var test = new WorkOrderTestVM { TestId = 501, WOIds = new List<int> { 1002 } };
+            var inspection = await InspectionService.Instance.AddWOToInspection(test);
+            Assert.Contains(inspection.WorkOrders, w => w.WOID == 1002);
+
+            test.TestId = server.Store.ConditionAssessments.First(c => c.DomainID == 1).AssesmentID;
+            await ConditionAssessmentService.Instance.AddWOToConditionAssessment(test);
+            Assert.Contains(server.Store.ConditionAssessments.First(c => c.AssesmentID == test.TestId).WorkOrders, w => w.WOID == 1002);
         }
 
         [Fact]
