@@ -161,6 +161,7 @@ namespace WelveVo.Droid
                 {
                     var resetMeter = new ResetMeterFragment();
                     resetMeter.assetId = assetId;
+                    // A copy with the picker's blank first entry, which ResetMeterAdapter drops.
                     resetMeter.meterType = meterTypes.ToList();
                     resetMeter.Show(SupportFragmentManager, "ResetMeterFragment");
                 }
