@@ -169,6 +169,7 @@ namespace WelveVo.Server
             all["Permissions"] = JObject.FromObject(store.Roles[session.User.Role]);
             all["MapOptions"]["DomainID"] = domain;
             all["MapOptions"]["DataSourceDefinition"] = Absolute(context.Request, (string)all["MapOptions"]["DataSourceDefinition"]);
+            all["MapOptions"]["GeocodeServerURL"] = Absolute(context.Request, (string)all["MapOptions"]["GeocodeServerURL"]);
             foreach (var layer in ((JArray)all["Layers"]).OfType<JObject>())
                 layer["DataSourceDefinition"] = Absolute(context.Request, (string)layer["DataSourceDefinition"]);
             return all;

@@ -1,5 +1,5 @@
-// Stand-in for the product's web API (host name in the app's "ServerUrl" setting) and for the GIS
-// feature service its map reads. A stand-in: ASP.NET Core minimal API, data in memory from seed.json.
+// Stand-in for the product's web API (host name in the app's "ServerUrl" setting) and for the GIS feature and
+// geocode services its map reads. A stand-in: ASP.NET Core minimal API, data in memory from seed.json.
 //   dotnet run --project stubs/Server -- --urls http://127.0.0.1:5080
 // Tests start the same app in-process: ServerApp.Build(new[] { "--urls", "http://127.0.0.1:0" }),
 // StartAsync(), then read the bound address from app.Urls.
@@ -101,6 +101,7 @@ namespace WelveVo.Server
             GisEndpoints.Map(app, store);
             SyncEndpoints.Map(app, store);
             FeatureService.Map(app, store);
+            GeocodeEndpoints.Map(app, store);
             return app;
         }
 

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using Esri.ArcGISRuntime.Geometry;
+using Esri.ArcGISRuntime.Tasks.Geocoding;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
@@ -184,6 +186,20 @@ namespace WelveVo.Tests.Server
             var layers = await GisService.Instance.GetAllGISLayers(Config.EsriServerUrl, null);
 
             Assert.Equal("Assets", Assert.Single(layers.layers).name);
+        }
+
+        [Fact]
+        public async Task ReverseGeocodeAnswersTheNearestHeldAddressWithinAHundredMetres()
+        {
+            WriteSession();
+            await LookupService.Instance.FetchMasterLookups(true);
+            await QuarevikAMMapPreferences.SetMapOptions();
+            var locator = await LocatorTask.CreateAsync(new Uri(Config.GeoCodeUrl));
+
+            // Pine Ave lies 14 m from the first point and 38 m from the second, 48 Pine Ave 32 m and 8 m; 5 Lake Dr 155 m south of the third.
+            Assert.Equal("Pine Ave", Assert.Single(await locator.ReverseGeocodeAsync(new MapPoint(-93.3394, 44.9420, SpatialReferences.Wgs84))).Label);
+            Assert.Equal("48 Pine Ave", Assert.Single(await locator.ReverseGeocodeAsync(new MapPoint(-93.3389, 44.9417, SpatialReferences.Wgs84))).Label);
+            Assert.Empty(await locator.ReverseGeocodeAsync(new MapPoint(-93.3500, 44.9489, SpatialReferences.Wgs84)));
         }
     }
 }
