@@ -1,6 +1,5 @@
 // Stand-in for ArcGIS Runtime's Esri.ArcGISRuntime.Tasks, .Tasks.Geocoding and .Tasks.Offline namespaces, not the real thing.
-// There is no geocoding, tile export or geodatabase sync service here:
-// - LocatorTask answers every geocode, suggest and reverse-geocode with an empty result (no address is made up);
+// LocatorTask calls the geocode service at its URI (GeocodeServer REST). There is no tile export or geodatabase sync service here:
 // - an ExportTileCacheJob or GenerateGeodatabaseJob starts, then fails with an error saying the service is not
 //   available; no file is written.
 // Jobs report their status changes through JobChanged after the host operation in progress (as a phone would,
@@ -85,7 +84,7 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
         public string Label { get; internal set; }
     }
 
-    /// <summary>A geocode service. There is none here: every search finds nothing.</summary>
+    /// <summary>A geocode service at its URI, called through its REST operations: findAddressCandidates, suggest, reverseGeocode.</summary>
     public sealed class LocatorTask
     {
         LocatorTask(Uri uri) { Uri = uri; }
@@ -94,9 +93,29 @@ namespace Esri.ArcGISRuntime.Tasks.Geocoding
 
         public static Task<LocatorTask> CreateAsync(Uri uri) => Task.FromResult(new LocatorTask(uri ?? throw new ArgumentNullException(nameof(uri))));
 
-        public Task<IReadOnlyList<GeocodeResult>> GeocodeAsync(string searchText) => Task.FromResult<IReadOnlyList<GeocodeResult>>(new GeocodeResult[0]);
-        public Task<IReadOnlyList<SuggestResult>> SuggestAsync(string searchText) => Task.FromResult<IReadOnlyList<SuggestResult>>(new SuggestResult[0]);
-        public Task<IReadOnlyList<GeocodeResult>> ReverseGeocodeAsync(MapPoint location) => Task.FromResult<IReadOnlyList<GeocodeResult>>(new GeocodeResult[0]);
+        public async Task<IReadOnlyList<GeocodeResult>> GeocodeAsync(string searchText)
+        {
+            var answer = await Rest.GetAsync(Operation("findAddressCandidates"), new Dictionary<string, string> { ["SingleLine"] = searchText, ["outFields"] = "*" }, null).ConfigureAwait(false);
+            var sr = Rest.SpatialReferenceOf(answer.Obj("spatialReference"));
+            return answer.Arr("candidates").Select(c => new GeocodeResult { Label = c.Str("address"), DisplayLocation = Rest.GeometryOf(c.Obj("location"), sr) as MapPoint }).ToList();
+        }
+
+        public async Task<IReadOnlyList<SuggestResult>> SuggestAsync(string searchText)
+        {
+            var answer = await Rest.GetAsync(Operation("suggest"), new Dictionary<string, string> { ["text"] = searchText }, null).ConfigureAwait(false);
+            return answer.Arr("suggestions").Select(s => new SuggestResult { Label = s.Str("text") }).ToList();
+        }
+
+        /// <summary>The address nearest the location (none when the service finds none).</summary>
+        public async Task<IReadOnlyList<GeocodeResult>> ReverseGeocodeAsync(MapPoint location)
+        {
+            var answer = await Rest.GetAsync(Operation("reverseGeocode"), new Dictionary<string, string> { ["location"] = Rest.Json(Rest.GeometryJson(location)) }, null).ConfigureAwait(false);
+            var address = answer.Obj("address");
+            return address == null ? new GeocodeResult[0]
+                : new[] { new GeocodeResult { Label = address.Value.Str("Match_addr"), DisplayLocation = Rest.GeometryOf(answer.Obj("location"), null) as MapPoint } };
+        }
+
+        Uri Operation(string name) => new Uri(Uri.AbsoluteUri.TrimEnd('/') + "/" + name);
     }
 }
 
