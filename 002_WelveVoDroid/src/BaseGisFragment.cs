@@ -43,7 +43,7 @@ namespace WelveVo.Droid
         // ---- module and records ----
         public string moduleName = string.Empty;
         public bool isDetail;
-        /// <summary>True once a record has been plotted and focused, so taps on graphics open its popup.</summary>
+        /// <summary>True once the records are plotted (a detail's record also focused), so taps on graphics open their popups.</summary>
         public bool IsPlotted;
 
         public AssetVM asset;
@@ -464,9 +464,10 @@ namespace WelveVo.Droid
 
         /// <summary>
         /// The listed service requests carry their address as text only, so each is placed where the geocoder
-        /// finds that address (nowhere when there is no geocoder or it finds nothing).
+        /// finds that address (nowhere when there is no geocoder, it cannot be reached or it finds nothing). Void, as
+        /// PlotList calls it without waiting: the requests appear as their addresses are found.
         /// </summary>
-        public async Task PlotServiceRequests()
+        public async void PlotServiceRequests()
         {
             if (geocodeTask == null)
             {
@@ -479,7 +480,15 @@ namespace WelveVo.Droid
                 {
                     continue;
                 }
-                var found = await geocodeTask.GeocodeAsync(address);
+                IReadOnlyList<GeocodeResult> found;
+                try
+                {
+                    found = await geocodeTask.GeocodeAsync(address);
+                }
+                catch (Exception)
+                {
+                    continue;
+                }
                 var location = found?.FirstOrDefault()?.DisplayLocation;
                 if (location != null)
                 {

@@ -779,6 +779,7 @@ namespace WelveVo.Droid
 
                 mapView.GraphicsOverlays.Clear();
                 mapView.GraphicsOverlays.Add(graphicsOverlay);
+                IsPlotted = true;
             }
             catch (Exception e)
             {

@@ -260,7 +260,13 @@ namespace WelveVo.Device
                         sb.AppendLine("    row " + i + ": " + string.Join(" | ", Visible(rows[i]).OfType<TextView>().Select(x => x.Text).Where(x => !string.IsNullOrWhiteSpace(x))));
                 }
                 if (v is Esri.ArcGISRuntime.UI.Controls.MapView map)
-                    sb.AppendLine("    map: layers " + string.Join(" ", map.Map?.OperationalLayers.Select(l => l.Name + "(" + l.LoadStatus + ")") ?? new string[0]) + "; graphics " + map.GraphicsOverlays.Sum(o => o.Graphics.Count) + (map.LocationDisplay.IsEnabled ? "; location on" : ""));
+                {
+                    // The centre shown, as WGS84 longitude and latitude.
+                    var centre = map.GetCurrentViewpoint(Esri.ArcGISRuntime.Mapping.ViewpointType.CenterAndScale)?.TargetGeometry is Esri.ArcGISRuntime.Geometry.MapPoint shown
+                        ? (Esri.ArcGISRuntime.Geometry.MapPoint)Esri.ArcGISRuntime.Geometry.GeometryEngine.Project(shown, Esri.ArcGISRuntime.Geometry.SpatialReferences.Wgs84) : null;
+                    sb.AppendLine("    map: layers " + string.Join(" ", map.Map?.OperationalLayers.Select(l => l.Name + "(" + l.LoadStatus + ")") ?? new string[0]) + "; graphics " + map.GraphicsOverlays.Sum(o => o.Graphics.Count)
+                        + (centre != null ? FormattableString.Invariant($"; centre {centre.X:0.####} {centre.Y:0.####}") : "") + (map.LocationDisplay.IsEnabled ? "; location on" : ""));
+                }
                 if (v is BottomNavigationView nav)
                     sb.AppendLine("    items: " + string.Join(" ", ((Android.Views.Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")" + (i.IsChecked ? "*" : string.Empty) + (i.IsEnabled ? string.Empty : "[disabled]"))));
             }

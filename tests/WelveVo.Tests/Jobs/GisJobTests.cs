@@ -41,7 +41,11 @@ namespace WelveVo.Tests.Jobs
             Assert.Contains("EsriMapFragment, GisFragment", map.Split('\n')[0]);
             Assert.DoesNotContain("graphics 0", map);
 
-            phone.Execute("type search_src_text 12 Harbor St");
+            phone.Execute("type search_src_text 5 Lake Dr");
+            var found = phone.Execute("enter search_src_text");
+            Assert.Contains("graphics 1; centre -93.35 44.9475", Line(found, "map:"));
+            Assert.DoesNotContain("Invalid Address", found);
+            phone.Execute("type search_src_text 999 Nowhere Blvd");
             Assert.Contains("Invalid Address", phone.Execute("enter search_src_text"));
         }
 
@@ -77,13 +81,30 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void TheLocationToolFindsNoAddressFromTheEmptyGeocoder()
+        public void TheCreateSRToolRaisesARequestAtAHeldAddress()
         {
             using var phone = OpenTool("llSr");
-            var screen = phone.Execute("maptap gisMapView -93.3452 44.9441");
-            Assert.StartsWith("== MainActivity", screen);
-            Assert.Contains("graphics 0", screen);
-            Assert.DoesNotContain("BtnCreateSR", screen);
+            Assert.Contains("\"48 Pine Ave\"", Line(phone.Execute("maptap gisMapView -93.3390 44.9418"), "txtAddress"));
+            Assert.Contains("\"48 Pine Ave\"", Line(phone.Execute("tap BtnCreateSR"), "edtSRAddress1"));
+            phone.Execute("select spnSRType 1");
+            phone.Execute("type edtSRDescription Hydrant knocked over");
+            Assert.StartsWith("== MainActivity", phone.Execute("tap btnSaveSR"));
+            Assert.Equal("48 Pine Ave", server.Store.ServiceRequests.Single(s => s.SRDescription == "Hydrant knocked over").IncidentAddress.Address1);
+
+            // The saved request reached the map, which left the tool: a second tap asks for no address.
+            Assert.DoesNotContain("BtnCreateSR", phone.Execute("maptap gisMapView -93.3390 44.9418"));
+        }
+
+        [Fact]
+        public void TheServiceRequestListMapPlotsEachRequestAndItsMarkerOpensTheSummary()
+        {
+            using var phone = BootBehindLogIn();
+            phone.Execute("start MainActivity");
+            var list = phone.Execute("menu mnuSR");
+            Assert.Contains("graphics " + Rows(list, "recyclerView") + ";", Line(phone.Execute("menu action_map"), "map:"));
+            var summary = phone.Execute("maptap gisMapView -93.3500 44.9475");
+            Assert.Contains("SRMapViewFragment", summary.Split('\n')[0]);
+            Assert.Contains("\"SR-1004\"", Line(summary, "txt_sr1"));
         }
 
         [Fact]
