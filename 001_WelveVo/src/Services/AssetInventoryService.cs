@@ -420,6 +420,11 @@ namespace WelveVo.Services
         {
             try
             {
+                // Offline the edit is queued, as the other records' edits are.
+                if (Config.IS_OFFLINE)
+                {
+                    return await OL_UpdateAsset(assetVM);
+                }
                 AssetVM updatedAsset = new AssetVM();
                 // AttributeZones must not be null. When it is empty, the AssetClassData already on
                 // the model is sent unchanged.
@@ -428,7 +433,6 @@ namespace WelveVo.Services
                     assetVM.AssetClassData = UpdateCustomFields(assetVM.AssetID, assetVM.AttributeZones);
                 }
                 string json = JsonConvert.SerializeObject(assetVM);
-                // This call goes to the server whatever Config.IS_OFFLINE holds.
                 AssetVM result = await this.apiService.PutAsync<AssetVM>("/api/mobile/AssetInventory", json);
                 updatedAsset = result;
 

@@ -52,42 +52,48 @@ namespace WelveVo.Tests.Jobs
         }
 
         /// <summary>Behind the log-in, as OnOnline goes on after Authenticate: the offline flag cleared, then the queue replayed.</summary>
+        /// <summary>The app's own calls, off the phone's UI thread that the test holds.</summary>
+        static T Off<T>(Func<System.Threading.Tasks.Task<T>> call) => System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult();
+        static void Off(Func<System.Threading.Tasks.Task> call) => System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult();
+
         static void SyncAsOnOnline()
         {
             Config.IS_OFFLINE = false;
             Preferences.Set("isOffline", false);
-            Services.QueueService.Instance.SyncData().GetAwaiter().GetResult();
+            Off(() => Services.QueueService.Instance.SyncData());
         }
 
         [Fact]
         public void OfflineChangesReachTheServerWhenTheQueueSyncs()
         {
+            var asset = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.AssetInventory.AssetVM>(Newtonsoft.Json.JsonConvert.SerializeObject(server.Store.Assets.Single(a => a.AssetID == 2)));
             using var phone = GoOffline();
             var template = server.Store.WorkOrders.Single(w => w.WONumber == "WO-1003");
             var order = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.WorkOrder.WorkOrderVM>(Newtonsoft.Json.JsonConvert.SerializeObject(template));
-            order.WOID = 0; order.WONumber = "WO-7001"; order.WODescription = "Made offline";
+            order.WOID = 0; order.SRID = null; order.WONumber = "WO-7001"; order.WODescription = "Made offline";
             order.WorkOrderAssets.Clear(); order.WorkOrderResource.Clear(); order.WorkOrderMiscCost.Clear();
-            var made = Services.WorkOrderService.Instance.CreateWorkOrder(order).GetAwaiter().GetResult();
-            Services.WorkOrderService.Instance.CreateWOMiscCost(new Models.WorkOrder.MiscCostVM { EntityID = made.WOID, Description = "Barricade hire", MiscUnits = 2, MiscUnitCost = 40, MiscTotalCost = 80, PurchaseDate = DateTime.Today }).GetAwaiter().GetResult();
+            var made = Off(() => Services.WorkOrderService.Instance.CreateWorkOrder(order));
+            Off(() => Services.WorkOrderService.Instance.CreateWOMiscCost(new Models.WorkOrder.MiscCostVM { EntityID = made.WOID, Description = "Barricade hire", MiscUnits = 2, MiscUnitCost = 40, MiscTotalCost = 80, PurchaseDate = DateTime.Today }));
             var srs = Services.ServiceRequestService.Instance;
-            var request = srs.GetServiceRequest(1005, false).GetAwaiter().GetResult();
+            var request = Off(() => srs.GetServiceRequest(1005, false));
             request.SRDescription = "Leak reported again offline";
-            srs.UpdateServiceRequest(request).GetAwaiter().GetResult();
-            srs.CreateSRResource(new Models.ServiceRequest.ServiceRequestResourceVM { SRID = 1005, ResourceType = "Labor", ResourceID = 101, Units = 3, ResourceDate = DateTime.Today }).GetAwaiter().GetResult();
+            Off(() => srs.UpdateServiceRequest(request));
+            Off(() => srs.CreateSRResource(new Models.ServiceRequest.ServiceRequestResourceVM { SRID = 1005, ResourceType = "Labor", ResourceID = 101, Units = 3, ResourceDate = DateTime.Today }));
             var assets = Services.AssetInventoryService.Instance;
-            assets.CreateMeterReading(new Models.AssetInventory.AssetReadingVM { AssetID = 4, MeterType = "Hours", Reading = 5000, ReadingDate = DateTime.Now }).GetAwaiter().GetResult();
-            var asset = assets.GetAsset(2).GetAwaiter().GetResult();
+            Off(() => assets.CreateMeterReading(new Models.AssetInventory.AssetReadingVM { AssetID = 4, MeterType = "Hours", Reading = 5000, ReadingDate = DateTime.Now }));
+            Off(() => assets.RefreshAsset(asset));
             asset.AssetName = "Hydrant Pine Ave Offline";
-            assets.UpdateAsset(asset).GetAwaiter().GetResult();
+            Off(() => assets.UpdateAsset(asset));
 
             SyncAsOnOnline();
 
-            var created = server.Store.WorkOrders.Single(w => w.WONumber == "WO-7001");
+            var created = server.Store.WorkOrders.Single(w => w.WODescription == "Made offline");
+            Assert.NotEqual(0, created.WOID);
             Assert.Equal(80, created.WorkOrderMiscCost.Single().MiscTotalCost);
             var synced = server.Store.ServiceRequests.Single(r => r.SRID == 1005);
             Assert.Equal("Leak reported again offline", synced.SRDescription);
             Assert.Contains(synced.SRResource, r => r.ResourceID == 101 && r.Units == 3);
-            Assert.Contains(assets.GetLastReading(4).GetAwaiter().GetResult(), r => r.Reading == 5000);
+            Assert.Contains(Off(() => assets.GetLastReading(4)), r => r.Reading == 5000);
             Assert.Equal("Hydrant Pine Ave Offline", server.Store.Assets.Single(a => a.AssetID == 2).AssetName);
             var screen = phone.Execute("start ConnectivityActivity");
             Assert.Equal(0, Rows(screen, "pendingListView"));
@@ -95,16 +101,16 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void AFailingRowIsListedWithItsMessageWhileTheOthersGoThrough()
+        public void AFailingRowStaysListedWhileTheOthersGoThrough()
         {
             using var phone = GoOffline();
             var srs = Services.ServiceRequestService.Instance;
-            var gone = srs.GetServiceRequest(1004, false).GetAwaiter().GetResult();
-            var kept = srs.GetServiceRequest(1002, false).GetAwaiter().GetResult();
+            var gone = Off(() => srs.GetServiceRequest(1004, false));
+            var kept = Off(() => srs.GetServiceRequest(1002, false));
             gone.SRDescription = "Edited while it was deleted";
             kept.SRDescription = "Edited offline and kept";
-            srs.UpdateServiceRequest(gone).GetAwaiter().GetResult();
-            srs.UpdateServiceRequest(kept).GetAwaiter().GetResult();
+            Off(() => srs.UpdateServiceRequest(gone));
+            Off(() => srs.UpdateServiceRequest(kept));
             server.Store.ServiceRequests.RemoveAll(r => r.SRID == 1004);
 
             SyncAsOnOnline();
@@ -112,7 +118,7 @@ namespace WelveVo.Tests.Jobs
             Assert.Equal("Edited offline and kept", server.Store.ServiceRequests.Single(r => r.SRID == 1002).SRDescription);
             var screen = phone.Execute("start ConnectivityActivity");
             Assert.Equal(1, Rows(screen, "pendingListView"));
-            Assert.Contains("1004", Line(screen, "row 0:"));
+            Assert.EndsWith("# SR-1004", screen.Split('\n').SkipWhile(l => !l.Contains("pendingListView")).ElementAt(1));
         }
 
         [Fact]
