@@ -289,6 +289,7 @@ namespace WelveVo.Server
                 AssetNumber = stored.AssetNumber, AssesmentTypeID = ca.AssesmentTypeID, AssesmentType = ca.AssesmentTypeName, RequestedBy = ca.AssignedTo,
                 Requester = ca.EmployeeName, Status = ca.CAStatus, StatusColor = ca.CAStatusColor
             }).ToList();
+            asset.GISVariables = FeatureService.GisVariables(stored);
             asset.CorrectiveCount = asset.WorkOrders.Count(w => !string.Equals(w.WOType, "Preventive", StringComparison.OrdinalIgnoreCase));
             asset.PreventativeCount = asset.WorkOrders.Count(w => string.Equals(w.WOType, "Preventive", StringComparison.OrdinalIgnoreCase));
             return asset;

@@ -1,12 +1,14 @@
 // Stand-in for the GIS feature service the app's map reads (MapOptions: DataSourceDefinition
 // "{host}/arcgis/rest/services", ResourceDefinition "Assets", FeatureServer true). A stand-in: one
-// point layer made from the store's assets (x = Address.Longitude, y = Address.Latitude, wkid 4326).
+// point layer made from the store's assets (x = Address.Longitude, y = Address.Latitude, wkid 4326)
+// and the features added to it through applyEdits (kept in memory, as are the attachments).
 //
 //   GET  {Root}, {Root}/layers  -> {currentVersion, layers:[{id:0, name:"Assets", parentLayerId:-1, subLayers:[]}], ...}
 //                                  (GisService.GetAllGISLayers reads {Root}/layers?f=pjson)
 //   GET  {Root}/0               -> layer info: {id, name, type:"Feature Layer", geometryType:"esriGeometryPoint",
-//                                  objectIdField:"OBJECTID", displayField, fields:[{name, type, alias, length?}],
-//                                  extent:{xmin, ymin, xmax, ymax, spatialReference:{wkid}}, spatialReference}
+//                                  objectIdField:"OBJECTID", displayField, fields:[{name, type, alias, editable, length?}],
+//                                  capabilities:"Query,Create,Update,Delete,Editing,Uploads", hasAttachments:true,
+//                                  templates:[{name, prototype:{attributes}}], extent:{xmin, ymin, xmax, ymax, spatialReference:{wkid}}, spatialReference}
 //   GET|POST {Root}/0/query     -> {objectIdFieldName, geometryType, spatialReference, fields,
 //                                  features:[{attributes:{OBJECTID, FACILITYID, ...}, geometry:{x, y}}], exceededTransferLimit}
 //     parameters (query string or form): where (default 1=1), geometry (envelope "xmin,ymin,xmax,ymax" or
@@ -15,7 +17,16 @@
 //     resultOffset, resultRecordCount.
 //     where: comparisons field|number|'text' (=, <>, !=, <, <=, >, >=), field LIKE '%x%' (also NOT LIKE),
 //     joined by AND / OR, with parentheses; 1=1 selects all. Field names ignore case, text compares ignore case.
-//   A bad request answers HTTP 400 {error:{code:400, message, details:[...]}}.
+//   POST {Root}/0/applyEdits    form adds=[{attributes, geometry}], updates=[{attributes (with OBJECTID), geometry}],
+//                                  deletes="1,2" -> {addResults, updateResults, deleteResults:[{objectId, success, error?:{code, description}}]}
+//     An update of an asset's feature changes the asset (FACILITYID -> UniqueValue, AssetNumber, AssetName, AMClass,
+//     Category, Address -> Address1, Status -> IsActive, geometry -> Address longitude and latitude); a delete of an
+//     asset's feature takes the asset's location away (the asset stays). Added features take the next OBJECTID.
+//   GET  {Root}/0/{oid}/attachments        -> {attachmentInfos:[{id, parentObjectId, name, contentType, size}]}
+//   GET  {Root}/0/{oid}/attachments/{id}   -> the file
+//   POST {Root}/0/{oid}/addAttachment      multipart "attachment" -> {addAttachmentResult:{objectId, success}}
+//   POST {Root}/0/{oid}/deleteAttachments  attachmentIds="1,2" -> {deleteAttachmentResults:[{objectId, success, error?}]}
+//   A bad request answers HTTP 400 {error:{code:400, message, details:[...]}}; an unknown feature {error:{code:404, ...}}.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -45,17 +56,24 @@ namespace WelveVo.Server
 
         public static void Map(WebApplication app, Store store)
         {
-            var layers = new[] { new { currentVersion = 10.81, id = 0, name = "Assets", parentLayerId = -1, hasAttachments = false, geometryType = "esriGeometryPoint", subLayers = new object[0] } };
+            var added = new List<Row>();
+            var attachments = new Dictionary<long, List<(long id, string name, string contentType, byte[] data)>>();
+            long lastAttachmentId = 0;
+            IEnumerable<Row> All() => Features(store.Assets).Concat(added);
+            var layers = new[] { new { currentVersion = 10.81, id = 0, name = "Assets", parentLayerId = -1, hasAttachments = true, geometryType = "esriGeometryPoint", subLayers = new object[0] } };
             app.MapGet(Root, () => Json(new { currentVersion = 10.81, serviceDescription = "Assets (stand-in)", spatialReference = SpatialReference, layers }));
             app.MapGet(Root + "/layers", () => Json(new { layers, tables = new object[0] }));
 
             app.MapGet(Root + "/0", () =>
             {
-                var points = Features(store).Select(f => f.geometry).ToList();
+                var points = All().Select(f => f.geometry).ToList();
                 return Json(new
                 {
                     currentVersion = 10.81, id = 0, name = "Assets", type = "Feature Layer", geometryType = "esriGeometryPoint",
                     objectIdField = "OBJECTID", displayField = "AssetName", fields = FieldInfo(null), spatialReference = SpatialReference,
+                    capabilities = "Query,Create,Update,Delete,Editing,Uploads", hasAttachments = true, allowGeometryUpdates = true,
+                    templates = new[] { new { name = "Asset", description = "A new asset point", drawingTool = "esriFeatureEditToolPoint",
+                        prototype = new { attributes = Fields.Where(f => f.type != "esriFieldTypeOID" && f.name != "AssetID").ToDictionary(f => f.name, f => f.name == "Status" ? (object)"Active" : null) } } },
                     extent = new
                     {
                         xmin = points.Select(p => p.x).DefaultIfEmpty().Min() - 0.01, ymin = points.Select(p => p.y).DefaultIfEmpty().Min() - 0.01,
@@ -75,7 +93,7 @@ namespace WelveVo.Server
                     var where = Where.Parse(string.IsNullOrWhiteSpace(Arg("where")) ? "1=1" : Arg("where"));
                     var envelope = Envelope(Arg("geometry"));
                     var ids = Arg("objectIds").Split(',', StringSplitOptions.RemoveEmptyEntries).Select(i => long.Parse(i.Trim())).ToList();
-                    var found = Features(store).Where(f => where(f.attributes)
+                    var found = All().Where(f => where(f.attributes)
                         && (envelope == null || (f.geometry.x >= envelope[0] && f.geometry.y >= envelope[1] && f.geometry.x <= envelope[2] && f.geometry.y <= envelope[3]))
                         && (ids.Count == 0 || ids.Contains(Convert.ToInt64(f.attributes["OBJECTID"])))).ToList();
                     if (Flag("returnCountOnly", false))
@@ -105,11 +123,139 @@ namespace WelveVo.Server
                     return Json(new { error = new { code = 400, message = "Unable to complete operation.", details = new[] { ex.Message } } }, 400);
                 }
             });
+
+            app.MapPost(Root + "/0/applyEdits", async (HttpRequest request) =>
+            {
+                var form = await request.ReadFormAsync();
+                try
+                {
+                    JArray Edits(string name) => string.IsNullOrWhiteSpace(form[name]) ? new JArray() : JArray.Parse(form[name]);
+                    var addResults = Edits("adds").Select(edit =>
+                    {
+                        var row = new Row { attributes = Fields.ToDictionary(f => f.name, f => (object)null), geometry = new Point() };
+                        var error = edit["geometry"] is JObject ? Apply(row, (JObject)edit, null) : "A new feature needs its point.";
+                        if (error != null) return Result(0, 400, error);
+                        row.attributes["OBJECTID"] = All().Select(f => Convert.ToInt64(f.attributes["OBJECTID"])).DefaultIfEmpty(0).Max() + 1;
+                        row.attributes["AssetID"] = null;
+                        added.Add(row);
+                        return Result(Convert.ToInt64(row.attributes["OBJECTID"]), 0, null);
+                    }).ToList();
+                    var updateResults = Edits("updates").Select(edit =>
+                    {
+                        var oid = (long?)edit["attributes"]?["OBJECTID"] ?? 0;
+                        var asset = store.Assets.FirstOrDefault(a => a.AssetID == oid && a.Address?.Longitude != null && a.Address.Latitude != null);
+                        var row = asset != null ? Features(new[] { asset }).First() : added.FirstOrDefault(f => Convert.ToInt64(f.attributes["OBJECTID"]) == oid);
+                        if (row == null) return Result(oid, 404, "Feature " + oid + " not found.");
+                        return Result(oid, 400, Apply(row, (JObject)edit, asset));
+                    }).ToList();
+                    var deleteResults = form["deletes"].ToString().Trim('[', ']').Split(',', StringSplitOptions.RemoveEmptyEntries).Select(t => long.Parse(t.Trim())).Select(oid =>
+                    {
+                        var asset = store.Assets.FirstOrDefault(a => a.AssetID == oid && a.Address?.Longitude != null && a.Address.Latitude != null);
+                        if (asset != null) asset.Address.Longitude = asset.Address.Latitude = null;
+                        var gone = asset != null || added.RemoveAll(f => Convert.ToInt64(f.attributes["OBJECTID"]) == oid) > 0;
+                        if (gone) attachments.Remove(oid);
+                        return Result(oid, gone ? 0 : 404, gone ? null : "Feature " + oid + " not found.");
+                    }).ToList();
+                    return Json(new { addResults, updateResults, deleteResults });
+                }
+                catch (Exception ex) when (ex is FormatException || ex is Newtonsoft.Json.JsonException || ex is InvalidCastException)
+                {
+                    return Json(new { error = new { code = 400, message = "Unable to complete operation.", details = new[] { ex.Message } } }, 400);
+                }
+            });
+
+            bool Exists(long oid) => All().Any(f => Convert.ToInt64(f.attributes["OBJECTID"]) == oid);
+            IResult NotFound(long oid) => Json(new { error = new { code = 404, message = "Feature " + oid + " not found.", details = new string[0] } }, 404);
+            List<(long id, string name, string contentType, byte[] data)> Files(long oid) =>
+                attachments.TryGetValue(oid, out var list) ? list : attachments[oid] = new List<(long, string, string, byte[])>();
+
+            app.MapGet(Root + "/0/{oid:long}/attachments", (long oid) => !Exists(oid) ? NotFound(oid) : Json(new
+            {
+                attachmentInfos = Files(oid).Select(a => new { a.id, parentObjectId = oid, a.name, a.contentType, size = a.data.Length })
+            }));
+            app.MapGet(Root + "/0/{oid:long}/attachments/{id:long}", (long oid, long id) =>
+                Files(oid).FirstOrDefault(a => a.id == id) is var a && a.data != null ? Results.Bytes(a.data, a.contentType, a.name) : NotFound(oid));
+            app.MapPost(Root + "/0/{oid:long}/addAttachment", async (HttpRequest request, long oid) =>
+            {
+                if (!Exists(oid)) return NotFound(oid);
+                var file = request.HasFormContentType ? (await request.ReadFormAsync()).Files["attachment"] : null;
+                if (file == null) return Json(new { error = new { code = 400, message = "Unable to add attachment.", details = new[] { "No file in \"attachment\"." } } }, 400);
+                using var data = new System.IO.MemoryStream();
+                await file.CopyToAsync(data);
+                var id = ++lastAttachmentId;
+                Files(oid).Add((id, file.FileName, string.IsNullOrEmpty(file.ContentType) ? "application/octet-stream" : file.ContentType, data.ToArray()));
+                return Json(new { addAttachmentResult = Result(id, 0, null) });
+            });
+            app.MapPost(Root + "/0/{oid:long}/deleteAttachments", async (HttpRequest request, long oid) =>
+            {
+                if (!Exists(oid)) return NotFound(oid);
+                var ids = (await request.ReadFormAsync())["attachmentIds"].ToString().Split(',', StringSplitOptions.RemoveEmptyEntries);
+                return Json(new
+                {
+                    deleteAttachmentResults = ids.Select(t => long.TryParse(t.Trim(), out var id) ? id : 0).Select(id =>
+                        Files(oid).RemoveAll(a => a.id == id) > 0 ? Result(id, 0, null) : Result(id, 404, "Attachment " + id + " not found.")).ToList()
+                });
+            });
+        }
+
+        /// <summary>An edit's answer: success, or the error with its code.</summary>
+        static object Result(long objectId, int code, string error) =>
+            error == null ? (object)new { objectId, success = true } : new { objectId, success = false, error = new { code, description = error } };
+
+        /// <summary>
+        /// Writes an edit's attributes and geometry into the feature, and into its asset when it has one; the fields are
+        /// checked first (known, text within its length). Returns the error, or null.
+        /// </summary>
+        static string Apply(Row row, JObject edit, AssetVM asset)
+        {
+            // The object id and the asset id are not editable: the values sent for them are left as they are.
+            var attributes = new JObject((edit["attributes"] as JObject ?? new JObject()).Properties().Where(p => !new[] { "OBJECTID", "AssetID" }.Contains(p.Name, StringComparer.OrdinalIgnoreCase)));
+            foreach (var p in attributes.Properties())
+            {
+                var field = Fields.FirstOrDefault(f => f.name.Equals(p.Name, StringComparison.OrdinalIgnoreCase));
+                if (field.name == null) return "Field " + p.Name + " not found.";
+                if (field.length != null && p.Value.Type == JTokenType.String && ((string)p.Value).Length > field.length) return "Field " + p.Name + " is longer than " + field.length + ".";
+            }
+            var point = edit["geometry"] as JObject;
+            if (point != null && (point["x"]?.Type != JTokenType.Float && point["x"]?.Type != JTokenType.Integer || point["y"]?.Type != JTokenType.Float && point["y"]?.Type != JTokenType.Integer))
+                return "The geometry is not a point.";
+            foreach (var p in attributes.Properties())
+            {
+                var name = Fields.First(f => f.name.Equals(p.Name, StringComparison.OrdinalIgnoreCase)).name;
+                var value = ((JValue)p.Value).Value;
+                row.attributes[name] = value;
+                if (asset == null) continue;
+                var text = value?.ToString();
+                switch (name)
+                {
+                    case "FACILITYID": asset.UniqueValue = text; break;
+                    case "AssetNumber": asset.AssetNumber = text; break;
+                    case "AssetName": asset.AssetName = text; break;
+                    case "AMClass": asset.AMClass = text; break;
+                    case "Category": asset.Category = text; break;
+                    case "Address": asset.Address.Address1 = text; break;
+                    case "Status": asset.IsActive = string.Equals(text, "Active", StringComparison.OrdinalIgnoreCase); break;
+                }
+            }
+            if (point != null)
+            {
+                double x = (double)point["x"], y = (double)point["y"];
+                var wkid = (int?)point["spatialReference"]?["wkid"];
+                if (wkid == 102100 || wkid == 3857)
+                {
+                    x = x / 6378137 * 180 / Math.PI;
+                    y = (2 * Math.Atan(Math.Exp(y / 6378137)) - Math.PI / 2) * 180 / Math.PI;
+                }
+                row.geometry = new Point { x = x, y = y };
+                if (asset != null) { asset.Address.Longitude = x; asset.Address.Latitude = y; }
+            }
+            return null;
         }
 
         static IEnumerable<object> FieldInfo(List<string> outFields) =>
             Fields.Where(f => outFields == null || outFields.Contains(f.name, StringComparer.OrdinalIgnoreCase))
-                .Select(f => f.length == null ? (object)new { f.name, f.type, alias = f.name } : new { f.name, f.type, alias = f.name, f.length });
+                .Select(f => f.length == null ? (object)new { f.name, f.type, alias = f.name, editable = f.type != "esriFieldTypeOID" && f.name != "AssetID" }
+                    : new { f.name, f.type, alias = f.name, editable = true, f.length });
 
         public class Point
         {
@@ -117,13 +263,28 @@ namespace WelveVo.Server
             public double y { get; set; }
         }
 
-        static IEnumerable<(Dictionary<string, object> attributes, Point geometry)> Features(Store store) =>
-            store.Assets.Where(a => a.Address?.Longitude != null && a.Address.Latitude != null).Select(a => (new Dictionary<string, object>
+        /// <summary>A feature of the layer: its attributes (every field) and its point.</summary>
+        public class Row
+        {
+            public Dictionary<string, object> attributes { get; set; }
+            public Point geometry { get; set; }
+        }
+
+        static IEnumerable<Row> Features(IEnumerable<AssetVM> assets) =>
+            assets.Where(a => a.Address?.Longitude != null && a.Address.Latitude != null).Select(a => new Row { attributes = new Dictionary<string, object>
             {
                 ["OBJECTID"] = a.AssetID, ["FACILITYID"] = a.UniqueValue, ["AssetID"] = a.AssetID, ["AssetNumber"] = a.AssetNumber,
                 ["AssetName"] = a.AssetName, ["AMClass"] = a.AMClass, ["Category"] = a.Category, ["DomainID"] = a.DomainID,
                 ["Address"] = a.Address.Address1, ["Status"] = a.IsActive ? "Active" : "Inactive"
-            }, new Point { x = a.Address.Longitude.Value, y = a.Address.Latitude.Value }));
+            }, geometry = new Point { x = a.Address.Longitude.Value, y = a.Address.Latitude.Value } });
+
+        /// <summary>The asset's GIS variables as the asset detail carries them: the layer's fields and the asset's feature (none without a location).</summary>
+        public static GISAttributesVM GisVariables(AssetVM asset) =>
+            Features(new[] { asset }).Select(f => new GISAttributesVM
+            {
+                fields = Fields.Select(d => new Field { name = d.name, alias = d.name, type = d.type, length = d.length ?? 0 }).ToList(),
+                features = new List<Features> { new Features { attributes = JObject.FromObject(f.attributes) } }
+            }).FirstOrDefault();
 
         static double[] Envelope(string geometry)
         {
