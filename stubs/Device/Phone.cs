@@ -38,6 +38,9 @@ namespace WelveVo.Device
             errorsShown = DeviceHost.Errors.Count;
             MainThread.Context = ui;
             FileSystem.AppDataDirectory = Path.GetFullPath(dataFolder);
+            // The app's own files folder (Environment.SpecialFolder.Personal: the offline geodatabases) is the data folder, as on a phone.
+            Directory.CreateDirectory(FileSystem.AppDataDirectory);
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FileSystem.AppDataDirectory);
             var app = typeof(WelveVo.Droid.Resource).Assembly;
             Application.RegisterResources(typeof(WelveVo.Droid.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));
             Run(() => DeviceHost.StartApplication(Resolve(app, AppManifest.ApplicationName)));

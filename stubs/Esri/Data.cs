@@ -4,7 +4,9 @@
 // posts {url}/query (where clause, the query geometry's envelope in the layer's spatial reference) and makes
 // features with their attributes and geometry, edits are kept until ApplyEditsAsync posts {url}/applyEdits,
 // and attachments use {url}/{objectId}/attachments. Nothing is cached or made up: what the service does not
-// serve fails with its answer. A local geodatabase or tile package cannot be read here (no sync or export
+// serve fails with its answer. A local geodatabase is the file GenerateGeodatabaseJob wrote (the layers'
+// descriptions and the features it read, JSON): its tables load and query from it (a where clause of
+// field = value terms joined by OR, and the query geometry). A tile package cannot be read here (no export
 // service makes one), so opening one says so.
 using System;
 using System.Collections;
@@ -13,6 +15,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.Json;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
 using Esri.ArcGISRuntime.Geometry;
@@ -446,7 +449,7 @@ namespace Esri.ArcGISRuntime.Data
             return new FeatureQueryResult(found);
         }
 
-        static bool Matches(Geometry.Geometry filter, Geometry.Geometry geometry, SpatialRelationship relation)
+        internal static bool Matches(Geometry.Geometry filter, Geometry.Geometry geometry, SpatialRelationship relation)
         {
             switch (relation)
             {
@@ -522,35 +525,72 @@ namespace Esri.ArcGISRuntime.Data
         }
     }
 
-    /// <summary>A table of a local (mobile) geodatabase.</summary>
+    /// <summary>A table of a local (mobile) geodatabase: a layer as GenerateGeodatabaseJob read it.</summary>
     public class GeodatabaseFeatureTable : ArcGISFeatureTable
     {
-        internal GeodatabaseFeatureTable(Geodatabase geodatabase, long serviceLayerId) { Geodatabase = geodatabase; ServiceLayerId = serviceLayerId; }
+        readonly JsonElement source;
+
+        internal GeodatabaseFeatureTable(Geodatabase geodatabase, long serviceLayerId, JsonElement source) { Geodatabase = geodatabase; ServiceLayerId = serviceLayerId; this.source = source; }
 
         public Geodatabase Geodatabase { get; }
         public long ServiceLayerId { get; }
 
-        internal override Task LoadCoreAsync(CancellationToken token) => throw Geodatabase.Unreadable(Geodatabase?.Path);
-        internal override Task<FeatureQueryResult> QueryCoreAsync(QueryParameters parameters, QueryFeatureFields fields) => throw Geodatabase.Unreadable(Geodatabase?.Path);
+        internal override Task LoadCoreAsync(CancellationToken token)
+        {
+            Describe(source.Obj("info") ?? throw new InvalidDataException($"Layer {ServiceLayerId} of {Geodatabase.Path} has no description."));
+            return Task.CompletedTask;
+        }
+
+        internal override async Task<FeatureQueryResult> QueryCoreAsync(QueryParameters parameters, QueryFeatureFields fields)
+        {
+            if (parameters == null) throw new ArgumentNullException(nameof(parameters));
+            await LoadAsync().ConfigureAwait(false);
+            // The where clause: empty, 1=1, or field = 'text' | number terms joined by OR (the clauses the app writes).
+            var terms = new List<(string field, string value)>();
+            var clause = (parameters.WhereClause ?? "").Trim();
+            if (clause.Length > 0 && clause != "1=1")
+                foreach (var term in Regex.Split(clause, @"\s+OR\s+", RegexOptions.IgnoreCase))
+                {
+                    var m = Regex.Match(term, @"^\s*\(?\s*(\w+)\s*=\s*(?:'((?:[^']|'')*)'|(-?\d+(?:\.\d+)?))\s*\)?\s*$");
+                    if (!m.Success) throw new NotSupportedException($"The where clause \"{parameters.WhereClause}\" is not one this stand-in's local table reads (field = value terms joined by OR).");
+                    terms.Add((m.Groups[1].Value, m.Groups[2].Success ? m.Groups[2].Value.Replace("''", "'") : m.Groups[3].Value));
+                }
+            var query = source.Obj("query") ?? default;
+            var sr = Rest.SpatialReferenceOf(query.Obj("spatialReference")) ?? SpatialReference;
+            var filter = parameters.Geometry == null || parameters.Geometry.IsEmpty ? null
+                : sr != null && parameters.Geometry.SpatialReference != null ? GeometryEngine.Project(parameters.Geometry, sr) : parameters.Geometry;
+            var found = new List<Feature>();
+            foreach (var f in query.Arr("features"))
+            {
+                var attributes = f.Obj("attributes") is JsonElement a ? Attributes(a) : new Dictionary<string, object>();
+                var geometry = Rest.GeometryOf(f.Obj("geometry"), sr);
+                if (terms.Count > 0 && !terms.Any(t => attributes.TryGetValue(t.field, out var v) && string.Equals(System.Convert.ToString(v, CultureInfo.InvariantCulture), t.value, StringComparison.OrdinalIgnoreCase))) continue;
+                if (filter != null && (geometry == null || !ServiceFeatureTable.Matches(filter, geometry, parameters.SpatialRelationship))) continue;
+                found.Add(new ArcGISFeature(this, attributes, geometry));
+            }
+            return new FeatureQueryResult(found);
+        }
     }
 
-    /// <summary>A local (mobile) geodatabase file. This stand-in cannot read that format, and no sync service here makes one.</summary>
+    /// <summary>A local (mobile) geodatabase file, as this stand-in's GenerateGeodatabaseJob writes it.</summary>
     public sealed class Geodatabase
     {
         Geodatabase(string path) { Path = path; }
 
         public string Path { get; }
-        public IReadOnlyList<GeodatabaseFeatureTable> GeodatabaseFeatureTables { get; } = new GeodatabaseFeatureTable[0];
+        public IReadOnlyList<GeodatabaseFeatureTable> GeodatabaseFeatureTables { get; private set; } = new GeodatabaseFeatureTable[0];
         public GeodatabaseFeatureTable GetGeodatabaseFeatureTable(long serviceLayerId) => GeodatabaseFeatureTables.FirstOrDefault(t => t.ServiceLayerId == serviceLayerId);
 
-        public static Task<Geodatabase> OpenAsync(string path)
+        public static async Task<Geodatabase> OpenAsync(string path)
         {
-            if (!File.Exists(path)) return Task.FromException<Geodatabase>(new FileNotFoundException("Geodatabase not found.", path));
-            return Task.FromException<Geodatabase>(Unreadable(path));
+            if (!File.Exists(path)) throw new FileNotFoundException("Geodatabase not found.", path);
+            JsonElement root;
+            try { using (var doc = JsonDocument.Parse(await File.ReadAllTextAsync(path).ConfigureAwait(false))) root = doc.RootElement.Clone(); }
+            catch (JsonException) { throw new NotSupportedException($"{path} is not a geodatabase this stand-in for ArcGIS Runtime wrote, so it cannot be read."); }
+            var geodatabase = new Geodatabase(path);
+            geodatabase.GeodatabaseFeatureTables = root.Arr("layers").Select(l => new GeodatabaseFeatureTable(geodatabase, long.Parse(l.Str("id"), CultureInfo.InvariantCulture), l)).ToList();
+            return geodatabase;
         }
-
-        internal static Exception Unreadable(string path) =>
-            new NotSupportedException($"Reading a mobile geodatabase ({path}) is not available in this stand-in for ArcGIS Runtime.");
     }
 
     /// <summary>A local tile package (.tpk). This stand-in cannot read that format, and no export service here makes one.</summary>

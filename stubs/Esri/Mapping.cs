@@ -67,7 +67,14 @@ namespace Esri.ArcGISRuntime.Mapping
         internal abstract Task LoadCoreAsync(CancellationToken token);
     }
 
-    public sealed class LayerCollection : Collection<Layer> { }
+    public sealed class LayerCollection : Collection<Layer>
+    {
+        /// <summary>Raised for a layer put into the collection (a map view showing the map loads it).</summary>
+        internal event Action<Layer> Added;
+
+        protected override void InsertItem(int index, Layer item) { base.InsertItem(index, item); Added?.Invoke(item); }
+        protected override void SetItem(int index, Layer item) { base.SetItem(index, item); Added?.Invoke(item); }
+    }
 
     public class FeatureLayer : Layer
     {

@@ -1,8 +1,10 @@
 // Stand-in for ArcGIS Runtime's Esri.ArcGISRuntime.Tasks, .Tasks.Geocoding and .Tasks.Offline namespaces, not the real thing.
 // There is no geocoding, tile export or geodatabase sync service here:
 // - LocatorTask answers every geocode, suggest and reverse-geocode with an empty result (no address is made up);
-// - an ExportTileCacheJob or GenerateGeodatabaseJob starts, then fails with an error saying the service is not
-//   available; no file is written.
+// - an ExportTileCacheJob starts, then fails with an error saying the service is not available; no file is written;
+// - a GenerateGeodatabaseJob reads each chosen layer of the feature service (its description, and its features in
+//   the parameters' GeometryFilter with the layer's query) and writes them to the geodatabase file, which
+//   Geodatabase.OpenAsync reads back (the stand-in's own file format: JSON; attachments are not taken).
 // Jobs report their status changes through JobChanged after the host operation in progress (as a phone would,
 // off the caller's stack).
 using System;
@@ -137,6 +139,7 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
 
     public sealed class GenerateGeodatabaseParameters
     {
+        public Geometry.Geometry GeometryFilter { get; set; }
         public bool ReturnAttachments { get; set; } = true;
         public IList<GenerateLayerOption> LayerOptions { get; } = new List<GenerateLayerOption>();
     }
@@ -144,9 +147,31 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
     public sealed class GenerateGeodatabaseJob : Job<Geodatabase>
     {
         readonly Uri service;
-        internal GenerateGeodatabaseJob(Uri service) { this.service = service; }
-        internal override Task<object> RunAsync() =>
-            throw new NotSupportedException($"Creating an offline geodatabase from {service} is not available: this stand-in has no geodatabase sync (createReplica) service.");
+        readonly GenerateGeodatabaseParameters parameters;
+        readonly string path;
+        internal GenerateGeodatabaseJob(Uri service, GenerateGeodatabaseParameters parameters, string path) { this.service = service; this.parameters = parameters; this.path = path; }
+
+        internal override async Task<object> RunAsync()
+        {
+            var layers = new List<object>();
+            foreach (var option in parameters.LayerOptions)
+            {
+                var layer = new Uri(service.AbsoluteUri.TrimEnd('/') + "/" + option.LayerId);
+                var info = await Rest.GetAsync(layer, null, null).ConfigureAwait(false);
+                var form = new Dictionary<string, string> { ["where"] = "1=1", ["outFields"] = "*", ["returnGeometry"] = "true" };
+                var sr = Rest.SpatialReferenceOf(info.Obj("spatialReference"));
+                if (parameters.GeometryFilter != null && !parameters.GeometryFilter.IsEmpty)
+                {
+                    var area = (sr != null && parameters.GeometryFilter.SpatialReference != null ? GeometryEngine.Project(parameters.GeometryFilter, sr) : parameters.GeometryFilter).Extent;
+                    form["geometry"] = Rest.Json(new { xmin = area.XMin, ymin = area.YMin, xmax = area.XMax, ymax = area.YMax });
+                    form["geometryType"] = "esriGeometryEnvelope";
+                    form["spatialRel"] = "esriSpatialRelIntersects";
+                }
+                layers.Add(new { id = option.LayerId, info, query = await Rest.PostAsync(new Uri(layer.AbsoluteUri + "/query"), form, null).ConfigureAwait(false) });
+            }
+            System.IO.File.WriteAllText(path, Rest.Json(new { service = service.AbsoluteUri, layers }));
+            return await Geodatabase.OpenAsync(path).ConfigureAwait(false);
+        }
     }
 
     /// <summary>A feature service's sync operations. CreateAsync reads the service's description (its layers).</summary>
@@ -166,12 +191,12 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
 
         public Task<GenerateGeodatabaseParameters> CreateDefaultGenerateGeodatabaseParametersAsync(Envelope extent)
         {
-            var parameters = new GenerateGeodatabaseParameters();
+            var parameters = new GenerateGeodatabaseParameters { GeometryFilter = extent };
             foreach (var id in layerIds) parameters.LayerOptions.Add(new GenerateLayerOption(id));
             return Task.FromResult(parameters);
         }
 
         public GenerateGeodatabaseJob GenerateGeodatabase(GenerateGeodatabaseParameters parameters, string pathToGeodatabase) =>
-            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new GenerateGeodatabaseJob(service);
+            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new GenerateGeodatabaseJob(service, parameters, pathToGeodatabase);
     }
 }

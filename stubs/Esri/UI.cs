@@ -4,7 +4,8 @@
 // map, graphics overlays and viewpoint (centre and scale in the map's spatial reference) on a screen of
 // Width x Height pixels at 96 dpi, so screen points and map locations convert into each other.
 // Setting Map loads the map after the host operation in progress, goes to the map's initial viewpoint, loads
-// its operational layers and raises DrawStatusChanged (InProgress, then Completed).
+// its operational layers and raises DrawStatusChanged (InProgress, then Completed); a layer added to the map
+// shown is loaded as it comes.
 //
 // DEVICE API (a tap on the map; the app's GeoViewTapped handlers run as they would on a phone):
 //   mapView.PerformTap(MapPoint location)          tap at a map location (any spatial reference; projected)
@@ -198,7 +199,9 @@ namespace Esri.ArcGISRuntime.UI.Controls
             set
             {
                 if (map == value) return;
+                if (map != null) map.OperationalLayers.Added -= LoadAdded;
                 map = value;
+                if (value != null) value.OperationalLayers.Added += LoadAdded;
                 center = null;
                 scale = double.NaN;
                 pending = value?.InitialViewpoint;
@@ -216,6 +219,11 @@ namespace Esri.ArcGISRuntime.UI.Controls
             ApplyPending();
             foreach (var layer in shown.OperationalLayers.ToList()) _ = LoadQuietly(layer);
             RaiseDrawn();
+        }
+
+        void LoadAdded(Layer layer)
+        {
+            if (map?.LoadStatus == LoadStatus.Loaded) _ = LoadQuietly(layer); // before that, ShowAsync loads every layer
         }
 
         static async Task LoadQuietly(Layer layer)
