@@ -108,7 +108,8 @@ namespace WelveVo.Droid
         }
 
         /// <summary>
-        /// Detail mode shows only the back arrow, and list mode shows only the options menu. Save
+        /// Detail mode shows only the back arrow (a work order's map also the options menu, whose
+        /// selection tools add assets to the order), and list mode shows only the options menu. Save
         /// and the options icon start disabled and are enabled later through EnabledSave and
         /// EnabledActionIcon.
         /// </summary>
@@ -129,7 +130,7 @@ namespace WelveVo.Droid
 
                 if(isDetail)
                 {
-                    txtActionDone.Visibility = ViewStates.Gone;
+                    txtActionDone.Visibility = moduleName == "WorkOrder" ? ViewStates.Visible : ViewStates.Gone;
                     txtBack.Visibility = ViewStates.Visible;
                 }
                 else

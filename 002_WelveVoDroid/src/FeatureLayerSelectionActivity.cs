@@ -154,10 +154,10 @@ namespace WelveVo.Droid
                             // with no toggling off.
                             adapter.selectedLayers = new List<GISSublayerVM>();
 
-                            // The permission is checked by the layer's LayerID, cast to int, with
-                            // the "Add" right. A refused layer shows a warning and leaves the
+                            // The permission is checked by the layer's shape-file id (ID), cast to int,
+                            // with the "Add" right. A refused layer shows a warning and leaves the
                             // earlier selection and selectedLayer as they were.
-                            if (MapPreferences.GisUserPermission((int)hierarchySublayers.ElementAt(e).LayerID,"Add"))
+                            if (MapPreferences.GisUserPermission((int)hierarchySublayers.ElementAt(e).ID,"Add"))
                             {
                                 if (!adapter.selectedLayers.Contains(hierarchySublayers.ElementAt(e)))
                                 {

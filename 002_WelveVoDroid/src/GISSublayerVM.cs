@@ -6,9 +6,9 @@ namespace WelveVo.Droid
     /// </summary>
     public class GISSublayerVM
     {
-        /// <summary>ID of the app's layer record (AssetShapeFileVM.ID), used for the permission check.</summary>
+        /// <summary>ID of the app's layer record (AssetShapeFileVM.ID).</summary>
         public long LayerID { get; set; }
-        /// <summary>The layer's ID in its service (AssetShapeFileVM.ShapeFileID).</summary>
+        /// <summary>The layer's ID in its service (AssetShapeFileVM.ShapeFileID), which the layer permissions name.</summary>
         public long ID { get; set; }
         public string Name { get; set; }
         public bool isParent { get; set; }

@@ -215,6 +215,7 @@ namespace WelveVo.Droid
             string folder = System.IO.Path.Combine(FileSystem.AppDataDirectory, "Pictures");
             var edtImagePath = new EditText(this)
             {
+                Id = Resource.Id.edtImagePath,
                 Hint = GetString(Resource.String.map_hint_photo_path),
                 Text = folder + System.IO.Path.DirectorySeparatorChar
             };
