@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using WelveVo.Device;
 using WelveVo.Tests.Server;
@@ -28,6 +29,13 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap llSelection");
             phone.Execute("tap " + tool);
             return phone;
+        }
+
+        /// <summary>The id of the input under a field's caption in the feature attribute form.</summary>
+        static string Input(string form, string field)
+        {
+            var lines = form.Split('\n').ToList();
+            return lines[lines.FindIndex(l => l.Trim() == "- TextView \"" + field + "\"") + 1].Trim().Split(' ')[0];
         }
 
         [Fact]
@@ -105,6 +113,95 @@ namespace WelveVo.Tests.Jobs
             Assert.StartsWith("== DownloadOfflineMapLayersActivity", layers);
             Assert.Contains("row 0: Assets", layers);
             Assert.DoesNotContain("MsgSyncLayerPermission", phone.Execute("row recyclerview 0"));
+        }
+
+        [Fact]
+        public void AFeatureEditIsSavedAndIdentifiedAgain()
+        {
+            using var phone = OpenTool("llEditFeature");
+            var form = phone.Execute("maptap gisMapView -93.342 44.943");
+            phone.Execute("type " + Input(form, "AssetName") + " Valve Harbor and Pine North");
+            Assert.Contains("toast: Edit attributes", phone.Execute("tap gisFeatureSave"));
+            Assert.Equal("Valve Harbor and Pine North", server.Store.Assets.Single(a => a.AssetNumber == "VLV-0001").AssetName);
+
+            phone.Execute("tap txtBack");
+            phone.Execute("tap llAttribute");
+            Assert.Contains("AssetName | Valve Harbor and Pine North", phone.Execute("maptap gisMapView -93.342 44.943"));
+        }
+
+        [Fact]
+        public void AFeatureAddedWithTheAddToolIsFound()
+        {
+            using var phone = OpenTool("llAddFeature");
+            phone.Execute("row recyclerViewLayers 0");
+            phone.Execute("tap tvSave");
+            phone.Execute("maptap gisMapView -93.336 44.946");
+            var form = phone.Execute("tap txtSave");
+            phone.Execute("type " + Input(form, "FACILITYID") + " HYD-0200");
+            phone.Execute("type " + Input(form, "AssetName") + " Hydrant Mill Rd");
+            phone.Execute("tap gisFeatureSave");
+
+            phone.Execute("tap txtBack");
+            phone.Execute("tap llAttribute");
+            var found = phone.Execute("maptap gisMapView -93.336 44.946");
+            Assert.Contains("FACILITYID | HYD-0200", found);
+            Assert.Contains("AssetName | Hydrant Mill Rd", found);
+        }
+
+        [Fact]
+        public void AssetsSelectedOnAWorkOrdersMapAreAddedToIt()
+        {
+            using var phone = BootBehindLogIn();
+            phone.Execute("start MainActivity");
+            var list = phone.Execute("menu mnuWO").Split('\n').Where(l => l.StartsWith("    row ")).ToList();
+            phone.Execute("row recyclerView_common_list " + list.FindIndex(l => l.Contains("| WO-1004 |")));
+            phone.Execute("menu wo_MapView");
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llSelection");
+            phone.Execute("tap llMPoint");
+            phone.Execute("maptap gisMapView -93.3452 44.9441");
+            phone.Execute("maptap gisMapView -93.3453 44.9442");
+            phone.Execute("tap txtSave");
+            Assert.Contains("gisAssetAddToWO", phone.Execute("tap btnGisAssets"));
+            phone.Execute("tap gisAssetAddToWO");
+            phone.Execute("dialog Yes");
+
+            var assets = phone.Execute("select viewpager 1");
+            Assert.Contains("HYD-0001 | Hydrant Harbor St", assets);
+            Assert.Contains("HYD-0003 | Hydrant Lateral Harbor St", assets);
+            Assert.Contains(server.Store.WorkOrders.Single(w => w.WONumber == "WO-1004").WorkOrderAssets, a => a.AssetNumber == "HYD-0003");
+        }
+
+        [Fact]
+        public void TheAssetsLayerIsDownloadedReadOfflineAndDeleted()
+        {
+            using (var online = OpenMap())
+            {
+                online.Execute("tap txtActionDone");
+                online.Execute("tap llDownload");
+                online.Execute("row recyclerview 0");
+                online.Execute("tap txtdownloadlayer");
+            }
+            Assert.Single(Directory.GetFiles(TestEnvironment.DataFolder, "*.geodatabase"));
+
+            // The map opened again reads the local copy, which lacks an asset placed after the download.
+            server.Store.Assets.Add(new WelveVo.Models.AssetInventory.AssetVM { AssetID = 950, DomainID = 1, AssetNumber = "HYD-0950", UniqueValue = "HYD-0950", AssetName = "Hydrant Late", IsActive = true,
+                Address = new WelveVo.Models.Common.AddressVM { Address1 = "1 Mill Rd", Longitude = -93.333, Latitude = 44.949 } });
+            using var phone = OpenTool("llAttribute");
+            Assert.Contains("LblNoFeature", phone.Execute("maptap gisMapView -93.333 44.949"));
+            phone.Execute("dialog OK");
+            phone.Execute("tap txtBack");
+            phone.Execute("back");
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llDownload");
+            phone.Execute("tap txtdownloadlayer");
+            phone.Execute("dialog Yes");
+            Assert.Empty(Directory.GetFiles(TestEnvironment.DataFolder, "*.geodatabase"));
+
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llSelection");
+            phone.Execute("tap llAttribute");
+            Assert.Contains("FACILITYID | HYD-0950", phone.Execute("maptap gisMapView -93.333 44.949"));
         }
     }
 }
