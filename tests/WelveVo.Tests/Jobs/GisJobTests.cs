@@ -142,7 +142,7 @@ namespace WelveVo.Tests.Jobs
             using var phone = OpenTool("llEditFeature");
             var form = phone.Execute("maptap gisMapView -93.342 44.943");
             phone.Execute("type " + Input(form, "AssetName") + " Valve Harbor and Pine North");
-            Assert.Contains("toast: Edit attributes", phone.Execute("tap gisFeatureSave"));
+            Assert.Contains("toast: GIS Attributes updated", phone.Execute("tap gisFeatureSave"));
             Assert.Equal("Valve Harbor and Pine North", server.Store.Assets.Single(a => a.AssetNumber == "VLV-0001").AssetName);
 
             phone.Execute("tap txtBack");
@@ -209,7 +209,7 @@ namespace WelveVo.Tests.Jobs
             server.Store.Assets.Add(new WelveVo.Models.AssetInventory.AssetVM { AssetID = 950, DomainID = 1, AssetNumber = "HYD-0950", UniqueValue = "HYD-0950", AssetName = "Hydrant Late", IsActive = true,
                 Address = new WelveVo.Models.Common.AddressVM { Address1 = "1 Mill Rd", Longitude = -93.333, Latitude = 44.949 } });
             using var phone = OpenTool("llAttribute");
-            Assert.Contains("LblNoFeature", phone.Execute("maptap gisMapView -93.333 44.949"));
+            Assert.Contains("No feature found here.", phone.Execute("maptap gisMapView -93.333 44.949"));
             phone.Execute("dialog OK");
             phone.Execute("tap txtBack");
             phone.Execute("back");
