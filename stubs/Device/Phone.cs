@@ -93,8 +93,9 @@ namespace WelveVo.Device
                 case "push":
                     var push = line.Trim().Substring(4).Trim().Split('|', 3);
                     var data = Com.OneSignal.OneSignal.AdditionalData(push.Length > 2 ? push[2] : null);
-                    Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, data, true) ? null : "the app takes no push");
+                    Run(() => note = Com.OneSignal.OneSignal.DeliverPush(push[0], push.Length > 1 ? push[1] : string.Empty, data) ? null : "the app takes no push");
                     break;
+                case "notification": Run(() => note = Com.OneSignal.OneSignal.OpenPush() ? null : "no push to open"); break;
                 default: note = "unknown command: " + parts[0]; break;
             }
             return (note != null ? "! " + note + "\n" : string.Empty) + Screen();

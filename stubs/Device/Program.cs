@@ -1,6 +1,6 @@
 // Stand-in for the phone, as a console: dotnet run --project stubs/Device [-- --data <folder>]
 // Reads one command a line (screen, tap ID, type ID TEXT, enter ID, check ID, select ID N, row ID N, menu ID,
-// dialog BUTTON, back, scan CODE, push TITLE|BODY[|{data}], start ACTIVITY [key=value ...], pref KEY VALUE, quit)
+// dialog BUTTON, back, scan CODE, push TITLE|BODY[|{data}], notification, start ACTIVITY [key=value ...], pref KEY VALUE, quit)
 // and prints the screen after each.
 using System;
 

@@ -9,6 +9,8 @@
 //   OneSignal.DeliverPush(title, body, additionalData, opened)   a push arrives: the received handler runs, and
 //                                                                 the opened handler too when opened is true
 //                                                                 (the device's `push` command)
+//   OneSignal.OpenPush()                                        the newest push is tapped: the opened handler runs
+//                                                                 (the device's `notification` command)
 //   OneSignal.AdditionalData(json)                              a push's data (a JSON object) as the payload's
 //                                                                 additionalData: strings, numbers, bools, nested
 //                                                                 objects as dictionaries and arrays as lists
@@ -150,6 +152,21 @@ namespace Com.OneSignal
             }
             b.Received?.Invoke(notification);
             if (opened) b.Opened?.Invoke(new OSNotificationOpenedResult { notification = notification });
+            return true;
+        }
+
+        /// <summary>The user taps the newest push: the app's opened handler runs. False when there is none to open.</summary>
+        public static bool OpenPush()
+        {
+            Builder b;
+            OSNotification notification;
+            lock (gate)
+            {
+                b = setup;
+                notification = pushes.LastOrDefault();
+            }
+            if (b == null || notification == null) return false;
+            b.Opened?.Invoke(new OSNotificationOpenedResult { notification = notification });
             return true;
         }
 

@@ -52,22 +52,23 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void APushWithARecordsDataRefetchesItAndOpensTheAlerts()
+        public void APushForTheOpenRecordReloadsItsDetailAndATapOpensTheAlerts()
         {
             using var phone = BootBehindLogIn();
             phone.Execute("start MainActivity");
             var row = phone.Execute("menu mnuWO").Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("row ") && l.Contains("| WO-1004 |"));
             phone.Execute("row recyclerView_common_list " + row.Split(':')[0].Substring(4));
-            phone.Execute("menu mnuDashboard");
 
             // The server changes the work order and alerts the user; the push's data names the record.
             var wo = server.Store.WorkOrders.Single(w => w.WONumber == "WO-1004");
             wo.WODescription = "Parts came in, valve swapped";
             server.Store.Alerts.Add(new NotificationAlertVM { NotificationAlertID = 99, UserID = 1, Text = "WO-1004 was updated", EntityType = "WO", EntityID = wo.WOID, CreatedDate = DateTime.Now });
-            var alerts = phone.Execute("push WO-1004 was updated|Parts came in|{\"AlertData\":\"{\\\"EntityID\\\":" + wo.WOID + ",\\\"EntityType\\\":\\\"WO\\\"}\"}");
+            var detail = phone.Execute("push WO-1004 was updated|Parts came in|{\"AlertData\":\"{\\\"EntityID\\\":" + wo.WOID + ",\\\"EntityType\\\":\\\"WO\\\"}\"}");
+            Assert.Contains("\"Parts came in, valve swapped\"", Line(detail, "wo_description"));
+
+            var alerts = phone.Execute("notification");
             Assert.Contains("NotificationFragment", alerts.Split('\n')[0]);
             Assert.Contains("WO-1004 was updated |", alerts);
-            Assert.Contains("Parts came in, valve swapped", Line(phone.Execute("menu mnuDashboard"), "row 0:"));
         }
 
         [Fact]
