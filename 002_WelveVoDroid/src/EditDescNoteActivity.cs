@@ -336,9 +336,7 @@ namespace WelveVo.Droid
                         if (update)
                         {
                             var intent = new Intent(this, typeof(MainActivity));
-                            // For inspections the result key is the localized caption text, so the
-                            // caller has to look it up with the same caption call.
-                            intent.PutExtra(QuarevikAMCaption.Get("Inspection", "TitleInspection"), JsonConvert.SerializeObject(inspectionVM));
+                            intent.PutExtra("inspection", JsonConvert.SerializeObject(inspectionVM));
                             SetResult(Android.App.Result.Ok, intent);
                             Finish();
                         }

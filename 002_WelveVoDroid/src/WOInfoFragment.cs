@@ -347,7 +347,7 @@ namespace WelveVo.Droid
                 if (string.IsNullOrWhiteSpace(workOrderVM.Division))
                 {
                     woDivision.SetTextColor(CustomColor.GetColor(Activity, Resource.Color.lightgray));
-                    woDivision.Text = string.Join(" ", QuarevikAMCaption.Get("Common", "LblNo"), QuarevikAMCaption.Get("Common", "LblDescription"));
+                    woDivision.Text = string.Join(" ", QuarevikAMCaption.Get("Common", "LblNo"), QuarevikAMCaption.Get("Common", "LblDivision"));
                 }
                 else
                 {
