@@ -993,11 +993,6 @@ namespace WelveVo.Droid
                         }
                     }
                 }
-                else if (requestCode == 712)
-                {
-                    // The map's address sheet starts 712 on this activity; the result goes to the map that shows it.
-                    SupportFragmentManager.FindFragmentByTag("EsriMapFragment")?.OnActivityResult(requestCode, (int)resultCode, data);
-                }
                 else
                 {
                     // Other results are forwarded only to the detail and map fragments listed
