@@ -8,6 +8,7 @@ using Android.Support.V7.App;
 using FluentValidation.Results;
 using WelveVo.CustomValidator;
 using WelveVo.Helpers;
+using WelveVo.Helpers.Extensions;
 using WelveVo.Models.Common;
 
 namespace WelveVo.Droid
@@ -21,12 +22,10 @@ namespace WelveVo.Droid
     {
         /// <summary>
         /// The server's view caption when one is configured, otherwise the app's own string.
-        /// QuarevikAMCaption.Get gives the key back when nothing matches.
         /// </summary>
         public static string Caption(Context context, string module, string key, int fallbackResId)
         {
-            string caption = QuarevikAMCaption.Get(module, key);
-            return string.IsNullOrEmpty(caption) || caption == key ? context.GetString(fallbackResId) : caption;
+            return QuarevikAMCaption.Get(module, key).ToLabel(key, context.GetString(fallbackResId));
         }
 
         /// <summary>

@@ -112,7 +112,7 @@ namespace WelveVo.Droid
         /// </summary>
         internal static string Caption(List<EntityCaptionVM> captions, string field, string fallback)
         {
-            var caption = captions?.FirstOrDefault(c => c.Field == field);
+            var caption = RecordScreenHelper.EntityCaption(captions, field);
             return caption != null && !string.IsNullOrWhiteSpace(caption.Caption) ? caption.Caption : fallback;
         }
 
@@ -122,7 +122,7 @@ namespace WelveVo.Droid
         /// </summary>
         internal static string RequiredMessage(List<EntityCaptionVM> captions, string field, bool hasValue)
         {
-            var caption = captions?.FirstOrDefault(c => c.Field == field);
+            var caption = RecordScreenHelper.EntityCaption(captions, field);
             if (caption == null || !caption.IsRequired || hasValue)
                 return null;
             return !string.IsNullOrEmpty(caption.IsRequiredMsg) ? caption.IsRequiredMsg : caption.Caption + " is required";
