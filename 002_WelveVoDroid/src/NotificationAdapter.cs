@@ -6,6 +6,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using WelveVo.Helpers;
+using WelveVo.Helpers.Extensions;
 using WelveVo.Models;
 
 namespace WelveVo.Droid
@@ -36,7 +37,7 @@ namespace WelveVo.Droid
             {
                 var item = alerts[position];
                 vh.txtText.Text = item.Text ?? string.Empty;
-                vh.txtDate.Text = item.CreatedDate.HasValue ? item.CreatedDate.Value.ToString("MM/dd/yyyy hh:mm tt") : string.Empty;
+                vh.txtDate.Text = item.CreatedDate.HasValue ? item.CreatedDate.Value.ToDateTimeString() : string.Empty;
                 vh.txtDate.Visibility = item.CreatedDate.HasValue ? ViewStates.Visible : ViewStates.Gone;
                 AndroidHelper.FontIcons.SetDrawableLeftIcon(activity, vh.txtIcon, IconFor(item.EntityType), item.Read ? Resource.Color.common_grey : Resource.Color.colorPrimary, 20, "quarevik.ttf");
                 // Both states are set on every bind because holders are recycled.

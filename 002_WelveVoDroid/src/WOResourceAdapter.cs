@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Android.App;
 using Android.Content;
 using Android.Graphics;
@@ -8,6 +7,7 @@ using Android.Support.V7.Widget;
 using Android.Views;
 using Android.Widget;
 using WelveVo.Helpers;
+using WelveVo.Helpers.Extensions;
 using WelveVo.Models.Common;
 using WelveVo.Models.WorkOrder;
 
@@ -46,7 +46,7 @@ namespace WelveVo.Droid
                 string role = !string.IsNullOrEmpty(item.ResourceRole) ? item.ResourceRole : item.PayType;
                 vh.txtRole.Text = role ?? string.Empty;
                 vh.txtRole.Visibility = string.IsNullOrEmpty(role) ? ViewStates.Gone : ViewStates.Visible;
-                vh.txtDate.Text = item.ResourceDate.HasValue ? item.ResourceDate.Value.ToString("MM/dd/yyyy hh:mm tt") : string.Empty;
+                vh.txtDate.Text = item.ResourceDate.HasValue ? item.ResourceDate.Value.ToDateTimeString() : string.Empty;
                 vh.txtDate.Visibility = item.ResourceDate.HasValue ? ViewStates.Visible : ViewStates.Gone;
                 vh.txtEstUnits.Text = item.EstimatedUnits.HasValue ? item.EstimatedUnits.Value.ToString("n2") : "0.00";
                 vh.txtUnits.Text = item.Units.HasValue ? item.Units.Value.ToString("n2") : "0.00";
@@ -77,8 +77,7 @@ namespace WelveVo.Droid
         /// </summary>
         string Caption(string field, string commonKey)
         {
-            var caption = entityCaptions.FirstOrDefault(c => c.Field == field);
-            return caption != null && !string.IsNullOrEmpty(caption.Caption) ? caption.Caption : QuarevikAMCaption.Get("Common", commonKey);
+            return WOFormHelper.Caption(entityCaptions, field, QuarevikAMCaption.Get("Common", commonKey));
         }
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
