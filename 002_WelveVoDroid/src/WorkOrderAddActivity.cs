@@ -652,21 +652,12 @@ namespace WelveVo.Droid
         /// </summary>
         private void ConfigureValidation()
         {
-            AddValidation(s => s.WONumber, "WONumber");
-            AddValidation(s => s.WODate, "WODate");
-            AddValidation(s => s.WOStartDate, "WOStartDate");
-            AddValidation(s => s.WOEndDate, "WOEndDate");
-            AddValidation(s => s.WODescription, "WODescription");
-            AddValidation(s => s.Comments, "Comments");
-        }
-
-        private void AddValidation(System.Linq.Expressions.Expression<Func<WorkOrderBasicInfoVM, string>> property, string field)
-        {
-            var caption = entityCaptions.FirstOrDefault(s => s.Field == field);
-            if (caption != null)
-            {
-                woValidator.AddValidations(property, caption);
-            }
+            RecordScreenHelper.AddRule(woValidator, s => s.WONumber, entityCaptions, "WONumber");
+            RecordScreenHelper.AddRule(woValidator, s => s.WODate, entityCaptions, "WODate");
+            RecordScreenHelper.AddRule(woValidator, s => s.WOStartDate, entityCaptions, "WOStartDate");
+            RecordScreenHelper.AddRule(woValidator, s => s.WOEndDate, entityCaptions, "WOEndDate");
+            RecordScreenHelper.AddRule(woValidator, s => s.WODescription, entityCaptions, "WODescription");
+            RecordScreenHelper.AddRule(woValidator, s => s.Comments, entityCaptions, "Comments");
         }
 
         private async Task SetCustomFieldsAsync()
@@ -712,7 +703,7 @@ namespace WelveVo.Droid
         {
             var messages = new List<string>();
             ValidationResult result = woValidator.Validate(basicInfo);
-            messages.AddRange(result.Errors.Select(er => er.ErrorMessage));
+            messages.AddRange(RecordScreenHelper.Messages(result));
 
             // Number, date and priority are always needed. The caption rule above already reports
             // an empty number or date when the company marks it required; the priority is a
