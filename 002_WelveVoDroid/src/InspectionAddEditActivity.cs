@@ -211,8 +211,8 @@ namespace WelveVo.Droid
                 }, false);
                 picker.Show(SupportFragmentManager, null);
             };
-            txtSupervisor.Click += (sender, e) => OpenEmployeePicker(RequestSupervisor, lookupService.GetSupervisors("Inspection"), inspection.Supervisor, txtSupervisor.Hint);
-            txtLead.Click += (sender, e) => OpenEmployeePicker(RequestLead, lookupService.GetLeadWorkers("Inspection"), inspection.AssignedTo, txtLead.Hint);
+            txtSupervisor.Click += (sender, e) => RecordScreenHelper.OpenEmployeePicker(this, RequestSupervisor, lookupService.GetSupervisors("Inspection"), inspection.Supervisor, txtSupervisor.Hint);
+            txtLead.Click += (sender, e) => RecordScreenHelper.OpenEmployeePicker(this, RequestLead, lookupService.GetLeadWorkers("Inspection"), inspection.AssignedTo, txtLead.Hint);
             btnAddAsset.Click += (sender, e) =>
             {
                 try
@@ -265,23 +265,6 @@ namespace WelveVo.Droid
                     DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
                 }
             };
-        }
-
-        private void OpenEmployeePicker(int requestCode, IList<LookupVM> employees, int? selected, string title)
-        {
-            try
-            {
-                Intent intent = new Intent(this, typeof(EmployeeActivity));
-                intent.PutExtra("toolbarTitle", title);
-                intent.PutExtra("empList", JsonConvert.SerializeObject(employees));
-                intent.PutExtra("selected", selected ?? 0);
-                StartActivityForResult(intent, requestCode);
-            }
-            catch (Exception ex)
-            {
-                string message = QuarevikAMExceptionHelper.Handle(ex);
-                DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
-            }
         }
 
         private void ShowInspection()
@@ -360,29 +343,18 @@ namespace WelveVo.Droid
             transaction.Commit();
         }
 
-        private static LookupVM Selected(Spinner spinner, List<LookupVM> items, bool byOption)
-        {
-            int position = spinner.SelectedItemPosition;
-            if (position < 0 || position >= items.Count)
-            {
-                return null;
-            }
-            var item = items[position];
-            return byOption ? (string.IsNullOrEmpty(item.OptionID) ? null : item) : (item.Id > 0 ? item : null);
-        }
-
         private List<string> ReadAndValidate()
         {
             var errors = new List<string>();
             inspection.InspectionNumber = edtNumber.Text?.Trim();
             inspection.Comments = edtComments.Text?.Trim();
-            var type = Selected(spnType, types, false);
+            var type = RecordScreenHelper.Selected(spnType, types, false);
             if (isAddNew)
             {
                 inspection.InspectionTypeID = type != null ? type.Id : 0;
                 inspection.InspectionTypeName = type != null ? type.Text : null;
             }
-            var status = Selected(spnStatus, statuses, true);
+            var status = RecordScreenHelper.Selected(spnStatus, statuses, true);
             inspection.InspectionStatus = status != null ? status.OptionID : inspection.InspectionStatus;
             var firstAsset = inspection.InspectionAssets.FirstOrDefault();
             inspection.AssetID = firstAsset != null ? firstAsset.AssetID : 0;
@@ -455,7 +427,7 @@ namespace WelveVo.Droid
         /// </summary>
         private async Task CreateFromAssetsAsync()
         {
-            var type = Selected(spnType, types, false);
+            var type = RecordScreenHelper.Selected(spnType, types, false);
             var errors = new List<string>();
             if (type == null)
                 errors.Add(RecordScreenHelper.Required(this, FindViewById<TextView>(Resource.Id.lblInspectionType).Text));

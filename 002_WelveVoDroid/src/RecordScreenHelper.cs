@@ -6,6 +6,7 @@ using Android.Content;
 using Android.Graphics;
 using Android.Support.V7.App;
 using FluentValidation.Results;
+using Newtonsoft.Json;
 using WelveVo.CustomValidator;
 using WelveVo.Helpers;
 using WelveVo.Helpers.Extensions;
@@ -108,6 +109,41 @@ namespace WelveVo.Droid
             if (string.IsNullOrEmpty(address.City)) address.City = lookupService.GetCompanyOption("DefaultCity");
             if (string.IsNullOrEmpty(address.State)) address.State = lookupService.GetCompanyOption("DefaultState");
             if (string.IsNullOrEmpty(address.Country)) address.Country = lookupService.GetCompanyOption("DefaultCountry");
+        }
+
+        /// <summary>
+        /// The row picked in a spinner, or null for the blank row: option lists (status, priority)
+        /// are matched by OptionID, the others by Id.
+        /// </summary>
+        public static LookupVM Selected(Android.Widget.Spinner spinner, List<LookupVM> items, bool byOption)
+        {
+            int position = spinner.SelectedItemPosition;
+            if (position < 0 || position >= items.Count)
+            {
+                return null;
+            }
+            var item = items[position];
+            return byOption ? (string.IsNullOrEmpty(item.OptionID) ? null : item) : (item.Id > 0 ? item : null);
+        }
+
+        /// <summary>
+        /// Opens the employee list; the pick comes back as "employee" under requestCode.
+        /// </summary>
+        public static void OpenEmployeePicker(Android.App.Activity activity, int requestCode, IList<LookupVM> employees, int? selected, string title)
+        {
+            try
+            {
+                Intent intent = new Intent(activity, typeof(EmployeeActivity));
+                intent.PutExtra("toolbarTitle", title);
+                intent.PutExtra("empList", JsonConvert.SerializeObject(employees));
+                intent.PutExtra("selected", selected ?? 0);
+                activity.StartActivityForResult(intent, requestCode);
+            }
+            catch (Exception ex)
+            {
+                string message = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(activity, message, QuarevikAMCaption.Get("Common", "TitleError"));
+            }
         }
 
         /// <summary>

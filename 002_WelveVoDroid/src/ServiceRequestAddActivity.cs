@@ -205,8 +205,8 @@ namespace WelveVo.Droid
                 }, false);
                 picker.Show(SupportFragmentManager, null);
             };
-            txtAssignedTo.Click += (sender, e) => OpenEmployeePicker(RequestAssignedTo, lookupService.GetSupervisors("ServiceRequest"), serviceRequest.AssignedTo, txtAssignedTo.Hint);
-            txtCompletedBy.Click += (sender, e) => OpenEmployeePicker(RequestCompletedBy, lookupService.GetLeadWorkers("ServiceRequest"), serviceRequest.CompletedBy, txtCompletedBy.Hint);
+            txtAssignedTo.Click += (sender, e) => RecordScreenHelper.OpenEmployeePicker(this, RequestAssignedTo, lookupService.GetSupervisors("ServiceRequest"), serviceRequest.AssignedTo, txtAssignedTo.Hint);
+            txtCompletedBy.Click += (sender, e) => RecordScreenHelper.OpenEmployeePicker(this, RequestCompletedBy, lookupService.GetLeadWorkers("ServiceRequest"), serviceRequest.CompletedBy, txtCompletedBy.Hint);
             FindViewById<Button>(Resource.Id.btnSRPickAddress).Click += (sender, e) =>
             {
                 try
@@ -238,25 +238,7 @@ namespace WelveVo.Droid
 
         private string FieldCaption(string field, int fallbackResId)
         {
-            var caption = RecordScreenHelper.EntityCaption(captions, field);
-            return caption != null && !string.IsNullOrEmpty(caption.Caption) ? caption.Caption : GetString(fallbackResId);
-        }
-
-        private void OpenEmployeePicker(int requestCode, IList<LookupVM> employees, int? selected, string title)
-        {
-            try
-            {
-                Intent intent = new Intent(this, typeof(EmployeeActivity));
-                intent.PutExtra("toolbarTitle", title);
-                intent.PutExtra("empList", JsonConvert.SerializeObject(employees));
-                intent.PutExtra("selected", selected ?? 0);
-                StartActivityForResult(intent, requestCode);
-            }
-            catch (Exception ex)
-            {
-                string message = QuarevikAMExceptionHelper.Handle(ex);
-                DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
-            }
+            return WOFormHelper.Caption(captions, field, GetString(fallbackResId));
         }
 
         private void ShowServiceRequest()
@@ -352,17 +334,6 @@ namespace WelveVo.Droid
             transaction.Commit();
         }
 
-        private static LookupVM Selected(Spinner spinner, List<LookupVM> items, bool byOption)
-        {
-            int position = spinner.SelectedItemPosition;
-            if (position < 0 || position >= items.Count)
-            {
-                return null;
-            }
-            var item = items[position];
-            return byOption ? (string.IsNullOrEmpty(item.OptionID) ? null : item) : (item.Id > 0 ? item : null);
-        }
-
         /// <summary>
         /// Copies the form into the request and returns the messages of every rule it breaks: the
         /// number, type and priority are always required; the description and the others follow
@@ -373,15 +344,15 @@ namespace WelveVo.Droid
             var errors = new List<string>();
             serviceRequest.SRNumber = edtNumber.Text?.Trim();
             serviceRequest.SRDescription = edtDescription.Text?.Trim();
-            var type = Selected(spnType, srTypes, false);
+            var type = RecordScreenHelper.Selected(spnType, srTypes, false);
             serviceRequest.SRTypeID = type != null ? type.Id : (int?)null;
             serviceRequest.SRType = type != null ? type.Text : null;
-            var priority = Selected(spnPriority, priorities, true);
+            var priority = RecordScreenHelper.Selected(spnPriority, priorities, true);
             serviceRequest.SRPriority = priority != null ? priority.OptionID : null;
             serviceRequest.SRPriorityValue = priority != null ? priority.Text : null;
             if (!isAddNew)
             {
-                var status = Selected(spnStatus, statuses, true);
+                var status = RecordScreenHelper.Selected(spnStatus, statuses, true);
                 serviceRequest.SRStatus = status != null ? status.OptionID : serviceRequest.SRStatus;
             }
             ReadAddress();
