@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -233,14 +232,6 @@ namespace WelveVo.Server
         }
 
         static T Copy<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
-
-        /// <summary>The number after the highest "{prefix}n" of the given numbers.</summary>
-        static AutoNumberFormatVM NextNumber(string prefix, IEnumerable<string> numbers)
-        {
-            var pattern = new Regex("^" + Regex.Escape(prefix) + @"(\d+)$");
-            var last = numbers.Select(n => pattern.Match(n ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(500).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = prefix, IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = true, AutoGenerate = true, NextID = prefix + (last + 1) };
-        }
 
         /// <summary>The attribute zones of an inspection type: those its stored inspections carry, fields without values.</summary>
         static List<TypeAttributeZoneVM> TypeZones(IEnumerable<InspectionVM> records, int domainId, int typeId) =>

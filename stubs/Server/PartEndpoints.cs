@@ -320,18 +320,11 @@ namespace WelveVo.Server
             part.TotalAvailableQty = part.AvalaibleQty;
         }
 
-        static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
-
         static int NextReceiveId(Store store) =>
             NextId(store.Parts.SelectMany(p => p.PartsDetail).SelectMany(d => d.ReceiveDetails).Select(r => r.PartReceiveDetailID)
                 .Concat(store.WorkOrders.SelectMany(w => w.WorkOrderMaterial ?? new List<MaterialResourceVM>()).SelectMany(m => m.PartsIssueDetail ?? new List<PartIssueDetailVM>()).Select(i => i.PartIssueDetailID)));
 
         /// <summary>"NS-" and one more than the highest number of the non-stock parts.</summary>
-        static AutoNumberFormatVM NextNSNumber(Store store)
-        {
-            var next = store.Lookups.NSParts.Select(p => p.PartNumber ?? string.Empty).Where(n => n.StartsWith("NS-"))
-                .Select(n => int.TryParse(n.Substring(3), out var v) ? v : 0).DefaultIfEmpty(0).Max() + 1;
-            return new AutoNumberFormatVM { IdentityPrefix = "NS-", IdentityValue = next.ToString(CultureInfo.InvariantCulture), IncrementBy = 1, AutoGenerate = true, IsLocked = false, NextID = "NS-" + next };
-        }
+        static AutoNumberFormatVM NextNSNumber(Store store) => NextNumber("NS-", store.Lookups.NSParts.Select(p => p.PartNumber), false);
     }
 }

@@ -7,6 +7,7 @@
 // does. Requests are served one at a time, so handlers use the store without locks. An error answers
 // 500 with its message as plain text (ApiService shows that text); a missing bearer token answers 401.
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -19,6 +20,7 @@ using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
+using WelveVo.Models.Common;
 
 namespace WelveVo.Server
 {
@@ -122,6 +124,17 @@ namespace WelveVo.Server
             var text = await Text(request);
             return string.IsNullOrWhiteSpace(text) ? default(T) : JsonConvert.DeserializeObject<T>(text);
         }
+
+        /// <summary>The number after the highest "{prefix}n" of the given numbers (prefix1001 when there is none).</summary>
+        public static AutoNumberFormatVM NextNumber(string prefix, IEnumerable<string> numbers, bool isLocked = true)
+        {
+            var pattern = new Regex("^" + Regex.Escape(prefix) + @"(\d+)$");
+            var last = numbers.Select(n => pattern.Match(n ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(1000).Max();
+            return new AutoNumberFormatVM { IdentityPrefix = prefix, IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = isLocked, AutoGenerate = true, NextID = prefix + (last + 1) };
+        }
+
+        /// <summary>One more than the highest of the ids (1 when there is none).</summary>
+        public static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
 
         /// <summary>Makes a seed path such as "/arcgis/rest/services" absolute on the host the request came to.</summary>
         public static string Absolute(HttpRequest request, string path) =>

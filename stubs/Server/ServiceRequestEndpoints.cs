@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -286,14 +285,6 @@ namespace WelveVo.Server
                 sr.SRResourceTotalCost = sr.SRResource.Sum(r => r.TotalCost ?? 0);
                 return Json(sr);
             });
-        }
-
-        /// <summary>The number after the highest "{prefix}n" of the given numbers.</summary>
-        static AutoNumberFormatVM NextNumber(string prefix, IEnumerable<string> numbers)
-        {
-            var pattern = new Regex("^" + Regex.Escape(prefix) + @"(\d+)$");
-            var last = numbers.Select(n => pattern.Match(n ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(1000).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = prefix, IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = true, AutoGenerate = true, NextID = prefix + (last + 1) };
         }
 
         static int NextAddressId(Store store, IEnumerable<CustomerAddressVM> more = null) =>

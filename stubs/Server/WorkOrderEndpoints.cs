@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -200,12 +199,7 @@ namespace WelveVo.Server
         }
 
         /// <summary>The number after the highest "WO-n" of the store.</summary>
-        static AutoNumberFormatVM NextNumber(Store store)
-        {
-            var pattern = new Regex(@"^WO-(\d+)$");
-            var last = store.WorkOrders.Select(w => pattern.Match(w.WONumber ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(1000).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = "WO-", IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = false, AutoGenerate = true, NextID = "WO-" + (last + 1) };
-        }
+        internal static AutoNumberFormatVM NextNumber(Store store) => ServerApp.NextNumber("WO-", store.WorkOrders.Select(w => w.WONumber), false);
 
         static WorkOrderVM Create(Store store, Session session, WorkOrderVM wo)
         {

@@ -295,7 +295,7 @@ namespace WelveVo.Server
                 var sr = store.ServiceRequests.FirstOrDefault(s => s.SRID == srId && s.DomainID == Session.Of(context).DomainID);
                 if (sr == null) return Fail("Service request " + srId + " not found.", 404);
                 var wo = ServiceRequestMappers.Map_ServiceRequestVM_WorkOrderVM(sr);
-                wo.WONumber = "WO-" + (store.WorkOrders.Select(w => int.TryParse(w.WONumber?.Replace("WO-", string.Empty), out var n) ? n : 0).DefaultIfEmpty(0).Max() + 1);
+                wo.WONumber = WorkOrderEndpoints.NextNumber(store).NextID;
                 var taskType = sr.SRTypeID.HasValue ? store.Lookups.TaskTypes.FirstOrDefault(t => t.SRTypeID == sr.SRTypeID.Value) : null;
                 var task = taskType != null ? store.Lookups.Tasks.FirstOrDefault(t => t.TaskID == taskType.TaskID) : null;
                 if (task != null)
@@ -338,8 +338,6 @@ namespace WelveVo.Server
                 Find(context, woId) == null ? Missing(woId)
                     : Json(store.Lookups.WOTrips.Where(t => t.WOID == woId).Select(t => new LookupVM { Id = t.TripID, Text = t.TripName }).ToList()));
         }
-
-        static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
 
         /// <summary>The task checklist lines of the tasks in the work order's domain.</summary>
         static IEnumerable<TaskChecklistVM> TaskChecklists(Store store, WorkOrderVM wo) =>
