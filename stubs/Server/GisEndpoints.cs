@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json.Linq;
@@ -27,18 +26,16 @@ namespace WelveVo.Server
     {
         const int PageSize = 50;
 
-        /// <summary>Each user's saved layer ids and basemap, per store (the store class has no place for them).</summary>
+        /// <summary>Each user's saved layer ids and basemap (the store class has no place for them).</summary>
         class Choices
         {
             public readonly Dictionary<(int user, int domain), List<int>> Layers = new Dictionary<(int, int), List<int>>();
             public readonly Dictionary<(int user, int domain), string> Basemaps = new Dictionary<(int, int), string>();
         }
 
-        static readonly ConditionalWeakTable<Store, Choices> choices = new ConditionalWeakTable<Store, Choices>();
-
         public static void Map(WebApplication app, Store store)
         {
-            var chosen = choices.GetValue(store, _ => new Choices());
+            var chosen = new Choices();
             (int, int) Key(HttpContext c) => (Session.Of(c).User.UserID, Session.Of(c).DomainID);
             IEnumerable<AssetVM> Assets(HttpContext c, IEnumerable<string> values)
             {
