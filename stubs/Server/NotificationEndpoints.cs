@@ -22,7 +22,7 @@ namespace WelveVo.Server
         /// <summary>Module name (QuarevikObjects) to the entity type alerts carry.</summary>
         static readonly Dictionary<string, string> AlertTypes = new Dictionary<string, string>
         {
-            ["WorkOrder"] = "WO", ["ServiceRequest"] = "SR", ["AssetInventory"] = "AI", ["Inspection"] = "IN", ["ConditionAssessment"] = "CA"
+            ["WorkOrder"] = "WO", ["ServiceRequest"] = "SR", ["AssetInventory"] = "AI", ["Inspection"] = "IN", ["ConditionAssesment"] = "CA"
         };
 
         public static void Map(WebApplication app, Store store)
@@ -111,7 +111,7 @@ namespace WelveVo.Server
                 await file.CopyToAsync(buffer);
                 var name = string.IsNullOrWhiteSpace(file.FileName) ? file.Name : file.FileName.Trim('"');
                 var attachment = new AttachmentVM { FileName = name, DocDesc = name, EntityId = entityId, ObjectId = objectId, IsLink = false, IsImage = true };
-                return Json(Keep(store, attachments, Session.Of(context), attachment, buffer.ToArray()));
+                return Json(Keep(attachments, Session.Of(context), attachment, buffer.ToArray()));
             });
 
             // UploadAttachmentUrl: a link (DocPath) kept as the record's attachment.
@@ -122,7 +122,7 @@ namespace WelveVo.Server
                     return Fail("The link has no URL.", 400);
                 link.IsLink = true;
                 link.IsImage = false;
-                return Json(Keep(store, attachments, Session.Of(context), link, null));
+                return Json(Keep(attachments, Session.Of(context), link, null));
             });
 
             // AttachmentService.DeleteImage: removes the document of the session's domain.
@@ -133,7 +133,7 @@ namespace WelveVo.Server
             });
         }
 
-        static AttachmentVM Keep(Store store, List<(int DomainID, AttachmentVM Attachment, byte[] Content)> attachments, Session session, AttachmentVM attachment, byte[] content)
+        static AttachmentVM Keep(List<(int DomainID, AttachmentVM Attachment, byte[] Content)> attachments, Session session, AttachmentVM attachment, byte[] content)
         {
             attachment.DocID = attachments.Select(a => a.Attachment.DocID).DefaultIfEmpty().Max() + 1;
             attachment.DocDetailID = attachment.DocID;
@@ -169,8 +169,8 @@ namespace WelveVo.Server
                     var inspection = store.Inspections.FirstOrDefault(i => i.InspectionID == entityId);
                     if (inspection != null) inspection.CommentsVM = list;
                     return "inspection " + entityId;
-                case "ConditionAssessment":
-                    var ca = store.ConditionAssessments.FirstOrDefault(c => c.ID == entityId);
+                case "ConditionAssesment":
+                    var ca = store.ConditionAssessments.FirstOrDefault(c => c.AssesmentID == entityId);
                     if (ca != null) ca.CommentsVM = list;
                     return "assessment " + entityId;
                 default:
