@@ -208,14 +208,8 @@ namespace WelveVo.Server
                 var session = Session.Of(context);
                 var typeId = int.TryParse(context.Request.Query["typeId"], out var t) ? t : (int?)null;
                 var record = entityId.HasValue ? Assessment(context, entityId.Value) : null;
-                var fields = seededAssessments.Concat(store.ConditionAssessments).Where(c => c.DomainID == session.DomainID).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => f.AssesmentTypeID == null || f.AssesmentTypeID == typeId)
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = Copy(g.First());
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(seededAssessments.Concat(store.ConditionAssessments).Where(c => c.DomainID == session.DomainID).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => f.AssesmentTypeID == null || f.AssesmentTypeID == typeId), record?.CustomFields);
                 return Json(fields);
             });
         }
@@ -241,12 +235,7 @@ namespace WelveVo.Server
                     Zone = g.Key,
                     InspectionTypeID = typeId,
                     SortOrder = g.First().SortOrder,
-                    CustomFields = g.SelectMany(z => z.CustomFields ?? new List<CustomFieldVM>()).GroupBy(f => f.FieldID).Select(f =>
-                    {
-                        var field = Copy(f.First());
-                        field.CustomFieldData = new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList()
+                    CustomFields = WithValues(g.SelectMany(z => z.CustomFields ?? new List<CustomFieldVM>()), null)
                 }).OrderBy(z => z.SortOrder).ToList();
 
         /// <summary>The condition lines of an assessment type: those its stored assessments rate, unrated.</summary>

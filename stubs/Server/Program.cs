@@ -136,6 +136,15 @@ namespace WelveVo.Server
         /// <summary>One more than the highest of the ids (1 when there is none).</summary>
         public static int NextId(IEnumerable<int> ids) => ids.DefaultIfEmpty(0).Max() + 1;
 
+        /// <summary>The fields, one per FieldID by SortOrder, each a copy with the record's values of it (none without them).</summary>
+        public static List<CustomFieldVM> WithValues(IEnumerable<CustomFieldVM> fields, IEnumerable<CustomFieldVM> values) =>
+            fields.GroupBy(f => f.FieldID).Select(g =>
+            {
+                var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
+                field.CustomFieldData = values?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
+                return field;
+            }).OrderBy(f => f.SortOrder).ToList();
+
         /// <summary>Makes a seed path such as "/arcgis/rest/services" absolute on the host the request came to.</summary>
         public static string Absolute(HttpRequest request, string path) =>
             path != null && path.StartsWith("/") ? $"{request.Scheme}://{request.Host}{path}" : path;

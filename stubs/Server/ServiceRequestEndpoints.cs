@@ -140,14 +140,8 @@ namespace WelveVo.Server
                 var typeId = Query("taskId");
                 var departmentId = Query("departmentId");
                 var record = Find(context, entityId);
-                var fields = store.ServiceRequests.Where(s => s.DomainID == session.DomainID).SelectMany(s => s.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => (f.TaskID == null || f.TaskID == typeId) && (f.DepartmentID == null || f.DepartmentID == departmentId))
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(store.ServiceRequests.Where(s => s.DomainID == session.DomainID).SelectMany(s => s.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => (f.TaskID == null || f.TaskID == typeId) && (f.DepartmentID == null || f.DepartmentID == departmentId)), record?.CustomFields);
                 return Json(fields);
             });
 

@@ -9,7 +9,6 @@ using WelveVo.Helpers.Paging;
 using System.Linq;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
-using Newtonsoft.Json;
 using WelveVo.Models.AssetInventory;
 using WelveVo.Models.Common;
 using WelveVo.Models.Inspection;
@@ -107,15 +106,10 @@ namespace WelveVo.Server
         }
 
         static List<CustomFieldVM> CustomFields(Store store, int domain) =>
-            store.WorkOrders.Where(w => w.DomainID == domain).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
+            WithValues(store.WorkOrders.Where(w => w.DomainID == domain).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
                 .Concat(store.ServiceRequests.Where(s => s.DomainID == domain).SelectMany(s => s.CustomFields ?? new List<CustomFieldVM>()))
-                .Concat(store.ConditionAssessments.Where(c => c.DomainID == domain).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>()))
-                .GroupBy(f => f.FieldID).Select(g =>
-                {
-                    var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
-                    field.CustomFieldData = new List<CustomFieldDataVM>();
-                    return field;
-                }).OrderBy(f => f.ObjectName).ThenBy(f => f.SortOrder).ToList();
+                .Concat(store.ConditionAssessments.Where(c => c.DomainID == domain).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>())), null)
+                .OrderBy(f => f.ObjectName).ThenBy(f => f.SortOrder).ToList();
 
         static IEnumerable<(TypeAttributeZoneVM Zone, int TypeID)> InspectionZones(Store store, int domain) =>
             store.Inspections.Where(i => i.DomainID == domain).SelectMany(i => (i.AttributeZones ?? new List<TypeAttributeZoneVM>()).Select(z => (z, i.InspectionTypeID)));

@@ -182,14 +182,8 @@ namespace WelveVo.Server
                 var taskId = query("taskId");
                 var departmentId = query("departmentId");
                 var record = int.TryParse((string)context.Request.RouteValues["entityId"], out var entityId) ? Find(context, entityId) : null;
-                var fields = store.WorkOrders.Where(w => w.DomainID == session.DomainID).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => (f.TaskID == null || f.TaskID == taskId) && (f.DepartmentID == null || f.DepartmentID == departmentId))
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(store.WorkOrders.Where(w => w.DomainID == session.DomainID).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => (f.TaskID == null || f.TaskID == taskId) && (f.DepartmentID == null || f.DepartmentID == departmentId)), record?.CustomFields);
                 return Json(fields).ExecuteAsync(context);
             };
             app.MapGet("/api/mobile/LookUps/{entityId:int}/CustomFields/WorkOrder", customFields);
