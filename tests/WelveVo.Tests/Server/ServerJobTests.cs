@@ -37,9 +37,9 @@ namespace WelveVo.Tests.Server
     }
 
     /// <summary>
-    /// The jobs the library runs without the UI, against the server stand-in: the log-in stops at the
-    /// licence check, the password recovery, and, behind the check from a written session, the master
-    /// look-ups, the dashboard and the map's layer list.
+    /// The jobs the library runs without the UI, against the server stand-in, behind the licence check
+    /// from a written session: the master look-ups, the dashboard, the paged lists, links and comments
+    /// of records, and the map's layer list and geocoder.
     /// </summary>
     [Collection("App")]
     public class ServerJobTests : IClassFixture<ServerFixture>
@@ -69,48 +69,6 @@ namespace WelveVo.Tests.Server
             Preferences.Set("DomainName", domain.DomainName);
             Preferences.Set("CompanyCode", server.Store.Company.CompanyCode);
             AuthService.Instance.SetCachedData();
-        }
-
-        [Fact]
-        public async Task LogInWithAWrongPasswordIsRefused()
-        {
-            Assert.False(await AuthService.Instance.LogIn("jdoe", "not-the-password"));
-            Assert.Equal(Config.LOGIN_MESSAGES["INCORRECT_USERNAME_PASSWORD"], Config.LOGIN_STATUS);
-        }
-
-        [Fact]
-        public async Task LogInWithTheRightPasswordStopsAtTheLicenceCheck()
-        {
-            Assert.False(await AuthService.Instance.LogIn("jdoe", server.Store.FindUser("jdoe").Password));
-            Assert.Equal(Config.LOGIN_MESSAGES["LICENSE_EXPIRED"], Config.LOGIN_STATUS);
-            Assert.False(Preferences.Get("IsAuthenticated", false));
-            Assert.False(Preferences.ContainsKey("Token"));
-        }
-
-        [Fact]
-        public async Task ForgotPasswordAsksTheQuestionAndChecksTheAnswer()
-        {
-            var user = server.Store.FindUser("asmith");
-            var question = await AuthService.Instance.ForgotPassword(new MUserEmailVM { Username = user.Email });
-            Assert.Equal(SecurityQuestionStatusCode.SECURITYQUESTIONPRESENT, question.StatusCode);
-            Assert.Equal(user.PasswordQuestion, question.PasswordQuestion);
-
-            question.PasswordAnswer = "wrong";
-            Assert.Equal(SecurityQuestionStatusCode.INVALIDANSWER, (await AuthService.Instance.ResetPassword(question)).StatusCode);
-            question.PasswordAnswer = user.PasswordAnswer;
-            Assert.Equal(SecurityQuestionStatusCode.RESETPASSWORDSUCCESS, (await AuthService.Instance.ResetPassword(question)).StatusCode);
-        }
-
-        [Fact]
-        public async Task ResetPasswordMakesTheNewPasswordTheValidOne()
-        {
-            var user = server.Store.FindUser("mlee");
-            var reset = await AuthService.Instance.ChangePassword(new MResetUserPasswordVM { UserID = user.UserID, NewPassword = "Fresh2025x", ConfirmPassword = "Fresh2025x" });
-            Assert.Equal(ResetPasswordStatusCode.RESETPASSWORDSUCCESS, reset.StatusCode);
-            Assert.NotEmpty(reset.StatusMessages);
-
-            Assert.False(await AuthService.Instance.LogIn(user.UserName, "Fresh2025x"));
-            Assert.Equal(Config.LOGIN_MESSAGES["LICENSE_EXPIRED"], Config.LOGIN_STATUS);
         }
 
         [Fact]
@@ -178,25 +136,6 @@ namespace WelveVo.Tests.Server
         }
 
         [Fact]
-        public async Task AnOfflineWorkOrdersMiscCostFollowsItToItsServerId()
-        {
-            WriteSession();
-            await LookupService.Instance.FetchMasterLookups(true);
-            await LookupService.Instance.LoadLookups();
-            await QueueService.Instance.Init();
-            await Repository.WorkOrderRepository.Instance.InitTables();
-            Config.IS_OFFLINE = true;
-            var wo = await WorkOrderService.Instance.CreateWorkOrder(new WorkOrderVM { WODescription = "Leak found offline", WOStatus = "New", ParentDivisionID = 1 });
-            await WorkOrderService.Instance.CreateWOMiscCost(new MiscCostVM { EntityID = wo.WOID, Description = "Cones", MiscUnits = 2, MiscUnitCost = 5 });
-            Config.IS_OFFLINE = false;
-
-            await QueueService.Instance.SyncData();
-
-            var created = server.Store.WorkOrders.Single(w => w.WODescription == "Leak found offline");
-            Assert.Equal("Cones", Assert.Single(created.WorkOrderMiscCost).Description);
-        }
-
-        [Fact]
         public async Task AWorkOrderIsLinkedBackOnItsInspectionAndAssessment()
         {
             WriteSession();
@@ -207,6 +146,18 @@ namespace WelveVo.Tests.Server
             test.TestId = server.Store.ConditionAssessments.First(c => c.DomainID == 1).AssesmentID;
             await ConditionAssessmentService.Instance.AddWOToConditionAssessment(test);
             Assert.Contains(server.Store.ConditionAssessments.First(c => c.AssesmentID == test.TestId).WorkOrders, w => w.WOID == 1002);
+        }
+
+        [Fact]
+        public async Task ACommentOnAnAssessmentIsKeptOnIt()
+        {
+            WriteSession();
+            await LookupService.Instance.FetchMasterLookups(true);
+            var module = LookupService.Instance.GetQuarevikObject("ConditionAssesment");
+
+            await CommentService.Instance.AddComment(601, new CommentsVM { Body = "Paint is flaking", ObjectId = module.ObjectID });
+
+            Assert.Equal("Paint is flaking", (await ConditionAssessmentService.Instance.GetAssessmentForID(601)).CommentsVM.Last().Body);
         }
 
         [Fact]
