@@ -44,7 +44,11 @@ namespace WelveVo.Server
     {
         public const string Root = "/arcgis/rest/services/Assets/FeatureServer";
 
-        static readonly object SpatialReference = new { wkid = 4326, latestWkid = 4326 };
+        internal static readonly object SpatialReference = new { wkid = 4326, latestWkid = 4326 };
+
+        /// <summary>A Web Mercator point (wkid 3857, 102100) as WGS84 longitude and latitude.</summary>
+        internal static (double x, double y) ToWgs84(double x, double y) =>
+            (x / 6378137 * 180 / Math.PI, (2 * Math.Atan(Math.Exp(y / 6378137)) - Math.PI / 2) * 180 / Math.PI);
 
         static readonly (string name, string type, int? length)[] Fields =
         {
@@ -85,8 +89,7 @@ namespace WelveVo.Server
 
             app.MapMethods(Root + "/0/query", new[] { "GET", "POST" }, async (HttpRequest request) =>
             {
-                var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
-                string Arg(string name) => form != null && form.ContainsKey(name) ? form[name].ToString() : request.Query[name].ToString();
+                var Arg = await GeocodeEndpoints.Args(request);
                 bool Flag(string name, bool missing) => string.IsNullOrEmpty(Arg(name)) ? missing : Arg(name).Equals("true", StringComparison.OrdinalIgnoreCase);
                 try
                 {
@@ -242,10 +245,7 @@ namespace WelveVo.Server
                 double x = (double)point["x"], y = (double)point["y"];
                 var wkid = (int?)point["spatialReference"]?["wkid"];
                 if (wkid == 102100 || wkid == 3857)
-                {
-                    x = x / 6378137 * 180 / Math.PI;
-                    y = (2 * Math.Atan(Math.Exp(y / 6378137)) - Math.PI / 2) * 180 / Math.PI;
-                }
+                    (x, y) = ToWgs84(x, y);
                 row.geometry = new Point { x = x, y = y };
                 if (asset != null) { asset.Address.Longitude = x; asset.Address.Latitude = y; }
             }

@@ -30,8 +30,6 @@ namespace WelveVo.Server
     {
         public const string Root = "/arcgis/rest/services/Addresses/GeocodeServer";
 
-        static readonly object SpatialReference = new { wkid = 4326, latestWkid = 4326 };
-
         public static void Map(WebApplication app, Store store)
         {
             app.MapMethods(Root + "/findAddressCandidates", new[] { "GET", "POST" }, async (HttpRequest request) =>
@@ -40,7 +38,7 @@ namespace WelveVo.Server
                 var found = Found(store, args("SingleLine")).Take(Number(args("maxLocations"), 20));
                 return Json(new
                 {
-                    spatialReference = SpatialReference,
+                    spatialReference = FeatureService.SpatialReference,
                     candidates = found.Select(f => new
                     {
                         address = f.address.Address1, location = new { x = f.address.Longitude, y = f.address.Latitude }, score = f.score,
@@ -74,12 +72,13 @@ namespace WelveVo.Server
                         Match_addr = nearest.Address1, LongLabel = string.Join(", ", new[] { nearest.Address1, nearest.City, nearest.State, nearest.Zip, nearest.Country }.Where(p => !string.IsNullOrEmpty(p))),
                         ShortLabel = nearest.Address1, Address = nearest.Address1, nearest.City, Region = nearest.State, Postal = nearest.Zip, CountryCode = nearest.Country
                     },
-                    location = new { x = nearest.Longitude, y = nearest.Latitude, spatialReference = SpatialReference }
+                    location = new { x = nearest.Longitude, y = nearest.Latitude, spatialReference = FeatureService.SpatialReference }
                 });
             });
         }
 
-        static async System.Threading.Tasks.Task<Func<string, string>> Args(HttpRequest request)
+        /// <summary>The request's parameters by name: a form field, else the query's.</summary>
+        internal static async System.Threading.Tasks.Task<Func<string, string>> Args(HttpRequest request)
         {
             var form = request.HasFormContentType ? await request.ReadFormAsync() : null;
             return name => form != null && form.ContainsKey(name) ? form[name].ToString() : request.Query[name].ToString();
@@ -123,7 +122,7 @@ namespace WelveVo.Server
                 double x = (double)json["x"], y = (double)json["y"];
                 var wkid = (int?)(json["spatialReference"]?["latestWkid"] ?? json["spatialReference"]?["wkid"]) ?? 4326;
                 if (wkid == 3857 || wkid == 102100 || wkid == 102113)
-                    return (x / 6378137 * 180 / Math.PI, (2 * Math.Atan(Math.Exp(y / 6378137)) - Math.PI / 2) * 180 / Math.PI);
+                    return FeatureService.ToWgs84(x, y);
                 return wkid == 4326 ? (x, y) : ((double, double)?)null;
             }
             catch (Exception) { return null; }
