@@ -43,7 +43,6 @@ namespace WelveVo.Server
     {
         public SeedUser User { get; set; }
         public int DomainID { get; set; }
-        public string Token { get; set; }
 
         public static Session Of(HttpContext context) => context.Items["session"] as Session;
     }
@@ -102,8 +101,8 @@ namespace WelveVo.Server
             var match = TokenPattern.Match(token);
             var user = match.Success ? Users.FirstOrDefault(u => u.UserID == int.Parse(match.Groups[1].Value)) : null;
             if (user != null && user.DomainIDs.Contains(int.Parse(match.Groups[2].Value)))
-                return new Session { User = user, DomainID = int.Parse(match.Groups[2].Value), Token = token };
-            return new Session { User = Users[0], DomainID = Users[0].DomainIDs[0], Token = token };
+                return new Session { User = user, DomainID = int.Parse(match.Groups[2].Value) };
+            return new Session { User = Users[0], DomainID = Users[0].DomainIDs[0] };
         }
 
         public EmployeeVM Employee(SeedUser user) => Lookups.Employees.FirstOrDefault(e => e.EmployeeID == user.EmployeeID);
