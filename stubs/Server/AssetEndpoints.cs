@@ -30,7 +30,7 @@ namespace WelveVo.Server
             var readings = new List<AssetReadingVM>();
             // A reset keeps the highest reading id of its moment: readings up to it no longer bind later ones.
             var resets = new List<(int AssetID, string MeterType, int LastID)>();
-            int NextReadingId() => readings.Select(r => r.AssetReadingID).Concat(resets.Select(r => r.LastID)).DefaultIfEmpty(0).Max() + 1;
+            int NextReadingId() => NextId(readings.Select(r => r.AssetReadingID).Concat(resets.Select(r => r.LastID)));
             int Domain(HttpContext c) => Session.Of(c).DomainID;
             IEnumerable<AssetVM> Assets(HttpContext c) => store.Assets.Where(a => a.DomainID == Domain(c));
             AssetVM Find(HttpContext c, int id) => Assets(c).FirstOrDefault(a => a.AssetID == id);
@@ -128,7 +128,7 @@ namespace WelveVo.Server
                 if (asset == null) return Fail("No asset.", 400);
                 var error = Check(store, Domain(c), asset, 0);
                 if (error != null) return Json(new AssetVM { ErrorMessage = error });
-                asset.AssetID = store.Assets.Select(a => a.AssetID).DefaultIfEmpty(0).Max() + 1;
+                asset.AssetID = NextId(store.Assets.Select(a => a.AssetID));
                 asset.DomainID = Domain(c);
                 Complete(store, asset);
                 asset.UniqueValue = string.IsNullOrEmpty(asset.UniqueValue) ? asset.AssetNumber : asset.UniqueValue;

@@ -48,7 +48,7 @@ namespace WelveVo.Server
             app.MapPost("/api/mobile/Inspection/Create", async (HttpContext context) =>
             {
                 var inspection = await Body<InspectionVM>(context.Request);
-                inspection.InspectionID = store.Inspections.Select(i => i.InspectionID).DefaultIfEmpty(0).Max() + 1;
+                inspection.InspectionID = NextId(store.Inspections.Select(i => i.InspectionID));
                 inspection.DomainID = Session.Of(context).DomainID;
                 if (string.IsNullOrWhiteSpace(inspection.InspectionNumber) || store.Inspections.Any(i => i.InspectionNumber == inspection.InspectionNumber))
                 {
@@ -104,7 +104,7 @@ namespace WelveVo.Server
                 {
                     var inspection = new InspectionVM
                     {
-                        InspectionID = store.Inspections.Select(i => i.InspectionID).DefaultIfEmpty(0).Max() + 1,
+                        InspectionID = NextId(store.Inspections.Select(i => i.InspectionID)),
                         InspectionNumber = NextNumber("INS-", store.Inspections.Select(i => i.InspectionNumber)).NextID,
                         InspectionTypeID = model.TypeID,
                         AssetID = asset.AssetID,
@@ -138,7 +138,7 @@ namespace WelveVo.Server
             {
                 var assessment = await Body<ConditionAssessmentVM>(context.Request);
                 var session = Session.Of(context);
-                assessment.AssesmentID = store.ConditionAssessments.Select(c => c.AssesmentID).DefaultIfEmpty(0).Max() + 1;
+                assessment.AssesmentID = NextId(store.ConditionAssessments.Select(c => c.AssesmentID));
                 assessment.DomainID = session.DomainID;
                 if (string.IsNullOrWhiteSpace(assessment.AssesmentNumber) || store.ConditionAssessments.Any(c => c.AssesmentNumber == assessment.AssesmentNumber))
                 {
@@ -187,7 +187,7 @@ namespace WelveVo.Server
                 {
                     var assessment = new ConditionAssessmentVM
                     {
-                        AssesmentID = store.ConditionAssessments.Select(c => c.AssesmentID).DefaultIfEmpty(0).Max() + 1,
+                        AssesmentID = NextId(store.ConditionAssessments.Select(c => c.AssesmentID)),
                         AssesmentNumber = NextNumber("CA-", store.ConditionAssessments.Select(c => c.AssesmentNumber)).NextID,
                         AssesmentTypeID = model.TypeID,
                         AssetID = asset.AssetID,

@@ -44,7 +44,7 @@ namespace WelveVo.Server
                 var device = await Body<UserDeviceVM>(context.Request) ?? new UserDeviceVM();
                 device.UserID = device.UserID == 0 ? Session.Of(context).User.UserID : device.UserID;
                 var known = store.UserDevices.FirstOrDefault(d => d.PlayerID == device.PlayerID);
-                device.UserDeviceID = known?.UserDeviceID ?? store.UserDevices.Select(d => d.UserDeviceID).DefaultIfEmpty().Max() + 1;
+                device.UserDeviceID = known?.UserDeviceID ?? NextId(store.UserDevices.Select(d => d.UserDeviceID));
                 store.UserDevices.Remove(known);
                 store.UserDevices.Add(device);
                 Console.WriteLine($"[server] push device of user {device.UserID}: player {device.PlayerID}, token {device.Token}, notifications {(device.IsEnabled ? "on" : "off")}");

@@ -52,7 +52,7 @@ namespace WelveVo.Server
                 var module = store.Lookups.QuarevikObjects.FirstOrDefault(o => o.ObjectID == comment.ObjectId);
                 if (module == null)
                     return Fail("Unknown object " + comment.ObjectId + ".", 400);
-                comment.CommentID = store.Comments.Select(c => c.CommentID).DefaultIfEmpty().Max() + 1;
+                comment.CommentID = NextId(store.Comments.Select(c => c.CommentID));
                 comment.EntityId = entityId;
                 comment.UserID = comment.UserID > 0 ? comment.UserID : session.User.UserID;
                 comment.UserName = store.Users.FirstOrDefault(u => u.UserID == comment.UserID)?.UserName ?? session.User.UserName;
@@ -65,7 +65,7 @@ namespace WelveVo.Server
                 foreach (var user in mentioned.Select(id => store.Users.FirstOrDefault(u => u.EmployeeID == id)).Where(u => u != null && u.UserID != session.User.UserID))
                     store.Alerts.Add(new NotificationAlertVM
                     {
-                        NotificationAlertID = store.Alerts.Select(a => a.NotificationAlertID).DefaultIfEmpty().Max() + 1,
+                        NotificationAlertID = NextId(store.Alerts.Select(a => a.NotificationAlertID)),
                         UserID = user.UserID,
                         Text = "You were mentioned in a comment on " + label,
                         EntityType = AlertTypes.TryGetValue(module.ObjectName, out var type) ? type : module.ObjectName,
@@ -135,7 +135,7 @@ namespace WelveVo.Server
 
         static AttachmentVM Keep(List<(int DomainID, AttachmentVM Attachment, byte[] Content)> attachments, Session session, AttachmentVM attachment, byte[] content)
         {
-            attachment.DocID = attachments.Select(a => a.Attachment.DocID).DefaultIfEmpty().Max() + 1;
+            attachment.DocID = NextId(attachments.Select(a => a.Attachment.DocID));
             attachment.DocDetailID = attachment.DocID;
             attachment.ModifiedDate = DateTime.Now.ToString("MM/dd/yyyy");
             if (attachment.IsLink != true)

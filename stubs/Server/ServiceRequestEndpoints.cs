@@ -29,7 +29,7 @@ namespace WelveVo.Server
             {
                 var session = Session.Of(context);
                 var sr = await Body<ServiceRequestVM>(context.Request);
-                sr.SRID = store.ServiceRequests.Select(s => s.SRID).DefaultIfEmpty(0).Max() + 1;
+                sr.SRID = NextId(store.ServiceRequests.Select(s => s.SRID));
                 sr.LastInsertedID = sr.SRID;
                 sr.DomainID = session.DomainID;
                 if (string.IsNullOrWhiteSpace(sr.SRNumber) || store.ServiceRequests.Any(s => s.SRNumber == sr.SRNumber))
@@ -202,7 +202,7 @@ namespace WelveVo.Server
                 }
                 srCustomer.SRID = id;
                 srCustomer.CustomerID = customer.CustomerID;
-                srCustomer.SRCustomerID = store.ServiceRequests.SelectMany(s => s.SRCustomer).Select(c => c.SRCustomerID).DefaultIfEmpty(0).Max() + 1;
+                srCustomer.SRCustomerID = NextId(store.ServiceRequests.SelectMany(s => s.SRCustomer).Select(c => c.SRCustomerID));
                 srCustomer.Address = srCustomer.Address ?? customer.CustomerAddress?.FirstOrDefault();
                 if (srCustomer.Address != null && srCustomer.Address.AddressID == 0)
                     srCustomer.Address.AddressID = customer.CustomerAddress?.FirstOrDefault()?.AddressID ?? NextAddressId(store);
@@ -254,7 +254,7 @@ namespace WelveVo.Server
                 if (sr == null) return Missing(id);
                 var line = await Body<ServiceRequestResourceVM>(context.Request);
                 line.SRID = id;
-                line.SRResourceID = store.ServiceRequests.SelectMany(s => s.SRResource).Select(r => r.SRResourceID).DefaultIfEmpty(0).Max() + 1;
+                line.SRResourceID = NextId(store.ServiceRequests.SelectMany(s => s.SRResource).Select(r => r.SRResourceID));
                 line.TotalCost = line.TotalCost ?? (line.Units.HasValue && line.UnitCost.HasValue ? Math.Round(line.Units.Value * line.UnitCost.Value, 2) : (double?)null);
                 sr.SRResource.Add(line);
                 sr.SRResourceTotalCost = sr.SRResource.Sum(r => r.TotalCost ?? 0);

@@ -197,7 +197,7 @@ namespace WelveVo.Server
 
         static WorkOrderVM Create(Store store, Session session, WorkOrderVM wo)
         {
-            wo.WOID = store.WorkOrders.Select(w => w.WOID).DefaultIfEmpty(0).Max() + 1;
+            wo.WOID = NextId(store.WorkOrders.Select(w => w.WOID));
             wo.DomainID = session.DomainID;
             if (string.IsNullOrWhiteSpace(wo.WONumber) || store.WorkOrders.Any(w => string.Equals(w.WONumber, wo.WONumber.Trim(), StringComparison.OrdinalIgnoreCase)))
             {
