@@ -5,7 +5,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -49,7 +48,7 @@ namespace WelveVo.Server
             app.MapPost("/api/mobile/Inspection/Create", async (HttpContext context) =>
             {
                 var inspection = await Body<InspectionVM>(context.Request);
-                inspection.InspectionID = store.Inspections.Select(i => i.InspectionID).DefaultIfEmpty(0).Max() + 1;
+                inspection.InspectionID = NextId(store.Inspections.Select(i => i.InspectionID));
                 inspection.DomainID = Session.Of(context).DomainID;
                 if (string.IsNullOrWhiteSpace(inspection.InspectionNumber) || store.Inspections.Any(i => i.InspectionNumber == inspection.InspectionNumber))
                 {
@@ -105,7 +104,7 @@ namespace WelveVo.Server
                 {
                     var inspection = new InspectionVM
                     {
-                        InspectionID = store.Inspections.Select(i => i.InspectionID).DefaultIfEmpty(0).Max() + 1,
+                        InspectionID = NextId(store.Inspections.Select(i => i.InspectionID)),
                         InspectionNumber = NextNumber("INS-", store.Inspections.Select(i => i.InspectionNumber)).NextID,
                         InspectionTypeID = model.TypeID,
                         AssetID = asset.AssetID,
@@ -139,7 +138,7 @@ namespace WelveVo.Server
             {
                 var assessment = await Body<ConditionAssessmentVM>(context.Request);
                 var session = Session.Of(context);
-                assessment.AssesmentID = store.ConditionAssessments.Select(c => c.AssesmentID).DefaultIfEmpty(0).Max() + 1;
+                assessment.AssesmentID = NextId(store.ConditionAssessments.Select(c => c.AssesmentID));
                 assessment.DomainID = session.DomainID;
                 if (string.IsNullOrWhiteSpace(assessment.AssesmentNumber) || store.ConditionAssessments.Any(c => c.AssesmentNumber == assessment.AssesmentNumber))
                 {
@@ -188,7 +187,7 @@ namespace WelveVo.Server
                 {
                     var assessment = new ConditionAssessmentVM
                     {
-                        AssesmentID = store.ConditionAssessments.Select(c => c.AssesmentID).DefaultIfEmpty(0).Max() + 1,
+                        AssesmentID = NextId(store.ConditionAssessments.Select(c => c.AssesmentID)),
                         AssesmentNumber = NextNumber("CA-", store.ConditionAssessments.Select(c => c.AssesmentNumber)).NextID,
                         AssesmentTypeID = model.TypeID,
                         AssetID = asset.AssetID,
@@ -209,14 +208,8 @@ namespace WelveVo.Server
                 var session = Session.Of(context);
                 var typeId = int.TryParse(context.Request.Query["typeId"], out var t) ? t : (int?)null;
                 var record = entityId.HasValue ? Assessment(context, entityId.Value) : null;
-                var fields = seededAssessments.Concat(store.ConditionAssessments).Where(c => c.DomainID == session.DomainID).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => f.AssesmentTypeID == null || f.AssesmentTypeID == typeId)
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = Copy(g.First());
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(seededAssessments.Concat(store.ConditionAssessments).Where(c => c.DomainID == session.DomainID).SelectMany(c => c.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => f.AssesmentTypeID == null || f.AssesmentTypeID == typeId), record?.CustomFields);
                 return Json(fields);
             });
         }
@@ -234,14 +227,6 @@ namespace WelveVo.Server
 
         static T Copy<T>(T value) => JsonConvert.DeserializeObject<T>(JsonConvert.SerializeObject(value));
 
-        /// <summary>The number after the highest "{prefix}n" of the given numbers.</summary>
-        static AutoNumberFormatVM NextNumber(string prefix, IEnumerable<string> numbers)
-        {
-            var pattern = new Regex("^" + Regex.Escape(prefix) + @"(\d+)$");
-            var last = numbers.Select(n => pattern.Match(n ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(500).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = prefix, IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = true, AutoGenerate = true, NextID = prefix + (last + 1) };
-        }
-
         /// <summary>The attribute zones of an inspection type: those its stored inspections carry, fields without values.</summary>
         static List<TypeAttributeZoneVM> TypeZones(IEnumerable<InspectionVM> records, int domainId, int typeId) =>
             records.Where(i => i.DomainID == domainId && i.InspectionTypeID == typeId).SelectMany(i => i.AttributeZones ?? new List<TypeAttributeZoneVM>())
@@ -250,12 +235,7 @@ namespace WelveVo.Server
                     Zone = g.Key,
                     InspectionTypeID = typeId,
                     SortOrder = g.First().SortOrder,
-                    CustomFields = g.SelectMany(z => z.CustomFields ?? new List<CustomFieldVM>()).GroupBy(f => f.FieldID).Select(f =>
-                    {
-                        var field = Copy(f.First());
-                        field.CustomFieldData = new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList()
+                    CustomFields = WithValues(g.SelectMany(z => z.CustomFields ?? new List<CustomFieldVM>()), null)
                 }).OrderBy(z => z.SortOrder).ToList();
 
         /// <summary>The condition lines of an assessment type: those its stored assessments rate, unrated.</summary>

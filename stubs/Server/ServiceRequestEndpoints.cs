@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -30,7 +29,7 @@ namespace WelveVo.Server
             {
                 var session = Session.Of(context);
                 var sr = await Body<ServiceRequestVM>(context.Request);
-                sr.SRID = store.ServiceRequests.Select(s => s.SRID).DefaultIfEmpty(0).Max() + 1;
+                sr.SRID = NextId(store.ServiceRequests.Select(s => s.SRID));
                 sr.LastInsertedID = sr.SRID;
                 sr.DomainID = session.DomainID;
                 if (string.IsNullOrWhiteSpace(sr.SRNumber) || store.ServiceRequests.Any(s => s.SRNumber == sr.SRNumber))
@@ -141,14 +140,8 @@ namespace WelveVo.Server
                 var typeId = Query("taskId");
                 var departmentId = Query("departmentId");
                 var record = Find(context, entityId);
-                var fields = store.ServiceRequests.Where(s => s.DomainID == session.DomainID).SelectMany(s => s.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => (f.TaskID == null || f.TaskID == typeId) && (f.DepartmentID == null || f.DepartmentID == departmentId))
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(store.ServiceRequests.Where(s => s.DomainID == session.DomainID).SelectMany(s => s.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => (f.TaskID == null || f.TaskID == typeId) && (f.DepartmentID == null || f.DepartmentID == departmentId)), record?.CustomFields);
                 return Json(fields);
             });
 
@@ -209,7 +202,7 @@ namespace WelveVo.Server
                 }
                 srCustomer.SRID = id;
                 srCustomer.CustomerID = customer.CustomerID;
-                srCustomer.SRCustomerID = store.ServiceRequests.SelectMany(s => s.SRCustomer).Select(c => c.SRCustomerID).DefaultIfEmpty(0).Max() + 1;
+                srCustomer.SRCustomerID = NextId(store.ServiceRequests.SelectMany(s => s.SRCustomer).Select(c => c.SRCustomerID));
                 srCustomer.Address = srCustomer.Address ?? customer.CustomerAddress?.FirstOrDefault();
                 if (srCustomer.Address != null && srCustomer.Address.AddressID == 0)
                     srCustomer.Address.AddressID = customer.CustomerAddress?.FirstOrDefault()?.AddressID ?? NextAddressId(store);
@@ -261,7 +254,7 @@ namespace WelveVo.Server
                 if (sr == null) return Missing(id);
                 var line = await Body<ServiceRequestResourceVM>(context.Request);
                 line.SRID = id;
-                line.SRResourceID = store.ServiceRequests.SelectMany(s => s.SRResource).Select(r => r.SRResourceID).DefaultIfEmpty(0).Max() + 1;
+                line.SRResourceID = NextId(store.ServiceRequests.SelectMany(s => s.SRResource).Select(r => r.SRResourceID));
                 line.TotalCost = line.TotalCost ?? (line.Units.HasValue && line.UnitCost.HasValue ? Math.Round(line.Units.Value * line.UnitCost.Value, 2) : (double?)null);
                 sr.SRResource.Add(line);
                 sr.SRResourceTotalCost = sr.SRResource.Sum(r => r.TotalCost ?? 0);
@@ -286,14 +279,6 @@ namespace WelveVo.Server
                 sr.SRResourceTotalCost = sr.SRResource.Sum(r => r.TotalCost ?? 0);
                 return Json(sr);
             });
-        }
-
-        /// <summary>The number after the highest "{prefix}n" of the given numbers.</summary>
-        static AutoNumberFormatVM NextNumber(string prefix, IEnumerable<string> numbers)
-        {
-            var pattern = new Regex("^" + Regex.Escape(prefix) + @"(\d+)$");
-            var last = numbers.Select(n => pattern.Match(n ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(1000).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = prefix, IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = true, AutoGenerate = true, NextID = prefix + (last + 1) };
         }
 
         static int NextAddressId(Store store, IEnumerable<CustomerAddressVM> more = null) =>

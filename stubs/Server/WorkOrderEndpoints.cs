@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Builder;
 using Microsoft.AspNetCore.Http;
 using Newtonsoft.Json;
@@ -183,14 +182,8 @@ namespace WelveVo.Server
                 var taskId = query("taskId");
                 var departmentId = query("departmentId");
                 var record = int.TryParse((string)context.Request.RouteValues["entityId"], out var entityId) ? Find(context, entityId) : null;
-                var fields = store.WorkOrders.Where(w => w.DomainID == session.DomainID).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
-                    .Where(f => (f.TaskID == null || f.TaskID == taskId) && (f.DepartmentID == null || f.DepartmentID == departmentId))
-                    .GroupBy(f => f.FieldID).Select(g =>
-                    {
-                        var field = JsonConvert.DeserializeObject<CustomFieldVM>(JsonConvert.SerializeObject(g.First()));
-                        field.CustomFieldData = record?.CustomFields?.FirstOrDefault(f => f.FieldID == g.Key)?.CustomFieldData ?? new List<CustomFieldDataVM>();
-                        return field;
-                    }).OrderBy(f => f.SortOrder).ToList();
+                var fields = WithValues(store.WorkOrders.Where(w => w.DomainID == session.DomainID).SelectMany(w => w.CustomFields ?? new List<CustomFieldVM>())
+                    .Where(f => (f.TaskID == null || f.TaskID == taskId) && (f.DepartmentID == null || f.DepartmentID == departmentId)), record?.CustomFields);
                 return Json(fields).ExecuteAsync(context);
             };
             app.MapGet("/api/mobile/LookUps/{entityId:int}/CustomFields/WorkOrder", customFields);
@@ -200,16 +193,11 @@ namespace WelveVo.Server
         }
 
         /// <summary>The number after the highest "WO-n" of the store.</summary>
-        static AutoNumberFormatVM NextNumber(Store store)
-        {
-            var pattern = new Regex(@"^WO-(\d+)$");
-            var last = store.WorkOrders.Select(w => pattern.Match(w.WONumber ?? string.Empty)).Where(m => m.Success).Select(m => int.Parse(m.Groups[1].Value)).DefaultIfEmpty(1000).Max();
-            return new AutoNumberFormatVM { IdentityPrefix = "WO-", IdentityValue = (last + 1).ToString(), IncrementBy = 1, IsLocked = false, AutoGenerate = true, NextID = "WO-" + (last + 1) };
-        }
+        internal static AutoNumberFormatVM NextNumber(Store store) => ServerApp.NextNumber("WO-", store.WorkOrders.Select(w => w.WONumber), false);
 
         static WorkOrderVM Create(Store store, Session session, WorkOrderVM wo)
         {
-            wo.WOID = store.WorkOrders.Select(w => w.WOID).DefaultIfEmpty(0).Max() + 1;
+            wo.WOID = NextId(store.WorkOrders.Select(w => w.WOID));
             wo.DomainID = session.DomainID;
             if (string.IsNullOrWhiteSpace(wo.WONumber) || store.WorkOrders.Any(w => string.Equals(w.WONumber, wo.WONumber.Trim(), StringComparison.OrdinalIgnoreCase)))
             {
