@@ -62,7 +62,7 @@ for d in sorted(os.listdir(src)):
             # file-based resources are referenced by their lower-case names inside aapt's copy
             data = ref.sub(lambda m: '@' + m.group(1) + m.group(2) + '/' + m.group(3).lower(), data.decode('utf-8')).encode('utf-8')
         open(os.path.join(dst, d, low), 'wb').write(data)
-        if base in FILE_TYPES and base != 'values':
+        if base in FILE_TYPES:
             name = f.split('.')[0]
             rows.append((base, name.lower(), name))
 with open(names, 'w') as fh:

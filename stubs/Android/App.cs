@@ -8,7 +8,7 @@
 //   DeviceHost.CurrentActivity / DeviceHost.Activities                        top activity / back stack
 //   DeviceHost.Dialogs / DeviceHost.TopDialog                                 open dialogs (last = on top)
 //   DeviceHost.DialogButtons(dialog) / DeviceHost.TapDialogButton(label)      labels of / tap a dialog button or item
-//   DeviceHost.Toasts / DeviceHost.LastToast                                  shown toasts
+//   DeviceHost.Toasts                                                         shown toasts
 //   DeviceHost.Back()                                                         back key (dialog, then activity)
 //   DeviceHost.OptionsMenu / DeviceHost.SelectOptionsItem(itemId)             the current activity's options menu
 //   DeviceHost.Errors                                                         exceptions the app left unhandled
@@ -38,7 +38,6 @@ namespace Android.App
     {
         public string Label { get; set; }
         public string Name { get; set; }
-        public bool MainLauncher { get; set; }
         public string Theme { get; set; }
         public ScreenOrientation ScreenOrientation { get; set; }
         public ConfigChanges ConfigurationChanges { get; set; }
@@ -104,14 +103,11 @@ namespace Android.App
         public Activity(IntPtr javaReference, JniHandleOwnership transfer) { }
 
         public Intent Intent { get; set; }
-        public void SetIntent(Intent newIntent) => Intent = newIntent;
         public Application Application => Application.Current;
         public override Context ApplicationContext => (Context)Application.Current ?? this;
         public Window Window { get; } = new Window();
         public bool IsFinishing { get; private set; }
-        public bool IsDestroyed => state < 0;
         public virtual string Title { get; set; }
-        public View CurrentFocus => Find(Window.DecorView, v => v.IsFocused);
         public virtual MenuInflater MenuInflater => new MenuInflater(this);
         public virtual LayoutInflater LayoutInflater => LayoutInflater.From(this);
 
@@ -235,7 +231,7 @@ namespace Android.App
         }
 
         internal IEnumerable<SupportFragment> MenuFragments() =>
-            fragments == null ? Enumerable.Empty<SupportFragment>() : fragments.AllActive().Where(f => f.HasOptionsMenu && f.MenuVisibility && !f.IsHidden && f.IsAdded);
+            fragments == null ? Enumerable.Empty<SupportFragment>() : fragments.AllActive().Where(f => f.HasOptionsMenu && !f.IsHidden && f.IsAdded);
 
         /// <summary>Selects an options menu item as the user would (activity first, then its fragments).</summary>
         public bool PerformOptionsItem(IMenuItem item)
@@ -249,13 +245,6 @@ namespace Android.App
             return false;
         }
 
-        static View Find(View root, Func<View, bool> match)
-        {
-            if (root == null) return null;
-            if (match(root)) return root;
-            if (root is ViewGroup g) foreach (var c in g.Children) { var r = Find(c, match); if (r != null) return r; }
-            return null;
-        }
     }
 
     /// <summary>The window of an activity or dialog: holds the view tree (DecorView).</summary>
@@ -348,22 +337,19 @@ namespace Android.App
         readonly Dictionary<int, Button> buttons = new Dictionary<int, Button>();
         internal string[] items;
         internal EventHandler<DialogClickEventArgs> itemsHandler;
-        internal int checkedItem = -1;
-        internal bool singleChoice;
         internal IListAdapter adapter;
 
         /// <summary>The message set on the dialog.</summary>
         public string Message { get; internal set; }
-        /// <summary>The list items (SetItems / SetSingleChoiceItems / SetAdapter), or null.</summary>
+        /// <summary>The list items (SetItems / SetAdapter), or null.</summary>
         public IReadOnlyList<string> Items => items ?? (adapter != null ? Enumerable.Range(0, adapter.Count).Select(i => adapter.GetItem(i)?.ToString()).ToArray() : null);
-        public int CheckedItem => checkedItem;
         public View View { get; internal set; }
 
         public void SetMessage(string message) => Message = message;
         public void SetView(View view) { View = view; SetContentView(view); }
         public void SetButton(int whichButton, string text, EventHandler<DialogClickEventArgs> handler) { buttonSpecs[whichButton] = (text, handler); buttons.Remove(whichButton); }
 
-        /// <summary>The button for DialogButtonType Positive (-1), Negative (-2) or Neutral (-3), or null.</summary>
+        /// <summary>The button Positive (-1), Negative (-2) or Neutral (-3), or null.</summary>
         public Button GetButton(int whichButton)
         {
             if (!buttonSpecs.TryGetValue(whichButton, out var spec)) return null;
@@ -379,9 +365,8 @@ namespace Android.App
         /// <summary>Taps list item N as the user would.</summary>
         public void TapItem(int which)
         {
-            if (singleChoice) checkedItem = which;
             itemsHandler?.Invoke(this, new DialogClickEventArgs(which));
-            if (!singleChoice) Dismiss();
+            Dismiss();
         }
 
         public override void Show()
@@ -390,8 +375,6 @@ namespace Android.App
             foreach (var k in buttonSpecs.Keys.ToList()) GetButton(k);
         }
     }
-
-    public enum DialogButtonType { Positive = -1, Negative = -2, Neutral = -3 }
 
     public class AlertDialog : AlertDialogBase
     {
@@ -412,9 +395,7 @@ namespace Android.App
             public Builder SetView(View view) { d.SetView(view); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-1, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-2, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-3, text, handler); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.itemsHandler = handler; return this; }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.checkedItem = checkedItem; d.singleChoice = true; d.itemsHandler = handler; return this; }
             public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { d.adapter = adapter; d.itemsHandler = handler; return this; }
             public AlertDialog Create() => d;
             public AlertDialog Show() { d.Show(); return d; }
@@ -428,7 +409,6 @@ namespace Android.App
         public bool Indeterminate { get; set; } = true;
         public int Max { get; set; } = 100;
         public int Progress { get; set; }
-        public void SetProgressStyle(ProgressDialogStyle style) { }
         public static ProgressDialog Show(Context context, string title, string message) => Show(context, title, message, true, false);
         public static ProgressDialog Show(Context context, string title, string message, bool indeterminate, bool cancelable)
         {
@@ -439,7 +419,6 @@ namespace Android.App
         }
     }
 
-    public enum ProgressDialogStyle { Spinner = 0, Horizontal = 1 }
 
     /// <summary>A date picker: its "date" field holds the date as yyyy-MM-dd (the device types another); OK reports it.</summary>
     public class DatePickerDialog : AlertDialog
@@ -523,7 +502,6 @@ namespace Android.App
         public static IReadOnlyList<Dialog> Dialogs { get { lock (gate) return dialogs.ToList(); } }
         public static Dialog TopDialog { get { lock (gate) return dialogs.LastOrDefault(); } }
         public static IReadOnlyList<string> Toasts { get { lock (gate) return toasts.ToList(); } }
-        public static string LastToast { get { lock (gate) return toasts.LastOrDefault(); } }
         public static IMenu OptionsMenu => CurrentActivity?.OptionsMenu;
         public static List<Exception> Errors { get; } = new List<Exception>();
         /// <summary>Raised for each exception that the app left unhandled in work the host ran.</summary>

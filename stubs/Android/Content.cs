@@ -18,9 +18,6 @@ namespace Android.Content
     {
         public const string InputMethodService = "input_method";
         public const string LayoutInflaterService = "layout_inflater";
-        public const string LocationService = "location";
-        public const string WindowService = "window";
-        public const string ConnectivityService = "connectivity";
 
         public virtual Resources Resources => Resources.Instance;
         public virtual Resources.Theme Theme { get; } = new Resources.Theme();
@@ -69,7 +66,6 @@ namespace Android.Content
     {
         public const string ActionCall = "android.intent.action.CALL";
         public const string ActionView = "android.intent.action.VIEW";
-        public const string ActionDial = "android.intent.action.DIAL";
 
         Bundle extras;
 
@@ -160,17 +156,6 @@ namespace Android.Content
             (string)Doc.Root.Element("application")?.Elements("activity")
                 .FirstOrDefault(a => a.Descendants("category").Any(c => ((string)c.Attribute(A + "name") ?? "").EndsWith(".LAUNCHER")))
                 ?.Attribute(A + "name");
-
-        /// <summary>Finds the .NET type of a manifest class name (".Name", "pkg.Name", or a C# full name), case-insensitively.</summary>
-        public static Type ResolveType(string name)
-        {
-            if (string.IsNullOrEmpty(name)) return null;
-            if (name.StartsWith(".")) name = Package + name;
-            var types = AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => { try { return a.GetTypes(); } catch (System.Reflection.ReflectionTypeLoadException e) { return e.Types.Where(t => t != null); } });
-            var simple = name.Substring(name.LastIndexOf('.') + 1);
-            return types.FirstOrDefault(t => string.Equals(t.FullName, name, StringComparison.OrdinalIgnoreCase))
-                ?? types.FirstOrDefault(t => string.Equals(t.Name, simple, StringComparison.Ordinal) && typeof(Java.Lang.Object).IsAssignableFrom(t));
-        }
     }
 }
 

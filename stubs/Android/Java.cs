@@ -44,9 +44,7 @@ namespace Java.Lang
 
     public interface ICharSequence : IEnumerable<char>, IJavaObject
     {
-        char CharAt(int index);
         int Length();
-        ICharSequence SubSequenceFormatted(int start, int end);
         string ToString();
     }
 
@@ -54,9 +52,7 @@ namespace Java.Lang
     {
         readonly string value;
         public String(string value) { this.value = value ?? ""; }
-        public char CharAt(int index) => value[index];
         public int Length() => value.Length;
-        public ICharSequence SubSequenceFormatted(int start, int end) => new String(value.Substring(start, end - start));
         public override string ToString() => value;
         public IEnumerator<char> GetEnumerator() => value.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => value.GetEnumerator();

@@ -282,7 +282,6 @@ namespace Android.Content.Res
         public ColorStateList GetColorStateList(int id) => ColorStateList.ValueOf(new Color(ResourceTable.GetColor(id)));
         public ColorStateList GetColorStateList(int id, Theme theme) => GetColorStateList(id);
         public float GetDimension(int id) => ResourceTable.GetDimension(id);
-        public int GetDimensionPixelSize(int id) => (int)Math.Round(ResourceTable.GetDimension(id));
         public Drawable GetDrawable(int id) => new Drawable { ResourceId = id };
         public Drawable GetDrawable(int id, Theme theme) => new Drawable { ResourceId = id };
         public DisplayMetrics DisplayMetrics { get; } = new DisplayMetrics();

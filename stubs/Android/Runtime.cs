@@ -33,20 +33,12 @@ namespace Android.OS
         }
     }
 
-    /// <summary>The main looper: work posted to it runs on the UI thread (see DeviceHost.RunOnUiThread).</summary>
-    public sealed class Looper : Java.Lang.Object
-    {
-        Looper() { }
-        public static Looper MainLooper { get; } = new Looper();
-    }
-
     public class Handler : Java.Lang.Object
     {
         readonly object gate = new object();
         readonly List<CancellationTokenSource> pending = new List<CancellationTokenSource>();
 
         public Handler() { }
-        public Handler(Looper looper) { }
 
         public bool Post(Action action)
         {
@@ -101,8 +93,6 @@ namespace Android.OS
         public string GetString(string key, string defaultValue) => GetString(key) ?? defaultValue;
         public int GetInt(string key) => GetInt(key, 0);
         public int GetInt(string key, int defaultValue) => Get(key) is object o && IsNumber(o) ? Convert.ToInt32(o) : defaultValue;
-        public long GetLong(string key) => GetLong(key, 0);
-        public long GetLong(string key, long defaultValue) => Get(key) is object o && IsNumber(o) ? Convert.ToInt64(o) : defaultValue;
         public bool GetBoolean(string key) => GetBoolean(key, false);
         public bool GetBoolean(string key, bool defaultValue) => Get(key) is bool b ? b : defaultValue;
         public double GetDouble(string key) => GetDouble(key, 0);
@@ -123,16 +113,12 @@ namespace Android.Util
     /// <summary>The attributes of a view element in a layout file.</summary>
     public interface IAttributeSet
     {
-        int AttributeCount { get; }
-        string GetAttributeName(int index);
-        string GetAttributeValue(int index);
         /// <summary>The value of the attribute with this local name (any namespace), or null.</summary>
         string GetAttributeValue(string namespaceUri, string name);
     }
 
     public class DisplayMetrics : Java.Lang.Object
     {
-        public int WidthPixels { get; set; } = 1080;
         public int HeightPixels { get; set; } = 1920;
     }
 

@@ -42,8 +42,6 @@ namespace Android.Support.V4.App
         public int TargetRequestCode { get; private set; }
         public void SetTargetFragment(Fragment fragment, int requestCode) { TargetFragment = fragment; TargetRequestCode = requestCode; }
         public bool HasOptionsMenu { get; set; }
-        public bool MenuVisibility { get; private set; } = true;
-        public virtual void SetMenuVisibility(bool menuVisible) => MenuVisibility = menuVisible;
         public string Tag { get; internal set; }
         public int Id => containerId;
         public bool IsAdded { get; internal set; }
@@ -66,7 +64,6 @@ namespace Android.Support.V4.App
         public virtual void OnDestroyView() { }
         public virtual void OnDestroy() { }
         public virtual void OnDetach() { }
-        public virtual void OnHiddenChanged(bool hidden) { }
         public virtual void OnSaveInstanceState(Bundle outState) { }
         public virtual void OnCreateOptionsMenu(IMenu menu, MenuInflater inflater) { }
         public virtual void OnPrepareOptionsMenu(IMenu menu) { }
@@ -178,7 +175,6 @@ namespace Android.Support.V4.App
             placedIn = null;
             View = null;
         }
-        internal IEnumerable<Fragment> ChildFragments => child?.added ?? Enumerable.Empty<Fragment>();
         internal FragmentManager ChildManagerOrNull => child;
     }
 
@@ -344,7 +340,6 @@ namespace Android.Support.V4.App
 
         public int Commit() => CommitInternal();
         public int CommitAllowingStateLoss() => CommitInternal();
-        public void CommitNow() => CommitInternal();
         public void CommitNowAllowingStateLoss() => CommitInternal();
 
         int CommitInternal()
@@ -427,7 +422,6 @@ namespace Android.Support.V4.App
             return transaction.Add(this, tag).Commit();
         }
         public virtual void Dismiss() => DismissInternal();
-        public virtual void DismissAllowingStateLoss() => DismissInternal();
 
         void DismissInternal()
         {
@@ -564,9 +558,7 @@ namespace Android.Support.V7.App
             public Builder SetView(Android.Views.View view) { d.SetView(view); return this; }
             public Builder SetPositiveButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-1, text, handler); return this; }
             public Builder SetNegativeButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-2, text, handler); return this; }
-            public Builder SetNeutralButton(string text, EventHandler<DialogClickEventArgs> handler) { d.SetButton(-3, text, handler); return this; }
             public Builder SetItems(string[] items, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.itemsHandler = handler; return this; }
-            public Builder SetSingleChoiceItems(string[] items, int checkedItem, EventHandler<DialogClickEventArgs> handler) { d.items = items; d.checkedItem = checkedItem; d.singleChoice = true; d.itemsHandler = handler; return this; }
             public Builder SetAdapter(IListAdapter adapter, EventHandler<DialogClickEventArgs> handler) { d.adapter = adapter; d.itemsHandler = handler; return this; }
             public AlertDialog Create() => d;
             public AlertDialog Show() { d.Show(); return d; }
@@ -597,7 +589,7 @@ namespace Android.Support.Design.Widget
 
     public class BottomSheetBehavior : Java.Lang.Object
     {
-        public const int StateDragging = 1, StateSettling = 2, StateExpanded = 3, StateCollapsed = 4, StateHidden = 5, StateHalfExpanded = 6;
+        public const int StateExpanded = 3, StateCollapsed = 4;
         static readonly System.Runtime.CompilerServices.ConditionalWeakTable<Android.Views.View, BottomSheetBehavior> behaviors = new System.Runtime.CompilerServices.ConditionalWeakTable<Android.Views.View, BottomSheetBehavior>();
         public int State { get; set; } = StateCollapsed;
         public int PeekHeight { get; set; }

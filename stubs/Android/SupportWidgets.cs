@@ -168,7 +168,6 @@ namespace Android.Support.V7.Widget
             protected ViewHolder(Android.Views.View itemView) { ItemView = itemView ?? throw new ArgumentNullException(nameof(itemView)); }
             public Android.Views.View ItemView { get; }
             internal int position = -1;
-            public int AdapterPosition => position;
             public int LayoutPosition => position;
             public int Position => position;
             public int ItemViewType { get; internal set; }
@@ -237,7 +236,6 @@ namespace Android.Support.V7.Widget
 
         /// <summary>The holders made for the items, by position.</summary>
         public IReadOnlyList<ViewHolder> Holders => holders;
-        public ViewHolder FindViewHolderForAdapterPosition(int position) => position >= 0 && position < holders.Count ? holders[position] : null;
 
         /// <summary>Scrolls by dy as a finger would: moves the visible window and tells the scroll listeners.</summary>
         public void ScrollBy(int dx, int dy)
@@ -294,7 +292,6 @@ namespace Android.Support.V7.Widget
         public LinearLayoutManager(Context context) { }
         public LinearLayoutManager(Context context, int orientation, bool reverseLayout) { Orientation = orientation; }
         public int Orientation { get; set; } = Vertical;
-        public int FindFirstVisibleItemPosition() => ItemCount == 0 ? -1 : first;
         public int FindLastVisibleItemPosition() => ItemCount == 0 ? -1 : Math.Min(ItemCount - 1, first + VisibleRows - 1);
     }
 
@@ -375,7 +372,6 @@ namespace Android.Support.V7.Widget
         public void SetQuery(string query, bool submit) => core.SetQuery(query, submit);
         public string QueryHint { get => core.Hint; set => core.Hint = value; }
         public bool Iconified { get => core.Iconified; set { core.Iconified = value; if (value) Close?.Invoke(this, EventArgs.Empty); } }
-        public void SetIconifiedByDefault(bool iconified) => core.Iconified = iconified;
         public void OnActionViewExpanded() => core.Iconified = false;
         public void DispatchSetActivated(bool activated) => Activated = activated;
     }
@@ -566,12 +562,6 @@ namespace Android.Support.Design.Widget
         public event EventHandler<NavigationItemSelectedEventArgs> NavigationItemSelected;
         public int LabelVisibilityMode { get; set; } = -1;
         public ColorStateList ItemTextColor { get; set; }
-        /// <summary>The checked item's id; setting it selects that item as a tap would.</summary>
-        public int SelectedItemId
-        {
-            get => menu.Items.FirstOrDefault(i => i.IsChecked)?.ItemId ?? 0;
-            set => SelectItem(value);
-        }
         /// <summary>Taps an item: raises NavigationItemSelected and checks the item when the handler accepts it.</summary>
         public bool SelectItem(int itemId)
         {
@@ -624,7 +614,6 @@ namespace Android.Support.Design.Widget
             tabs.Add(tab);
             if (setSelected || selected < 0) SelectTab(tab);
         }
-        public int TabCount => tabs.Count;
         public Tab GetTabAt(int index) => index >= 0 && index < tabs.Count ? tabs[index] : null;
         public int SelectedTabPosition => selected;
 

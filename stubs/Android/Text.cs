@@ -64,9 +64,7 @@ namespace Android.Text
         internal readonly List<(Java.Lang.Object What, int Start, int End, SpanTypes Flags)> spans = new List<(Java.Lang.Object, int, int, SpanTypes)>();
         public SpannableString(string source) { text = source ?? ""; }
         public SpannableString(Java.Lang.ICharSequence source) { text = source?.ToString() ?? ""; }
-        public char CharAt(int index) => text[index];
         public int Length() => text.Length;
-        public Java.Lang.ICharSequence SubSequenceFormatted(int start, int end) => new Java.Lang.String(text.Substring(start, end - start));
         public override string ToString() => text;
         public IEnumerator<char> GetEnumerator() => text.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => text.GetEnumerator();
@@ -154,11 +152,6 @@ namespace Android.Text.Method
     }
 }
 
-namespace Android.Util
-{
-    public enum ComplexUnitType { Px = 0, Dip = 1, Sp = 2, Pt = 3, In = 4, Mm = 5 }
-}
-
 namespace Android.Views.InputMethods
 {
     public enum ImeAction { Unspecified = 0, None = 1, Go = 2, Search = 3, Send = 4, Next = 5, Done = 6, Previous = 7 }
@@ -169,6 +162,8 @@ namespace Android.Provider { /// <summary>Placeholder for the imported namespace
     public static class Settings { } }
 namespace Android.Preferences { /// <summary>Placeholder for the imported namespace.</summary>
     public static class PreferenceManager { } }
+namespace Android.Views.Animations { /// <summary>Placeholder for the imported namespace.</summary>
+    public class Animation : Java.Lang.Object { } }
 namespace Android.Nfc { /// <summary>Placeholder for the imported namespace.</summary>
     public class NfcAdapter : Java.Lang.Object { } }
 namespace Android.Icu.Util { /// <summary>Placeholder for the imported namespace.</summary>

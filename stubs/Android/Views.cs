@@ -94,9 +94,7 @@ namespace Android.Views
         public virtual ViewStates Visibility { get => visibility; set => visibility = value; }
         public virtual bool Enabled { get => enabled; set => enabled = value; }
         public virtual bool Clickable { get; set; }
-        public virtual bool LongClickable { get; set; }
         public virtual bool Focusable { get; set; } = true;
-        public virtual bool FocusableInTouchMode { get; set; }
         public virtual bool Selected { get; set; }
         public virtual bool Activated { get; set; }
         public bool IsFocused { get; private set; }
@@ -167,9 +165,7 @@ namespace Android.Views
 
         public bool Post(Action action) { Android.App.DeviceHost.Post(action); return true; }
         public bool PostDelayed(Action action, long delayMillis) => new Android.OS.Handler().PostDelayed(action, delayMillis);
-        public void Invalidate() { }
         public void PostInvalidate() { }
-        public void StartAnimation(Android.Views.Animations.Animation animation) => animation?.Run();
         public ViewPropertyAnimator Animate() => new ViewPropertyAnimator(this);
         public WindowToken WindowToken { get; } = new WindowToken();
 
@@ -205,7 +201,6 @@ namespace Android.Views
         public class LayoutParams : Java.Lang.Object
         {
             public const int MatchParent = -1;
-            public const int FillParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public LayoutParams(LayoutParams source) { Width = source.Width; Height = source.Height; }
@@ -230,7 +225,6 @@ namespace Android.Views
         public IReadOnlyList<View> Children => children;
         public int ChildCount => children.Count;
         public View GetChildAt(int index) => index >= 0 && index < children.Count ? children[index] : null;
-        public int IndexOfChild(View child) => children.IndexOf(child);
 
         public virtual void AddView(View child) => AddView(child, -1);
         public virtual void AddView(View child, int index)
@@ -380,9 +374,6 @@ namespace Android.Views
     {
         readonly List<(string Name, string Value)> list;
         public XmlAttributeSet(XElement e) { list = e.Attributes().Where(a => !a.IsNamespaceDeclaration).Select(a => (a.Name.LocalName, a.Value)).ToList(); }
-        public int AttributeCount => list.Count;
-        public string GetAttributeName(int index) => list[index].Name;
-        public string GetAttributeValue(int index) => list[index].Value;
         public string GetAttributeValue(string namespaceUri, string name) => list.FirstOrDefault(a => a.Name == name).Value;
     }
 
@@ -394,9 +385,6 @@ namespace Android.Views
         IMenuItem GetItem(int index);
         int Size();
         void Clear();
-        void RemoveItem(int id);
-        bool HasVisibleItems { get; }
-        void SetGroupVisible(int group, bool visible);
         void SetGroupCheckable(int group, bool checkable, bool exclusive);
         bool PerformIdentifierAction(int id, MenuPerformFlags flags);
     }
@@ -444,9 +432,6 @@ namespace Android.Views
         public IMenuItem GetItem(int index) => items[index];
         public int Size() => items.Count;
         public void Clear() => items.Clear();
-        public void RemoveItem(int id) => items.RemoveAll(i => i.ItemId == id);
-        public bool HasVisibleItems => items.Any(i => i.IsVisible);
-        public void SetGroupVisible(int group, bool visible) { foreach (var i in items.Where(i => i.GroupId == group)) i.SetVisible(visible); }
         internal readonly HashSet<int> exclusiveGroups = new HashSet<int>();
         public void SetGroupCheckable(int group, bool checkable, bool exclusive)
         {
@@ -546,35 +531,12 @@ namespace Android.Views
 namespace Android.Views.InputMethods
 {
     [Flags]
-    public enum HideSoftInputFlags { None = 0, ImplicitOnly = 1, NotAlways = 2 }
-    [Flags]
     public enum ShowFlags { Implicit = 1, Forced = 2 }
-    public enum ShowSoftInputFlags { None = 0, Implicit = 1, Forced = 2 }
 
     /// <summary>The soft keyboard: the console has none, so it only records whether it would be shown.</summary>
     public class InputMethodManager : Java.Lang.Object
     {
         public static bool KeyboardShown { get; private set; }
-        public bool HideSoftInputFromWindow(Android.Views.WindowToken windowToken, HideSoftInputFlags flags) { KeyboardShown = false; return true; }
         public bool ShowSoftInput(Android.Views.View view, ShowFlags flags) { KeyboardShown = true; return true; }
-        public void ToggleSoftInput(ShowFlags showFlags, HideSoftInputFlags hideFlags) => KeyboardShown = !KeyboardShown;
-    }
-}
-
-namespace Android.Views.Animations
-{
-    /// <summary>Animations keep their values and end at once.</summary>
-    public class Animation : Java.Lang.Object
-    {
-        public long Duration { get; set; }
-        public bool FillAfter { get; set; }
-        public event EventHandler AnimationStart;
-        public event EventHandler AnimationEnd;
-        internal void Run() { AnimationStart?.Invoke(this, EventArgs.Empty); AnimationEnd?.Invoke(this, EventArgs.Empty); }
-    }
-
-    public static class AnimationUtils
-    {
-        public static Animation LoadAnimation(Context context, int id) => new Animation();
     }
 }

@@ -216,7 +216,6 @@ namespace Android.Widget
         public virtual void Toggle() => Checked = !Checked;
         public event EventHandler<CheckedChangeEventArgs> CheckedChange;
         internal override bool OnPerformClick() { Toggle(); return true; }
-        public Android.Content.Res.ColorStateList ButtonTintList { get; set; }
         public Drawable ButtonDrawable { get; private set; }
         public void SetButtonDrawable(int resId) => ButtonDrawable = resId == 0 ? null : new Drawable { ResourceId = resId };
         public void SetButtonDrawable(Drawable drawable) => ButtonDrawable = drawable;
@@ -240,10 +239,7 @@ namespace Android.Widget
     {
         public Switch(Context context) : base(context) { }
         public Switch(Context context, IAttributeSet attrs) : base(context, attrs) { }
-        public string TextOn { get; set; }
-        public string TextOff { get; set; }
         public ColorStateList ThumbTintList { get; set; }
-        public ColorStateList TrackTintList { get; set; }
     }
 
     public class RadioGroup : LinearLayout
@@ -263,11 +259,6 @@ namespace Android.Widget
         {
             var b = FindViewById<RadioButton>(id);
             if (b != null) b.Checked = true; else SetChecked(id);
-        }
-        public void ClearCheck()
-        {
-            foreach (var b in Android.App.DeviceHost.Views(this).OfType<RadioButton>()) b.Checked = false;
-            SetChecked(-1);
         }
         internal void ChildChecked(RadioButton button)
         {
@@ -304,7 +295,6 @@ namespace Android.Widget
         public enum ScaleType { Center, CenterCrop, CenterInside, FitCenter, FitEnd, FitStart, FitXy, Matrix }
         public void SetScaleType(ScaleType scaleType) { }
         public void SetImageBitmap(Bitmap bm) { ImageBitmap = bm; Drawable = bm == null ? null : new BitmapDrawable(bm); ImageResource = 0; }
-        public void SetColorFilter(Color color) { }
         public ColorStateList ImageTintList { get; set; }
     }
 
@@ -351,7 +341,6 @@ namespace Android.Widget
         }
         public Orientation Orientation { get; set; }
         public GravityFlags Gravity { get; set; }
-        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
     }
 
     public class RelativeLayout : ViewGroup
@@ -363,7 +352,6 @@ namespace Android.Widget
             public LayoutParams(ViewGroup.LayoutParams source) : base(source) { }
             public void AddRule(LayoutRules verb) => rules[verb] = -1;
             public void AddRule(LayoutRules verb, int subject) => rules[verb] = subject;
-            public void RemoveRule(LayoutRules verb) => rules.Remove(verb);
             public int[] GetRules() => Enum.GetValues(typeof(LayoutRules)).Cast<LayoutRules>().Select(r => rules.TryGetValue(r, out var v) ? v : 0).ToArray();
         }
 
@@ -371,7 +359,6 @@ namespace Android.Widget
         protected internal override ViewGroup.LayoutParams GenerateLayoutParams(ViewGroup.LayoutParams p) => p == null ? null : new LayoutParams(p);
         public RelativeLayout(Context context, IAttributeSet attrs) : base(context, attrs) { }
         public GravityFlags Gravity { get; set; }
-        public void SetGravity(GravityFlags gravity) => Gravity = gravity;
     }
 
     public class FrameLayout : ViewGroup
@@ -427,13 +414,12 @@ namespace Android.Widget
         long GetItemId(int position);
         View GetView(int position, View convertView, ViewGroup parent);
         int GetItemViewType(int position);
-        int ViewTypeCount { get; }
         bool HasStableIds { get; }
         bool IsEmpty { get; }
         void RegisterDataSetObserver(Android.Database.DataSetObserver observer);
         void UnregisterDataSetObserver(Android.Database.DataSetObserver observer);
     }
-    public interface IListAdapter : IAdapter { bool AreAllItemsEnabled(); bool IsEnabled(int position); }
+    public interface IListAdapter : IAdapter { bool IsEnabled(int position); }
     public interface ISpinnerAdapter : IAdapter { View GetDropDownView(int position, View convertView, ViewGroup parent); }
     public interface IFilterable : Android.Runtime.IJavaObject { Filter Filter { get; } }
 
@@ -453,10 +439,8 @@ namespace Android.Widget
         public abstract View GetView(int position, View convertView, ViewGroup parent);
         public virtual View GetDropDownView(int position, View convertView, ViewGroup parent) => GetView(position, convertView, parent);
         public virtual int GetItemViewType(int position) => 0;
-        public virtual int ViewTypeCount => 1;
         public virtual bool HasStableIds => false;
         public virtual bool IsEmpty => Count == 0;
-        public virtual bool AreAllItemsEnabled() => true;
         public virtual bool IsEnabled(int position) => true;
         public void RegisterDataSetObserver(Android.Database.DataSetObserver observer) { if (!observers.Contains(observer)) observers.Add(observer); }
         public void UnregisterDataSetObserver(Android.Database.DataSetObserver observer) => observers.Remove(observer);
@@ -678,7 +662,6 @@ namespace Android.Widget
             if (value) checkedPositions.Add(position); else checkedPositions.Remove(position);
         }
         public bool IsItemChecked(int position) => checkedPositions.Contains(position);
-        public int CheckedItemPosition => ChoiceMode == ChoiceMode.Single && checkedPositions.Count > 0 ? checkedPositions.First() : -1;
         /// <summary>All rows are "on screen" in the stand-in.</summary>
         public int FirstVisiblePosition => Count == 0 ? -1 : 0;
         public int LastVisiblePosition => Count - 1;
@@ -757,11 +740,6 @@ namespace Android.Widget
         public void DismissDropDown() => showing = false;
         public event EventHandler<AdapterView.ItemClickEventArgs> ItemClick;
 
-        /// <summary>The rows the drop-down shows now (the adapter's filtered items).</summary>
-        public IReadOnlyList<View> DropDownRows => rows;
-        /// <summary>The texts of the drop-down's items.</summary>
-        public IReadOnlyList<string> DropDownItems => adapter == null ? new string[0] : Enumerable.Range(0, adapter.Count).Select(i => adapter.GetItem(i)?.ToString()).ToArray();
-
         /// <summary>Typing filters the adapter by the text (from Threshold characters on).</summary>
         internal override void OnTextSet()
         {
@@ -830,7 +808,6 @@ namespace Android.Widget
         public void SetQuery(string query, bool submit) => core.SetQuery(query, submit);
         public string QueryHint { get => core.Hint; set => core.Hint = value; }
         public bool Iconified { get => core.Iconified; set => core.Iconified = value; }
-        public void SetIconifiedByDefault(bool iconified) => core.Iconified = iconified;
         public void OnActionViewExpanded() => core.Iconified = false;
     }
 

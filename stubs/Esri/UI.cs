@@ -11,7 +11,6 @@
 //   mapView.PerformTap(MapPoint location)          tap at a map location (any spatial reference; projected)
 //   mapView.PerformTap(double longitude, double latitude)   tap at a WGS84 location
 //   mapView.PerformTap(PointF screenPoint)         tap at a screen point (pixels from the view's top left)
-//   mapView.PerformDoubleTap(MapPoint location)    double tap (raises GeoViewDoubleTapped)
 //   mapView.PerformClick()                         tap at the centre of the view (the device's `tap ID`)
 //   mapView.LocationToScreen / ScreenToLocation    convert between the two
 using System;
@@ -150,7 +149,6 @@ namespace Esri.ArcGISRuntime.UI.Controls
         public void PerformTap(PointF screenPoint) => Raise(GeoViewTapped, screenPoint, null);
         public void PerformTap(MapPoint location) => Raise(GeoViewTapped, LocationToScreen(location), location);
         public void PerformTap(double longitude, double latitude) => PerformTap(new MapPoint(longitude, latitude, SpatialReferences.Wgs84));
-        public void PerformDoubleTap(MapPoint location) => Raise(GeoViewDoubleTapped, LocationToScreen(location), location);
 
         /// <summary>A tap at the centre of the view (false when the view is disabled or shows no loaded map).</summary>
         public override bool PerformClick()
