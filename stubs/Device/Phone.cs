@@ -82,10 +82,11 @@ namespace WelveVo.Device
                 case "enter": Run(() => ((TextView)Find(arg(1))).OnEditorAction(Android.Views.InputMethods.ImeAction.Done)); break;
                 case "select": Run(() => Select(Find(arg(1)), int.Parse(arg(2)))); break;
                 case "row": Run(() => Row(Find(arg(1)), int.Parse(arg(2)))); break;
+                case "scroll": Run(() => ((RecyclerView)Find(arg(1))).ScrollToEnd()); break;
                 case "long": Run(() => (((RecyclerView)Find(arg(1))).GetChildAt(int.Parse(arg(2))) ?? throw new ArgumentException("no row " + arg(2))).PerformLongClick()); break;
                 case "menu": Run(() => Menu(arg(1))); break;
                 case "dialog": note = DeviceHost.TapDialogButton(line.Trim().Substring(6).Trim()) ? null : "no such dialog button"; ui.RunUntilIdle(e => DeviceHost.Errors.Add(e)); break;
-                case "back": Run(DeviceHost.Back); break;
+                case "back": Run(ZXing.Mobile.MobileBarcodeScanner.IsScanning ? ZXing.Mobile.MobileBarcodeScanner.CancelScan : DeviceHost.Back); break;
                 case "start": Run(() => Start(arg(1), parts.Length > 2 ? parts[2] : string.Empty)); break;
                 case "pref": Preference(arg(1), parts.Length > 2 ? parts[2] : string.Empty); break;
                 case "scan": Run(() => ZXing.Mobile.MobileBarcodeScanner.Supply(arg(1))); break;
