@@ -6,15 +6,14 @@
 // IdsAvailable callbacks run with them.
 //
 // DEVICE API (static, in Com.OneSignal.OneSignal):
-//   OneSignal.DeliverPush(title, body, additionalData, opened)   a push arrives: the received handler runs, and
-//                                                                 the opened handler too when opened is true
+//   OneSignal.DeliverPush(title, body, additionalData)          a push arrives: the received handler runs
 //                                                                 (the device's `push` command)
 //   OneSignal.OpenPush()                                        the newest push is tapped: the opened handler runs
 //                                                                 (the device's `notification` command)
 //   OneSignal.AdditionalData(json)                              a push's data (a JSON object) as the payload's
 //                                                                 additionalData: strings, numbers, bools, nested
 //                                                                 objects as dictionaries and arrays as lists
-//   OneSignal.AppId / OneSignal.Subscribed / OneSignal.Pushes   what the app set up, and the pushes delivered
+//   OneSignal.AppId / OneSignal.Subscribed                      what the app set up
 //   OneSignal.PlayerId / OneSignal.PushToken                    the ids of this device's registration
 using System;
 using System.Collections.Generic;
@@ -123,14 +122,13 @@ namespace Com.OneSignal
         public static string AppId { get { lock (gate) return setup?.AppId; } }
         /// <summary>The last SetSubscription choice (null when the app has not made one).</summary>
         public static bool? Subscribed { get; private set; }
-        public static IReadOnlyList<OSNotification> Pushes { get { lock (gate) return pushes.ToList(); } }
         /// <summary>The player id and push token of the last registration (null before one).</summary>
         public static string PlayerId { get { lock (gate) return playerId; } }
         public static string PushToken { get { lock (gate) return pushToken; } }
 
-        /// <summary>Delivers a push to the app's handlers: received always, opened too when opened is true.
+        /// <summary>Delivers a push to the app's received handler (OpenPush taps it).
         /// Returns false when the app has not initialised OneSignal (the push is dropped) or has unsubscribed.</summary>
-        public static bool DeliverPush(string title, string body, IDictionary<string, object> additionalData = null, bool opened = false)
+        public static bool DeliverPush(string title, string body, IDictionary<string, object> additionalData = null)
         {
             Builder b;
             OSNotification notification;
@@ -151,7 +149,6 @@ namespace Com.OneSignal
                 pushes.Add(notification);
             }
             b.Received?.Invoke(notification);
-            if (opened) b.Opened?.Invoke(new OSNotificationOpenedResult { notification = notification });
             return true;
         }
 

@@ -123,13 +123,6 @@ namespace Xamarin.Essentials
             Preferences.Set(Prefix + key, value);
             return Task.CompletedTask;
         }
-
-        public static bool Remove(string key)
-        {
-            var had = Preferences.ContainsKey(Prefix + key);
-            Preferences.Remove(Prefix + key);
-            return had;
-        }
     }
 
     public enum NetworkAccess
