@@ -65,7 +65,7 @@ namespace WelveVo.Droid
             return drawable;
         }
 
-        static Color Parse(string color)
+        internal static Color Parse(string color)
         {
             try { return string.IsNullOrWhiteSpace(color) ? Color.Gray : Color.ParseColor(color.Trim()); }
             catch (System.Exception) { return Color.Gray; }

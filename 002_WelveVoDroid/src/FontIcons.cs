@@ -19,7 +19,7 @@ namespace WelveVo.Droid.AndroidHelper
             SetDrawableLeftIcon(context, view, iconResId, CustomColor.GetColor(context, colorResId), size, fontName);
 
         public static void SetDrawableLeftIcon(this Context context, TextView view, int iconResId, string colorHex, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
-            SetDrawableLeftIcon(context, view, iconResId, ParseColor(colorHex), size, fontName);
+            SetDrawableLeftIcon(context, view, iconResId, CustomColor.Parse(colorHex), size, fontName);
 
         public static void SetDrawableLeftIcon(this Context context, TextView view, int iconResId, Color color, int size = DefaultSize, string fontName = FontDrawable.DefaultFont) =>
             view.SetCompoundDrawablesWithIntrinsicBounds(new FontDrawable(context, iconResId, color, size, fontName), null, null, null);
@@ -47,11 +47,5 @@ namespace WelveVo.Droid.AndroidHelper
 
         static FontDrawable Icon(Context context, int iconResId, int colorResId, int size, string fontName) =>
             new FontDrawable(context, iconResId, CustomColor.GetColor(context, colorResId), size, fontName);
-
-        static Color ParseColor(string color)
-        {
-            try { return string.IsNullOrWhiteSpace(color) ? Color.Gray : Color.ParseColor(color.Trim()); }
-            catch (System.Exception) { return Color.Gray; }
-        }
     }
 }
