@@ -113,11 +113,6 @@ namespace WelveVo.Droid
         /// <summary>Feature tables opened for plotting, by service URL, so each layer is read once.</summary>
         readonly Dictionary<string, ServiceFeatureTable> plotTables = new Dictionary<string, ServiceFeatureTable>();
 
-        public override void OnCreate(Bundle savedInstanceState)
-        {
-            base.OnCreate(savedInstanceState);
-        }
-
         public override void OnActivityCreated(Bundle savedInstanceState)
         {
             base.OnActivityCreated(savedInstanceState);
