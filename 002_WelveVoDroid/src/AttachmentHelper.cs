@@ -1,4 +1,9 @@
+using Android.App;
+using Android.Content;
 using Android.Graphics;
+using Android.Widget;
+using WelveVo.Helpers;
+using Xamarin.Essentials;
 
 namespace WelveVo.Droid
 {
@@ -25,6 +30,38 @@ namespace WelveVo.Droid
             options.InSampleSize = sampleSize;
             options.InJustDecodeBounds = false;
             return BitmapFactory.DecodeByteArray(data, 0, data.Length, options);
+        }
+
+        /// <summary>
+        /// Asks for the image file (the device's own picture files, starting in the app's Pictures
+        /// folder), then sizes it in ImageResizeActivity for the activity's requestCode.
+        /// </summary>
+        public static void AskPhotoFile(Activity activity, int requestCode)
+        {
+            string folder = System.IO.Path.Combine(FileSystem.AppDataDirectory, "Pictures");
+            var edtImagePath = new EditText(activity)
+            {
+                Id = Resource.Id.edtImagePath,
+                Hint = activity.GetString(Resource.String.acct_attach_photo_hint),
+                Text = folder + System.IO.Path.DirectorySeparatorChar
+            };
+            new Android.Support.V7.App.AlertDialog.Builder(activity)
+                .SetTitle(activity.GetString(Resource.String.acct_attach_photo_title))
+                .SetView(edtImagePath)
+                .SetPositiveButton(activity.GetString(Resource.String.acct_ok), (sender, e) =>
+                {
+                    string path = (edtImagePath.Text ?? string.Empty).Trim();
+                    if (!System.IO.File.Exists(path))
+                    {
+                        DialogAlert.Show(activity, activity.GetString(Resource.String.acct_attach_photo_missing), QuarevikAMCaption.Get("Common", "TitleError"), null, null);
+                        return;
+                    }
+                    var intent = new Intent(activity, typeof(ImageResizeActivity));
+                    intent.PutExtra("filePath", path);
+                    activity.StartActivityForResult(intent, requestCode);
+                })
+                .SetNegativeButton(activity.GetString(Resource.String.acct_cancel), (sender, e) => { })
+                .Create().Show();
         }
     }
 }

@@ -74,7 +74,7 @@ namespace WelveVo.Droid
                 btnAddUrl = FindViewById<Button>(Resource.Id.btnAddUrl);
 
                 lstAttachments.ItemClick += (sender, e) => ShowAttachmentActions(e.Position);
-                btnAddPhoto.Click += (sender, e) => AskPhotoFile();
+                btnAddPhoto.Click += (sender, e) => AttachmentHelper.AskPhotoFile(this, RequestImageResize);
                 btnAddUrl.Click += (sender, e) => StartActivityForResult(new Intent(this, typeof(AddURLActivity)), RequestAddUrl);
 
                 await LoadAttachments();
@@ -243,38 +243,6 @@ namespace WelveVo.Droid
                 string message = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
             }
-        }
-
-        /// <summary>
-        /// Asks for the image file (the device's own picture files), then resizes it in
-        /// ImageResizeActivity.
-        /// </summary>
-        void AskPhotoFile()
-        {
-            string folder = System.IO.Path.Combine(FileSystem.AppDataDirectory, "Pictures");
-            var edtImagePath = new EditText(this)
-            {
-                Id = Resource.Id.edtImagePath,
-                Hint = GetString(Resource.String.acct_attach_photo_hint),
-                Text = folder + System.IO.Path.DirectorySeparatorChar
-            };
-            new Android.Support.V7.App.AlertDialog.Builder(this)
-                .SetTitle(GetString(Resource.String.acct_attach_photo_title))
-                .SetView(edtImagePath)
-                .SetPositiveButton(GetString(Resource.String.acct_ok), (sender, e) =>
-                {
-                    string path = (edtImagePath.Text ?? string.Empty).Trim();
-                    if (!File.Exists(path))
-                    {
-                        DialogAlert.Show(this, GetString(Resource.String.acct_attach_photo_missing), QuarevikAMCaption.Get("Common", "TitleError"), null, null);
-                        return;
-                    }
-                    var intent = new Intent(this, typeof(ImageResizeActivity));
-                    intent.PutExtra("filePath", path);
-                    StartActivityForResult(intent, RequestImageResize);
-                })
-                .SetNegativeButton(GetString(Resource.String.acct_cancel), (sender, e) => { })
-                .Create().Show();
         }
 
         protected override async void OnActivityResult(int requestCode, Result resultCode, Intent data)

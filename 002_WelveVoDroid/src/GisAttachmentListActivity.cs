@@ -54,7 +54,7 @@ namespace WelveVo.Droid
                 btnBack.SetTextColor(Color.White);
                 btnBack.Click += (sender, e) => Finish();
                 btnAdd = FindViewById<Button>(Resource.Id.gisAttachAdd);
-                btnAdd.Click += (sender, e) => AskPhotoFile();
+                btnAdd.Click += (sender, e) => AttachmentHelper.AskPhotoFile(this, RequestImageResize);
                 txtEmpty = FindViewById<TextView>(Resource.Id.gisAttachEmpty);
                 recyclerView = FindViewById<RecyclerView>(Resource.Id.gisAttachRecycler);
                 recyclerView.HasFixedSize = true;
@@ -207,35 +207,6 @@ namespace WelveVo.Droid
                     DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
                 }
             }, () => { });
-        }
-
-        /// <summary>Asks for the image file (the device's own picture files), then sizes it in ImageResizeActivity.</summary>
-        private void AskPhotoFile()
-        {
-            string folder = System.IO.Path.Combine(FileSystem.AppDataDirectory, "Pictures");
-            var edtImagePath = new EditText(this)
-            {
-                Id = Resource.Id.edtImagePath,
-                Hint = GetString(Resource.String.map_hint_photo_path),
-                Text = folder + System.IO.Path.DirectorySeparatorChar
-            };
-            new Android.Support.V7.App.AlertDialog.Builder(this)
-                .SetTitle(GetString(Resource.String.map_title_photo_file))
-                .SetView(edtImagePath)
-                .SetPositiveButton(QuarevikAMCaption.Get("Common", "BtnOk").ToLabel("BtnOk", "OK"), (sender, e) =>
-                {
-                    string path = (edtImagePath.Text ?? string.Empty).Trim();
-                    if (!File.Exists(path))
-                    {
-                        DialogAlert.Show(this, GetString(Resource.String.map_msg_photo_missing), QuarevikAMCaption.Get("Common", "TitleError"));
-                        return;
-                    }
-                    var intent = new Intent(this, typeof(ImageResizeActivity));
-                    intent.PutExtra("filePath", path);
-                    StartActivityForResult(intent, RequestImageResize);
-                })
-                .SetNegativeButton(GetString(Resource.String.map_btn_cancel), (sender, e) => { })
-                .Create().Show();
         }
 
         protected override async void OnActivityResult(int requestCode, Result resultCode, Intent data)
