@@ -110,7 +110,7 @@ namespace WelveVo.Droid
             etUnits.Text = WOFormHelper.FormatNumber(miscCost.MiscUnits ?? (isAddNew ? (double?)1 : null));
             etUnitCost.Text = WOFormHelper.FormatNumber(miscCost.MiscUnitCost);
             etComments.Text = miscCost.Comments;
-            ShowTotalCost();
+            WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
 
             etDate.Click += (sender, e) =>
             {
@@ -120,8 +120,8 @@ namespace WelveVo.Droid
                 }, false);
                 fragment.Show(SupportFragmentManager, null);
             };
-            etUnits.TextChanged += (sender, e) => ShowTotalCost();
-            etUnitCost.TextChanged += (sender, e) => ShowTotalCost();
+            etUnits.TextChanged += (sender, e) => WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
+            etUnitCost.TextChanged += (sender, e) => WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
             spnAsset.ItemSelected += (sender, e) =>
             {
                 if (isBinding) return;
@@ -162,15 +162,6 @@ namespace WelveVo.Droid
                 string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
             }
-        }
-
-        private void ShowTotalCost()
-        {
-            bool unitsValid, costValid;
-            var units = WOFormHelper.ParseDouble(etUnits.Text, out unitsValid);
-            var cost = WOFormHelper.ParseDouble(etUnitCost.Text, out costValid);
-            double total = unitsValid && costValid ? Math.Round(units.GetValueOrDefault() * cost.GetValueOrDefault(), 2) : 0;
-            txtTotalCost.Text = GetString(Resource.String.wo_lbl_total_cost) + " $ " + total.ToString("F");
         }
 
         private async Task SaveMiscCostAsync()

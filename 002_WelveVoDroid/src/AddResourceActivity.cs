@@ -184,8 +184,8 @@ namespace WelveVo.Droid
                 }, false);
                 fragment.Show(SupportFragmentManager, null);
             };
-            etUnits.TextChanged += (sender, e) => ShowTotalCost();
-            etUnitCost.TextChanged += (sender, e) => ShowTotalCost();
+            etUnits.TextChanged += (sender, e) => WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
+            etUnitCost.TextChanged += (sender, e) => WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
             btnSave.Click += async (sender, e) => await SaveResourceAsync();
             BindPickerEvents();
         }
@@ -209,7 +209,7 @@ namespace WelveVo.Droid
                     var trips = await lookupService.GetWOTrips(entityID) ?? new List<LookupVM>();
                     tripRows = WOFormHelper.BindPicker(this, spnTrip, trips, r => r.Id == tripID);
                 }
-                ShowTotalCost();
+                WOFormHelper.ShowTotalCost(etUnits, etUnitCost, txtTotalCost);
                 spnType.Post(() => isBinding = false);
                 ProgressBarLoader.Dismiss(progress);
             }
@@ -389,15 +389,6 @@ namespace WelveVo.Droid
             {
                 // The rate is only a suggestion; the user can type one.
             }
-        }
-
-        private void ShowTotalCost()
-        {
-            bool unitsValid, costValid;
-            var units = WOFormHelper.ParseDouble(etUnits.Text, out unitsValid);
-            var cost = WOFormHelper.ParseDouble(etUnitCost.Text, out costValid);
-            double total = unitsValid && costValid ? Math.Round(units.GetValueOrDefault() * cost.GetValueOrDefault(), 2) : 0;
-            txtTotalCost.Text = GetString(Resource.String.wo_lbl_total_cost) + " $ " + total.ToString("F");
         }
 
         private async Task SaveResourceAsync()

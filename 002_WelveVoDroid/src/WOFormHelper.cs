@@ -101,6 +101,15 @@ namespace WelveVo.Droid
             return null;
         }
 
+        /// <summary>Shows units times unit cost in the total line (0 while either is not a number).</summary>
+        internal static void ShowTotalCost(TextView units, TextView unitCost, TextView totalCost)
+        {
+            var unitsValue = ParseDouble(units.Text, out bool unitsValid);
+            var cost = ParseDouble(unitCost.Text, out bool costValid);
+            double total = unitsValid && costValid ? Math.Round(unitsValue.GetValueOrDefault() * cost.GetValueOrDefault(), 2) : 0;
+            totalCost.Text = totalCost.Context.GetString(Resource.String.wo_lbl_total_cost) + " $ " + total.ToString("F");
+        }
+
         internal static string FormatNumber(double? value)
         {
             return value.HasValue ? value.Value.ToString("0.##", CultureInfo.InvariantCulture) : string.Empty;
