@@ -132,7 +132,7 @@ namespace WelveVo.Droid {
                         // Only the asset list is pushed onto the back stack. Back from the service
                         // request or work order lists does not return to the previous screen this
                         // way.
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                            .AddToBackStack("DashboardFragment")
                            .Replace(Resource.Id.FragmentSpace, fragment, "AssetListFragment")
                            .Commit();
@@ -141,7 +141,7 @@ namespace WelveVo.Droid {
                         break;
                     case Resource.Id.btnServiceRequest:
                         fragment = new SRListFragment(searchString.Trim());
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                            .Replace(Resource.Id.FragmentSpace, fragment, "SRListFragment")
                            .Commit();
                         mainActivity = (MainActivity)Activity;
@@ -149,7 +149,7 @@ namespace WelveVo.Droid {
                         break;
                     case Resource.Id.btnWorkOrder:
                         fragment = new WorkOrderListFragment(searchString.Trim());
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                            .Replace(Resource.Id.FragmentSpace, fragment, "WorkOrderListFragment")
                            .Commit();
                         mainActivity = (MainActivity)Activity;
@@ -233,7 +233,7 @@ namespace WelveVo.Droid {
                         // The flag tells the list fragment it was opened to add a new item rather
                         // than just to browse.
                         ServiceRequestFragment.fromHotSpotAddNew = true;
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                             .Replace(Resource.Id.FragmentSpace, ServiceRequestFragment, "SRListFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
@@ -248,7 +248,7 @@ namespace WelveVo.Droid {
                     try {
                         var fragment = new WorkOrderListFragment("");
                         fragment.fromHotSpotAddNew = true;
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                             .Replace(Resource.Id.FragmentSpace, fragment, "WorkOrderListFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
@@ -263,7 +263,7 @@ namespace WelveVo.Droid {
                     try {
                         var fragment = new AssetListFragment(new List<EntityFilter>(), "");
                         fragment.fromHotSpotAddNew = true;
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                             .AddToBackStack("DashboardFragment")
                             .Replace(Resource.Id.FragmentSpace, fragment, "AssetListFragment")
                             .Commit();
@@ -281,7 +281,7 @@ namespace WelveVo.Droid {
                         // The asset tree is opened in scanner mode, and the main bar highlights
                         // the asset item (3).
                         fragment.fromHotSpotScanner = true;
-                        Activity.SupportFragmentManager.BeginTransaction()
+                        ((MainActivity)Activity).BeginScreenChange()
                             .Replace(Resource.Id.FragmentSpace, fragment, "AssetTreeFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
@@ -434,7 +434,7 @@ namespace WelveVo.Droid {
 
                     // The fragment is pushed under the main activity's current tag, so Back
                     // returns to the screen that was showing.
-                    Activity.SupportFragmentManager.BeginTransaction()
+                    ((MainActivity)Activity).BeginScreenChange()
                         .AddToBackStack(mainActivity.tag)
                         .Replace(Resource.Id.FragmentSpace, fragment, tag)
                         .Commit();

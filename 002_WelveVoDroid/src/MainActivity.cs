@@ -334,7 +334,7 @@ namespace WelveVo.Droid
                     var notificationFrag = new NotificationFragment();
                     // CommitAllowingStateLoss is used because this can run from a callback after
                     // state has been saved, where a plain Commit would throw.
-                    SupportFragmentManager.BeginTransaction().AddToBackStack("DashboardFragment")
+                    BeginScreenChange().AddToBackStack("DashboardFragment")
                         .Replace(Resource.Id.main_activity_frame, notificationFrag, "NotificationFragment").CommitAllowingStateLoss();
                 }
                 else
@@ -703,17 +703,26 @@ namespace WelveVo.Droid
 
                 // Each tab switch adds a back stack entry named after the tab. SetNavItem uses the
                 // same tag to highlight the tab.
-                var transaction = SupportFragmentManager.BeginTransaction().AddToBackStack(tag);
-                // What the previous screen opened in its own frames (lists, details) goes with it.
-                foreach (var opened in SupportFragmentManager.Fragments.Where(f => f.Id != 0 && f.Id != Resource.Id.main_activity_frame))
-                    transaction.Remove(opened);
-                transaction.Replace(Resource.Id.main_activity_frame, activefragment, tag).Commit();
+                BeginScreenChange().AddToBackStack(tag)
+                    .Replace(Resource.Id.main_activity_frame, activefragment, tag).Commit();
             }
             catch (Exception ex)
             {
                 string message = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
             }
+        }
+
+        /// <summary>
+        /// A transaction that changes the screen: what the screen being left opened in the frames other than
+        /// main_activity_frame (lists, details, a map's tools) goes with it; keep, the screen coming back, stays.
+        /// </summary>
+        public FragmentTransaction BeginScreenChange(Android.Support.V4.App.Fragment keep = null)
+        {
+            var transaction = SupportFragmentManager.BeginTransaction();
+            foreach (var opened in SupportFragmentManager.Fragments.Where(f => f.Id != 0 && f.Id != Resource.Id.main_activity_frame && f != keep))
+                transaction.Remove(opened);
+            return transaction;
         }
 
         /// <summary>
@@ -754,7 +763,7 @@ namespace WelveVo.Droid
                         }
                     }
                     //previous fragment found, back in its own frame (a detail lives in the frame of the list that opened it)
-                    SupportFragmentManager.BeginTransaction().Replace(currentFragment.Id != 0 ? currentFragment.Id : Resource.Id.main_activity_frame, currentFragment).Commit();
+                    BeginScreenChange(currentFragment).Replace(currentFragment.Id != 0 ? currentFragment.Id : Resource.Id.main_activity_frame, currentFragment).Commit();
                     tag = currentFragment.Tag;
                     SetNavItem();
                 }
@@ -774,17 +783,18 @@ namespace WelveVo.Droid
                 // This reads the first back stack entry, which ReloadActivity creates for the
                 // dashboard.
                 var current = SupportFragmentManager.GetBackStackEntryAt(0);
-                var currentFragment = SupportFragmentManager.FindFragmentByTag(current.Name);
                 if (current != null)
                 {
                     // A flags value of 0 pops everything above the first entry and keeps the entry
                     // itself.
                     SupportFragmentManager.PopBackStack(current.Id, 0);
                 }
+                // The entry's dashboard, which the pop has put back (not the one the pop takes away).
+                var currentFragment = SupportFragmentManager.FindFragmentByTag(current.Name);
                 if (currentFragment != null)
                 {
                     //previous fragment found
-                    SupportFragmentManager.BeginTransaction().Replace(Resource.Id.main_activity_frame, currentFragment).Commit();
+                    BeginScreenChange().Replace(Resource.Id.main_activity_frame, currentFragment).Commit();
                     tag = currentFragment.Tag;
                     SetNavItem();
                 }

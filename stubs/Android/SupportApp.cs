@@ -200,6 +200,7 @@ namespace Android.Support.V4.App
         internal readonly List<Fragment> added = new List<Fragment>();
         readonly List<FragmentTransaction> backStack = new List<FragmentTransaction>();
         int curState;
+        Dictionary<Fragment, int> popMoves;
         static int nextBackStackId;
 
         internal FragmentManager(FragmentActivity activity, Fragment parent)
@@ -212,7 +213,7 @@ namespace Android.Support.V4.App
         internal FragmentActivity HostActivity => activity ?? parent?.Activity;
 
         public FragmentTransaction BeginTransaction() => new FragmentTransaction(this);
-        public Fragment FindFragmentByTag(string tag) => tag == null ? null : AllHere().LastOrDefault(f => f.Tag == tag);
+        public Fragment FindFragmentByTag(string tag) => tag == null ? null : added.LastOrDefault(f => f.Tag == tag) ?? AllHere().LastOrDefault(f => f.Tag == tag);
         public Fragment FindFragmentById(int id) => added.LastOrDefault(f => f.containerId == id) ?? AllHere().LastOrDefault(f => f.containerId == id);
         public IList<Fragment> Fragments => added.ToList();
         public int BackStackEntryCount => backStack.Count;
@@ -248,13 +249,26 @@ namespace Android.Support.V4.App
 
         void Pop(int count)
         {
+            // As on a phone, the entries are undone first and the fragments move to their states once, at the end:
+            // one that an entry puts back and an earlier entry takes away again is never made.
+            popMoves = new Dictionary<Fragment, int>();
             for (int i = 0; i < count && backStack.Count > 0; i++)
             {
                 var t = backStack[backStack.Count - 1];
                 backStack.RemoveAt(backStack.Count - 1);
                 t.Reverse();
             }
+            var moves = popMoves;
+            popMoves = null;
+            foreach (var move in moves.OrderBy(m => added.IndexOf(m.Key))) Move(move.Key, move.Value);
             HostActivity?.InvalidateOptionsMenu();
+        }
+
+        void Move(Fragment f, int state)
+        {
+            if (popMoves != null) { popMoves[f] = state; return; }
+            f.MoveTo(state);
+            if (state == Fragment.INITIALIZING && !added.Contains(f)) f.manager = null;
         }
 
         internal int Execute(FragmentTransaction t)
@@ -275,16 +289,15 @@ namespace Android.Support.V4.App
             f.manager = this;
             f.IsAdded = true; f.IsRemoving = false;
             added.Add(f);
-            f.MoveTo(curState);
+            Move(f, curState);
         }
 
         internal void RemoveFragment(Fragment f, bool keep)
         {
             if (!added.Remove(f)) return;
             f.IsRemoving = true;
-            f.MoveTo(keep ? Fragment.CREATED : Fragment.INITIALIZING);
+            Move(f, keep ? Fragment.CREATED : Fragment.INITIALIZING);
             f.IsAdded = false;
-            if (!keep) f.manager = null;
         }
 
 
@@ -454,17 +467,21 @@ namespace Android.Support.V4.App
     public abstract class FragmentStatePagerAdapter : Android.Support.V4.View.PagerAdapter
     {
         readonly FragmentManager manager;
+        // As on a phone, the pages it has, by position: a pager made again (its fragment's view remade) gets them back.
+        readonly Dictionary<int, Fragment> pages = new Dictionary<int, Fragment>();
         protected FragmentStatePagerAdapter(FragmentManager fm) { manager = fm; }
         public abstract Fragment GetItem(int position);
 
         public override Java.Lang.Object InstantiateItem(ViewGroup container, int position)
         {
-            var f = GetItem(position);
+            if (pages.TryGetValue(position, out var kept)) return kept;
+            var f = pages[position] = GetItem(position);
             manager.BeginTransaction().Add(container, f, null).CommitNowAllowingStateLoss();
             return f;
         }
         public override void DestroyItem(ViewGroup container, int position, Java.Lang.Object @object)
         {
+            pages.Remove(position);
             if (@object is Fragment f && f.FragmentManager != null) f.FragmentManager.BeginTransaction().Remove(f).CommitNowAllowingStateLoss();
         }
         public override bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object) => @object is Fragment f && f.View == view;

@@ -18,7 +18,8 @@ namespace Android.Support.V4.View
     public abstract class PagerAdapter : Java.Lang.Object
     {
         public const int PositionUnchanged = -1, PositionNone = -2;
-        internal event Action Changed;
+        // As on a phone, one pager observes the adapter: the last that took it.
+        internal Action Changed;
 
         public abstract int Count { get; }
         public abstract bool IsViewFromObject(Android.Views.View view, Java.Lang.Object @object);
@@ -61,7 +62,7 @@ namespace Android.Support.V4.View
                 if (adapter != null) { adapter.Changed -= DataSetChanged; DestroyAll(); }
                 adapter = value;
                 current = 0;
-                if (adapter != null) { adapter.Changed += DataSetChanged; Populate(); }
+                if (adapter != null) { adapter.Changed = DataSetChanged; Populate(); }
                 AdapterChanged?.Invoke();
             }
         }
@@ -93,8 +94,11 @@ namespace Android.Support.V4.View
             if (adapter == null) return;
             int count = adapter.Count;
             int from = Math.Max(0, current - offscreen), to = Math.Min(count - 1, current + offscreen);
-            if (!Enumerable.Range(from, Math.Max(0, to - from + 1)).Any(p => !pages.ContainsKey(p))) return;
+            var far = pages.Keys.Where(p => p < from || p > to).ToList();
+            if (far.Count == 0 && !Enumerable.Range(from, Math.Max(0, to - from + 1)).Any(p => !pages.ContainsKey(p))) return;
             adapter.StartUpdate(this);
+            // As on a phone, pages further from the current one than the offscreen limit are destroyed.
+            foreach (var p in far) { adapter.DestroyItem(this, p, pages[p]); pages.Remove(p); }
             for (int p = from; p <= to; p++)
                 if (!pages.ContainsKey(p)) pages[p] = adapter.InstantiateItem(this, p);
             if (pages.TryGetValue(current, out var cur)) adapter.SetPrimaryItem(this, current, cur);
