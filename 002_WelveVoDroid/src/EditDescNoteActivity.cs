@@ -386,16 +386,15 @@ namespace WelveVo.Droid
                         break;
                 }
 
-                var valid = woValidator.Validate(workOrder).IsValid;
-                if (valid)
+                var validateResult = woValidator.Validate(workOrder);
+                if (validateResult.IsValid)
                 {
                     // The returned record replaces the local one, so any values the server changed
                     // reach the caller.
                     workOrderVM = await workOrderService.UpdateWorkOrder(workOrder);
                     return true;
                 }
-                else
-                    return false;
+                return Refuse(validateResult);
             }
             catch (Exception ex)
             {
@@ -429,9 +428,7 @@ namespace WelveVo.Droid
                     serviceRequestVM = await serviceRequestService.UpdateServiceRequest(serviceRequest);
                     return true;
                 }
-                ProgressBarLoader.Dismiss(progress);
-                DialogAlert.ShowErrorMessages(this, validateResult.Errors.Select(e => e.ErrorMessage).ToList(), () => { });
-                return false;
+                return Refuse(validateResult);
             }
             catch (Exception ex)
             {
@@ -440,6 +437,14 @@ namespace WelveVo.Droid
                 DialogAlert.Show(this, Message, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
                 return false;
             }
+        }
+
+        /// <summary>A failed validation closes the loader and lists the validator's messages.</summary>
+        private bool Refuse(FluentValidation.Results.ValidationResult validateResult)
+        {
+            ProgressBarLoader.Dismiss(progress);
+            DialogAlert.ShowErrorMessages(this, validateResult.Errors.Select(e => e.ErrorMessage).ToList(), () => { });
+            return false;
         }
 
         private async Task<bool> UpdateInspectionAsync(string fieldName, string data)

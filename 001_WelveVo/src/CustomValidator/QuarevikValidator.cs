@@ -36,12 +36,12 @@ namespace WelveVo.CustomValidator
                 // applied.
                 if (string.IsNullOrEmpty(format))
                 {
-                    RuleFor(propertyExpression).Must(x => x.ToString() == "" || CheckValidDate(x.ToString()))
+                    RuleFor(propertyExpression).Must(x => x == null || x.ToString() == "" || CheckValidDate(x.ToString()))
                     .WithMessage("Enter a valid " + validationRules.Caption);
                 }
                 else
                 {
-                    RuleFor(propertyExpression).Must(x => x.ToString() == "" || CheckValidDateFromFormat(x.ToString()))
+                    RuleFor(propertyExpression).Must(x => x == null || x.ToString() == "" || CheckValidDateFromFormat(x.ToString()))
                     .WithMessage("Enter a valid " + validationRules.Caption);
                 }
             }
@@ -51,13 +51,13 @@ namespace WelveVo.CustomValidator
             {
                 if (!string.IsNullOrEmpty(validationRules.MaxLengthMsg))
                 {
-                    RuleFor(propertyExpression).Must(x => x.ToString().Length <= validationRules.MaxLength).WithMessage(validationRules.MaxLengthMsg);
+                    RuleFor(propertyExpression).Must(x => x == null || x.ToString().Length <= validationRules.MaxLength).WithMessage(validationRules.MaxLengthMsg);
                 }
                 else
                 {
                     // No space is placed between "for" and the field name, so the message reads as
                     // one run-on word.
-                    RuleFor(propertyExpression).Must(x => x.ToString().Length <= validationRules.MaxLength).WithMessage("Max length exceeded for" + validationRules.Field);
+                    RuleFor(propertyExpression).Must(x => x == null || x.ToString().Length <= validationRules.MaxLength).WithMessage("Max length exceeded for" + validationRules.Field);
                 }
             }
 

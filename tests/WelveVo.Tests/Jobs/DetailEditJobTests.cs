@@ -79,6 +79,22 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void AWorkOrderWithoutNotesHasItsDescriptionEdited()
+        {
+            using var phone = Open("menu mnuWO");
+            phone.Execute("row recyclerView_common_list " + RowOf(phone.Screen(), "| WO-1002 |"));
+            phone.Execute("tap tv_description_edit");
+            phone.Execute("type et_description ");
+            var refused = phone.Execute("tap btn_Save");
+            Assert.Contains("Description is required", refused);
+            Assert.DoesNotContain("Please wait...", phone.Execute("dialog OK"));
+
+            phone.Execute("type et_description Valve stuck half open; replace with 8 in gate valve");
+            Assert.Contains("\"Valve stuck half open; replace with 8 in gate valve\"", Line(phone.Execute("tap btn_Save"), "wo_description"));
+            Assert.Equal("Valve stuck half open; replace with 8 in gate valve", server.Store.WorkOrders.Single(w => w.WONumber == "WO-1002").WODescription);
+        }
+
+        [Fact]
         public void AnAssetsEditShowsOnItsDetail()
         {
             using var phone = Open("menu mnuAssets", "row recyclerView 0", "row recyclerView 0");
