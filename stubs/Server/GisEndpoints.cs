@@ -7,7 +7,7 @@
 //   GET  /api/mobile/GIS/SaveGisBasemap/{name}   saves it; answers the name
 //   POST /api/mobile/GIS/GetAssets               body: MapFilterVM; the domain's assets of those unique values, sorted, page Page (50 a page; 0 = all), {Data, Total}
 //   POST /api/mobile/GIS/Assets                  body: JSON array of unique values; those assets of the domain as list rows
-//   GET  /api/mobile/GIS/GetAsset/{value}        the domain's asset of that unique value as a list row (404 when none)
+//   GET  /api/mobile/GIS/GetAsset/{value}        the domain's asset of that unique value as a list row (null when none)
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -92,7 +92,7 @@ namespace WelveVo.Server
             app.MapGet("/api/mobile/GIS/GetAsset/{value}", (HttpContext c, string value) =>
             {
                 var asset = Assets(c, new[] { value }).FirstOrDefault();
-                return asset == null ? Fail("No asset has the unique value " + value + ".", 404) : Json(AssetInventoryMappers.Map_AssetVM_AssetListVM(asset));
+                return Json(asset == null ? null : AssetInventoryMappers.Map_AssetVM_AssetListVM(asset));
             });
         }
     }

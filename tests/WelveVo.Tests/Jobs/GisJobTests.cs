@@ -170,6 +170,30 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void CreateNewAssetOnAnAddedFeatureSavesTheAsset()
+        {
+            using var phone = OpenTool("llAddFeature");
+            phone.Execute("row recyclerViewLayers 0");
+            phone.Execute("tap tvSave");
+            phone.Execute("maptap gisMapView -93.337 44.947");
+            var form = phone.Execute("tap txtSave");
+            phone.Execute("type " + Input(form, "FACILITYID") + " HYD-0210");
+            phone.Execute("tap gisFeatureSave");
+
+            Assert.Contains("\"HYD-0210\"", Line(phone.Execute("tap btnAddAsset"), "edtAssetName"));
+            phone.Execute("tap edtAssetClass");
+            phone.Execute("row category_recyclerview 0");
+            phone.Execute("row category_recyclerview 0");
+            phone.Execute("tap textViewNext");
+            phone.Execute("tap edtAssetCategory");
+            phone.Execute("row category_recyclerview 0");
+            phone.Execute("tap textViewNext");
+            Assert.Contains("toast: Asset created successfully", phone.Execute("tap btnSaveAsset"));
+            Assert.Single(server.Store.Assets, a => a.UniqueValue == "HYD-0210");
+            Assert.Contains("toast: Asset for the unique value already exists", phone.Execute("tap btnAddAsset"));
+        }
+
+        [Fact]
         public void AssetsSelectedOnAWorkOrdersMapAreAddedToIt()
         {
             using var phone = BootBehindLogIn();
