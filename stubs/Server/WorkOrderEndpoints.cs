@@ -270,7 +270,7 @@ namespace WelveVo.Server
             var status = store.Lookups.WOStatus.FirstOrDefault(o => string.Equals(o.OptionID, wo.WOStatus, StringComparison.OrdinalIgnoreCase));
             sr.WOStatus = status?.OptionID ?? wo.WOStatus;
             sr.WOStatusColor = status?.Color;
-            sr.WOStatusInitial = string.IsNullOrEmpty(status?.OptionValue) ? null : status.OptionValue.Substring(0, 1);
+            sr.WOStatusInitial = string.IsNullOrEmpty(status?.OptionID) ? null : status.OptionID.Substring(0, 1);
             wo.ServiceRequest = new WorkOrderSRVM
             {
                 SRID = sr.SRID, SRNumber = sr.SRNumber, SRDescription = sr.SRDescription, SRTypeID = sr.SRTypeID, SRType = sr.SRType,
@@ -288,7 +288,7 @@ namespace WelveVo.Server
                 wo.WOStatus = status.OptionID;
                 wo.WOStatusValue = status.OptionValue;
                 wo.WOStatusColor = status.Color;
-                wo.WOStatusInitial = string.IsNullOrEmpty(status.OptionValue) ? null : status.OptionValue.Substring(0, 1);
+                wo.WOStatusInitial = string.IsNullOrEmpty(status.OptionID) ? null : status.OptionID.Substring(0, 1);
             }
             var priority = lookups.WOPriority.FirstOrDefault(p => string.Equals(p.PriorityText, wo.WOPriority, StringComparison.OrdinalIgnoreCase));
             if (priority != null)
