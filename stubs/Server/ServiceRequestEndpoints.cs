@@ -234,6 +234,7 @@ namespace WelveVo.Server
                     master.CustomerFirstName = kept.CustomerFirstName;
                     master.CustomerLastName = kept.CustomerLastName;
                     master.CustomerName = kept.Customer;
+                    master.CustomerAddress = master.CustomerAddress?.Select(a => a.AddressID == kept.AddressID ? kept.Address : a).ToList();
                 }
                 return Json(sr);
             });
