@@ -189,7 +189,7 @@ namespace WelveVo.Droid
                     DialogAlert.ShowErrorMessages(this, new List<string> { serviceRequest != null ? serviceRequest.ErrorMessage : QuarevikAMCaption.Get("Common", "MsgNoExist") }, () => { });
                     return;
                 }
-                Toast.MakeText(this, QuarevikAMExceptionHelper.Success("Create", "Customer"), ToastLength.Short).Show();
+                Toast.MakeText(this, QuarevikAMExceptionHelper.Success("Attach", "Customer"), ToastLength.Short).Show();
                 Intent result = new Intent();
                 result.PutExtra("serviceRequest", JsonConvert.SerializeObject(serviceRequest));
                 SetResult(Result.Ok, result);

@@ -155,7 +155,9 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap linear_existing_cust");
             phone.Execute("type search_src_text Grant");
             Assert.Equal(1, Rows(phone.Execute("enter search_src_text"), "lvExistingCustomers"));
-            Assert.Contains("Paul Grant", RowLine(phone.Execute("row lvExistingCustomers 0"), "recycler_cust", 0));
+            var attached = phone.Execute("row lvExistingCustomers 0");
+            Assert.Contains("Paul Grant", RowLine(attached, "recycler_cust", 0));
+            Assert.Contains("toast: Customer attached successfully", attached);
             Assert.Contains(Stored("SR-1003").SRCustomer, c => c.Customer == "Paul Grant");
         }
 
