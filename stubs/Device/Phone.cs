@@ -26,6 +26,7 @@ namespace WelveVo.Device
     {
         readonly UiContext ui = new UiContext { WaitsForUser = () => DeviceHost.TopDialog is AlertDialogBase d && !(d is ProgressDialog) || ZXing.Mobile.MobileBarcodeScanner.IsScanning };
         readonly SynchronizationContext previousContext;
+        readonly IDisposable awaits;
         int toastsShown, errorsShown;
 
         /// <summary>Lays the app's data folder and resources, creates the Application class and starts the launcher.</summary>
@@ -34,6 +35,7 @@ namespace WelveVo.Device
             previousContext = SynchronizationContext.Current;
             SynchronizationContext.SetSynchronizationContext(ui);
             DeviceHost.UiContext = ui;
+            awaits = ui.TrackAwaits();
             toastsShown = DeviceHost.Toasts.Count;
             errorsShown = DeviceHost.Errors.Count;
             MainThread.Context = ui;
@@ -52,6 +54,7 @@ namespace WelveVo.Device
         public void Dispose()
         {
             Run(() => { foreach (var a in DeviceHost.Activities.Reverse()) a.Finish(); });
+            awaits.Dispose();
             SynchronizationContext.SetSynchronizationContext(previousContext);
         }
 

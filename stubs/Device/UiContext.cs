@@ -1,7 +1,10 @@
 // Stand-in for the phone's UI thread: one thread runs posted work in order, and the device waits
-// until the posted work and the async-void handlers (OperationStarted/OperationCompleted) are done.
+// until the posted work, the async-void handlers (OperationStarted/OperationCompleted) and the awaits
+// begun on this thread (a task the app starts and does not await itself, as a map's load) are done.
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Diagnostics.Tracing;
 using System.Threading;
 
 namespace WelveVo.Device
@@ -22,6 +25,46 @@ namespace WelveVo.Device
         public override void OperationStarted() => Interlocked.Increment(ref operations);
         public override void OperationCompleted() => Interlocked.Decrement(ref operations);
         public override SynchronizationContext CreateCopy() => this;
+
+        /// <summary>Counts each await begun on this thread as an operation until its continuation runs; dispose to stop.</summary>
+        public IDisposable TrackAwaits() => new Awaits(this);
+
+        /// <summary>The runtime's task events: TaskWaitBegin when code awaits an unfinished task, TaskWaitEnd when its continuation runs.</summary>
+        sealed class Awaits : EventListener
+        {
+            readonly UiContext ui;
+            readonly Dictionary<int, int> pending = new Dictionary<int, int>(); // awaited task ID -> awaits begun on the UI thread
+
+            public Awaits(UiContext ui) { this.ui = ui; }
+
+            protected override void OnEventSourceCreated(EventSource source)
+            {
+                if (source.Name == "System.Threading.Tasks.TplEventSource") EnableEvents(source, EventLevel.Verbose, (EventKeywords)2); // Tasks
+            }
+
+            protected override void OnEventWritten(EventWrittenEventArgs e)
+            {
+                // ui is null while the base constructor turns the events on.
+                if (ui == null || e.EventName != "TaskWaitBegin" && e.EventName != "TaskWaitEnd") return;
+                var task = (int)e.Payload[2];
+                // Behavior 2: an await (1 is a blocking wait).
+                if (e.EventName == "TaskWaitBegin")
+                {
+                    if (Current != ui || Convert.ToInt32(e.Payload[3]) != 2) return;
+                    lock (pending) pending[task] = pending.GetValueOrDefault(task) + 1;
+                    ui.OperationStarted();
+                }
+                else
+                {
+                    lock (pending)
+                    {
+                        if (!pending.TryGetValue(task, out var n)) return;
+                        if (n == 1) pending.Remove(task); else pending[task] = n - 1;
+                    }
+                    ui.OperationCompleted();
+                }
+            }
+        }
 
         /// <summary>True while the app waits for the user (a dialog asks): a handler awaiting the answer is not work to wait for.</summary>
         public Func<bool> WaitsForUser { get; set; }
