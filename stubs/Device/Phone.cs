@@ -157,7 +157,7 @@ namespace WelveVo.Device
             var act = DeviceHost.CurrentActivity;
             var nav = new[] { DeviceHost.TopDialog?.Window.DecorView, act.Window.DecorView }.SelectMany(Visible).OfType<BottomNavigationView>().FirstOrDefault(b => b.Menu.FindItem(id) != null);
             if (nav != null) nav.SelectItem(id);
-            else if (act.OptionsMenu?.FindItem(id) == null) throw new ArgumentException("no menu item '" + name + "'");
+            else if (act.OptionsMenu?.FindItem(id)?.IsVisible != true) throw new ArgumentException("no menu item '" + name + "'"); // a hidden item is not shown to tap
             else DeviceHost.SelectOptionsItem(id);
         }
 
