@@ -301,7 +301,7 @@ namespace WelveVo.Server
                 sr.SRStatus = status.OptionID;
                 sr.SRStatusValue = status.OptionValue;
                 sr.SRStatusColor = status.Color;
-                sr.SRStatusInitial = string.IsNullOrEmpty(status.OptionValue) ? null : status.OptionValue.Substring(0, 1);
+                sr.SRStatusInitial = string.IsNullOrEmpty(status.OptionID) ? null : status.OptionID.Substring(0, 1);
             }
             var priority = lookups.SRPriority.FirstOrDefault(p => string.Equals(p.PriorityText, sr.SRPriority, StringComparison.OrdinalIgnoreCase));
             if (priority != null)
