@@ -31,6 +31,16 @@ namespace WelveVo.Tests.Jobs
             return phone;
         }
 
+        /// <summary>A feature of the first layer placed with the add tool at a map location ("lon lat"), and its attribute form.</summary>
+        (Phone, string) NewFeature(string location)
+        {
+            var phone = OpenTool("llAddFeature");
+            phone.Execute("row recyclerViewLayers 0");
+            phone.Execute("tap tvSave");
+            phone.Execute("maptap gisMapView " + location);
+            return (phone, phone.Execute("tap txtSave"));
+        }
+
         /// <summary>The id of the input under a field's caption in the feature attribute form.</summary>
         static string Input(string form, string field)
         {
@@ -153,11 +163,8 @@ namespace WelveVo.Tests.Jobs
         [Fact]
         public void AFeatureAddedWithTheAddToolIsFound()
         {
-            using var phone = OpenTool("llAddFeature");
-            phone.Execute("row recyclerViewLayers 0");
-            phone.Execute("tap tvSave");
-            phone.Execute("maptap gisMapView -93.336 44.946");
-            var form = phone.Execute("tap txtSave");
+            var (added, form) = NewFeature("-93.336 44.946");
+            using var phone = added;
             phone.Execute("type " + Input(form, "FACILITYID") + " HYD-0200");
             phone.Execute("type " + Input(form, "AssetName") + " Hydrant Mill Rd");
             phone.Execute("tap gisFeatureSave");
@@ -172,11 +179,8 @@ namespace WelveVo.Tests.Jobs
         [Fact]
         public void CreateNewAssetOnAnAddedFeatureSavesTheAsset()
         {
-            using var phone = OpenTool("llAddFeature");
-            phone.Execute("row recyclerViewLayers 0");
-            phone.Execute("tap tvSave");
-            phone.Execute("maptap gisMapView -93.337 44.947");
-            var form = phone.Execute("tap txtSave");
+            var (added, form) = NewFeature("-93.337 44.947");
+            using var phone = added;
             phone.Execute("type " + Input(form, "FACILITYID") + " HYD-0210");
             phone.Execute("tap gisFeatureSave");
 
@@ -194,12 +198,15 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
-        public void AssetsSelectedOnAWorkOrdersMapAreAddedToIt()
+        public void AssetsSelectedOnASecondWorkOrdersMapAreAddedToThatOrder()
         {
             using var phone = BootBehindLogIn();
             phone.Execute("start MainActivity");
-            var list = phone.Execute("menu mnuWO").Split('\n').Where(l => l.StartsWith("    row ")).ToList();
-            phone.Execute("row recyclerView_common_list " + list.FindIndex(l => l.Contains("| WO-1004 |")));
+            // Another order's map is opened and left first: the second map must still offer its tools.
+            phone.Execute("row recyclerView_common_list " + InspectionJobTests.RowOf(phone.Execute("menu mnuWO"), "| WO-1001 |"));
+            phone.Execute("menu wo_MapView");
+            phone.Execute("menu mnuSR");
+            phone.Execute("row recyclerView_common_list " + InspectionJobTests.RowOf(phone.Execute("menu mnuWO"), "| WO-1004 |"));
             phone.Execute("menu wo_MapView");
             phone.Execute("tap txtActionDone");
             phone.Execute("tap llSelection");

@@ -1,4 +1,3 @@
-using System.Linq;
 using WelveVo.Tests.Server;
 using Xunit;
 
@@ -49,28 +48,6 @@ namespace WelveVo.Tests.Jobs
             Assert.StartsWith("== MainActivity [DashboardFragment]", parks);
             Assert.Contains("\"Lakeside Parks\"", Line(parks, "main_collapsing"));
             Assert.DoesNotContain("-- dialog", parks);
-        }
-
-        [Fact]
-        public void ASecondWorkOrdersMapAddsAnAssetToThatOrder()
-        {
-            using var phone = BootBehindLogIn();
-            phone.Execute("start MainActivity");
-            var list = phone.Execute("menu mnuWO");
-            phone.Execute("row recyclerView_common_list " + InspectionJobTests.RowOf(list, "| WO-1001 |"));
-            phone.Execute("menu wo_MapView");
-            phone.Execute("menu mnuSR");
-            phone.Execute("row recyclerView_common_list " + InspectionJobTests.RowOf(phone.Execute("menu mnuWO"), "| WO-1002 |"));
-            phone.Execute("menu wo_MapView");
-            phone.Execute("tap txtActionDone");
-            phone.Execute("tap llSelection");
-            phone.Execute("tap llPoint");
-            phone.Execute("maptap gisMapView -93.3452 44.9441");
-            phone.Execute("tap btnGisAssets");
-            phone.Execute("tap gisAssetAddToWO");
-            phone.Execute("dialog Yes");
-
-            Assert.Contains(server.Store.WorkOrders.Single(w => w.WONumber == "WO-1002").WorkOrderAssets, a => a.AssetNumber == "HYD-0001");
         }
 
         [Fact]
