@@ -90,6 +90,8 @@ namespace WelveVo.Droid
         public Dictionary<string, List<int>> disabledLayers = new Dictionary<string, List<int>>();
         public bool IsLayersLoaded;
         public bool IsLayersLoading;
+        /// <summary>The map the layers were put on (a new map, such as the offline basemap's, takes them again).</summary>
+        Map layersMap;
 
         /// <summary>The feature tables of the user's layers on the map (online).</summary>
         public List<ServiceFeatureTable> featureTables = new List<ServiceFeatureTable>();
@@ -230,7 +232,7 @@ namespace WelveVo.Droid
         /// </summary>
         public async Task AddUserPreferenceLayers()
         {
-            if (IsLayersLoaded || IsLayersLoading || myMap == null)
+            if ((IsLayersLoaded && layersMap == myMap) || IsLayersLoading || myMap == null)
             {
                 return;
             }
@@ -287,6 +289,7 @@ namespace WelveVo.Droid
                     }
                 }
                 IsLayersLoaded = true;
+                layersMap = myMap;
             }
             finally
             {

@@ -2554,9 +2554,9 @@ namespace WelveVo.Droid
         private ExportTileCacheParameters GetExportParameters()
         {
             ExportTileCacheParameters parameters = new ExportTileCacheParameters();
-            // The area of interest is the envelope of the current center-and-scale viewpoint. Only
+            // The area of interest is the envelope of the current bounding-geometry viewpoint. Only
             // what is on screen when the user starts the export is downloaded.
-            EnvelopeBuilder builder = new EnvelopeBuilder(mapView.GetCurrentViewpoint(ViewpointType.CenterAndScale).TargetGeometry as Esri.ArcGISRuntime.Geometry.Envelope);
+            EnvelopeBuilder builder = new EnvelopeBuilder(mapView.GetCurrentViewpoint(ViewpointType.BoundingGeometry).TargetGeometry as Esri.ArcGISRuntime.Geometry.Envelope);
 
             parameters.AreaOfInterest = builder.ToGeometry();
             parameters.CompressionQuality = 90;

@@ -29,6 +29,18 @@ namespace WelveVo.Device
         readonly IDisposable awaits;
         int toastsShown, errorsShown;
 
+        /// <summary>The environment variable that points the app's tiled basemap server (Config.TILED_BASEMAP_SERVICE_URI) at this machine.</summary>
+        public const string TiledBasemapSetting = "WELVEVO_TILED_BASEMAP_SERVICE_URI";
+
+        /// <summary>The basemap shown: a local tile package with the service it came from, or the basemap's name.</summary>
+        static string Basemap(Esri.ArcGISRuntime.Mapping.Basemap basemap)
+        {
+            var cache = basemap?.BaseLayers.OfType<Esri.ArcGISRuntime.Mapping.ArcGISTiledLayer>().Select(l => l.TileCache).FirstOrDefault(c => c != null);
+            if (cache != null)
+                return "; basemap " + Path.GetFileName(cache.Path) + " (" + cache.Service?.Segments.Reverse().Skip(1).FirstOrDefault()?.TrimEnd('/') + ")";
+            return string.IsNullOrEmpty(basemap?.Name) ? "" : "; basemap " + basemap.Name;
+        }
+
         /// <summary>Lays the app's data folder and resources, creates the Application class and starts the launcher.</summary>
         public Phone(string dataFolder, bool startLauncher = true)
         {
@@ -43,6 +55,8 @@ namespace WelveVo.Device
             // The app's own files folder (Environment.SpecialFolder.Personal: the offline geodatabases) is the data folder, as on a phone.
             Directory.CreateDirectory(FileSystem.AppDataDirectory);
             Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", FileSystem.AppDataDirectory);
+            // The tiled basemap server the app names (an outside host) is the one this setting names, by default the server stand-in's default address.
+            WelveVo.Config.TILED_BASEMAP_SERVICE_URI = Environment.GetEnvironmentVariable(TiledBasemapSetting) ?? "http://127.0.0.1:5080/arcgis/rest/services";
             var app = typeof(WelveVo.Droid.Resource).Assembly;
             Application.RegisterResources(typeof(WelveVo.Droid.Resource), Path.Combine(AppContext.BaseDirectory, "Resources"));
             Run(() => DeviceHost.StartApplication(Resolve(app, AppManifest.ApplicationName)));
@@ -93,7 +107,12 @@ namespace WelveVo.Device
                 case "start": Run(() => Start(arg(1), parts.Length > 2 ? parts[2] : string.Empty)); break;
                 case "pref": Preference(arg(1), parts.Length > 2 ? parts[2] : string.Empty); break;
                 case "scan": Run(() => ZXing.Mobile.MobileBarcodeScanner.Supply(arg(1))); break;
-                case "maptap": var at = arg(2).Split(' '); Run(() => ((Esri.ArcGISRuntime.UI.Controls.MapView)Find(arg(1))).PerformTap(double.Parse(at[0], System.Globalization.CultureInfo.InvariantCulture), double.Parse(at[1], System.Globalization.CultureInfo.InvariantCulture))); break;
+                case "maptap":
+                case "mapdoubletap":
+                    var at = arg(2).Split(' ').Select(n => double.Parse(n, System.Globalization.CultureInfo.InvariantCulture)).ToArray();
+                    var twice = parts[0].ToLowerInvariant() == "mapdoubletap";
+                    Run(() => { var map = (Esri.ArcGISRuntime.UI.Controls.MapView)Find(arg(1)); if (twice) map.PerformDoubleTap(at[0], at[1]); else map.PerformTap(at[0], at[1]); });
+                    break;
                 case "push":
                     var push = line.Trim().Substring(4).Trim().Split('|', 3);
                     var data = Com.OneSignal.OneSignal.AdditionalData(push.Length > 2 ? push[2] : null);
@@ -274,7 +293,7 @@ namespace WelveVo.Device
                     var centre = map.GetCurrentViewpoint(Esri.ArcGISRuntime.Mapping.ViewpointType.CenterAndScale)?.TargetGeometry is Esri.ArcGISRuntime.Geometry.MapPoint shown
                         ? (Esri.ArcGISRuntime.Geometry.MapPoint)Esri.ArcGISRuntime.Geometry.GeometryEngine.Project(shown, Esri.ArcGISRuntime.Geometry.SpatialReferences.Wgs84) : null;
                     sb.AppendLine("    map: layers " + string.Join(" ", map.Map?.OperationalLayers.Select(l => l.Name + "(" + l.LoadStatus + ")") ?? new string[0]) + "; graphics " + map.GraphicsOverlays.Sum(o => o.Graphics.Count)
-                        + (centre != null ? FormattableString.Invariant($"; centre {centre.X:0.####} {centre.Y:0.####}") : "") + (map.LocationDisplay.IsEnabled ? "; location on" : ""));
+                        + (centre != null ? FormattableString.Invariant($"; centre {centre.X:0.####} {centre.Y:0.####}") : "") + (map.LocationDisplay.IsEnabled ? "; location on" : "") + Basemap(map.Map?.Basemap));
                 }
                 if (v is BottomNavigationView nav)
                     sb.AppendLine("    items: " + string.Join(" ", ((Android.Views.Menu)nav.Menu).Items.Where(i => i.IsVisible).Select(i => Name(i.ItemId) + "(" + i.TitleFormatted + ")" + (i.IsChecked ? "*" : string.Empty) + (i.IsEnabled ? string.Empty : "[disabled]"))));

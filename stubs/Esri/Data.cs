@@ -6,8 +6,8 @@
 // and attachments use {url}/{objectId}/attachments. Nothing is cached or made up: what the service does not
 // serve fails with its answer. A local geodatabase is the file GenerateGeodatabaseJob wrote (the layers'
 // descriptions and the features it read, JSON): its tables load and query from it (a where clause of
-// field = value terms joined by OR, and the query geometry). A tile package cannot be read here (no export
-// service makes one), so opening one says so.
+// field = value terms joined by OR, and the query geometry). A tile package is the file ExportTileCacheJob
+// wrote (its service, area and blank tiles): TileCache reads its service and extent from it.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -583,17 +583,22 @@ namespace Esri.ArcGISRuntime.Data
 
         public static async Task<Geodatabase> OpenAsync(string path)
         {
-            if (!File.Exists(path)) throw new FileNotFoundException("Geodatabase not found.", path);
-            JsonElement root;
-            try { using (var doc = JsonDocument.Parse(await File.ReadAllTextAsync(path).ConfigureAwait(false))) root = doc.RootElement.Clone(); }
-            catch (JsonException) { throw new NotSupportedException($"{path} is not a geodatabase this stand-in for ArcGIS Runtime wrote, so it cannot be read."); }
+            var root = await ReadAsync(path, "geodatabase").ConfigureAwait(false);
             var geodatabase = new Geodatabase(path);
             geodatabase.GeodatabaseFeatureTables = root.Arr("layers").Select(l => new GeodatabaseFeatureTable(geodatabase, long.Parse(l.Str("id"), CultureInfo.InvariantCulture), l)).ToList();
             return geodatabase;
         }
+
+        /// <summary>A local file (a geodatabase, a tile package) in this stand-in's own format.</summary>
+        internal static async Task<JsonElement> ReadAsync(string path, string kind)
+        {
+            if (!File.Exists(path)) throw new FileNotFoundException(char.ToUpper(kind[0]) + kind.Substring(1) + " not found.", path);
+            try { using (var doc = JsonDocument.Parse(await File.ReadAllTextAsync(path).ConfigureAwait(false))) return doc.RootElement.Clone(); }
+            catch (JsonException) { throw new NotSupportedException($"{path} is not a {kind} this stand-in for ArcGIS Runtime wrote, so it cannot be read."); }
+        }
     }
 
-    /// <summary>A local tile package (.tpk). This stand-in cannot read that format, and no export service here makes one.</summary>
+    /// <summary>A local tile package (.tpk) in this stand-in's own format, as its ExportTileCacheJob writes it; it reads no other.</summary>
     public sealed class TileCache : ILoadable
     {
         readonly Loader loader;
@@ -601,15 +606,20 @@ namespace Esri.ArcGISRuntime.Data
         public TileCache(string path)
         {
             Path = path;
-            loader = new Loader(this, token =>
+            loader = new Loader(this, async token =>
             {
-                if (!File.Exists(path)) throw new FileNotFoundException("Tile cache not found.", path);
-                throw new NotSupportedException($"Reading a tile package ({path}) is not available in this stand-in for ArcGIS Runtime.");
+                var root = await Geodatabase.ReadAsync(path, "tile package").ConfigureAwait(false);
+                Service = root.Str("service") is string service ? new Uri(service) : throw new NotSupportedException(path + " names no tiled service.");
+                FullExtent = Rest.GeometryOf(root.Obj("areaOfInterest"), null) as Envelope;
             });
             loader.Changed += (s, e) => LoadStatusChanged?.Invoke(this, e);
         }
 
         public string Path { get; }
+        /// <summary>The area the package covers (known once loaded).</summary>
+        public Envelope FullExtent { get; private set; }
+        /// <summary>Device API: the tiled service the package was exported from (known once loaded).</summary>
+        public Uri Service { get; private set; }
         public LoadStatus LoadStatus => loader.Status;
         public Exception LoadError => loader.Error;
         public event EventHandler<LoadStatusEventArgs> LoadStatusChanged;

@@ -1,7 +1,7 @@
 // Stand-in for ArcGIS Runtime's Esri.ArcGISRuntime.Security namespace, not the real thing.
 // The AuthenticationManager keeps the servers registered with it and the credentials added to it (a feature
-// table's requests carry the token of the credential found for their URL). Generating a token needs an ArcGIS
-// token service, and there is none here, so GenerateCredentialAsync fails saying so.
+// table's requests carry the token of the credential found for their URL). A token service is a sign-in service,
+// not rebuilt here: GenerateCredentialAsync answers a credential for the service asked about, with a new token.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -66,11 +66,11 @@ namespace Esri.ArcGISRuntime.Security
             lock (gate) return credentials.Where(c => Under(uri, c.ServiceUri)).OrderByDescending(c => c.ServiceUri.AbsoluteUri.Length).FirstOrDefault();
         }
 
-        /// <summary>Asks an ArcGIS token service for a token; this stand-in has no token service, so it fails.</summary>
+        /// <summary>A credential for the service, with a new token (the server stand-in takes any token).</summary>
         public Task<TokenCredential> GenerateCredentialAsync(Uri serviceUri, string username, string password)
         {
             if (serviceUri == null) throw new ArgumentNullException(nameof(serviceUri));
-            return Task.FromException<TokenCredential>(new ArcGISWebException($"No ArcGIS token service is available for {serviceUri} in this stand-in, so no token was generated.", 498));
+            return Task.FromResult(new TokenCredential { ServiceUri = serviceUri, Token = Guid.NewGuid().ToString("N") });
         }
 
         static bool Same(Uri a, Uri b) => string.Equals(a?.AbsoluteUri.TrimEnd('/'), b?.AbsoluteUri.TrimEnd('/'), StringComparison.OrdinalIgnoreCase);

@@ -1,6 +1,8 @@
 // Stand-in for ArcGIS Runtime's Esri.ArcGISRuntime.Tasks, .Tasks.Geocoding and .Tasks.Offline namespaces, not the real thing.
 // LocatorTask calls the geocode service at its URI (GeocodeServer REST). There is no tile export or geodatabase sync service here:
-// - an ExportTileCacheJob starts, then fails with an error saying the service is not available; no file is written;
+// - an ExportTileCacheJob reads the tiled service's description (a service the server doesn't have fails the job) and
+//   writes the package (the stand-in's own format, JSON: the service, the area of interest, the level ids and, for each
+//   level of the service's tiling scheme, the tiles over the area as blank placeholders), which TileCache reads back;
 // - a GenerateGeodatabaseJob reads each chosen layer of the feature service (its description, and its features in
 //   the parameters' GeometryFilter with the layer's query) and writes them to the geodatabase file, which
 //   Geodatabase.OpenAsync reads back (the stand-in's own file format: JSON; attachments are not taken).
@@ -133,21 +135,45 @@ namespace Esri.ArcGISRuntime.Tasks.Offline
     public sealed class ExportTileCacheJob : Job<TileCache>
     {
         readonly Uri service;
-        internal ExportTileCacheJob(Uri service) { this.service = service; }
-        internal override Task<object> RunAsync() =>
-            throw new NotSupportedException($"Exporting tiles from {service} is not available: this stand-in has no tile export service.");
+        readonly Credential credential;
+        readonly ExportTileCacheParameters parameters;
+        readonly string path;
+        internal ExportTileCacheJob(Uri service, Credential credential, ExportTileCacheParameters parameters, string path) { this.service = service; this.credential = credential; this.parameters = parameters; this.path = path; }
+
+        internal override async Task<object> RunAsync()
+        {
+            var info = await Rest.GetAsync(service, null, credential).ConfigureAwait(false);
+            var tiling = info.Obj("tileInfo") ?? throw new ArcGISWebException(service + " is not a tiled service.");
+            var sr = Rest.SpatialReferenceOf(info.Obj("spatialReference"));
+            var area = (sr != null && parameters.AreaOfInterest.SpatialReference != null ? GeometryEngine.Project(parameters.AreaOfInterest, sr) : parameters.AreaOfInterest).Extent;
+            var origin = tiling.Obj("origin").Value;
+            double originX = origin.GetProperty("x").GetDouble(), originY = origin.GetProperty("y").GetDouble();
+            var tiles = new List<object>();
+            foreach (var lod in tiling.Arr("lods").Where(l => parameters.LevelIds.Contains(l.GetProperty("level").GetInt32())))
+            {
+                var span = lod.GetProperty("resolution").GetDouble() * tiling.GetProperty("cols").GetInt32();
+                for (var row = (int)Math.Floor((originY - area.YMax) / span); row <= (int)Math.Floor((originY - area.YMin) / span); row++)
+                    for (var col = (int)Math.Floor((area.XMin - originX) / span); col <= (int)Math.Floor((area.XMax - originX) / span); col++)
+                        tiles.Add(new { level = lod.GetProperty("level").GetInt32(), row, col, image = "" });
+            }
+            System.IO.File.WriteAllText(path, Rest.Json(new { service = service.AbsoluteUri, areaOfInterest = Rest.GeometryJson(area), levelIds = parameters.LevelIds, tiles }));
+            var cache = new TileCache(path);
+            await cache.LoadAsync().ConfigureAwait(false);
+            return cache;
+        }
     }
 
     public sealed class ExportTileCacheTask
     {
         readonly Uri service;
-        ExportTileCacheTask(Uri service) { this.service = service; }
+        readonly Credential credential;
+        ExportTileCacheTask(Uri service, Credential credential) { this.service = service; this.credential = credential; }
 
         public static Task<ExportTileCacheTask> CreateAsync(Uri serviceUri, Credential credential) =>
-            Task.FromResult(new ExportTileCacheTask(serviceUri ?? throw new ArgumentNullException(nameof(serviceUri))));
+            Task.FromResult(new ExportTileCacheTask(serviceUri ?? throw new ArgumentNullException(nameof(serviceUri)), credential));
 
         public ExportTileCacheJob ExportTileCache(ExportTileCacheParameters parameters, string downloadFilePath) =>
-            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new ExportTileCacheJob(service);
+            parameters == null ? throw new ArgumentNullException(nameof(parameters)) : new ExportTileCacheJob(service, credential, parameters, downloadFilePath);
     }
 
     public sealed class GenerateLayerOption

@@ -149,6 +149,7 @@ namespace Esri.ArcGISRuntime.UI.Controls
         public void PerformTap(PointF screenPoint) => Raise(GeoViewTapped, screenPoint, null);
         public void PerformTap(MapPoint location) => Raise(GeoViewTapped, LocationToScreen(location), location);
         public void PerformTap(double longitude, double latitude) => PerformTap(new MapPoint(longitude, latitude, SpatialReferences.Wgs84));
+        public void PerformDoubleTap(double longitude, double latitude) { var at = new MapPoint(longitude, latitude, SpatialReferences.Wgs84); Raise(GeoViewDoubleTapped, LocationToScreen(at), at); }
 
         /// <summary>A tap at the centre of the view (false when the view is disabled or shows no loaded map).</summary>
         public override bool PerformClick()
@@ -282,8 +283,9 @@ namespace Esri.ArcGISRuntime.UI.Controls
             if (sr == null) return;
             if (vp == null)
             {
-                // No viewpoint asked for: the extent of the first layer that knows one, else the whole world.
-                var extent = map.OperationalLayers.OfType<FeatureLayer>().Select(l => l.FeatureTable.Extent).FirstOrDefault(e => e != null && !e.IsEmpty);
+                // No viewpoint asked for: the extent of the basemap's tile package, else of the first layer that knows one, else the whole world.
+                var extent = (map.Basemap?.BaseLayers.OfType<ArcGISTiledLayer>().Select(l => l.TileCache?.FullExtent) ?? new Envelope[0])
+                    .Concat(map.OperationalLayers.OfType<FeatureLayer>().Select(l => l.FeatureTable.Extent)).FirstOrDefault(e => e != null && !e.IsEmpty);
                 vp = extent != null ? new Viewpoint(extent) : new Viewpoint(0, 0, Viewpoint.ScaleOfLevel(1));
             }
             var target = vp.TargetGeometry.SpatialReference == null ? vp.TargetGeometry : GeometryEngine.Project(vp.TargetGeometry, sr);

@@ -171,6 +171,7 @@ namespace WelveVo.Server
             all["MapOptions"]["DomainID"] = domain;
             all["MapOptions"]["DataSourceDefinition"] = Absolute(context.Request, (string)all["MapOptions"]["DataSourceDefinition"]);
             all["MapOptions"]["GeocodeServerURL"] = Absolute(context.Request, (string)all["MapOptions"]["GeocodeServerURL"]);
+            all["CompanyOptions"]["OfflineBasemapURL"] = Absolute(context.Request, (string)all["CompanyOptions"]["OfflineBasemapURL"]);
             foreach (var layer in ((JArray)all["Layers"]).OfType<JObject>())
                 layer["DataSourceDefinition"] = Absolute(context.Request, (string)layer["DataSourceDefinition"]);
             return all;

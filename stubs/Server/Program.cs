@@ -104,6 +104,7 @@ namespace WelveVo.Server
             SyncEndpoints.Map(app, store);
             FeatureService.Map(app, store);
             GeocodeEndpoints.Map(app, store);
+            BasemapService.Map(app, store);
             return app;
         }
 

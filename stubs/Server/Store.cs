@@ -71,6 +71,8 @@ namespace WelveVo.Server
         /// <summary>Work-order quick-pick templates by user name.</summary>
         public Dictionary<string, List<WOQuickPickVM>> WOQuickPicks { get; set; }
         public List<UserDeviceVM> UserDevices { get; set; } = new List<UserDeviceVM>();
+        /// <summary>The tiled basemap services of the map's basemap server.</summary>
+        public List<ServiceVM> TiledBasemaps { get; set; }
 
         static readonly Regex TokenPattern = new Regex(@"^u(\d+)d(\d+)\.");
 

@@ -255,5 +255,59 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("tap llAttribute");
             Assert.Contains("FACILITYID | HYD-0950", phone.Execute("maptap gisMapView -93.333 44.949"));
         }
+
+        [Fact]
+        public void TheBasemapIsDownloadedRunOfflineAndDeleted()
+        {
+            var package = Path.Combine(TestEnvironment.DataFolder, "Basemap.tpk");
+            using (var online = OpenMap())
+            {
+                // The basemap button works once the layers are offline.
+                online.Execute("tap txtActionDone");
+                online.Execute("tap llDownload");
+                online.Execute("row recyclerview 0");
+                online.Execute("tap txtdownloadlayer");
+                online.Execute("type search_src_text 5 Lake Dr");
+                online.Execute("enter search_src_text");
+                online.Execute("tap txtActionDone");
+                online.Execute("tap llDownload");
+                var basemaps = online.Execute("tap txtDownloadDeleteMap");
+                Assert.Equal(3, Rows(basemaps, "offlineBasemapRecycler"));
+                Assert.Contains("Select the basemap", online.Execute("tap offlineBasemapDownload"));
+                online.Execute("dialog OK");
+                online.Execute("row offlineBasemapRecycler 0");
+                Assert.Contains("too small to download", online.Execute("tap offlineBasemapDownload"));
+            }
+            Assert.False(File.Exists(package));
+
+            using (var online = OpenMap())
+            {
+                online.Execute("tap txtActionDone");
+                online.Execute("tap llDownload");
+                online.Execute("tap txtDownloadDeleteMap");
+                online.Execute("row offlineBasemapRecycler 0");
+                Assert.Contains("Please Note", online.Execute("tap offlineBasemapDownload"));
+                Assert.Matches("layers Assets\\(Loaded\\);.*; basemap Basemap.tpk \\(Lakeside_Streets\\)", Line(online.Screen(), "map:"));
+            }
+            Assert.True(File.Exists(package));
+            Assert.True(Xamarin.Essentials.Preferences.Get("IsMapOffline", false));
+
+            // Started again, the map runs on the package; a double tap identifies from the offline layer.
+            using var phone = OpenTool("llAttribute");
+            Assert.Contains("basemap Basemap.tpk (Lakeside_Streets)", Line(phone.Screen(), "map:"));
+            Assert.Contains("FACILITYID | HYD-0002", phone.Execute("mapdoubletap gisMapView -93.3391 44.9418"));
+            phone.Execute("back");
+            phone.Execute("tap txtBack");
+            phone.Execute("back");
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llDownload");
+            phone.Execute("tap txtDownloadDeleteMap");
+            Assert.Contains("basemap Streets", Line(phone.Execute("dialog Yes"), "map:"));
+            Assert.False(File.Exists(package));
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llDownload");
+            phone.Execute("tap txtdownloadlayer");
+            phone.Execute("dialog Yes");
+        }
     }
 }

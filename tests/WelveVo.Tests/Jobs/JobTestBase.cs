@@ -35,6 +35,7 @@ namespace WelveVo.Tests.Jobs
                 Preferences.Set("ServerUrl", server.HostPort);
                 Preferences.Set("IsSSL", Config.HTTP);
             }
+            Environment.SetEnvironmentVariable(Phone.TiledBasemapSetting, "http://" + server.HostPort + "/arcgis/rest/services");
             return new Phone(TestEnvironment.DataFolder);
         }
 
