@@ -169,7 +169,7 @@ namespace WelveVo.Droid
         /// <summary>
         /// A new map centred on the location with the user's basemap. When the basemap choice cannot be read,
         /// the default basemap (Streets) is used, as MapHelper.SetBaseMap does for an unknown name. The layers
-        /// have to be added to the new map again (IsLayersLoaded is cleared).
+        /// have to be added to the new map again.
         /// </summary>
         public async Task ReloadMap(MapPoint center)
         {
@@ -186,7 +186,6 @@ namespace WelveVo.Droid
             {
                 myMap = new Map(BasemapType.Streets, center.Y, center.X, Config.Map_Level_Of_Detail);
             }
-            IsLayersLoaded = false;
         }
 
         /// <summary>Reads the company's GIS layers (the server's list, else the master lookups) and the user's choice among them.</summary>

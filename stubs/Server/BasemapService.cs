@@ -26,7 +26,8 @@ namespace WelveVo.Server
             {
                 currentVersion = 10.81,
                 folders = new string[0],
-                services = store.TiledBasemaps.Concat(new[] { new ServiceVM { name = "Assets", type = "FeatureServer" }, new ServiceVM { name = "Addresses", type = "GeocodeServer" } })
+                services = store.TiledBasemaps.Concat(new[] { FeatureService.Root, GeocodeEndpoints.Root }
+                    .Select(root => root.Substring(Root.Length + 1).Split('/')).Select(path => new ServiceVM { name = path[0], type = path[1] }))
             }));
 
             app.MapGet(Root + "/{name}/MapServer", (string name) =>

@@ -41,6 +41,23 @@ namespace WelveVo.Tests.Jobs
             return (phone, phone.Execute("tap txtSave"));
         }
 
+        /// <summary>The Assets layer downloaded for offline use, from the map's sheet.</summary>
+        static void DownloadTheLayer(Phone phone)
+        {
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llDownload");
+            phone.Execute("row recyclerview 0");
+            phone.Execute("tap txtdownloadlayer");
+        }
+
+        /// <summary>The offline screen's basemap button (download, or delete when the basemap is offline).</summary>
+        static string BasemapButton(Phone phone)
+        {
+            phone.Execute("tap txtActionDone");
+            phone.Execute("tap llDownload");
+            return phone.Execute("tap txtDownloadDeleteMap");
+        }
+
         /// <summary>The id of the input under a field's caption in the feature attribute form.</summary>
         static string Input(string form, string field)
         {
@@ -228,12 +245,7 @@ namespace WelveVo.Tests.Jobs
         public void TheAssetsLayerIsDownloadedReadOfflineAndDeleted()
         {
             using (var online = OpenMap())
-            {
-                online.Execute("tap txtActionDone");
-                online.Execute("tap llDownload");
-                online.Execute("row recyclerview 0");
-                online.Execute("tap txtdownloadlayer");
-            }
+                DownloadTheLayer(online);
             Assert.Single(Directory.GetFiles(TestEnvironment.DataFolder, "*.geodatabase"));
 
             // The map opened again reads the local copy, which lacks an asset placed after the download.
@@ -263,16 +275,10 @@ namespace WelveVo.Tests.Jobs
             using (var online = OpenMap())
             {
                 // The basemap button works once the layers are offline.
-                online.Execute("tap txtActionDone");
-                online.Execute("tap llDownload");
-                online.Execute("row recyclerview 0");
-                online.Execute("tap txtdownloadlayer");
+                DownloadTheLayer(online);
                 online.Execute("type search_src_text 5 Lake Dr");
                 online.Execute("enter search_src_text");
-                online.Execute("tap txtActionDone");
-                online.Execute("tap llDownload");
-                var basemaps = online.Execute("tap txtDownloadDeleteMap");
-                Assert.Equal(3, Rows(basemaps, "offlineBasemapRecycler"));
+                Assert.Equal(3, Rows(BasemapButton(online), "offlineBasemapRecycler"));
                 Assert.Contains("Select the basemap", online.Execute("tap offlineBasemapDownload"));
                 online.Execute("dialog OK");
                 online.Execute("row offlineBasemapRecycler 0");
@@ -282,9 +288,7 @@ namespace WelveVo.Tests.Jobs
 
             using (var online = OpenMap())
             {
-                online.Execute("tap txtActionDone");
-                online.Execute("tap llDownload");
-                online.Execute("tap txtDownloadDeleteMap");
+                BasemapButton(online);
                 online.Execute("row offlineBasemapRecycler 0");
                 Assert.Contains("Please Note", online.Execute("tap offlineBasemapDownload"));
                 Assert.Matches("layers Assets\\(Loaded\\);.*; basemap Basemap.tpk \\(Lakeside_Streets\\)", Line(online.Screen(), "map:"));
@@ -299,9 +303,7 @@ namespace WelveVo.Tests.Jobs
             phone.Execute("back");
             phone.Execute("tap txtBack");
             phone.Execute("back");
-            phone.Execute("tap txtActionDone");
-            phone.Execute("tap llDownload");
-            phone.Execute("tap txtDownloadDeleteMap");
+            BasemapButton(phone);
             Assert.Contains("basemap Streets", Line(phone.Execute("dialog Yes"), "map:"));
             Assert.False(File.Exists(package));
             phone.Execute("tap txtActionDone");
