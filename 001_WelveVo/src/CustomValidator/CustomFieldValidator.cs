@@ -40,7 +40,7 @@ namespace WelveVo.CustomValidator
                     case "CheckBox":
                         break;
                     default:
-                        RuleFor(propertyExpression).Must(x => x.ToString().Length <= validationRules.FieldLength).When(s => s.FieldName == validationRules.FieldName).WithMessage(validationRules.Caption + " Max Length Exceeded");
+                        RuleFor(propertyExpression).Must(x => x == null || x.Length <= validationRules.FieldLength).When(s => s.FieldName == validationRules.FieldName).WithMessage(validationRules.Caption + " Max Length Exceeded");
                         break;
                 }
             }
@@ -49,19 +49,19 @@ namespace WelveVo.CustomValidator
             {
                 // Date, DateTime and Time all go through the same invariant-culture parse; an
                 // empty value is allowed.
-                RuleFor(propertyExpression).Must(x => x.ToString() == "" || CheckValidDate(x.ToString())).When(s => s.FieldName == validationRules.FieldName)
+                RuleFor(propertyExpression).Must(x => string.IsNullOrEmpty(x) || CheckValidDate(x)).When(s => s.FieldName == validationRules.FieldName)
                     .WithMessage("Enter a valid " + validationRules.Caption);
             }
 
             if (validationRules.FieldDataType == "Integer")
             {
-                RuleFor(propertyExpression).Must(x => CheckNumbers(x.ToString())).When(s => s.FieldName == validationRules.FieldName)
+                RuleFor(propertyExpression).Must(x => CheckNumbers(x)).When(s => s.FieldName == validationRules.FieldName)
                            .WithMessage("Please insert valid integer number for " + validationRules.Caption);
             }
 
             if (validationRules.FieldDataType == "Decimal")
             {
-                RuleFor(propertyExpression).Must(x => CheckDecimalNumber(x.ToString())).When(s => s.FieldName == validationRules.FieldName)
+                RuleFor(propertyExpression).Must(x => CheckDecimalNumber(x)).When(s => s.FieldName == validationRules.FieldName)
                            .WithMessage("Please insert valid decimal number for " + validationRules.Caption);
 
 
