@@ -268,8 +268,8 @@ namespace WelveVo.Mappers
         };
 
         /// <summary>
-        /// IsActive and SortOrder are not copied into the screen model. A read-then-save round trip
-        /// writes their defaults.
+        /// IsActive and SortOrder are copied into the screen model, so a read-then-save round trip
+        /// keeps their stored values.
         /// </summary>
         public static Func<DepartmentDTO, DepartmentVM> Map_DepartmentDTO_DepartmentVM =
         d => new DepartmentVM
@@ -277,7 +277,9 @@ namespace WelveVo.Mappers
             DepartmentID = d.DepartmentID,
             DepartmentName = d.DepartmentName,
             ParentDepartmentID = d.ParentDepartmentID,
+            IsActive = d.IsActive == true,
             DomainID = d.DomainID,
+            SortOrder = d.SortOrder,
         };
 
         /// <summary>
@@ -984,8 +986,8 @@ namespace WelveVo.Mappers
         };
 
         /// <summary>
-        /// MaxLength and MinLength are not copied to the stored row, only their messages. Length
-        /// limits edited on the screen model are not persisted by this mapper.
+        /// MaxLength and MinLength are copied to the stored row along with their messages, so
+        /// length limits edited on the screen model are persisted by this mapper.
         /// </summary>
         public static Func<EntityCaptionVM, EntityCaptionDTO> Map_EntityCaptionVM_EntityCaptionDTO =
         c => new EntityCaptionDTO
@@ -1000,7 +1002,9 @@ namespace WelveVo.Mappers
             IsRequired = c.IsRequired,
             IsRequiredMsg = c.IsRequiredMsg,
             Language = c.Language,
+            MaxLength = c.MaxLength ?? 0,
             MaxLengthMsg = c.MaxLengthMsg,
+            MinLength = c.MinLength ?? 0,
             MinLengthMsg = c.MinLengthMsg,
             Regex = c.Regex,
             RegexMsg = c.RegexMsg,
