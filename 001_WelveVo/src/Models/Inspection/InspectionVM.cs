@@ -79,10 +79,10 @@ namespace WelveVo.Models.Inspection
             // The form's LeadWorkerName goes into Employee. This model's own LeadWorkerName
             // property is not updated.
             this.Employee = inspectionInfoVM.LeadWorkerName;
-            // Only an empty string gives a null date. Any other text is parsed with the invariant
+            // Only a null or empty string gives a null date. Any other text is parsed with the invariant
             // culture, so "03/04/2024" reads as March 4 on every device locale, and text that
             // cannot be parsed throws FormatException.
-            this.InspectionDate = inspectionInfoVM.InspectionDate == ""? null : (DateTime?)Convert.ToDateTime(inspectionInfoVM.InspectionDate, CultureInfo.InvariantCulture);
+            this.InspectionDate = string.IsNullOrEmpty(inspectionInfoVM.InspectionDate)? null : (DateTime?)Convert.ToDateTime(inspectionInfoVM.InspectionDate, CultureInfo.InvariantCulture);
             this.InspectionStatus =  inspectionInfoVM.InspectionStatus;
             this.InspectionTypeID = inspectionInfoVM.InspectionTypeID;
             this.InspectionTypeName = inspectionInfoVM.InspectionTypeName;
