@@ -115,10 +115,9 @@ namespace WelveVo.Models.ServiceRequest
             var srCustomerVM = new List<SRCustomerVM>();
             srCustomerVM.Add(editVM.srCustomer);
             this.SRNumber = editVM.SRNumber;
-            // An empty string gives null, but a null string fails the check and reaches
-            // ParseExact, which throws. The invariant culture keeps AM and PM parsing the same on
-            // every device.
-            this.SRDate = editVM.SRDate != "" ? (DateTime?)DateTime.ParseExact(editVM.SRDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
+            // An empty or null string gives null. The invariant culture keeps AM and PM parsing
+            // the same on every device.
+            this.SRDate = !string.IsNullOrEmpty(editVM.SRDate) ? (DateTime?)DateTime.ParseExact(editVM.SRDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
             this.SRDescription = editVM.SRDescription;
             this.SRTypeID = editVM.SRTypeID;
             this.SRType = editVM.SRType;
@@ -134,8 +133,8 @@ namespace WelveVo.Models.ServiceRequest
             // A null address becomes an empty AddressVM, so IncidentAddress is never null after
             // this call.
             this.IncidentAddress = editVM.IncidentAddress ?? new AddressVM();
-            this.StartDate = editVM.StartDate != "" ? (DateTime?)DateTime.ParseExact(editVM.StartDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
-            this.CompletionDate = editVM.CompletionDate != "" ? (DateTime?)DateTime.ParseExact(editVM.CompletionDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
+            this.StartDate = !string.IsNullOrEmpty(editVM.StartDate) ? (DateTime?)DateTime.ParseExact(editVM.StartDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
+            this.CompletionDate = !string.IsNullOrEmpty(editVM.CompletionDate) ? (DateTime?)DateTime.ParseExact(editVM.CompletionDate, "MM/dd/yyyy h:mm tt", CultureInfo.InvariantCulture) : null;
             this.IsInternal = editVM.IsInternal;
             this.ParentDivisionID = editVM.ParentDivisionID;
             this.ParentDivision = editVM.ParentDivision;
