@@ -90,8 +90,8 @@ namespace WelveVo.Models.Warehouse {
             AvgCost = editVM.AvgCost;
             CostMethod = editVM.CostMethod;
             ClassID = editVM.ClassID;
-            // DivisionID is used when set, falling back to ParentDivisionID, otherwise null.
-            DepartmentID = editVM.DivisionID ?? editVM.ParentDivisionID ?? null;
+            // DivisionID is used when set, falling back to ParentDivisionID, then DepartmentID.
+            DepartmentID = editVM.DivisionID ?? editVM.ParentDivisionID ?? editVM.DepartmentID;
             ModelNumber = editVM.ModelNumber;
             Manufacturer = editVM.Manufacturer;
             UOM = editVM.UOM;
