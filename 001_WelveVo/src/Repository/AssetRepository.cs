@@ -149,7 +149,9 @@ namespace WelveVo.Repository
         {
             var predicate = await SetClassCategoryFilter(request);
 
-            var query = sqlDatabase.Table<AssetDTO>().Where(GetDomainPredicate()).Where(predicate).Where(a => a.IsActive == true);
+            var query = sqlDatabase.Table<AssetDTO>().Where(GetDomainPredicate()).Where(a => a.IsActive == true);
+            if (predicate != null)
+                query = query.Where(predicate);
             
             //Sort
             switch (request.Sort.Property.ToUpper())
@@ -164,6 +166,18 @@ namespace WelveVo.Repository
 
             try
             {
+                //isUnsynced is true if for unsynced filter in assetlist
+                if (isUnsynced == true)
+                {
+                    // Queue entries refer to assets through TempID, which is compared with
+                    // AssetID.
+                    var result = await sqlDatabase.Table<QueueDTO>().Where(q => q.EntityType == EntityType.AssetInventory && q.Status == Status.Pending).ToListAsync();
+
+                    var asetIds = result.Select(a => a.TempID).ToList();
+
+                    query = query.Where(x => asetIds.Contains((int)x.AssetID));
+                }
+
                 var count = await query.CountAsync();
                 if (request.PageSize > 0)
                 {
@@ -173,18 +187,6 @@ namespace WelveVo.Repository
                 }
 
                 var items = await query.ToListAsync();
-
-                //isUnsynced is true if for unsynced filter in assetlist
-                if (isUnsynced == true)
-                {
-                    // Queue entries refer to assets through TempID, which is compared with
-                    // AssetID.
-                    var result = await sqlDatabase.Table<QueueDTO>().Where(q => q.EntityType == EntityType.AssetInventory && q.Status == Status.Pending).ToListAsync();
-
-                    var asetIds = result.Select(a => a.TempID);
-
-                    items = items.Where(x => asetIds.Contains((int)x.AssetID)).ToList();
-                }
 
                 //Convert to VM
                 var itemsvm = items.Select(Mappers.AssetInventoryMappers.Map_AssetDTO_AssetListVM);
@@ -299,11 +301,6 @@ namespace WelveVo.Repository
                     {
                         var categories = await GetCategoryHierarchy(id);
 
-                        if (request.PageSize > 0)
-                        {
-                            categories = categories.Skip((request.Page - 1) * request.PageSize).Take(request.PageSize).ToList();
-                        }
-
                         // SQLite-net turns Contains on the captured list into an IN clause.
                         return a => categories.Contains(a.CategoryID);
                     }
@@ -325,11 +322,6 @@ namespace WelveVo.Repository
                     if (int.TryParse(filter.CustomFilters.FirstOrDefault(a => a.Property[0] == "ClassID").Value, out id) == true)
                     {
                         var classes = await GetClassHierarchy(id);
-
-                        if (request.PageSize > 0)
-                        {
-                            classes = classes.Skip((request.Page - 1) * request.PageSize).Take(request.PageSize).ToList();
-                        }
 
 
                         return a => classes.Contains(a.ClassID);
@@ -434,7 +426,7 @@ namespace WelveVo.Repository
                                 field.CustomFieldData.Add(new CustomFieldDataVM()
                                 {
                                     FieldDataID = newfield.AssetClassDataID,
-                                    FieldID = newfield.AssetID,
+                                    FieldID = field.FieldID,
                                     FieldValue = newfield.DataValue,
                                     RecordID = newfield.AssetID
                                 });

@@ -273,7 +273,7 @@ namespace WelveVo.Services
                                 field.CustomFieldData.Add(new CustomFieldDataVM
                                 {
                                     FieldDataID = assetClassData.AssetClassDataID,
-                                    FieldID = assetClassData.AssetID,
+                                    FieldID = field.FieldID,
                                     FieldValue = assetClassData.DataValue,
                                     RecordID = assetClassData.AssetID
                                 });
