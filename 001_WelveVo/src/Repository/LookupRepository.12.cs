@@ -55,7 +55,8 @@ namespace WelveVo.Repository
                                 {
                                     var tree1 = new TreeVM() { id = role1.ResourceRoleID, text = role1.RoleName, RoleRate = role1.RoleRate, ParentId = role1.ParentRoleID == null ? 0 : role1.ParentRoleID.Value, Category = "EmployeeRole", IsParentDepartment = false };
                                     tree1.HasChildren = false;
-                                    viewLst.Items.Add(tree1);
+                                    if (viewLst.Items.Where(n => n.id == role1.ResourceRoleID).Count() == 0)
+                                        viewLst.Items.Add(tree1);
                                 }
                             }
                             break;
