@@ -249,9 +249,14 @@ namespace WelveVo.Repository
         /// <returns></returns>
         public async Task<IList<LookupVM>> GetWOCraftsFilter(List<int?> deptIds = null)
         {
-            // deptIds has no null handling here: with the default null the query cannot be built,
-            // so callers must pass a list.
-            List<WorkOrderOperationDTO> woDepartment = await sqlDatabase.Table<WorkOrderOperationDTO>().Where(l => l.WODept != null && deptIds.Contains(l.WODept)).ToListAsync();
+            // With the default null every department referenced by an operation is used;
+            // otherwise only the given departments.
+            var woQuery = sqlDatabase.Table<WorkOrderOperationDTO>().Where(l => l.WODept != null);
+            if (deptIds != null)
+            {
+                woQuery = woQuery.Where(l => deptIds.Contains(l.WODept));
+            }
+            List<WorkOrderOperationDTO> woDepartment = await woQuery.ToListAsync();
             List<LookupVM> crafts = new List<LookupVM>();
             // Each department is handled once however many operations reference it.
             foreach (int deptId in woDepartment.Select(w => w.WODept).Distinct())
