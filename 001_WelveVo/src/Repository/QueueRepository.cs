@@ -363,13 +363,18 @@ namespace WelveVo.Repository
 				var queueItems = await this.sqlDatabase.Table<QueueDTO>().Where(a => a.EntityID == item.TempID && a.Status == Status.Pending).ToListAsync();
 
                 Expression<Func<QueueDTO, bool>> exp = null;
-                // Cross-type pairs are added by process type and status alone, without checking
-                // EntityID. Every pending WO_FROM_SR or WO_FROM_INS item of the paired type gets
-                // the new IDs written into its payload.
+                // Cross-type pairs are added by process type and status, without checking
+                // EntityID. For a service request add, only pending WO_FROM_SR work order items
+                // whose payload holds the temporary SRID are added; otherwise every pending
+                // WO_FROM_SR or WO_FROM_INS item of the paired type gets the new IDs written into
+                // its payload.
                 if (item.EntityType == EntityType.ServiceRequest && item.ProcessType == ProcessType.ADD)
                 {
+                    string srKeyComma = "\"SRID\":" + item.TempID + ",";
+                    string srKeyBrace = "\"SRID\":" + item.TempID + "}";
                     exp = a => a.ProcessType == ProcessType.WO_FROM_SR &&
-                                               a.EntityType == EntityType.WorkOrder && a.Status == Status.Pending;
+                                               a.EntityType == EntityType.WorkOrder && a.Status == Status.Pending &&
+                                               (a.APIData.Contains(srKeyComma) || a.APIData.Contains(srKeyBrace));
                 }
                 else if (item.EntityType == EntityType.WorkOrder && item.ProcessType == ProcessType.WO_FROM_SR)
                 {
