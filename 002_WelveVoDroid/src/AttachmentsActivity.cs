@@ -287,9 +287,6 @@ namespace WelveVo.Droid
                         IsImage = false
                     };
                     saved = await attachmentService.UploadAttachmentUrl(link);
-                    // The service hands the link back unchanged when the upload failed.
-                    if (saved == link && !Config.IS_OFFLINE)
-                        saved = null;
                 }
                 else
                 {

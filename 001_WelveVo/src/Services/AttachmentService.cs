@@ -202,8 +202,8 @@ namespace WelveVo.Services
             }
             catch (Exception ex)
             {
-                // On failure the caller's attachment is returned as passed in.
-                return attachment;
+                // Any failure yields null, so callers must check before using the result.
+                return null;
             }
         }
 
