@@ -157,7 +157,7 @@ namespace WelveVo.Services
                     // Offline, the stored comment replaces the incoming one only when it is
                     // longer. For example, a stored comment of 40 characters wins over an incoming
                     // one of 12. If nothing is stored, the incoming comment stays.
-                    if (assmt.Comments!=null && assmt.Comments.Length>conditionAssesmentVM.Comments.Length)
+                    if (assmt != null && assmt.Comments!=null && assmt.Comments.Length>(conditionAssesmentVM.Comments?.Length ?? 0))
                     {
                         conditionAssesmentVM.Comments = assmt.Comments;
                     }
