@@ -69,6 +69,10 @@ namespace WelveVo.Services
                 //Apply search filter
                 if (!string.IsNullOrEmpty(searchFilter))
                 {
+                    foreach (var staleSearch in request.CustomFilters.Where(f => f.IsSearchFilter).ToList())
+                    {
+                        request.CustomFilters.Remove(staleSearch);
+                    }
                     request.CustomFilters.Add(new EntityFilter
                     {
                         IsSearchFilter = true,
