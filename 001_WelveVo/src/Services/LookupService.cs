@@ -293,11 +293,11 @@ namespace WelveVo.Services
 					Xamarin.Essentials.Preferences.Set("EmployeeName", (masterLookup != null && masterLookup.LoggedInEmployee != null) ? masterLookup.LoggedInEmployee.FirstName + " " + masterLookup.LoggedInEmployee.LastName : string.Empty);
 					Xamarin.Essentials.Preferences.Set("UserID", masterLookup != null ? masterLookup.UserId : 0);
 
-					Xamarin.Essentials.Preferences.Set("MaxUploadLimit", masterLookup.MaxFileSize);
+					Xamarin.Essentials.Preferences.Set("MaxUploadLimit", masterLookup != null ? masterLookup.MaxFileSize : 0);
 
 					// SavePermissions ignores a null or empty dictionary, so the permissions saved
 					// earlier stay in effect.
-					SavePermissions(masterLookup.Permissions);
+					SavePermissions(masterLookup?.Permissions);
 				}
 				else if (lookupTypes.Any() && !Config.IS_OFFLINE)
 				{
@@ -1739,7 +1739,7 @@ namespace WelveVo.Services
 					return Config.MasterLookups.MasterAddresses.Where(arg => arg.Address.Contains(searchFilter)).Take(pageSize).ToList();
 				}
 
-				return await apiService.GetAsync<List<MasterAddressVM>>("/api/mobile/LookUps/Phone/PagedAddressMaster/" + pageSize + "?address=" + searchFilter);
+				return await apiService.GetAsync<List<MasterAddressVM>>("/api/mobile/LookUps/Phone/PagedAddressMaster/" + pageSize + "?address=" + Uri.EscapeDataString(searchFilter ?? string.Empty));
 			}
 			catch (Exception)
 			{
@@ -1764,7 +1764,7 @@ namespace WelveVo.Services
 				}
 				else
 				{
-					status = await apiService.GetAsync<bool>("/api/mobile/LookUps/Phone/ValidateAddressMaster?address=" + masterAddress);
+					status = await apiService.GetAsync<bool>("/api/mobile/LookUps/Phone/ValidateAddressMaster?address=" + Uri.EscapeDataString(masterAddress ?? string.Empty));
 				}
 				return status;
 			}
