@@ -306,7 +306,7 @@ namespace WelveVo.Services
         {
             try
             {
-                queueResponseObj = new QueueResponse();
+                queueResponseObj = queueResponseObj ?? new QueueResponse();
                 IQueueEntity result = null;
                 // Runs first so numbers and URL placeholders are fixed and stored before sending.
                 // A retry then reuses them.
@@ -338,6 +338,12 @@ namespace WelveVo.Services
                         // processed and reloaded.
                         if (item.EntityID.HasValue)
                         {
+                            WorkOrderVM serverReplyObj = result as WorkOrderVM;
+                            if (serverReplyObj != null && !String.IsNullOrEmpty(serverReplyObj.ErrorMessage))
+                            {
+                                queueResponseObj.HasError = true;
+                                throw new Exception(serverReplyObj.ErrorMessage);
+                            }
                             //reload and reset the selected WO
                             result = await workOrderService.GetWorkOrder(item.EntityID.Value, true);
 
@@ -477,6 +483,11 @@ namespace WelveVo.Services
                                 break;
 
                             case EntityType.ServiceRequest:
+                                if (item.ProcessType == ProcessType.WO_FROM_SR)
+                                {
+                                    strApiData = item.APIData;
+                                    break;
+                                }
                                 var srNumberFormat = await serviceRequestService.GetNextNumber();
 
                                 if (!srNumberFormat.AutoGenerate)
