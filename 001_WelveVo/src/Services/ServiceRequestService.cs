@@ -793,13 +793,14 @@ namespace WelveVo.Services
 
                     // The resource with the same SRResourceID is removed and the new one is
                     // appended, so the updated resource moves to the end of the list.
+                    var oldResource = currentSR.SRResource.FirstOrDefault(r => r.SRResourceID == resource.SRResourceID);
                     var resources = currentSR.SRResource.Where(r => r.SRResourceID != resource.SRResourceID).Select(r => r).ToList();
                     resources.Add(resource);
                     currentSR.SRResource = resources;
 
                     if (!currentSR.SRResourceTotalCost.HasValue)
                         currentSR.SRResourceTotalCost = 0;
-                    currentSR.SRResourceTotalCost += (resource.TotalCost ?? 0);
+                    currentSR.SRResourceTotalCost += (resource.TotalCost ?? 0) - (oldResource?.TotalCost ?? 0);
                 }
 
                 return currentSR;
@@ -879,7 +880,7 @@ namespace WelveVo.Services
                 var existingFilter = result.AppliedFilter[key];
                 // AppliedFilter maps a filter type to id/display pairs. Dictionary.Add throws if
                 // id is already a key of this group.
-                if (!existingFilter.Keys.Contains(value))
+                if (!existingFilter.Keys.Contains(id))
                     existingFilter.Add(id, value);
             }
             else
