@@ -363,7 +363,7 @@ namespace WelveVo.Services
             if (result.AppliedFilter.ContainsKey(key))
             {
                 var appliedFilters = result.AppliedFilter[key];
-                if (!appliedFilters.Keys.Contains(value))
+                if (!appliedFilters.Keys.Contains(id))
                 {
                     appliedFilters.Add(id, value);
                 }

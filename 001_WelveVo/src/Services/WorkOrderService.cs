@@ -1329,7 +1329,7 @@ namespace WelveVo.Services
             {
                 Dictionary<string, string> dictionary = result.AppliedFilter[key];
 
-                if (!dictionary.Keys.Contains(value))
+                if (!dictionary.Keys.Contains(id))
                 {
                     dictionary.Add(id, value);
                 }
