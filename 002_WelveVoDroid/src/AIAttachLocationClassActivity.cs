@@ -320,23 +320,25 @@ namespace WelveVo.Droid
 			}
 		}
 		/// <summary>
-		/// Replaces items with the children of id; a null id loads the top level.
+		/// Replaces items with the children of id when there are any; a null id loads the top level.
 		/// </summary>
 		private async Task<bool> ReloadTableData(int? id)
 		{
+			IList<TreeVM> data = items;
 			switch (selectedLookup)
 			{
 				case "Location":
-					items = await assetInventoryService.GetCategories(id);
+					data = await assetInventoryService.GetCategories(id);
 					break;
 				case "Class":
-					items = await assetInventoryService.GetClasses(id);
+					data = await assetInventoryService.GetClasses(id);
 					break;
 			}
 			// An empty result leaves the adapter showing the previous level, and callers read
 			// false as "no children".
-			if (items.Count > 0)
+			if (data.Count > 0)
 			{
+				items = data;
 				adapter.UpdateList(items.ToList());
 				return true;
 			}
