@@ -144,9 +144,8 @@ namespace WelveVo.Droid
                     btnBack.Visibility = ViewStates.Gone;
                 }
 
-                // Reloads the parent's siblings. The level comes from selectedItem, which has just
-                // been moved one step up, so the request asks for the level below the current
-                // selection.
+                // Reloads the parent's children, which are the siblings of selectedItem, so the
+                // request asks for the level of the current selection.
                 if (await ReloadTableData(parentId) && parentId.HasValue)
                 {
                     var parent = selectedParents.FirstOrDefault(a => a.id == parentId);
@@ -176,9 +175,10 @@ namespace WelveVo.Droid
             try
             {
                 IList<TreeVM> classes = null;
-                // Children are requested one level below the currently selected node. An empty
+                // Children of the selected node are requested one level below it; any other id is
+                // its parent, whose children sit at the selected node's level. An empty
                 // result keeps the current list and reports false.
-                classes = await warehouseService.GetPIClasses(selectedItem.Level + 1, id);
+                classes = await warehouseService.GetPIClasses(id == selectedItem.id ? selectedItem.Level + 1 : selectedItem.Level, id);
                 if (classes.Count <= 0)
                 {
                     return false;
