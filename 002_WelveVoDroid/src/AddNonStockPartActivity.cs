@@ -273,10 +273,10 @@ namespace WelveVo.Droid
                 // are collected in the else branch.
                 if (results.IsValid && !errorMessages.Any())
                 {
-                    NSPartCreateVM = await warehouseService.CreateNSPart(NSPartCreateVM);
+                    var createdPart = await warehouseService.CreateNSPart(NSPartCreateVM);
                     // The screen closes only when the server returns a part with a positive id.
                     // Any other response leaves the form open with no message.
-                    if (NSPartCreateVM != null && NSPartCreateVM.NSPartID > 0)
+                    if (createdPart != null && createdPart.NSPartID > 0)
                     {
                         Toast.MakeText(this, "Non Stock Item " + QuarevikAMCaption.Get("WarehouseInventory", "MsgSuccesfulCreated"), ToastLength.Short).Show();
                         var intent = new Intent(this, typeof(NonStockListActivity));
