@@ -163,9 +163,9 @@ namespace WelveVo.Droid
 				{
                     // An empty submission is ignored. All spaces are removed before searching, so
                     // "brake pad 12" is sent as "brakepad12".
-                    if (e.NewText != "")
+                    if (e.Query != "")
                     {
-                        await UpdateSearchView(e.NewText.Replace(" ", String.Empty), inflater);
+                        await UpdateSearchView(e.Query.Replace(" ", String.Empty), inflater);
                     }
 				};
                 var searchCloseBtn = (ImageView)searchView.FindViewById(Resource.Id.search_close_btn);
@@ -380,6 +380,9 @@ namespace WelveVo.Droid
             {
                 progressBar.Visibility = ViewStates.Visible;
                 SetActiveFilter();
+                // Every refresh restarts at page 1 with pages of 35, the size LoadMoreData checks.
+                dataSourceRequest.Page = 1;
+                dataSourceRequest.PageSize = 35;
                 // Asset ids are sent only when the parts-attached option is on. Otherwise null is
                 // passed and the asset list does not restrict the result.
                 var partsDetails = await partService.FetchPagedPartDetails(dataSourceRequest, sortBy, sortOrder, searchFilter, woID,"WorkOrder",isPartsAttached? assetIds.ToArray():null);
@@ -561,10 +564,10 @@ namespace WelveVo.Droid
         {
             try
             {
-                // Another page is requested only while the list holds exactly 35 parts. Any other
-                // count, including a short first page, stops further loading. Each load bumps Page
-                // by one and appends the rows rather than replacing them.
-                if (35 == partDetails.Count)
+                // Another page is requested only while the list holds a non-zero multiple of 35
+                // parts. Any other count, including a short first page, stops further loading.
+                // Each load bumps Page by one and appends the rows rather than replacing them.
+                if (partDetails.Count > 0 && partDetails.Count % 35 == 0)
                 {
                     progressBar.Visibility = ViewStates.Visible;
                     dataSourceRequest.Page += 1;
