@@ -167,7 +167,7 @@ namespace WelveVo.Droid
                 {
                     // An empty submit is ignored; clearing the filter goes through the reset
                     // button instead.
-                    if (!string.IsNullOrEmpty(e.NewText))
+                    if (!string.IsNullOrEmpty(e.Query))
                     {
                         if (addressListAdapter != null)
                         {
@@ -179,7 +179,7 @@ namespace WelveVo.Droid
                         selectedMasterAddressVM = new MasterAddressVM() { MasterAddressID = -1 };
                         // The reset button is shown only while a filter is active.
                         txt_Reset.Visibility = Android.Views.ViewStates.Visible;
-                        searchFilter = e.NewText;
+                        searchFilter = e.Query;
                         FetchAddresses();
                     }
                 };
