@@ -89,10 +89,9 @@ namespace WelveVo.Droid.AndroidHelper
 
                     }
 
-                    // AverageWeightedACI is not reset here, only defaulted from null to 0. Each
-                    // keystroke adds the sum of every row's non-zero WeightedACI to the value it
-                    // already holds.
-                    list[_position].AverageWeightedACI = list[_position].AverageWeightedACI == null ? 0 : list[_position].AverageWeightedACI;
+                    // AverageWeightedACI is reset to 0 here. Each keystroke recomputes it as the
+                    // sum of every row's non-zero WeightedACI.
+                    list[_position].AverageWeightedACI = 0;
 
                     foreach (var item in list)
                     {
@@ -146,7 +145,8 @@ namespace WelveVo.Droid.AndroidHelper
 
             _increment.Click += (sender, e) =>
             {
-                var increment = Convert.ToDouble(string.IsNullOrEmpty(weightageEdit.Text) ? "0.00" : weightageEdit.Text);
+                double increment;
+                Double.TryParse(string.IsNullOrEmpty(weightageEdit.Text) ? "0.00" : weightageEdit.Text, out increment);
                 // The plus step has no upper cap here. In setController, the TextChanged clamp
                 // limits the value to 10 only when a list was passed.
                 increment++;
@@ -156,7 +156,8 @@ namespace WelveVo.Droid.AndroidHelper
             };
             _decrement.Click += (sender, e) =>
             {
-                var decrement = Convert.ToDouble(string.IsNullOrEmpty(weightageEdit.Text) ? "0" : weightageEdit.Text);
+                double decrement;
+                Double.TryParse(string.IsNullOrEmpty(weightageEdit.Text) ? "0" : weightageEdit.Text, out decrement);
                 decrement--;
                 // The minus step floors at 0. For example, 0.50 minus 1 shows "0.00", not "-0.50".
                 weightageEdit.Text = decrement <= 0 ? "0.00" : decrement.ToString("n2");
@@ -210,7 +211,8 @@ namespace WelveVo.Droid.AndroidHelper
 
             _increment.Click += (sender, e) =>
             {
-                var increment = Convert.ToDouble(string.IsNullOrEmpty(weightageEdit.Text) ? "0.00" : weightageEdit.Text);
+                double increment;
+                Double.TryParse(string.IsNullOrEmpty(weightageEdit.Text) ? "0.00" : weightageEdit.Text, out increment);
                 increment++;
                 weightageEdit.Text = increment.ToString("n2");
                 this.currentInputCount = Convert.ToDouble(weightageEdit.Text);
@@ -218,7 +220,8 @@ namespace WelveVo.Droid.AndroidHelper
             };
             _decrement.Click += (sender, e) =>
             {
-                var decrement = Convert.ToDouble(string.IsNullOrEmpty(weightageEdit.Text) ? "0" : weightageEdit.Text);
+                double decrement;
+                Double.TryParse(string.IsNullOrEmpty(weightageEdit.Text) ? "0" : weightageEdit.Text, out decrement);
                 decrement--;
                 weightageEdit.Text = decrement <= 0 ? "0.00" : decrement.ToString("n2");
                 this.currentInputCount = Convert.ToDouble(weightageEdit.Text);
@@ -254,7 +257,8 @@ namespace WelveVo.Droid.AndroidHelper
                 // Focusing the field first makes the stepped value land in the field the user sees
                 // as active.
                 edtxt.RequestFocus();
-                var increment = Convert.ToDouble(string.IsNullOrEmpty(edtxt.Text) ? "0.00" : edtxt.Text);
+                double increment;
+                Double.TryParse(string.IsNullOrEmpty(edtxt.Text) ? "0.00" : edtxt.Text, out increment);
                 increment++;
                 edtxt.Text = increment.ToString("n2");
                 this.currentInputCount = Convert.ToDouble(edtxt.Text);
@@ -285,7 +289,8 @@ namespace WelveVo.Droid.AndroidHelper
             };
             _decrement.Click += (sender, e) =>
             {
-                var decrement = Convert.ToDouble(string.IsNullOrEmpty(edtxt.Text) ? "0" : edtxt.Text);
+                double decrement;
+                Double.TryParse(string.IsNullOrEmpty(edtxt.Text) ? "0" : edtxt.Text, out decrement);
                 decrement--;
                 edtxt.Text = decrement <= 0 ? "0.00" : decrement.ToString("n2");
                 this.currentInputCount = Convert.ToDouble(edtxt.Text);
