@@ -37,6 +37,7 @@ namespace WelveVo.Droid
         private AssetTreeAdapter adapter;
         private ProgressDialog progress;
         private bool fromListView;
+        private bool loadFailed;
 
         public AssetChildTreeFragment(string _selectedTab, TreeVM _parentItem)
         {
@@ -89,6 +90,7 @@ namespace WelveVo.Droid
                         // length.
                         backTraceList.Remove(backTraceList[backTraceList.Count - 1]);
                         treeFilters.Remove(treeFilters[treeFilters.Count - 1]);
+                        dataSourceRequest.TreeFilters.RemoveAt(dataSourceRequest.TreeFilters.Count - 1);
                         await SelectedFilterCount();
                     }
                     else if (Activity is MainActivity)
@@ -236,7 +238,7 @@ namespace WelveVo.Droid
                             backTraceList.Add(parentItem);
                             await SelectedFilterCount();
                         }
-                        else
+                        else if (!loadFailed)
                         {
                             var fragment = new AssetListFragment(treeFilters, "");
                             Activity.SupportFragmentManager.BeginTransaction()
@@ -293,6 +295,7 @@ namespace WelveVo.Droid
             try
             {
                 progress = ProgressBarLoader.show(Activity, "Please wait...");
+                loadFailed = false;
                 var isdata = false;
                 switch (selectedTab)
                 {
@@ -351,6 +354,7 @@ namespace WelveVo.Droid
                 ProgressBarLoader.Dismiss(progress);
                 var errorText = Helpers.QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(Activity, errorText, Helpers.QuarevikAMCaption.Get("Common", "TitleError"), null, null);
+                loadFailed = true;
                 return false;
             }
         }
