@@ -26,6 +26,9 @@ namespace WelveVo.Droid
 		static int backStackID;
 		AssetVM asset;
 		AssetListAdapter assetListAdapter;
+		public AssetChildFragment()
+		{
+		}
 		public AssetChildFragment(AssetVM _asset)
 		{
 			asset = _asset;

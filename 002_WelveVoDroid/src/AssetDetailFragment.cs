@@ -72,15 +72,25 @@ namespace WelveVo.Droid
         private TextView txt_ari;
         private TextView txt_aci;
 
-        public AssetDetailFragment(int assetID)
+        public AssetDetailFragment()
         {
             lookupService = LookupService.Instance;
             assetInventoryService = AssetInventoryService.Instance;
+        }
+        public AssetDetailFragment(int assetID) : this()
+        {
             this.assetID = assetID;
+            var args = new Bundle();
+            args.PutInt("assetID", assetID);
+            Arguments = args;
         }
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+            {
+                assetID = Arguments.GetInt("assetID", assetID);
+            }
             HasOptionsMenu = true;
         }
         public override View OnCreateView(Android.Views.LayoutInflater inflater, Android.Views.ViewGroup container, Android.OS.Bundle savedInstanceState)

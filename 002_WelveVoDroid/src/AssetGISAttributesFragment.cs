@@ -47,9 +47,13 @@ namespace WelveVo.Droid
 
         #region Constructor
         /// <summary>
-        /// The fragment has no parameterless constructor, so Android cannot recreate it from saved
-        /// state; it has to be created in code with the asset.
+        /// Android recreates the fragment from saved state through the parameterless constructor,
+        /// without the asset; the asset comes only from this constructor.
         /// </summary>
+        public AssetGISAttributesFragment()
+        {
+        }
+
         public AssetGISAttributesFragment(AssetVM asset, bool hasAttachments)
         {
             _asset = asset;

@@ -47,9 +47,13 @@ namespace WelveVo.Droid
 
         #region Constructor
         /// <summary>
-        /// As with the GIS fragment, this needs the asset at construction and cannot be restored by
-        /// the system.
+        /// As with the GIS fragment, the system restores it through the parameterless constructor,
+        /// without the asset, so nothing is loaded then.
         /// </summary>
+        public AssetInspectionFragment()
+        {
+        }
+
         public AssetInspectionFragment(AssetVM asset)
         {
             this.asset = asset;

@@ -43,6 +43,10 @@ namespace WelveVo.Droid
         AssetInventoryService assetInvService;
         FrameLayout udfFrameLayout;
 
+        public AssetUDFFragment()
+        {
+        }
+
         /// <summary>
         /// canEdit only picks the edit icon colour at view creation. isUserAllowed hides the edit
         /// label when false, but the row's click handler does not check it.
