@@ -105,7 +105,7 @@ namespace WelveVo.Droid
             {
                 if (gisAttritbutesInAI)
                 {
-                    if (_asset.GISVariables != null && _asset.GISVariables.features != null)
+                    if (_asset.GISVariables != null && _asset.GISVariables.features != null && _asset.GISVariables.features.Any())
                     {
                         // Edit is enabled only when online, when the layer grants Edit, and when
                         // the user holds the asset-inventory GIS action. Failing any one of these
