@@ -28,6 +28,10 @@ namespace WelveVo.Droid
         TextView txt_class, txt_dept, txt_location, txt_division, txt_purchase_date, txt_purchase_cost, txt_install_date, txt_warranty_exp, txt_replace_cost,
             txt_qr_code, txt_address, txt_desc, txt_notes, editAsset, txtMap, lblDesc, lblNotes;
 
+        public AssetInfoFragment()
+        {
+        }
+
 
         /// <summary>
         /// The asset and permission are taken here before any view exists. InItViews reads
