@@ -23,6 +23,7 @@ namespace WelveVo.Droid
     {
         #region Objects and Variable Decalaration
         InspectionListAdapter inspectionListAdapter;
+        InspectionListAdapter subscribedAdapter;
         TextView emptyView;
         ProgressBar progressBar;
         RecyclerView recyclerView;
@@ -154,12 +155,16 @@ namespace WelveVo.Droid
             txt_Filter.Text = QuarevikAMCaption.Get("AssetInventory", "LblMTD");
             LoadAssetInspections(QuarevikAMCaption.Get("AssetInventory", "LblMTD"));
 
-            // This subscribes again on every call, including each UpdateAsset, so a single tap can
-            // fire the navigation several times.
-            inspectionListAdapter.ItemClick += (sender, e) =>
+            // Subscribes once per adapter instance, so repeated calls such as UpdateAsset do not
+            // add further handlers.
+            if (inspectionListAdapter != subscribedAdapter)
             {
-                InspectionDetailNavigation(e);
-            };
+                inspectionListAdapter.ItemClick += (sender, e) =>
+                {
+                    InspectionDetailNavigation(e);
+                };
+                subscribedAdapter = inspectionListAdapter;
+            }
 
         }
 
