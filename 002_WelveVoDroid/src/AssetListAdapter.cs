@@ -90,8 +90,13 @@ namespace WelveVo.Droid
                         // Images are fetched once per AssetID and kept in _imageDictionary for the
                         // adapter's lifetime, including a null result, so a failed or missing
                         // image is not fetched again.
-                        assetLists[position].Image = await this.assetInventoryService.LoadImageAsync(assetLists[position].AssetID, assetLists[position].ImageId);
-                        _imageDictionary[assetLists[position].AssetID] = assetLists[position].Image;
+                        var asset = assetLists[position];
+                        asset.Image = await this.assetInventoryService.LoadImageAsync(asset.AssetID, asset.ImageId);
+                        _imageDictionary[asset.AssetID] = asset.Image;
+
+                        // The holder may have been rebound to another row while the image loaded.
+                        if (vh.AdapterPosition != position || position >= assetLists.Count || assetLists[position] != asset)
+                            return;
                     }
 
                     // A null image, whether fresh or cached, falls back to the same placeholder as
@@ -136,8 +141,8 @@ namespace WelveVo.Droid
                         CustomColor.SetRoundedTextView(context, vh.TxtCheck, Android.Graphics.Drawables.ShapeType.Oval, 0, Resource.Color.colorText_blue, Resource.Color.colorWhite);
                     }
 
-                    // When assetIds is empty this block is skipped, so TxtCheck visibility and the
-                    // backgrounds are whatever the holder last had.
+                    // When assetIds is empty every card is shown as not added, with its check
+                    // visible and a white background.
                     if (assetIds.Count > 0)
                     {
                         if (assetIds.Contains(assetLists[position].AssetID))
@@ -154,6 +159,13 @@ namespace WelveVo.Droid
                             vh.ItemView.SetBackgroundColor(Color.White);
                             vh.rel_show_more.SetBackgroundColor(Color.White);
                         }
+                    }
+                    else
+                    {
+                        vh.TxtCheck.Visibility = ViewStates.Visible;
+                        vh.rel_card.SetBackgroundResource(Resource.Color.colorWhite);
+                        vh.ItemView.SetBackgroundColor(Color.White);
+                        vh.rel_show_more.SetBackgroundColor(Color.White);
                     }
                 }
                 else

@@ -173,6 +173,7 @@ namespace Android.Support.V7.Widget
             public Android.Views.View ItemView { get; }
             internal int position = -1;
             public int LayoutPosition => position;
+            public int AdapterPosition => position;
             public int Position => position;
             public int ItemViewType { get; internal set; }
             public bool IsRecyclable { get; set; } = true;
