@@ -1022,8 +1022,7 @@ namespace WelveVo.Droid
             {
 
                 // 210 is the request code used by the add-asset button, and -1 is the OK result.
-                // Because the next check only tests resultCode, a successful add also runs the
-                // filter-apply block below.
+                // A successful add does not run the filter-apply block below.
                 if (requestCode == 210 && resultCode == -1 && data != null)
                 {
                     newAsset = JsonConvert.DeserializeObject<AssetVM>(data.GetStringExtra("Assetmodel"));
@@ -1032,7 +1031,7 @@ namespace WelveVo.Droid
                 // The filter screen reports OK (-1) to apply sort, active flag and tree filters,
                 // then refresh. On cancel (0) only the sort fields are copied back, and nothing is
                 // reloaded.
-                if (resultCode == -1 && data != null)
+                else if (resultCode == -1 && data != null)
                 {
                     sortBy = data.GetStringExtra("sortBy");
                     sortOrder = data.GetStringExtra("sortOrder");
