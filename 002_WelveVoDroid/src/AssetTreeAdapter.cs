@@ -74,6 +74,10 @@ namespace WelveVo.Droid
                         FontIcons.SetDrawableLeftIcon(context, viewHolder.imgShowMore, Resource.String.quarevik_check, Resource.Color.Secondary, 20, "quarevik.ttf");
                         CustomColor.SetRoundedTextView(context, viewHolder.imgShowMore, Android.Graphics.Drawables.ShapeType.Oval, 1, 2131034320, Resource.Color.Primary, 0);
                     }
+                    else
+                    {
+                        viewHolder.imgShowMore.Background = viewHolder.defaultShowMoreBackground;
+                    }
                 }
             }
             catch (Exception e)
@@ -126,6 +130,7 @@ namespace WelveVo.Droid
         public Android.Widget.TextView imgLocClass { get; private set; }
         public Android.Widget.TextView imgShowMore { get; private set; }
         public Android.Content.Context ctx;
+        public Android.Graphics.Drawables.Drawable defaultShowMoreBackground;
 
         public TreeViewHolder(View itemview, Action<int> itemListener)
         : base(itemview)
@@ -148,6 +153,7 @@ namespace WelveVo.Droid
             txtFilterName = (Android.Widget.TextView)itemView.FindViewById(Resource.Id.txtFilterName);
             imgLocClass = (Android.Widget.TextView)itemView.FindViewById(Resource.Id.imgLocClass);
             imgShowMore = (Android.Widget.TextView)itemView.FindViewById(Resource.Id.imgShowMore);
+            defaultShowMoreBackground = imgShowMore.Background;
         }
 
         private void SetDrawableIcon()
