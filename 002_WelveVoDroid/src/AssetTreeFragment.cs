@@ -142,10 +142,10 @@ namespace WelveVo.Droid
                    {
                        // Blank submissions are ignored. The trimmed text is handed to the list
                        // fragment.
-                       if (!string.IsNullOrEmpty(e.NewText))
+                       if (!string.IsNullOrEmpty(e.Query))
                        {
                            searchView.ClearFocus();
-                           Android.Support.V4.App.Fragment fragment = new AssetListFragment(treeFilters, e.NewText.Trim());
+                           Android.Support.V4.App.Fragment fragment = new AssetListFragment(treeFilters, e.Query.Trim());
                            FragmentTransaction fragmentTransaction = Activity.SupportFragmentManager.BeginTransaction();
                            // With this back-stack entry, Back returns to the tree.
                            fragmentTransaction.AddToBackStack("AssetTreeFragment");
@@ -333,7 +333,16 @@ namespace WelveVo.Droid
                 {
                     // Any tab whose text is not "Location" is treated as the Class tab.
                     selectedTab = e.Tab.Text.Equals("Location") ? "Category" : "Class";
-                    await ResetTreeFilters();
+                    try
+                    {
+                        await ResetTreeFilters();
+                    }
+                    catch (Exception ex)
+                    {
+                        progressBar.Visibility = ViewStates.Gone;
+                        string message = QuarevikAMExceptionHelper.Handle(ex);
+                        DialogAlert.Show(Activity, message, QuarevikAMCaption.Get("Common", "TitleError"));
+                    }
                 };
 
                 // TabLayout auto-selects the first tab added. Selecting position 0 therefore
