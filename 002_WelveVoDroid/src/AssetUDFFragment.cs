@@ -49,7 +49,7 @@ namespace WelveVo.Droid
 
         /// <summary>
         /// canEdit only picks the edit icon colour at view creation. isUserAllowed hides the edit
-        /// label when false, but the row's click handler does not check it.
+        /// label when false, and the row's click handler then ignores taps.
         /// </summary>
         public AssetUDFFragment(AssetVM _assetVM, bool _canEdit, bool isUserAllowed)
         {
@@ -178,6 +178,8 @@ namespace WelveVo.Droid
                 {
                     try
                     {
+                        if (!isUserAllowed)
+                            return;
                         Intent intent = new Intent(Activity, typeof(EditUDFActivity));
                         intent.PutExtra("Assetmodel", JsonConvert.SerializeObject(assetVM));
                         StartActivityForResult(intent, 233);
@@ -198,8 +200,8 @@ namespace WelveVo.Droid
 
         /// <summary>
         /// A null list shows the empty label. A non-empty list swaps in a fresh
-        /// CustomAttributeFragment and enables editing. An empty list leaves attributeCells unset
-        /// or holding the previous rows; in that case no new fragment is added.
+        /// CustomAttributeFragment and enables editing. An empty list leaves attributeCells null;
+        /// in that case no new fragment is added.
         /// </summary>
         void SetData()
         {
@@ -264,6 +266,7 @@ namespace WelveVo.Droid
         {
             try
             {
+                attributeCells = null;
                 if (assetVM.AttributeZones.Any())
                 {
                     // The validator is rebuilt on each load, so rules from an earlier load are not
