@@ -35,6 +35,10 @@ namespace WelveVo.Droid
         TextView emptyView;
         ProgressBar progressBar;
 
+        public AssetWOFragment()
+        {
+        }
+
         /// <summary>
         /// Only one of asset, inspection or assessment is expected to be set. tag becomes the back
         /// stack name when the detail is opened.
@@ -78,11 +82,8 @@ namespace WelveVo.Droid
 
                 if (isUserAllowedWO)
                 {
+                    // SetWorkOrderList wires the clicks through InitClicks when it creates the adapter.
                     SetWorkOrderList();
-                    // InitClicks must follow SetWorkOrderList, because the adapter exists only
-                    // after a non-empty list. If the first list is empty, taps never get wired,
-                    // even after a later update fills it.
-                    InitClicks();
                 }
             }
             catch (Exception ex)
@@ -191,6 +192,7 @@ namespace WelveVo.Droid
                     workOrderListAdapter = new WorkOrderListAdapter(Activity, woList, false);
                     workOrderListAdapter.woFromAsset = true;
                     this.recyclerView.SetAdapter(workOrderListAdapter);
+                    InitClicks();
                 }
                 else
                 {
