@@ -178,10 +178,9 @@ namespace WelveVo.Droid
                                 andPos = i;
                                 for (int j = 0; j < filters[i].CustomFilters.Count; j++)
                                 {
-                                    // Property is compared by reference here, not by the joined
-                                    // path, so an equal path held in a different instance counts
-                                    // as a new item.
-                                    if (filters[i].CustomFilters[j].Property == currentFilters[0].Property)
+                                    // Property is compared by its joined path, so an equal path
+                                    // held in a different instance updates the existing item.
+                                    if (string.Join(".", filters[i].CustomFilters[j].Property) == string.Join(".", currentFilters[0].Property))
                                     {
                                         isAndItemSame = true;
                                         itemPos = j;
