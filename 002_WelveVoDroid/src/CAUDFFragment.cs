@@ -27,6 +27,10 @@ namespace WelveVo.Droid
         bool isUserAllowed;
 
         bool canEdit = true;
+        public CAUDFFragment()
+        {
+        }
+
         public CAUDFFragment(WelveVo.Models.ConditionAssessment.ConditionAssessmentVM _conditionAssessmentVM, bool _canEdit, bool isUserAllowed)
         {
             this.isUserAllowed = isUserAllowed;
@@ -37,6 +41,20 @@ namespace WelveVo.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (savedInstanceState != null && savedInstanceState.ContainsKey("ConditionAssessment"))
+            {
+                conditionAssessmentVM = JsonConvert.DeserializeObject<WelveVo.Models.ConditionAssessment.ConditionAssessmentVM>(savedInstanceState.GetString("ConditionAssessment"));
+                canEdit = savedInstanceState.GetBoolean("canEdit", true);
+                isUserAllowed = savedInstanceState.GetBoolean("isUserAllowed", false);
+            }
+        }
+
+        public override void OnSaveInstanceState(Bundle outState)
+        {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("ConditionAssessment", JsonConvert.SerializeObject(conditionAssessmentVM));
+            outState.PutBoolean("canEdit", canEdit);
+            outState.PutBoolean("isUserAllowed", isUserAllowed);
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -77,7 +95,7 @@ namespace WelveVo.Droid
                 {
                     txtEmpty.Visibility = ViewStates.Gone;
                     frameLayout.Visibility = ViewStates.Visible;
-                    FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
+                    FragmentTransaction transaction = ChildFragmentManager.BeginTransaction();
                     transaction.Replace(Resource.Id.frame_container_detail, new CustomFieldsFragment(conditionAssessmentVM.CustomFields.ToList(), false), "CAEditCustomFields");
                     transaction.Commit();
                 }
