@@ -247,6 +247,8 @@ namespace WelveVo.Droid
                         defaultOptions = nextFilters;
                         ReloadFilterList(nextFilters);
                         BackButtonQueue.Add(item);
+                        searchView.SetQuery("", false);
+                        treeTableItems.Clear();
                     }
                 }
             }
