@@ -399,6 +399,7 @@ namespace WelveVo.Droid
                         editedComment.UserID = editedComment.CommentID > 0 ? editedComment.UserID : Preferences.Get("UserID", 0);
                         await SaveComment(editedComment);
                         autoCompleteTextView1.Text = "";
+                        this.userList.Clear();
                     }
                     else
                     {
@@ -444,9 +445,9 @@ namespace WelveVo.Droid
                                     // picked. For example, "hi @jdoe" becomes "hi jdoe" and then
                                     // "hi {{u:7}}".
                                     commentsVM.Body = commentsVM.Body.ToString().Replace("@", "");
-                                    // The replacement is plain text and affects every occurrence
-                                    // of the name, even one that was not typed as a mention.
-                                    commentsVM.Body = commentsVM.Body.Replace(employeeName, "{{u:" + employee.id + "}}");
+                                    // The replacement affects every whole-word occurrence of the
+                                    // name, even one that was not typed as a mention.
+                                    commentsVM.Body = System.Text.RegularExpressions.Regex.Replace(commentsVM.Body, @"(?<!\w)" + System.Text.RegularExpressions.Regex.Escape(employeeName) + @"(?!\w)", "{{u:" + employee.id + "}}");
                                 }
                             }
                         }
