@@ -289,7 +289,8 @@ namespace WelveVo.Droid
             catch (System.Exception ex)
             {
                 ProgressBarLoader.Dismiss(progress);
-                throw ex;
+                string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
             }
 
         }
@@ -502,6 +503,10 @@ namespace WelveVo.Droid
                             }
                             if (isValid)
                             {
+                                if (caDetailListAdapter != null && conditionAssessment.CAAssessmentDetails.Any())
+                                {
+                                    conditionAssessment.CAAssessmentDetails = caDetailListAdapter.GetCAAssessmentList();
+                                }
                                 ConditionAssessmentVM conditionAssessmentVM = await conditionAssessmentService.CreateConditionAssesment(conditionAssessment);
                                 conditionAssessment = conditionAssessmentVM;
                             }
@@ -533,7 +538,7 @@ namespace WelveVo.Droid
                 ProgressBarLoader.Dismiss(progress);
                 string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
                 // The error dialog is given a retry action that runs the whole save again.
-                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"), ex.GetType().ToString(), async () => await SaveUpdateCA());
+                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"), ex.GetType().ToString(), async () => { await Task.CompletedTask; CreateUpdateCAAsync(); });
                 isValid = false;
             }
 
@@ -921,8 +926,8 @@ namespace WelveVo.Droid
                     FindViewById<EditText>(Resource.Id.etComments).Enabled = this.isEnable;
                 }
                 // This runs after the edit-mode setting above, so isAssetEditable from the intent
-                // decides in the end whether the asset field is enabled.
-                FindViewById<EditText>(Resource.Id.etAssetName).Enabled = this.isAssetEditable;
+                // can only further lock the asset field.
+                FindViewById<EditText>(Resource.Id.etAssetName).Enabled = FindViewById<EditText>(Resource.Id.etAssetName).Enabled && this.isAssetEditable;
                 FindViewById<EditText>(Resource.Id.etAssetClass).Enabled = false;
                 FindViewById<EditText>(Resource.Id.etAssetCategory).Enabled = false;
                 if (conditionAssessment.Asset != null)
