@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Android.OS;
 using Android.Support.V4.App;
 using Android.Widget;
@@ -289,7 +290,9 @@ namespace WelveVo.Droid
                         if (customField.CustomFieldData.Any() && !string.IsNullOrWhiteSpace(customField.CustomFieldData[0].FieldValue))
                         {
                             DateTime date;
-                            DateTime.TryParse(customField.CustomFieldData[0].FieldValue, out date);
+                            if (!DateTime.TryParseExact(customField.CustomFieldData[0].FieldValue, "MM/dd/yyyy hh:mm tt", CultureInfo.CurrentCulture, DateTimeStyles.None, out date) &&
+                                !DateTime.TryParseExact(customField.CustomFieldData[0].FieldValue, "MM/dd/yyyy hh:mm tt", CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
+                                DateTime.TryParse(customField.CustomFieldData[0].FieldValue, out date);
                             textbox.Text = date.ToString();
                         }
 
@@ -324,7 +327,7 @@ namespace WelveVo.Droid
                     {
                         textbox.Text = customField.CustomFieldData.Any() ? customField.CustomFieldData[0].FieldValue : string.Empty;
 
-                        textbox.InputType = InputTypes.ClassNumber;
+                        textbox.InputType = customField.FieldDataType == "Decimal" ? InputTypes.ClassNumber | InputTypes.NumberFlagDecimal : InputTypes.ClassNumber;
                     }
 
                     if (customField.FieldDataType == "String")
@@ -560,12 +563,16 @@ namespace WelveVo.Droid
         {
 
             System.Action<DateTime> action =
-                            time =>
+                            date =>
                             {
-                                // The combined value is written in a fixed month/day/year, 12-hour
-                                // form, not in the culture's default form used when the box is
-                                // first filled.
-                                field.Text = time.ToString("MM/dd/yyyy hh:mm tt");
+                                TimePickerHelper timeFrag = TimePickerHelper.NewInstance(time =>
+                                {
+                                    // The combined value is written in a fixed month/day/year, 12-hour
+                                    // form, not in the culture's default form used when the box is
+                                    // first filled.
+                                    field.Text = date.Date.Add(time.TimeOfDay).ToString("MM/dd/yyyy hh:mm tt");
+                                });
+                                timeFrag.Show(FragmentManager, null);
                             };
             DatePickerHelper frag = DatePickerHelper.NewInstance(action, false);
 
@@ -618,11 +625,10 @@ namespace WelveVo.Droid
                             var currentField4 =
                                    customFields.FirstOrDefault(s => s.FieldID.ToString() == View.FindViewById<EditText>(item.Key).Tag.ToString());
 
-                            // This reverses the display form: "A, B" becomes "A| B" and then
-                            // "A|B". Removing every space also turns an option such as "Red Car"
-                            // into "RedCar", which the space-insensitive match above still
-                            // recognises.
-                            UpdateCustomField(currentField4, View.FindViewById<EditText>(item.Key).Text.ToString().Replace(",", "|").Trim().Replace(" ", ""));
+                            // This reverses the display form: "A, B" becomes "A|B". Only the
+                            // spaces around each option are trimmed, so an option such as
+                            // "Red Car" keeps its inner space.
+                            UpdateCustomField(currentField4, string.Join("|", View.FindViewById<EditText>(item.Key).Text.ToString().Split(',').Select(s => s.Trim())));
                             break;
                     }
                 }
