@@ -484,10 +484,10 @@ namespace WelveVo.Droid
 
                             case "ListBox":
                                 field = customFileds.FirstOrDefault(s => s.Caption == View.FindViewById<EditText>(item.Key).Tag.ToString());
-                                // This reverses the display format: "A, B" becomes "A| B" and then
-                                // "A|B". Every space is removed, including spaces inside option
-                                // values.
-                                UpdateCustomField(field, View.FindViewById<EditText>(item.Key).Text.ToString().Replace(",", "|").Trim().Replace(" ",""));
+                                // This reverses the display format: "A, B" becomes "A|B". Spaces
+                                // around each value are trimmed, and spaces inside option values
+                                // are kept.
+                                UpdateCustomField(field, string.Join("|", View.FindViewById<EditText>(item.Key).Text.ToString().Split(',').Select(s => s.Trim())));
 
                                 break;
                         }
