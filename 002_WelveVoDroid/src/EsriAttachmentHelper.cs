@@ -23,8 +23,8 @@ namespace WelveVo.Droid
     {
         public static List<Attachment> attachments = new List<Attachment>();
         /// <summary>
-        /// Caches decoded image bytes in the order they were fetched, and GetBitmap indexes this
-        /// list by attachment position.
+        /// Caches decoded image bytes at the index of each attachment's position, and GetBitmap
+        /// indexes this list by attachment position.
         /// </summary>
         public static List<byte[]> imageBytes = new List<byte[]>(); 
         public static ServiceFeatureTable featureTable;
@@ -223,10 +223,10 @@ namespace WelveVo.Droid
                     if (stream != null)
                     {
                         var byteArray = new byte[stream.Length];
-                        // The array is appended, not stored at the position index, so the cache
-                        // only lines up with attachments when they are loaded in order starting at
-                        // 0.
-                        imageBytes.Add(byteArray);
+                        // The array is stored at the position index, with empty slots filled by
+                        // null until that index exists.
+                        while (imageBytes.Count <= position) { imageBytes.Add(null); }
+                        imageBytes[position] = byteArray;
                         stream.Read(byteArray, 0, byteArray.Length);
                         return AttachmentHelper.DecodeByteArray(byteArray, width, height);
                     }
@@ -390,9 +390,10 @@ namespace WelveVo.Droid
                     if (addResult.IsCompletedSuccessfully)
                     {
                         await ApplyEditAsync();
-                        // Reloading changes the attachment positions, and imageBytes is not
-                        // cleared here.
+                        // Reloading changes the attachment positions, so imageBytes is cleared
+                        // here.
                         await LoadAttachments();
+                        imageBytes.Clear();
                     }
                 }
             }
@@ -418,6 +419,7 @@ namespace WelveVo.Droid
                     {
                         await ApplyEditAsync();
                         await LoadAttachments();
+                        imageBytes.Clear();
                         return true;
                     }
                 }
