@@ -774,7 +774,7 @@ namespace WelveVo.Droid
                             txtBack.Visibility = ViewStates.Gone;
                             // When the extra is missing this defaults to true, which resets the
                             // screen to the plain map: title, tabs and toolbar.
-                            if (data.GetBooleanExtra("BackPressed", true))
+                            if (data == null || data.GetBooleanExtra("BackPressed", true))
                             {
                                 if (gisFragment != null)
                                 {
@@ -1014,8 +1014,8 @@ namespace WelveVo.Droid
                         }
                     }
                     await gisFragment.InitializeMap();
-                    ProgressBarLoader.Dismiss(progress);
                 }
+                ProgressBarLoader.Dismiss(progress);
 
             }
             catch (Exception ex)
