@@ -34,10 +34,14 @@ namespace WelveVo.Droid.Fragments.AssetInventory.AssetDetailPages
         TextView txt_Filter;
 
         /// <summary>
-        /// The menu titles come from captions, and the handlers below compare them with literal
-        /// "MTD", "LTD" and "YTD". A translated caption matches no case and does nothing.
+        /// The menu titles come from captions, and the handler below maps the picked title to its
+        /// position here, in the order MTD, LTD, YTD.
         /// </summary>
         string[] historyFilterOptions = { QuarevikAMCaption.Get("AssetInventory","LblMTD"), QuarevikAMCaption.Get("AssetInventory", "LblLTD"), QuarevikAMCaption.Get("AssetInventory", "LblYTD") };
+
+        public AssetCAFragment()
+        {
+        }
 
         public AssetCAFragment(AssetVM asset)
         {
@@ -92,19 +96,19 @@ namespace WelveVo.Droid.Fragments.AssetInventory.AssetDetailPages
                 }
                 popup.MenuItemClick += (sender1, arg1) =>
                 {
-                    switch (arg1.Item.TitleFormatted.ToString())
+                    switch (Array.IndexOf(historyFilterOptions, arg1.Item.TitleFormatted.ToString()))
                     {
 
-                        case "MTD":
-                            LoadAssetCA(QuarevikAMCaption.Get("AssetInventory", "LblMTD"));
+                        case 0:
+                            LoadAssetCA("MTD");
                             txt_Filter.Text = QuarevikAMCaption.Get("AssetInventory", "LblMTD");
                             break;
-                        case "LTD":
+                        case 1:
                             LoadAssetCA("LTD");
                             txt_Filter.Text = QuarevikAMCaption.Get("AssetInventory", "LblLTD");
                             break;
-                        case "YTD":
-                            LoadAssetCA(QuarevikAMCaption.Get("AssetInventory", "LblYTD"));
+                        case 2:
+                            LoadAssetCA("YTD");
                             txt_Filter.Text = QuarevikAMCaption.Get("AssetInventory", "LblYTD");
                             break;
                         default:
@@ -127,14 +131,17 @@ namespace WelveVo.Droid.Fragments.AssetInventory.AssetDetailPages
 
         private void SetAssetCAList()
         {
-            // When the asset has no assessments, allCAList keeps its previous contents rather than
-            // being cleared.
+            // When the asset has no assessments, allCAList is cleared.
             if (asset != null && asset.ConditionAssessments.ToList().Count() > 0)
             {
                 allCAList = asset.ConditionAssessments.ToList().Select(a => Mappers.ConditionAssessmentMapper.Map_CAListVM_AssetCAVM(a)).ToList();
             }
+            else
+            {
+                allCAList = new List<CAListVM>();
+            }
             txt_Filter.Text = QuarevikAMCaption.Get("AssetInventory", "LblMTD");
-            LoadAssetCA(QuarevikAMCaption.Get("AssetInventory", "LblMTD"));
+            LoadAssetCA("MTD");
 
             // Removing the handlers before adding them keeps each one attached once, since this
             // method runs again on every UpdateAsset.
@@ -241,8 +248,8 @@ namespace WelveVo.Droid.Fragments.AssetInventory.AssetDetailPages
         }
 
         /// <summary>
-        /// duration is matched against literal codes, while callers pass captions. Any unmatched
-        /// value falls to the default and shows every assessment.
+        /// duration is matched against literal codes. Any unmatched value falls to the default
+        /// and shows every assessment.
         /// </summary>
         private void LoadAssetCA(string duration)
         {
