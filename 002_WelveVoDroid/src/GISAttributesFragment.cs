@@ -14,7 +14,7 @@ namespace WelveVo.Droid
     /// <summary>
     /// Shows an asset's attribute values as disabled text fields, one caption/value block per
     /// dictionary entry, plus an optional attachments link. Data comes in through the constructor,
-    /// not a Bundle.
+    /// which also copies it into the Arguments bundle.
     /// </summary>
     public class GISAttributesFragment : Android.Support.V4.App.Fragment
     {
@@ -22,19 +22,43 @@ namespace WelveVo.Droid
         Dictionary<string, string> assetGisAttributes;
         bool hasAttachments;
 
+        public GISAttributesFragment()
+        {
+        }
+
         /// <summary>
-        /// Both values are held only in fields, so they are gone if the system rebuilds the
-        /// fragment through a parameterless constructor.
+        /// Both values are held in fields and copied into Arguments, so they can be read back
+        /// if the system rebuilds the fragment through the parameterless constructor.
         /// </summary>
         public GISAttributesFragment(Dictionary<string, string> _assetGisAttributes, bool _hasAttachments)
         {
             this.assetGisAttributes = _assetGisAttributes;
             this.hasAttachments = _hasAttachments;
+            var args = new Bundle();
+            if (_assetGisAttributes != null)
+            {
+                args.PutStringArray("gisKeys", new List<string>(_assetGisAttributes.Keys).ToArray());
+                args.PutStringArray("gisValues", new List<string>(_assetGisAttributes.Values).ToArray());
+            }
+            args.PutBoolean("hasAttachments", _hasAttachments);
+            this.Arguments = args;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (assetGisAttributes == null && Arguments != null)
+            {
+                var keys = Arguments.GetStringArray("gisKeys");
+                var values = Arguments.GetStringArray("gisValues");
+                assetGisAttributes = new Dictionary<string, string>();
+                if (keys != null && values != null)
+                {
+                    for (int i = 0; i < keys.Length && i < values.Length; i++)
+                        assetGisAttributes[keys[i]] = values[i];
+                }
+                hasAttachments = Arguments.GetBoolean("hasAttachments");
+            }
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
