@@ -77,10 +77,9 @@ namespace WelveVo.Droid
                         CustomColor.SetRoundedTextView(ctx, vh.imgCellAcessory, ShapeType.Oval, 1f, Resource.Color.reddish_orange, Resource.Color.white, 1);
                     }
                 }
-                // This is not an else branch. If both lists have items, this block runs after the
-                // type block and indexes templates by a position counted from types. A shorter
-                // templates list then throws here, and the error is shown as a dialog.
-                if(featureTemplates.Any())
+                // Templates are only used when the types list is empty, matching ItemCount and
+                // the row text.
+                else if(featureTemplates.Any())
                 {
                     if (selectedFeatureTemplate.Contains(featureTemplates.ElementAt(position)))
                     {
