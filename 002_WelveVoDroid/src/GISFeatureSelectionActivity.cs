@@ -49,8 +49,8 @@ namespace WelveVo.Droid
                 SetList();
 
                 // Save prefers the fragment's selected type over its template. The screen closes
-                // after a create or a "nothing selected" message alike, but only when no exception
-                // was thrown.
+                // after a create, but only when no exception was thrown; a "nothing selected"
+                // message keeps it open.
                 btnSave.Click += (sender, e) =>
                 {
                     var progress = ProgressBarLoader.show(this, "Please wait...");
@@ -64,14 +64,18 @@ namespace WelveVo.Droid
                             GisFragment gisFragment = (GisFragment)fragment;
 
                             // These values are read from the fragment, not from the adapter's
-                            // selection. A row that was tapped and then untapped is still what
-                            // gets created.
+                            // selection. A row that was tapped and then untapped is cleared from
+                            // the fragment on the second tap.
                             if (gisFragment.selectedFeatureType != null)
                                 gisFragment.CreateFeature(gisFragment.selectedFeatureType);
                             else if (gisFragment.selectedFeatureTemplate != null)
                                 gisFragment.CreateFeature(gisFragment.selectedFeatureTemplate);
                             else
+                            {
+                                ProgressBarLoader.Dismiss(progress);
                                 DialogAlert.Show(this, QuarevikAMCaption.Get("GIS", "MsgFeatureSelected"), QuarevikAMCaption.Get("Common", "TitleError"));
+                                return;
+                            }
                         }
                         ProgressBarLoader.Dismiss(progress);
                         // Finish comes after Dismiss so the progress dialog is not left attached
@@ -147,12 +151,13 @@ namespace WelveVo.Droid
 
                         if (featureTypes.Count > 0)
                         {
-                            // A tap toggles the row in the adapter's multi-select list. Only
-                            // adding a row updates the fragment, so the fragment always holds the
-                            // last row added, even after that row is deselected.
+                            // A tap toggles the row in the adapter's multi-select list. The
+                            // fragment holds the last row still selected, or nothing when no row
+                            // is selected.
                             if (adapter.selectedFeatureType.Contains(featureTypes.ElementAt(e)))
                             {
                                 adapter.selectedFeatureType.Remove(featureTypes.ElementAt(e));
+                                gisFragment.selectedFeatureType = adapter.selectedFeatureType.LastOrDefault();
                             }
                             else
                             {
@@ -165,6 +170,7 @@ namespace WelveVo.Droid
                             if (adapter.selectedFeatureTemplate.Contains(featureTemplates.ElementAt(e)))
                             {
                                 adapter.selectedFeatureTemplate.Remove(featureTemplates.ElementAt(e));
+                                gisFragment.selectedFeatureTemplate = adapter.selectedFeatureTemplate.LastOrDefault();
                             }
                             else
                             {
