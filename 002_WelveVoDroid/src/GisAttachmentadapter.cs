@@ -36,11 +36,15 @@ namespace WelveVo.Droid
                 // This is integer division, so 1536 bytes shows "1KB" and anything under 1024
                 // bytes shows "0KB".
                 gisAttachmentadapterViewHolder.AttachmentSize.Text = (attachment.Size / 1024).ToString() + "KB";
-                // Any content type containing "image" gets a thumbnail. Other rows keep whatever
-                // image the holder already has.
+                // Any content type containing "image" gets a thumbnail. Other rows have their
+                // image cleared.
                 if (attachment.ContentType.Contains("image"))
                 {
                     LoadImage(position, gisAttachmentadapterViewHolder.AttachmentImg);
+                }
+                else
+                {
+                    gisAttachmentadapterViewHolder.AttachmentImg.SetImageDrawable(null);
                 }
 
             }
