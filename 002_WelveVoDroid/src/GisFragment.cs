@@ -303,6 +303,8 @@ namespace WelveVo.Droid
 
                     graphicsOverlay = new GraphicsOverlay { RenderingMode = GraphicsRenderingMode.Dynamic };
 
+                    mapView.GeoViewTapped += async (sender, e) => { await OnMapClick(sender, e); };
+
                     // In offline-map mode the map is usable only when the exported Basemap.tpk
                     // exists. Otherwise an error is shown and no map is loaded.
                     if (File.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "Basemap.tpk")))
@@ -1752,7 +1754,7 @@ namespace WelveVo.Droid
 
                                     Uri uri = new Uri(sublayer.DataSourceDefinition + "/" + sublayer.ResourceDefinition + extension + sublayer.ShapeFileID.ToString());
 
-                                    if ((featureService != null && featureService.Source.AbsoluteUri == uri.AbsoluteUri) || featureID == sublayer.ShapeFileID)
+                                    if ((featureService != null && featureService.Source.AbsoluteUri == uri.AbsoluteUri) || (Config.isLayerOffline && featureID == sublayer.ShapeFileID))
                                     {
                                         foreach (var field in displayFields.Where(t => !string.IsNullOrEmpty(t.alias)))
                                         {
@@ -2218,8 +2220,7 @@ namespace WelveVo.Droid
                         break;
                     case "Polygon":
                         // This type-based overload also accepts a polygon built from
-                        // polygonCorners. The template overload below checks featureMapPoints
-                        // only.
+                        // polygonCorners, as does the template overload below.
                         if (featureMapPoints.Count > 1 || polygonCorners.Count > 1)
                         {
                             featureGeometry = polygonBuilder.ToGeometry();
@@ -2264,7 +2265,7 @@ namespace WelveVo.Droid
                         }
                         break;
                     case "Polygon":
-                        if (featureMapPoints.Count > 1)
+                        if (featureMapPoints.Count > 1 || polygonCorners.Count > 1)
                         {
                             featureGeometry = polygonBuilder.ToGeometry();
                         }
@@ -2409,6 +2410,7 @@ namespace WelveVo.Droid
             }
             catch (Exception e)
             {
+                ProgressBarLoader.Dismiss(progressDialog);
                 var msg = QuarevikAMExceptionHelper.Handle(e);
                 DialogAlert.Show(this.Activity, msg, QuarevikAMCaption.Get("Common", "TitleError"));
             }
