@@ -61,8 +61,13 @@ namespace WelveVo.Droid {
         /// All services are shared singletons, so caching and sync work here acts on the same state
         /// the rest of the app uses.
         /// </summary>
+        public HotSpotFragment() : this(true) {
+        }
+
         public HotSpotFragment(bool _isGisEnabled) {
             isGisEnabled = _isGisEnabled;
+            Arguments = new Bundle();
+            Arguments.PutBoolean("isGisEnabled", _isGisEnabled);
             warehouseService = WarehouseInventoryService.Instance;
             assetService = AssetInventoryService.Instance;
             lookupService = LookupService.Instance;
@@ -76,6 +81,8 @@ namespace WelveVo.Droid {
 
         public override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+                isGisEnabled = Arguments.GetBoolean("isGisEnabled", isGisEnabled);
         }
 
         public override Dialog OnCreateDialog(Bundle savedInstanceState) {
@@ -104,8 +111,8 @@ namespace WelveVo.Droid {
                 // An empty query is ignored. Spaces are stripped out rather than trimmed, so "AB
                 // 12" is searched as "AB12".
                 searchView.QueryTextSubmit += delegate (object s, SearchView.QueryTextSubmitEventArgs e) {
-                    if (e.NewText != "") {
-                        UpdateSearchView(e.NewText.Replace(" ", String.Empty));
+                    if (e.Query != "") {
+                        UpdateSearchView(e.Query.Replace(" ", String.Empty));
                     }
                 };
             } catch (Exception ex) {
@@ -361,7 +368,7 @@ namespace WelveVo.Droid {
         /// offline. The map needs both the "GIS" map preference equal to 1 and the constructor
         /// flag.
         /// </summary>
-        private async void SetNavigationIcons() {
+        private void SetNavigationIcons() {
             try {
 
 
