@@ -286,10 +286,10 @@ namespace WelveVo.Droid
             BitmapFactory.Options options = new BitmapFactory.Options { InJustDecodeBounds = true };
             BitmapFactory.DecodeFile(filePath, options);
 
-            const int IMAGE_MAX_SIZE = 100;
+            const int IMAGE_MAX_SIZE = 2048;
             int width = options.OutWidth;
             int height = options.OutHeight;
-            int scale = 0;
+            int scale = 1;
             while (true)
             {
                 if (width / 2 < IMAGE_MAX_SIZE || height / 2 < IMAGE_MAX_SIZE)
@@ -298,11 +298,11 @@ namespace WelveVo.Droid
                 }
                 width /= 2;
                 height /= 2;
-                scale++;
+                scale *= 2;
             };
 
             // Set sample size
-            options.InSampleSize = scale + 4;// minimum base scale
+            options.InSampleSize = scale;
             // Now we are ready to load in the scaled image plus we want to check/set the image orrientation
             options.InJustDecodeBounds = false;
             Bitmap resizedBitmap = BitmapFactory.DecodeFile(filePath, options);
