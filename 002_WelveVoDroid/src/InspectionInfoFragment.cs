@@ -44,8 +44,13 @@ namespace WelveVo.Droid
         bool canEdit = true;
         /// <summary>
         /// Android re-creates fragments through a parameterless constructor after process death;
-        /// this one has none, so the inspection is held only for this instance's lifetime.
+        /// the inspection and flags are then restored from the saved instance state.
         /// </summary>
+        public InspectionInfoFragment() {
+            lookupService = LookupService.Instance;
+            inspectionService = InspectionService.Instance;
+        }
+
         public InspectionInfoFragment(InspectionVM inspectionVM, bool canEdit, bool isUserAllowed) {
             this.inspectionVM = inspectionVM;
             this.canEdit = canEdit;
@@ -76,8 +81,21 @@ namespace WelveVo.Droid
             }
         }
 
+        public override void OnSaveInstanceState(Bundle outState) {
+            base.OnSaveInstanceState(outState);
+            outState.PutString("inspection", JsonConvert.SerializeObject(inspectionVM));
+            outState.PutBoolean("canEdit", canEdit);
+            outState.PutBoolean("isUserAllowed", isUserAllowed);
+        }
+
         public override void OnCreate(Bundle savedInstanceState) {
             base.OnCreate(savedInstanceState);
+            if (inspectionVM == null && savedInstanceState != null && savedInstanceState.ContainsKey("inspection"))
+            {
+                inspectionVM = JsonConvert.DeserializeObject<InspectionVM>(savedInstanceState.GetString("inspection"));
+                canEdit = savedInstanceState.GetBoolean("canEdit", true);
+                isUserAllowed = savedInstanceState.GetBoolean("isUserAllowed", false);
+            }
             
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState) {
