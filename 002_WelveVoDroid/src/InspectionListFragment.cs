@@ -107,6 +107,10 @@ namespace WelveVo.Droid
             {
                 // With no initial search the list loads directly. Otherwise the query is submitted
                 // through the search view, and its submit handler does the loading.
+                if (!isUserAllowedSearch)
+                {
+                    searchFilter = string.Empty;
+                }
                 if (string.IsNullOrEmpty(searchFilter))
                 {
                     await RefreshList();
