@@ -191,6 +191,7 @@ namespace WelveVo.Droid
                 {
                     txtEmpty.Visibility = ViewStates.Gone;
                     frameLayout.Visibility = ViewStates.Visible;
+                    linearWOUDF.Enabled = true;
                     // Replace swaps any earlier attribute fragment under the same tag, so repeated
                     // updates do not stack copies.
                     FragmentTransaction transaction = Activity.SupportFragmentManager.BeginTransaction();
@@ -204,7 +205,7 @@ namespace WelveVo.Droid
                     // With no zones the pen is grayed whatever canEdit says.
                     FontIcons.SetDrawableLeftIcon(Context, txtEdit, Resource.String.FaIconPen, Resource.Color.Silver, 12, "quarevik.ttf");
                     txtEdit.SetTextColor(Color.LightGray);
-                    // Enabled is cleared here but never set back to true when a later update
+                    // Enabled is cleared here and set back to true when a later update
                     // brings zones.
                     linearWOUDF.Enabled = false;
                 }
