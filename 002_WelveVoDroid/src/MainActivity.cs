@@ -125,6 +125,8 @@ namespace WelveVo.Droid
                 MainThread.BeginInvokeOnMainThread(async () =>
                 {
                     ProgressDialog progress = ProgressBarLoader.show(this, "Please wait...");
+                    try
+                    {
                     //Fetch lookup masters 
                     await lookupService.FetchMasterLookups(true);
 
@@ -160,6 +162,13 @@ namespace WelveVo.Droid
                     // are expected to depend on them.
                     SetModuleView();
                     ProgressBarLoader.Dismiss(progress);
+                    }
+                    catch (Exception ex)
+                    {
+                        ProgressBarLoader.Dismiss(progress);
+                        string message = QuarevikAMExceptionHelper.Handle(ex);
+                        DialogAlert.Show(this, message, QuarevikAMCaption.Get("Common", "TitleError"));
+                    }
                 });
 
                 //Change fab colors
