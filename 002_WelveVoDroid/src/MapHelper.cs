@@ -33,6 +33,7 @@ namespace WelveVo.Droid
                 (sender, cert, chain, sslPolicyErrors) => { return sslPolicyErrors == SslPolicyErrors.None; };
         }
         public static TokenCredential credential = null;
+        private static bool retryingCredentials = false;
         /// <summary>
         /// Registers token authentication for the map server once, then generates and stores a
         /// credential for the data source only when none is cached yet.
@@ -71,11 +72,19 @@ namespace WelveVo.Droid
             }
             if (capturedException != null)
             {
-                // Only a WebException triggers a retry, and the retry has no count or delay, so it
-                // repeats for as long as the network keeps failing.
-                if (capturedException.SourceException.GetType().ToString() == "System.Net.WebException")
+                // Only a WebException triggers a retry, and only one retry is made; a failure
+                // during that retry is rethrown to the caller.
+                if (capturedException.SourceException.GetType().ToString() == "System.Net.WebException" && !retryingCredentials)
                 {
-                    await AddCredentials();
+                    retryingCredentials = true;
+                    try
+                    {
+                        await AddCredentials();
+                    }
+                    finally
+                    {
+                        retryingCredentials = false;
+                    }
                 }
                 else
                 {
