@@ -73,7 +73,14 @@ namespace WelveVo.Droid
                 CustomColor.SetToolbarBgColor(this, Resource.Color.bg_toolbar, toolbar);
 
                 TxtTitle = FindViewById<TextView>(Resource.Id.toolbar_title);
-                TxtTitle.SetTextAppearance(Resource.Style.TitleBar);
+                if ((int)Build.VERSION.SdkInt >= 23)
+                {
+                    TxtTitle.SetTextAppearance(Resource.Style.TitleBar);
+                }
+                else
+                {
+                    TxtTitle.SetTextAppearance(this, Resource.Style.TitleBar);
+                }
                 TxtTitle.SetTextColor(Color.Black);
                 TxtTitle.Text = QuarevikAMCaption.Get(QuarevikAMCaption.KEY_COMMON, QuarevikAMCaption.KEY_COMMON_BTN_MAP);
 
@@ -157,7 +164,14 @@ namespace WelveVo.Droid
                     LLFields.Id = random.Next();
 
                     TextView TxtType = new TextView(this);
-                    TxtType.SetTextAppearance(Resource.Style.TxtDetailTitleStyle);
+                    if ((int)Build.VERSION.SdkInt >= 23)
+                    {
+                        TxtType.SetTextAppearance(Resource.Style.TxtDetailTitleStyle);
+                    }
+                    else
+                    {
+                        TxtType.SetTextAppearance(this, Resource.Style.TxtDetailTitleStyle);
+                    }
                     RelativeLayout.LayoutParams TxtTypeParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                     TxtTypeParams.AddRule(LayoutRules.AlignParentLeft);
                     TxtTypeParams.SetMargins(20, 20, 0, 20);
@@ -169,7 +183,14 @@ namespace WelveVo.Droid
                     LLFields.AddView(TxtType);
 
                     Switch SBSelectedValue = new Switch(this);
-                    SBSelectedValue.SetTextAppearance(Resource.Style.TxtDetailTextStyle);
+                    if ((int)Build.VERSION.SdkInt >= 23)
+                    {
+                        SBSelectedValue.SetTextAppearance(Resource.Style.TxtDetailTextStyle);
+                    }
+                    else
+                    {
+                        SBSelectedValue.SetTextAppearance(this, Resource.Style.TxtDetailTextStyle);
+                    }
                     RelativeLayout.LayoutParams SBSelectedValueParams = new RelativeLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent, ViewGroup.LayoutParams.WrapContent);
                     SBSelectedValueParams.AddRule(LayoutRules.AlignParentRight);
                     SBSelectedValueParams.SetMargins(0, 20, 20, 20);

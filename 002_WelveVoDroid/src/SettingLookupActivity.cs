@@ -77,7 +77,14 @@ namespace WelveVo.Droid
                 CustomColor.SetToolbarBgColor(this, Resource.Color.bg_toolbar, toolbar);
 
                 TxtTitle = FindViewById<TextView>(Resource.Id.toolbar_title);
-                TxtTitle.SetTextAppearance(Resource.Style.TitleBar);
+                if ((int)Build.VERSION.SdkInt >= 23)
+                {
+                    TxtTitle.SetTextAppearance(Resource.Style.TitleBar);
+                }
+                else
+                {
+                    TxtTitle.SetTextAppearance(this, Resource.Style.TitleBar);
+                }
                 TxtTitle.SetTextColor(Color.Black);
 
                 TxtSave = this.FindViewById<TextView>(Resource.Id.txtSave);

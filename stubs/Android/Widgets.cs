@@ -129,6 +129,7 @@ namespace Android.Widget
         public void SetSingleLine(bool singleLine) { }
         public void SetCursorVisible(bool visible) { }
         public void SetTextAppearance(int resId) { }
+        public void SetTextAppearance(Android.Content.Context context, int resId) { }
         public TextUtils.TruncateAt Ellipsize { get; set; }
         public Android.Text.Method.IMovementMethod MovementMethod { get; set; }
         public bool LinksClickable { get; set; }
