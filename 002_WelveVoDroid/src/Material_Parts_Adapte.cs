@@ -194,9 +194,8 @@ namespace WelveVo.Droid
         }
         /// <summary>
         /// The work order's entity captions are looked up by field name first, with a fallback to
-        /// the common captions when a field has no entry. Lines 174 to 177 then always run and
-        /// assign the WarehouseInventory/Common captions with a " $" suffix. Those are the texts
-        /// that remain on the labels.
+        /// the common captions when a field has no entry. When the caption list is empty, the
+        /// WarehouseInventory/Common captions with a " $" suffix are assigned instead.
         /// </summary>
         public void SetElements(PartsAdapterViewHolder vh, MaterialResourceVM workOrderPart, List<EntityCaptionVM> woEntityCaptions)
         {
@@ -210,10 +209,13 @@ namespace WelveVo.Droid
                     vh.LblUnitCost.Text = woEntityCaptions.FirstOrDefault(s => s.Field == "ResourceUnitCost") != null ? woEntityCaptions.FirstOrDefault(s => s.Field == "ResourceUnitCost").Caption : QuarevikAMCaption.Get("Common", "LblTrainingUnitsCost");
                     vh.LblTotalCost.Text = woEntityCaptions.FirstOrDefault(s => s.Field == "ResourceTotalCost") != null ? woEntityCaptions.FirstOrDefault(s => s.Field == "ResourceTotalCost").Caption : QuarevikAMCaption.Get("Common", "LblTotalCost");
                 }
-                vh.LblEstimatedUnits.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblEstimated") + ". $";
-                vh.LblActualUnits.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblActual") + " $";
-                vh.LblUnitCost.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblUnit") + " $";
-                vh.LblTotalCost.Text = QuarevikAMCaption.Get("Common", "LblTotal") + " $";
+                else
+                {
+                    vh.LblEstimatedUnits.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblEstimated") + ". $";
+                    vh.LblActualUnits.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblActual") + " $";
+                    vh.LblUnitCost.Text = QuarevikAMCaption.Get("WarehouseInventory", "LblUnit") + " $";
+                    vh.LblTotalCost.Text = QuarevikAMCaption.Get("Common", "LblTotal") + " $";
+                }
             }
             catch (Exception ex)
             {
