@@ -134,18 +134,21 @@ namespace WelveVo.Droid
                 {
                     try
                     {
-                        // Although this is the submit event, the query is read from e.NewText. An
+                        // The query is read from e.Query. An
                         // empty query leaves the list as it is.
-                        if (!string.IsNullOrEmpty(e.NewText) && listView.Adapter != null)
+                        if (!string.IsNullOrEmpty(e.Query) && listView.Adapter != null)
                         {
-                            // The snapshot is retaken on each submit, so a second search narrows
-                            // the result already filtered rather than the full list.
-                            tempEmp.Clear();
-                            tempEmp.AddRange(employeeList);
+                            // The snapshot is taken on the first submit only, so it keeps the full
+                            // list; a second search still narrows the result already filtered.
+                            if (tempEmp.Count == 0)
+                            {
+                                tempEmp.Clear();
+                                tempEmp.AddRange(employeeList);
+                            }
                             // Matches a prefix of the first or last space-separated word, ignoring
                             // case. For example, "jo" matches "John Smith" and "Amy Jones".
-                            employeeList = employeeList.Where(t => t.username.Split(' ').First().ToLower().StartsWith(e.NewText.ToLower(), StringComparison.InvariantCultureIgnoreCase) ||
-                                                              t.username.Split(' ').Last().ToLower().StartsWith(e.NewText.ToLower(), StringComparison.InvariantCultureIgnoreCase)
+                            employeeList = employeeList.Where(t => t.username.Split(' ').First().ToLower().StartsWith(e.Query.ToLower(), StringComparison.InvariantCultureIgnoreCase) ||
+                                                              t.username.Split(' ').Last().ToLower().StartsWith(e.Query.ToLower(), StringComparison.InvariantCultureIgnoreCase)
                                                               ).ToList();
 
                             employeeAdapter.UpdateList(employeeList);
