@@ -36,6 +36,10 @@ namespace WelveVo.Droid
         public List<CustomFieldOptionVM> itemList = new List<CustomFieldOptionVM>();
         public string dilogTitle;
 
+        public MultiSelectUDFPicker()
+        {
+        }
+
         public MultiSelectUDFPicker(IList<CustomFieldOptionVM> _itemList, string _dilogTitle)
         {
             // The cast yields null when the caller passes any IList that is not a List, and
@@ -47,6 +51,9 @@ namespace WelveVo.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            // The options and title are held only in memory, so a recreated picker has nothing to show.
+            if (savedInstanceState != null)
+                DismissAllowingStateLoss();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)

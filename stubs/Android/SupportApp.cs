@@ -435,6 +435,7 @@ namespace Android.Support.V4.App
             return transaction.Add(this, tag).Commit();
         }
         public virtual void Dismiss() => DismissInternal();
+        public void DismissAllowingStateLoss() => DismissInternal();
 
         void DismissInternal()
         {
