@@ -89,11 +89,11 @@ namespace WelveVo.Droid
                 {
                     try
                     {
-                        if (!string.IsNullOrEmpty(e.NewText))
+                        if (!string.IsNullOrEmpty(e.Query))
                         {
                             // The display list is replaced, so row positions from the adapter now
                             // index into the filtered list.
-                            nonStockPartsDisplayList = nonStockPartsList.Where(q => { return q.PartName.ToLower().Contains(e.NewText.ToLower()); }).ToList();
+                            nonStockPartsDisplayList = nonStockPartsList.Where(q => { return q.PartName.ToLower().Contains(e.Query.ToLower()); }).ToList();
                             if (nonStockPartsDisplayList != null)
                             {
                                 adapter.UpdateList(nonStockPartsDisplayList);
@@ -109,7 +109,7 @@ namespace WelveVo.Droid
                 // Typing alone never filters. Only clearing the query restores the full list.
                 searchView.QueryTextChange += (s, e) =>
                 {
-                    if (string.IsNullOrEmpty(e.NewText))
+                    if (string.IsNullOrEmpty(e.NewText) && adapter != null)
                     {
                         // The display list becomes the same instance as the full list, not a copy.
                         nonStockPartsDisplayList = nonStockPartsList;
@@ -159,7 +159,7 @@ namespace WelveVo.Droid
                 {
                     // The selection is kept in the adapter as PartIDs, not positions, so it
                     // survives filtering and clearing the search.
-                    if (adapter.selectedId.Count > 0)
+                    if (adapter != null && adapter.selectedId.Count > 0)
                     {
                         Android.Content.Intent i = new Android.Content.Intent(this, typeof(SelectedNonStockActivity));
                         // The selected IDs travel as a JSON string, together with the entityId
