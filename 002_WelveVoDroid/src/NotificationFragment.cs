@@ -226,12 +226,13 @@ namespace WelveVo.Droid
         /// </summary>
         private void OpenDetailView(NotificationAlertVM selectedAlert)
         {
+            bool isUserAllowed;
             switch (selectedAlert.EntityType)
             {
                 case "AI":
                     {
-                        // This writes the shared isUserAllowed field. The next BuildFilters uses
-                        // whichever permission was checked last, not only the WorkOrder one set in
+                        // This writes a local isUserAllowed. The shared field read by BuildFilters
+                        // keeps the WorkOrder permission set in
                         // OnCreateView.
                         isUserAllowed = QuarevikAMPermission.IsUserAllowed("AssetInventory", Config.ACTION_VIEW);
                         if (isUserAllowed)
