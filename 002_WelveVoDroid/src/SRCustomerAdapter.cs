@@ -136,8 +136,7 @@ namespace WelveVo.Droid
             }
             /// <summary>
             /// Holders are reused, so every visibility has to be set on each bind. When Address is
-            /// null, only the location is hidden and the phone views keep the state of the last row
-            /// bound to this holder.
+            /// null, the location and both phone views are hidden.
             /// </summary>
             public void SetRowView(SRCustomerVM customerVM)
             {
@@ -171,6 +170,8 @@ namespace WelveVo.Droid
                 else
                 {
                     txtCustLocation.Visibility = ViewStates.Gone;
+                    txtCustPhone1.Visibility = ViewStates.Gone;
+                    txtCustPhone2.Visibility = ViewStates.Gone;
                 }
             }
         }
