@@ -971,6 +971,8 @@ namespace WelveVo.Droid
 
         private async void CreateWorkOrder()
         {
+            try
+            {
             Intent woNewIntent = new Intent(Activity, typeof(WorkOrderAddActivity));
             // The work order fields come from the service. The status, date and "Medium" priority
             // are fixed here.
@@ -1004,6 +1006,12 @@ namespace WelveVo.Droid
             // Code 101 is only passed on here; OnActivityResult refreshes for any Ok result that
             // has data.
             StartActivityForResult(woNewIntent, 101);
+            }
+            catch (Exception ex)
+            {
+                string exception = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(Activity, exception, QuarevikAMCaption.Get("Common", "TitleError"));
+            }
         }
 
         public override async void OnActivityResult(int requestCode, int resultCode, Intent data)
