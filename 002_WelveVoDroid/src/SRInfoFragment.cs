@@ -300,13 +300,12 @@ namespace WelveVo.Droid
                 // state of the request.
                 this.editSR.Visibility = isUserAllowed ? ViewStates.Visible : ViewStates.Gone;
 
-                // This cast throws when the host is not MainActivity, and the catch below reports
-                // it. While the fragment is detached, Activity is null and the fields are left
+                // While the fragment is detached, Activity is null and the fields are left
                 // unchanged.
-                if ((MainActivity)this.Activity != null)
+                if (this.Activity != null)
                 {
-                    // This runs on every redraw, so the map link made visible in InItViews is
-                    // hidden from the first redraw on.
+                    // The map link is always hidden here; the map opens from the detail screen's
+                    // menu, which checks the map setting and the address coordinates.
                     txtMap.Visibility = ViewStates.Gone;
                     // set Address
                     if (serviceRequestVM.IncidentAddress != null && !string.IsNullOrEmpty(serviceRequestVM.IncidentAddress.Address))
