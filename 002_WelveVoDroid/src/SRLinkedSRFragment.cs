@@ -191,7 +191,8 @@ namespace WelveVo.Droid
                     // The chain list is rebuilt from scratch each time, so row positions match
                     // HierarchicalServiceRequests order.
                     linkedSR = serviceRequestVM.HierarchicalServiceRequests.ToList().Select(a => ServiceRequestMapper.Map_LinkedSRListVM_ServiceRequestVM(a)).ToList();
-                    if (recyclerView.GetAdapter() == null)
+                    bool isNewAdapter = recyclerView.GetAdapter() == null;
+                    if (isNewAdapter)
                     {
                         srListadapter = new SRListadapter(Activity, linkedSR, false);
                         recyclerView.SetAdapter(srListadapter);
@@ -201,9 +202,9 @@ namespace WelveVo.Droid
                         srListadapter.UpdateList(linkedSR);
                     }
                     srListadapter.parentSRID = serviceRequestVM.SRID;
-                    // Each SetData call with more than one chained request adds this handler
-                    // again, so a later tap can run it more than once and toggle the same id back
-                    // out.
+                    // This handler is added only when the adapter is created, so a tap runs it
+                    // once.
+                    if (isNewAdapter)
                     srListadapter.ShowMoreClick += (sender, e) =>
                     {
                         try
@@ -222,8 +223,9 @@ namespace WelveVo.Droid
                             DialogAlert.Show(Activity, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
                         }
                     };
-                    // Also added on every SetData call; tapping the current request itself, or any
-                    // row when editing is off, does nothing.
+                    // Also added only when the adapter is created; tapping the current request
+                    // itself, or any row when editing is off, does nothing.
+                    if (isNewAdapter)
                     srListadapter.ItemClick += (sender, e) =>
                     {
                         if(linkedSR[e].SRID != serviceRequestVM.SRID && canEdit)
