@@ -43,6 +43,7 @@ namespace WelveVo.Droid
         SRListadapter srListAdapter;
         List<ServiceRequestListVM> srList;
         int totalSRCount = 0;
+        bool isListUserIdRestricted = false;
         RecyclerView recyclerView;
         CollapsingToolbarLayout collapsingToolbarLayout;
         AppBarLayout appBarLayout;
@@ -325,10 +326,10 @@ namespace WelveVo.Droid
                 {
                     dataSourceRequest.Page += 1;
                     dataSourceRequest.PageSize = 35;
-                    // The next page is fetched with an empty search string and without the user-id
-                    // flag, so it relies on the filters already held in dataSourceRequest rather
-                    // than on searchFilter.
-                    var result = await srService.FetchPagedServiceRequests(dataSourceRequest, sortBy, sortOrder, "", false);
+                    // The next page is fetched with an empty search string and with the user-id
+                    // flag used for page 1, so it relies on the filters already held in
+                    // dataSourceRequest rather than on searchFilter.
+                    var result = await srService.FetchPagedServiceRequests(dataSourceRequest, sortBy, sortOrder, "", isListUserIdRestricted);
                     if (srList == null)
                     {
                         srList = new List<ServiceRequestListVM>();
@@ -420,6 +421,7 @@ namespace WelveVo.Droid
 
                 // The user-id flag applies to a single fetch. It is cleared here after success and
                 // again in the catch, so a later refresh never inherits it.
+                isListUserIdRestricted = isUserIdRequired;
                 isUserIdRequired = false;
                 progressBar.Visibility = ViewStates.Gone;
             }

@@ -38,6 +38,7 @@ namespace WelveVo.Droid
         private TextView emptyView;
         private DataSourceResult woListMaster;
         public bool isUserIdRequired = false;
+        private bool isListUserIdRestricted = false;
         public bool isSearchFilterApplied = false;
         private WorkOrderListAdapter workOrderListAdapter;
         private bool isMap = false;
@@ -468,7 +469,7 @@ namespace WelveVo.Droid
                 dataSourceRequest.Page = 1;
                 dataSourceRequest.PageSize = 35;
                 // isUserIdRequired is passed here and reset to false after a successful fetch, so
-                // it affects one fetch only.
+                // a later refresh does not inherit it; LoadMoreData keeps it for the next pages.
                 woListMaster = await workOrderService.FetchPagedWorkOrders(dataSourceRequest, sortBy, sortOrder, searchFilter, isUserIdRequired);
 
                 if (workOrders == null)
@@ -513,6 +514,7 @@ namespace WelveVo.Droid
                     // empty adapter rather than stale rows.
                     emptyView.Visibility = ViewStates.Visible;
                 }
+                isListUserIdRestricted = isUserIdRequired;
                 isUserIdRequired = false;
                 progressBar.Visibility = ViewStates.Gone;
             }
@@ -626,8 +628,8 @@ namespace WelveVo.Droid
                     dataSourceRequest.Page += 1;
                     dataSourceRequest.PageSize = 35;
                     // The search text passed here is empty, so appended pages are fetched without
-                    // the query string.
-                    woListMaster = await workOrderService.FetchPagedWorkOrders(dataSourceRequest, sortBy, sortOrder,"");
+                    // the query string; the user-id flag is the one used for page 1.
+                    woListMaster = await workOrderService.FetchPagedWorkOrders(dataSourceRequest, sortBy, sortOrder,"", isListUserIdRestricted);
                     List<WorkOrderListVM> data = woListMaster.Data as List<WorkOrderListVM>;
                     workOrders.AddRange(data);
                     if (workOrders.Count > 0)
