@@ -161,19 +161,37 @@ namespace WelveVo.Droid
                                 // CreateMaterialResource, which asks for a purchase order.
                                 builder.SetNegativeButton("No", async (senderAlert, args) =>
                                 {
-                                    progressBar = ProgressBarLoader.show(this, "Please wait...");
-                                    builder.Dispose();
-                                    await workOrderService.CreateMaterialResource(entityId, materialResourceListVM, false);
-                                    UpdateWorkOrderView();
-                                    ProgressBarLoader.Dismiss(progressBar);
+                                    try
+                                    {
+                                        progressBar = ProgressBarLoader.show(this, "Please wait...");
+                                        builder.Dispose();
+                                        await workOrderService.CreateMaterialResource(entityId, materialResourceListVM, false);
+                                        UpdateWorkOrderView();
+                                        ProgressBarLoader.Dismiss(progressBar);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ProgressBarLoader.Dismiss(progressBar);
+                                        string message = QuarevikAMExceptionHelper.Handle(ex);
+                                        DialogAlert.Show(this, message, QuarevikAMCaption.Get(CaptionConstants.Common, CaptionConstants.TitleError));
+                                    }
                                 });
                                 builder.SetPositiveButton("Yes", async (senderAlert, args) =>
                                 {
-                                    progressBar = ProgressBarLoader.show(this, "Please wait...");
-                                    builder.Dispose();
-                                    await workOrderService.CreateMaterialResource(entityId, materialResourceListVM, true);
-                                    UpdateWorkOrderView();
-                                    ProgressBarLoader.Dismiss(progressBar);
+                                    try
+                                    {
+                                        progressBar = ProgressBarLoader.show(this, "Please wait...");
+                                        builder.Dispose();
+                                        await workOrderService.CreateMaterialResource(entityId, materialResourceListVM, true);
+                                        UpdateWorkOrderView();
+                                        ProgressBarLoader.Dismiss(progressBar);
+                                    }
+                                    catch (Exception ex)
+                                    {
+                                        ProgressBarLoader.Dismiss(progressBar);
+                                        string message = QuarevikAMExceptionHelper.Handle(ex);
+                                        DialogAlert.Show(this, message, QuarevikAMCaption.Get(CaptionConstants.Common, CaptionConstants.TitleError));
+                                    }
                                 });
                                 // Show does not block, so the dismiss after this branch runs at
                                 // once and each dialog handler opens and closes its own progress
