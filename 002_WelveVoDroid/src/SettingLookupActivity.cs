@@ -194,10 +194,11 @@ namespace WelveVo.Droid
         }
         /// <summary>
         /// The cached lookups are replaced with an empty model before the fetch, so until
-        /// FetchMasterLookups finishes, readers see empty lookups.
+        /// FetchMasterLookups finishes, readers see empty lookups; if it fails, the previous ones return.
         /// </summary>
         async Task ResetLookups()
         {
+            var previousLookups = Config.MasterLookups;
             try
             {
                 progress = ProgressBarLoader.show(this, "Please wait...");
@@ -214,6 +215,9 @@ namespace WelveVo.Droid
             }
             catch (Exception ex)
             {
+                Config.MasterLookups = previousLookups;
+                if (progress != null)
+                    ProgressBarLoader.Dismiss(progress);
                 string msg = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, msg, QuarevikAMCaption.Get(QuarevikAMCaption.KEY_COMMON, QuarevikAMCaption.KEY_COMMON_TITLE_ERROR));
             }
