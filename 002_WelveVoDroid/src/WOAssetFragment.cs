@@ -332,9 +332,10 @@ namespace WelveVo.Droid
         /// </summary>
         private async void MarkWOAssetAsComplete(int e)
         {
+            global::Android.App.ProgressDialog outerProgress = null;
             try
             {
-                progress = ProgressBarLoader.show(Activity, "Please wait...");
+                outerProgress = ProgressBarLoader.show(Activity, "Please wait...");
 
                 // The rights are checked again here, because canEdit may have changed through
                 // UpdateWO after the dialog was built.
@@ -343,7 +344,7 @@ namespace WelveVo.Droid
                     if (workOrderAssets[e].IsComplete != null && (bool)workOrderAssets[e].IsComplete)
                     {
                         // The inner calls show their own loader and reassign the shared progress
-                        // field, so the outer loader may not be the one dismissed at the end.
+                        // field, so the outer loader is kept in a local and dismissed from there.
                         await MarkWOAssetInComplete(workOrderAssets[e].WOAssetID);
                     }
                     else
@@ -358,11 +359,11 @@ namespace WelveVo.Droid
                     UpdateWODetailview();
                     wOAssetsAdapter.UpdateItem(workOrderAssets[e], e);
                 }
-                ProgressBarLoader.Dismiss(progress);
+                ProgressBarLoader.Dismiss(outerProgress);
             }
             catch (Exception ex)
             {
-                ProgressBarLoader.Dismiss(progress);
+                ProgressBarLoader.Dismiss(outerProgress);
                 string error = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(Activity, error, QuarevikAMCaption.Get("Common", "TitleError"));
             }
