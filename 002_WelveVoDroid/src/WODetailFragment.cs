@@ -1182,9 +1182,9 @@ namespace WelveVo.Droid
 
         private async Task UpdateWOStatus(bool reopen, string status, bool isDialogButtonClicked)
         {
+            ProgressDialog progressBar = ProgressBarLoader.show(Activity, "Please wait...");
             try
             {
-                this.progress = ProgressBarLoader.show(Activity, "Please wait...");
                 // Reopen updates go through straight away unless the linked service request is
                 // "Close"; in that case they wait until the reopen-request dialog answers with
                 // isDialogButtonClicked true. A non-reopen update always goes through.
@@ -1199,10 +1199,11 @@ namespace WelveVo.Droid
                 {
                     ResetWOStatus();
                 }
-                ProgressBarLoader.Dismiss(this.progress);
+                ProgressBarLoader.Dismiss(progressBar);
             }
             catch (Exception ex)
             {
+                ProgressBarLoader.Dismiss(progressBar);
                 var exception = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(Activity, exception, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
             }
