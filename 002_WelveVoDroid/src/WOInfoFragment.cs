@@ -319,7 +319,7 @@ namespace WelveVo.Droid
                 {
                    woCost.Text = " --";
                 }
-                txtAddress.Text = entityCaptions.FirstOrDefault(s => s.Field == QuarevikAMCaption.Get("Common", "LblAddress")).Caption;
+                txtAddress.Text = entityCaptions.FirstOrDefault(s => s.Field == QuarevikAMCaption.Get("Common", "LblAddress"))?.Caption ?? QuarevikAMCaption.Get("Common", "LblAddress");
                 // A missing address object and an empty address string both produce the greyed
                 // placeholder.
                 if (workOrderVM.Address == null || string.IsNullOrEmpty(workOrderVM.Address.Address))
