@@ -57,8 +57,8 @@ namespace WelveVo.Droid
         AssetInventoryService assetInventoryService;
 
         /// <summary>
-        /// State is passed through constructor fields rather than arguments, so it is not restored
-        /// if the system recreates the fragment with its default constructor.
+        /// State is passed through constructor fields rather than arguments; when the system
+        /// recreates the fragment with its default constructor, the sheet closes itself.
         /// </summary>
         public AssetMapViewFragment(WorkOrderAssetVM asset, bool isAssetOnWO, AssetListVM selectedAsset)
         {
@@ -69,10 +69,17 @@ namespace WelveVo.Droid
             this.selectedAsset = selectedAsset;
         }
 
+        // Used by the system when it recreates the fragment; the asset is then not known.
+        public AssetMapViewFragment()
+        {
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
             HasOptionsMenu = true;
+            if (asset == null && selectedAsset == null)
+                DismissAllowingStateLoss();
         }
 
         /// <summary>
@@ -250,7 +257,7 @@ namespace WelveVo.Droid
                 {
                     SetView();
                 }
-                else
+                else if (selectedAsset != null)
                 {
                     SetViewAsync();
                 }

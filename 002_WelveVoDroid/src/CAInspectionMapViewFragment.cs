@@ -32,9 +32,8 @@ namespace WelveVo.Droid
         TextView TxtSupervisor;
 
         /// <summary>
-        /// Android needs a parameterless constructor to recreate a fragment after process death or
-        /// a configuration change. With only these constructors, recreation cannot restore the
-        /// selected item, because nothing is saved in arguments.
+        /// Nothing is saved in arguments, so when Android recreates the fragment after process
+        /// death or a configuration change (parameterless constructor) the sheet closes itself.
         /// </summary>
         public CAInspectionMapViewFragment(InspectionListVM selectedInspection)
         {
@@ -44,11 +43,15 @@ namespace WelveVo.Droid
         {
             this.selectedAssessment = selectedAssessment;
         }
+        public CAInspectionMapViewFragment()
+        {
+        }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
-
+            if (selectedInspection == null && selectedAssessment == null)
+                DismissAllowingStateLoss();
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
@@ -62,7 +65,8 @@ namespace WelveVo.Droid
                 // setting Controls 
                 InitViews(view);
                 // set values to controls 
-                SetValues();
+                if (selectedInspection != null || selectedAssessment != null)
+                    SetValues();
 
             }
             catch (Exception ex)

@@ -37,9 +37,16 @@ namespace WelveVo.Droid
             this.srrequest = _srrequest;
         }
 
+        // Used by the system when it recreates the fragment; the request is then not known.
+        public SRMapViewFragment()
+        {
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (srrequest == null)
+                DismissAllowingStateLoss();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -69,7 +76,8 @@ namespace WelveVo.Droid
             base.OnActivityCreated(savedInstanceState);
             try
             {
-                SetView();
+                if (srrequest != null)
+                    SetView();
 
             }
             catch (System.Exception ex)

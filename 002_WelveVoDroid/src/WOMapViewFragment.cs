@@ -33,9 +33,16 @@ namespace WelveVo.Droid
             workOrder = _workOrder;
         }
 
+        // Used by the system when it recreates the fragment; the work order is then not known.
+        public WOMapViewFragment()
+        {
+        }
+
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (workOrder == null)
+                DismissAllowingStateLoss();
         }
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
@@ -63,7 +70,8 @@ namespace WelveVo.Droid
                 // The fields are filled here rather than in OnCreateView because InitViews must
                 // already have run. If InitViews failed part way, the view references it did not
                 // reach stay null and this call lands in the catch.
-                SetView();
+                if (workOrder != null)
+                    SetView();
             }
             catch (Exception ex)
             {
