@@ -329,6 +329,8 @@ namespace WelveVo.Droid
                     if (resourceAdapter != null)
                     {
                         resourceAdapter.UpdateList(woResourceVM);
+                        EmptyView.Visibility = woResourceVM.Count > 0 ? ViewStates.Gone : ViewStates.Visible;
+                        EmptyView.Text = QuarevikAMCaption.Get("WorkOrder", "MsgNoItemsAvailable");
                         SetTotalCost();
                     }
                     else
