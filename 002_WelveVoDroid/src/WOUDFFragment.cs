@@ -131,6 +131,7 @@ namespace WelveVo.Droid
                 {
                     txtEmpty.Visibility = ViewStates.Gone;
                     frameLayout.Visibility = ViewStates.Visible;
+                    linearWOUDF.Enabled = true;
                     FragmentTransaction fragmentTransaction = Activity.SupportFragmentManager.BeginTransaction();
                     // Replace under a fixed tag, so repeated SetData calls swap the child fragment
                     // instead of stacking copies.
