@@ -90,7 +90,7 @@ namespace WelveVo.Droid
 
                     // Dismissal waits until the awaited creation has finished, so the sheet stays
                     // visible while it runs.
-                    this.Dialog.Dismiss();
+                    this.Dialog?.Dismiss();
                 };
 
                 // Quick pick starts its own activity and does not involve the target fragment.
