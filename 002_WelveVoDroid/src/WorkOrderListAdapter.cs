@@ -84,11 +84,11 @@ namespace WelveVo.Droid
                     viewHolder.txt_status.Visibility = ViewStates.Invisible;
                 }
 
-                if (!string.IsNullOrEmpty(workOrders[position].WOStatusColor))
+                if (!string.IsNullOrEmpty(workOrders[position].WOStatusColor) && TryParseColor(workOrders[position].WOStatusColor, out Color statusColor))
                 {
-                    // Color.ParseColor throws on a malformed string such as "red1". The catch
-                    // below then shows an error dialog and leaves the rest of this card unbound.
-                    viewHolder.txt_status.BackgroundTintList = ColorStateList.ValueOf(Android.Graphics.Color.ParseColor(workOrders[position].WOStatusColor));
+                    // A malformed string such as "red1" is treated like an empty one and uses
+                    // the white badge below.
+                    viewHolder.txt_status.BackgroundTintList = ColorStateList.ValueOf(statusColor);
                     viewHolder.txt_status.SetTextColor(ColorStateList.ValueOf(Android.Graphics.Color.White));
                 }
                 else
@@ -121,10 +121,10 @@ namespace WelveVo.Droid
 
                 // The icon is set in the ViewHolder constructor, but it is set again here because
                 // a recycled holder may still carry the previous item's priority colour.
-                if(!string.IsNullOrEmpty(workOrders[position].WOPriorityColor))
+                if(!string.IsNullOrEmpty(workOrders[position].WOPriorityColor) && TryParseColor(workOrders[position].WOPriorityColor, out Color priorityColor))
                 {
                     FontIcons.SetDrawableLeftIcon(context, viewHolder.txt_priority, Resource.Drawable.drawabletype_icowarning, workOrders[position].WOPriorityColor, 16);
-                    viewHolder.txt_priority.SetTextColor(Android.Graphics.Color.ParseColor(workOrders[position].WOPriorityColor));
+                    viewHolder.txt_priority.SetTextColor(priorityColor);
                 }
                 else
                 {
@@ -266,6 +266,20 @@ namespace WelveVo.Droid
                 DialogAlert.Show(context, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
             }
         }
+        private static bool TryParseColor(string value, out Color color)
+        {
+            try
+            {
+                color = Color.ParseColor(value);
+                return true;
+            }
+            catch (Exception)
+            {
+                color = Color.White;
+                return false;
+            }
+        }
+
         public void ClearPadding(View view)
         {
             view.SetPadding(0, 0, 0, 0);
