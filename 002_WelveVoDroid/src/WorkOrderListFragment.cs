@@ -123,11 +123,11 @@ namespace WelveVo.Droid
                         // An empty submit does nothing, so clearing the box does not reload the
                         // list.
                         if (QuarevikAMPermission.IsUserAllowed("WorkOrder", Config.ACTION_SEARCH) &&
-                                e.NewText != "")
+                                e.Query != "")
                         {
                             // Spaces are removed from the query before searching, so "WO 12" is
                             // sent as "WO12".
-                            await UpdateSearchView(e.NewText.Replace(" ", string.Empty), inflater);
+                            await UpdateSearchView(e.Query.Replace(" ", string.Empty), inflater);
                         }
                     };
                     SetCollapsingToolbarTitle();
