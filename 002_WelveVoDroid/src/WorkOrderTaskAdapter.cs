@@ -132,6 +132,7 @@ namespace WelveVo.Droid
             else
             {
                 holder.chkboxtask.Visibility = ViewStates.Gone;
+                holder.Img_check_mark.Visibility = ViewStates.Gone;
                 holder.task_name.Visibility = ViewStates.Gone;
                 holder.task_description.Visibility = ViewStates.Gone;
                 holder.label_due.Visibility = ViewStates.Gone;
