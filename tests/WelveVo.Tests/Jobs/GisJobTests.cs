@@ -296,9 +296,11 @@ namespace WelveVo.Tests.Jobs
             Assert.True(File.Exists(package));
             Assert.True(Xamarin.Essentials.Preferences.Get("IsMapOffline", false));
 
-            // Started again, the map runs on the package; a double tap identifies from the offline layer.
+            // Started again, the map runs on the package; a tap and a double tap identify from the offline layer.
             using var phone = OpenTool("llAttribute");
             Assert.Contains("basemap Basemap.tpk (Lakeside_Streets)", Line(phone.Screen(), "map:"));
+            Assert.Contains("FACILITYID | HYD-0002", phone.Execute("maptap gisMapView -93.3391 44.9418"));
+            phone.Execute("back");
             Assert.Contains("FACILITYID | HYD-0002", phone.Execute("mapdoubletap gisMapView -93.3391 44.9418"));
             phone.Execute("back");
             phone.Execute("tap txtBack");
