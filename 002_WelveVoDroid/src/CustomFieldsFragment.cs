@@ -544,7 +544,7 @@ namespace WelveVo.Droid
 
                         if (it != null)
                         {
-                            // Selected items are joined as "A, B, ". Line 481 trims only
+                            // Selected items are joined as "A, B, ". The TrimEnd below trims only
                             // whitespace, giving "A, B,". The trailing comma is dropped when the
                             // text is split on the next picker open, because empty pieces are
                             // skipped.

@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: assets: tree, list, scan, detail, create/edit, meter readings (AST-1..AST-5). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: assets: tree, list, scan, detail, create/edit, meter readings. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // Tree nodes (TreeView/Category|Class/{parentId}, 0 = top level) are the domain's categories or classes;
 // a tree filter (an item of FilterType "Tree Filter" on CategoryID/ClassID) and AssetCount take the

@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: the map's layer lists, user layer choices, selected assets and basemaps (GIS-1..GIS-6). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: the map's layer lists, user layer choices, selected assets and basemaps. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 //   GET  /api/mobile/GIS/GetAssetsLayer          the domain's map layers (Lookups.Layers), service paths absolute on this host
 //   GET  /api/mobile/GIS/GetGisLayerIds          the layer ids the user saved (empty: none saved)

@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: inspections and condition assessments: create, edit, status, attributes, ratings (INS-1..INS-3, CA-1..CA-3). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: inspections and condition assessments: create, edit, status, attributes, ratings. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // An inspection type's attribute zones, an assessment type's condition lines and custom fields are
 // the ones the domain's stored records of that type carry (their values left out).

@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: alerts, push devices, comments with mentions and attachments (NTF-1..NTF-3, ATT-1). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: alerts, push devices, comments with mentions and attachments. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // Comments live in Store.Comments (ObjectId names the module of QuarevikObjects) and are also kept on
 // the records' own comment lists, which their detail calls answer. Attachments live in memory here

@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: parts and warehouses: stock and non-stock parts on work orders, collect, return, transfer (PRT-1..PRT-3). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: parts and warehouses: stock and non-stock parts on work orders, collect, return, transfer. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // Stock lives in each part's PartsDetail rows (one per warehouse location; a part seeded without
 // rows gets one per location from its own quantities). A row's ReceiveDetails are the serial and
@@ -39,7 +39,7 @@ namespace WelveVo.Server
                 return Json(wo);
             }
 
-            // ---- PRT-1: stock parts ----
+            // ---- stock parts ----
             // FetchPagedPartDetails: the domain's stock rows (with PartsAttached, only parts on the given assets), filtered, sorted by the path's key, paged.
             app.MapPost("/api/mobile/WarehouseInventory/PartsDetail/{sortBy}/{sortDir}", async (HttpContext context, string sortBy, string sortDir) =>
             {
@@ -132,7 +132,7 @@ namespace WelveVo.Server
                 return Json(row != null && double.Parse(quantity, CultureInfo.InvariantCulture) > row.InStockQty.GetValueOrDefault());
             });
 
-            // ---- PRT-2: non-stock parts ----
+            // ---- non-stock parts ----
             app.MapGet("/api/mobile/WarehouseInventory/NSPart/NextNumber", () => Json(NextNSNumber(store)));
             app.MapPost("/api/mobile/WarehouseInventory/NSPart/Create", async (HttpContext context) =>
             {
@@ -172,7 +172,7 @@ namespace WelveVo.Server
                     .Where(a => !string.IsNullOrEmpty(a)).Distinct().OrderBy(a => a)
                     .Select((a, i) => new AccountNumberVM { AccountNumberID = i + 1, AccountNumber = a }).ToList()));
 
-            // ---- PRT-3: serial and warehouse part numbers, stock, transfer ----
+            // ---- serial and warehouse part numbers, stock, transfer ----
             // GetCollectPartDetailsEntity: the part's numbers on the shelf.
             app.MapGet("/api/mobile/WarehouseInventory/CollectPartDetails/{partId:int}", (HttpContext context, int partId) =>
                 Json(Parts(context).Where(p => p.PartID == partId).SelectMany(p => p.PartsDetail).SelectMany(d => d.ReceiveDetails ?? new List<PartReceiveDetailVM>())

@@ -66,7 +66,7 @@ namespace WelveVo.Server
         public List<PartVM> Parts { get; set; }
         public List<NotificationAlertVM> Alerts { get; set; }
         public List<CommentsVM> Comments { get; set; }
-        /// <summary>The checklist lines each task brings to a work order (WO-6, "add from task checklists").</summary>
+        /// <summary>The checklist lines each task brings to a work order ("add from task checklists").</summary>
         public List<TaskChecklistVM> TaskChecklists { get; set; }
         /// <summary>Work-order quick-pick templates by user name.</summary>
         public Dictionary<string, List<WOQuickPickVM>> WOQuickPicks { get; set; }

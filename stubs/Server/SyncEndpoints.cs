@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: going offline and syncing back, settings, global search (SYN-1..SYN-3, OTH-1). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: going offline and syncing back, settings, global search. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // Going offline (HotSpotFragment.GoOffline) reads the session domain's records in full pages
 // (WorkOrders/serviceRequests/inspection PagedList), the offline asset and part lists, and the custom

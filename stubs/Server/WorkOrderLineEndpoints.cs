@@ -1,4 +1,4 @@
-// Stand-in for the product's web API: a work order's lines: assets, tasks, checklists, resources, time, misc costs, records it was made from (WO-5..WO-8). A stand-in, data in memory; each answer is computed
+// Stand-in for the product's web API: a work order's lines: assets, tasks, checklists, resources, time, misc costs, records it was made from. A stand-in, data in memory; each answer is computed
 // from the request and the store for the session's user and domain.
 // Every line call answers the whole work order as it stands after the change (WorkOrderVM), as
 // WorkOrderService reads it; a work order outside the session's domain answers 404.
@@ -28,7 +28,7 @@ namespace WelveVo.Server
                 return Json(wo);
             }
 
-            // ---- WO-5: assets ----
+            // ---- assets ----
             // AddAssets: a JSON array of asset ids; each asset of the domain not yet on the order is added.
             app.MapPost("/api/mobile/workOrders/{woId:int}/woasset", async (HttpContext context, int woId) =>
             {
@@ -88,7 +88,7 @@ namespace WelveVo.Server
                 return Saved(context, wo);
             });
 
-            // ---- WO-6: tasks and checklists ----
+            // ---- tasks and checklists ----
             app.MapPost("/api/mobile/workOrders/{woId:int}/Task", async (HttpContext context, int woId) =>
             {
                 var wo = Find(context, woId);
@@ -220,7 +220,7 @@ namespace WelveVo.Server
                 return Saved(context, wo);
             });
 
-            // ---- WO-7: resources, time, misc costs ----
+            // ---- resources, time, misc costs ----
             app.MapPost("/api/mobile/workOrders/woresource", async (HttpContext context) =>
             {
                 var line = await Body<WorkOrderResourceVM>(context.Request);
@@ -287,7 +287,7 @@ namespace WelveVo.Server
                 return Saved(context, wo);
             });
 
-            // ---- WO-8: a work order made from another record ----
+            // ---- a work order made from another record ----
             // GetSRWorkOrderDetail: the new work order's fields read from the service request (as the
             // offline path: the mapper, the next number, the main task of the request type).
             app.MapGet("/api/mobile/serviceRequests/{srId:int}/SRWordOrderDetail", (HttpContext context, int srId) =>

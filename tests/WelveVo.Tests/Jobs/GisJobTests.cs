@@ -6,7 +6,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The map jobs (GIS-1..GIS-6) on the device against the server stand-in and its feature service.</summary>
+    /// <summary>The map jobs on the device against the server stand-in and its feature service.</summary>
     public class GisJobTests : JobTestBase
     {
         public GisJobTests(ServerFixture server) : base(server)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The inspection and condition assessment jobs (INS-1..3, CA-1..3), from the HotSpot sheet.</summary>
+    /// <summary>The inspection and condition assessment jobs, from the HotSpot sheet.</summary>
     public class InspectionJobTests : JobTestBase
     {
         public InspectionJobTests(ServerFixture server) : base(server)

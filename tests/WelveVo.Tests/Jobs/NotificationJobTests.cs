@@ -9,7 +9,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The alert, push, comment and attachment jobs (NTF-1..NTF-3, ATT-1).</summary>
+    /// <summary>The alert, push, comment and attachment jobs.</summary>
     public class NotificationJobTests : JobTestBase
     {
         public NotificationJobTests(ServerFixture server) : base(server)

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The service request jobs (SR-1..SR-6), from the bottom navigation's list, as jdoe in Lakeside Water.</summary>
+    /// <summary>The service request jobs, from the bottom navigation's list, as jdoe in Lakeside Water.</summary>
     public class ServiceRequestJobTests : JobTestBase
     {
         public ServiceRequestJobTests(ServerFixture server) : base(server)

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The work-order jobs WO-1..WO-4: browse, create, view and edit, status, cost and delete.</summary>
+    /// <summary>The work-order jobs: browse, create, view and edit, status, cost and delete.</summary>
     public class WorkOrderJobTests : JobTestBase
     {
         public WorkOrderJobTests(ServerFixture server) : base(server)

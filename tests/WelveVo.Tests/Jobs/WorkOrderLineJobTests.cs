@@ -4,7 +4,7 @@ using Xunit;
 
 namespace WelveVo.Tests.Jobs
 {
-    /// <summary>The lines of a work order (WO-5..WO-7) and a work order made from another record (WO-8).</summary>
+    /// <summary>The lines of a work order and a work order made from another record.</summary>
     public class WorkOrderLineJobTests : JobTestBase
     {
         public WorkOrderLineJobTests(ServerFixture server) : base(server)
