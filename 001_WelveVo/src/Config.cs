@@ -44,7 +44,7 @@ namespace WelveVo
         public static string GeoCodeUrl = string.Empty;
         public static string OfflineBasemapUrl = string.Empty;
         public static string EsriUrl = string.Empty;
-        public static bool IsArcgGisOnline = false;
+        public static bool IsArcGisOnline = false;
         public static bool isRouteEnabled = false;
         public static string ArcGisAuthUrl = "https://www.arcgis.com/sharing/rest/";
 

@@ -267,7 +267,7 @@ namespace WelveVo.Droid
 
 							selectedItem = items[e];
 							//if item dont have any child item then only it is selectable
-							if (!await LoadChildElemnts(selectedItem))
+							if (!await LoadChildElements(selectedItem))
 							{
 								adapter.isAddclass = true;
 							}
@@ -296,7 +296,7 @@ namespace WelveVo.Droid
 		/// Pushes the item onto selectedParents before loading, so even a leaf that opens no level
 		/// is kept there. selectedItem is set here too, so the tapped item is what Done returns.
 		/// </summary>
-		public async Task<bool> LoadChildElemnts(TreeVM selectedItem)
+		public async Task<bool> LoadChildElements(TreeVM selectedItem)
 		{
 			try
 			{

@@ -73,7 +73,7 @@ namespace WelveVo.Droid
             // adapter, so positions always match the rows on screen.
             lstClassCategory.ItemClick += async (sender, e) =>
             {
-                await LoadChildElemnts(items[e.Position]);
+                await LoadChildElements(items[e.Position]);
             };
             lstClassCategory.ChoiceMode = ChoiceMode.Single;
             lstClassCategory.SetSelector(Resource.Color.colorCommon);
@@ -118,7 +118,7 @@ namespace WelveVo.Droid
             items = classes;
         }
 
-        public async Task<bool> LoadChildElemnts(TreeVM selectedItem)
+        public async Task<bool> LoadChildElements(TreeVM selectedItem)
         {
             // Every tapped node is recorded, so Back can later find a parent's own ParentId by id.
             selectedParents.Add(selectedItem);

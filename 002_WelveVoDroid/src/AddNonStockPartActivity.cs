@@ -204,7 +204,7 @@ namespace WelveVo.Droid
                     }
                 };
 
-                edtCategory.Click += (sennder, e) =>
+                edtCategory.Click += (sender, e) =>
                 {
                     var intent = new Intent(this, typeof(AddCategoryActivity));
                     // The request code NonStock is how OnActivityResult recognises the category

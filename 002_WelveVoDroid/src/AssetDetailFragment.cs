@@ -157,7 +157,7 @@ namespace WelveVo.Droid
                             HasAttachments = await EsriAttachmentHelper.HasAttachment(assetShapeFileVM);
                         }
                     }
-                    UpadteViewAsync();
+                    UpdateViewAsync();
                     // The adapter is built once with 7 pages; later loads only push the new asset
                     // into it. The first build passes the permission flag masked by the offline
                     // flag, but the update path passes it unmasked.
@@ -300,7 +300,7 @@ namespace WelveVo.Droid
             }
 
         }
-        private void UpadteViewAsync()
+        private void UpdateViewAsync()
         {
             try
             {
@@ -499,7 +499,7 @@ namespace WelveVo.Droid
                         // The returned JSON replaces the whole asset, and the header and pages are
                         // refreshed from it without reloading from the service.
                         asset = JsonConvert.DeserializeObject<AssetVM>(data.GetStringExtra("Assetmodel"));
-                        UpadteViewAsync();
+                        UpdateViewAsync();
                         if (assetPagesAdapter != null)
                         {
                             assetPagesAdapter.UpdateAsset(asset, isUserAllowed, HasAttachments);

@@ -30,7 +30,7 @@ namespace WelveVo.Droid
     /// </summary>
     public class AssetGISAttributesFragment : Android.Support.V4.App.Fragment, View.IOnClickListener
     {
-        #region Objects and Variable Decalaration
+        #region Objects and Variable Declaration
 
         private Dictionary<string, string> assetGisAttributes;
         public LinearLayout GisFieldLayout;

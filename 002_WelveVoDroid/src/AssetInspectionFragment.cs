@@ -21,7 +21,7 @@ namespace WelveVo.Droid
     /// </summary>
     public class AssetInspectionFragment : Android.Support.V4.App.Fragment
     {
-        #region Objects and Variable Decalaration
+        #region Objects and Variable Declaration
         InspectionListAdapter inspectionListAdapter;
         InspectionListAdapter subscribedAdapter;
         TextView emptyView;

@@ -283,7 +283,7 @@ namespace WelveVo.Droid
                     }
                     else
                     {
-                        await SetParentCLasses();
+                        await SetParentClasses();
                     }
                     SetData();
 
@@ -540,7 +540,7 @@ namespace WelveVo.Droid
             items = list;
         }
 
-        private async Task SetParentCLasses()
+        private async Task SetParentClasses()
         {
             var list = await assetInventoryService.GetClasses();
             items = list;
@@ -558,7 +558,7 @@ namespace WelveVo.Droid
                     break;
 
                 case "Class":
-                    await SetParentCLasses();
+                    await SetParentClasses();
                     break;
             }
 

@@ -516,7 +516,7 @@ namespace WelveVo.Droid
                 // from this page number.
                 dataSourceRequest.Page = 1;
                 dataSourceRequest.PageSize = 35;
-                caListMaster = await conditionAssessmentService.FetchPagedconditionAssessments(dataSourceRequest, sortBy, sortOrder, searchFilter, isUserIdRequired);
+                caListMaster = await conditionAssessmentService.FetchPagedConditionAssessments(dataSourceRequest, sortBy, sortOrder, searchFilter, isUserIdRequired);
 
                 if (conditionAssessments == null)
                 {
@@ -688,7 +688,7 @@ namespace WelveVo.Droid
                         dataSourceRequest.PageSize = 35;
                         // Later pages are fetched without the search text or user-id flag,
                         // whatever the first page used.
-                        caListMaster = await conditionAssessmentService.FetchPagedconditionAssessments(dataSourceRequest, sortBy, sortOrder, "", false);
+                        caListMaster = await conditionAssessmentService.FetchPagedConditionAssessments(dataSourceRequest, sortBy, sortOrder, "", false);
                         var z = caListMaster.Data as List<CAListVM>;
                         conditionAssessments.AddRange(z);
 

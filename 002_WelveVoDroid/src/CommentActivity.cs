@@ -191,7 +191,7 @@ namespace WelveVo.Droid
             }
         }
 
-        private void AddLoggedInEmPloyee()
+        private void AddLoggedInEmployee()
         {
             CommentMentionVM loginEmployee = new CommentMentionVM()
             {

@@ -220,7 +220,7 @@ namespace WelveVo.Droid
                 // basic info is copied, and the views must exist before the pickers are bound and
                 // validation is set up from the captions.
                 await SetAndBindCAView();
-                MapBasicnfo();
+                MapBasicInfo();
                 SetViews();
                 BindSpinnerControls();
                 ConfigureValidation();
@@ -469,7 +469,7 @@ namespace WelveVo.Droid
                                     // the basic info, the detail list and the custom field
                                     // fragment from it, so the screen shows what was stored.
                                     conditionAssessment = conditionAssessmentVM;
-                                    MapBasicnfo();
+                                    MapBasicInfo();
                                     SetCADetailView();
                                     if (conditionAssessment.CustomFields.Any())
                                     {
@@ -1014,7 +1014,7 @@ namespace WelveVo.Droid
                 throw ex;
             }
         }
-        private void MapBasicnfo()
+        private void MapBasicInfo()
         {
             try
             {

@@ -680,7 +680,7 @@ namespace WelveVo.Droid
 
                         // ArcGIS Online without a token URL uses stored credentials. Otherwise the
                         // tiled basemap service URI is used as the offline basemap URL.
-                        if (!string.IsNullOrEmpty(Config.OfflineBasemapUrl) && Config.IsArcgGisOnline && string.IsNullOrEmpty(Config.EsriTokenUrl))
+                        if (!string.IsNullOrEmpty(Config.OfflineBasemapUrl) && Config.IsArcGisOnline && string.IsNullOrEmpty(Config.EsriTokenUrl))
                         {
                             Config.ESRI_SERVICE_USERNAME = Config.EsriUserName;
                             Config.ESRI_SERVICE_PASSWORD = Config.EsriPassword.DecryptStringAES();

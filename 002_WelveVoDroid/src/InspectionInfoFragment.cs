@@ -71,7 +71,7 @@ namespace WelveVo.Droid
                 {
                     this.canEdit = canEdit;
                     this.inspectionVM = inspectionVM;
-                    UpadteInspectionInfo();
+                    UpdateInspectionInfo();
                 }
             }
             catch (Exception ex)
@@ -102,11 +102,11 @@ namespace WelveVo.Droid
             View view = inflater.Inflate(Resource.Layout.inspectiondetail_infofragment, container, false);
             try
             {
-                // Captions must be loaded before InItViews and UpadteInspectionInfo, which both
+                // Captions must be loaded before InItViews and UpdateInspectionInfo, which both
                 // look up Supervisor, AssignedTo and Comments in this list.
                 insEntityCaptions = lookupService.FetchEntityCaptions("Inspection");
                 InItViews(view);
-                UpadteInspectionInfo();
+                UpdateInspectionInfo();
             }
             catch (Exception ex)
             {
@@ -232,7 +232,7 @@ namespace WelveVo.Droid
         /// Re-run on every update, so each branch sets both text and color to overwrite what a
         /// previous inspection left.
         /// </summary>
-        private void UpadteInspectionInfo()
+        private void UpdateInspectionInfo()
         {
             try
             {

@@ -265,7 +265,7 @@ namespace WelveVo.Droid
                 }
                 int actVerticalOffset = Math.Abs(args.VerticalOffset);
 
-                var totalScrollRage = appBarLayout.TotalScrollRange;
+                var totalScrollRange = appBarLayout.TotalScrollRange;
 
                 // The search box is visible only while the app bar is fully expanded (offset 0).
                 // Invisible keeps its space in the layout.

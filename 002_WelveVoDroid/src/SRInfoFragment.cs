@@ -67,7 +67,7 @@ namespace WelveVo.Droid
             View serviceRequestInfoView = inflater.Inflate(Resource.Layout.Fragment_ServiceRequest_Info, container, false);
             try
             {
-                // The captions must be loaded before InItViews and UpadteSRInfo, because both look
+                // The captions must be loaded before InItViews and UpdateSRInfo, because both look
                 // up labels in this list.
                 entityCaptions = lookupService.FetchEntityCaptions("ServiceRequest");
 
@@ -77,7 +77,7 @@ namespace WelveVo.Droid
                 srValidator.AddValidations(s => s.SRDescription, entityCaptions.FirstOrDefault(s => s.Field == "SRDescription"));
 
                 InItViews(serviceRequestInfoView);
-                UpadteSRInfo();
+                UpdateSRInfo();
 
             }
             catch (Exception ex)
@@ -100,7 +100,7 @@ namespace WelveVo.Droid
                 {
                     this.canEdit = canEdit;
                     this.serviceRequestVM = serviceRequestVM;
-                    this.UpadteSRInfo();
+                    this.UpdateSRInfo();
                 }
             }
             catch (Exception ex)
@@ -242,7 +242,7 @@ namespace WelveVo.Droid
                 };
 
                 // Icons are set once here. The edit icon depends on canEdit, so it is set in
-                // UpadteSRInfo instead.
+                // UpdateSRInfo instead.
                 SetDrawableLeftIcon();
             }
             catch (Exception ex)
@@ -279,7 +279,7 @@ namespace WelveVo.Droid
         /// after each edit result and after each refresh, so each branch must set both text and
         /// colour.
         /// </summary>
-        private void UpadteSRInfo()
+        private void UpdateSRInfo()
         {
             try
             {
@@ -425,7 +425,7 @@ namespace WelveVo.Droid
 
                         // The fields are redrawn only after the server update finishes, so the
                         // screen shows the saved address.
-                        UpadteSRInfo();
+                        UpdateSRInfo();
                         (ParentFragment as SRDetailFragment)?.RefreshFragment(serviceRequestVM);
                         ProgressBarLoader.Dismiss(progress);
                     }
@@ -444,7 +444,7 @@ namespace WelveVo.Droid
                             serviceRequestVM = JsonConvert.DeserializeObject<ServiceRequestVM>(data.GetStringExtra("srmodel"));
 
 
-                        this.UpadteSRInfo();
+                        this.UpdateSRInfo();
                         (ParentFragment as SRDetailFragment)?.RefreshFragment(serviceRequestVM);
                     }
 
@@ -470,7 +470,7 @@ namespace WelveVo.Droid
             try
             {
                 serviceRequestVM = _serviceRequest;
-                this.UpadteSRInfo();
+                this.UpdateSRInfo();
             }
             catch (Exception ex)
             {

@@ -49,7 +49,7 @@ namespace WelveVo.Droid
                 if (isUserAllowedWO)
                 {
                     InItViews(view);
-                    UpadteWOInfo();
+                    UpdateWOInfo();
                 }
                 else { view.Visibility = ViewStates.Gone; }
             }
@@ -111,7 +111,7 @@ namespace WelveVo.Droid
         }
 
         // Update views with data
-        private void UpadteWOInfo()
+        private void UpdateWOInfo()
         {
             try
             {
@@ -258,7 +258,7 @@ namespace WelveVo.Droid
                     // permission would touch null views.
                     if (isUserAllowedWO)
                     {
-                        UpadteWOInfo();
+                        UpdateWOInfo();
                     }
                 }
             }

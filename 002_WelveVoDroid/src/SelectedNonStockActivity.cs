@@ -316,7 +316,7 @@ namespace WelveVo.Droid
                     ArrayAdapter<AccountNumberVM> adapter = new ArrayAdapter<AccountNumberVM>(this, global::Android.Resource.Layout.SimpleSpinnerItem, accountNumbers);
                     adapter.SetDropDownViewResource(global::Android.Resource.Layout.SimpleSpinnerDropDownItem);
                     spnAccountNumber.Adapter = adapter;
-                    spnAccountNumber.ItemSelected += (sednder, e) =>
+                    spnAccountNumber.ItemSelected += (sender, e) =>
                     {
                         try
                         {

@@ -279,7 +279,7 @@ namespace WelveVo.Droid
                     // The status options must be loaded before the view and pages are built,
                     // because WOStatusEnable also sets the locked state those depend on.
                     await InItWOStatusAsync();
-                    UpadteViewAsync();
+                    UpdateViewAsync();
                     // The pages adapter is created once and reused on later loads; only its model
                     // is swapped.
                     if (wOPages == null)
@@ -312,7 +312,7 @@ namespace WelveVo.Droid
             }
         }
 
-        private void UpadteViewAsync()
+        private void UpdateViewAsync()
         {
             try
             {
@@ -1278,7 +1278,7 @@ namespace WelveVo.Droid
                 // raise ItemSelected again, and statusTouch is already past 1 at this point.
                 defaultValue = WOStatus.FindIndex(r => r.OptionID == wOrderModel.WOStatus);
                 spnWOStatus.SetSelection(defaultValue); 
-                UpadteViewAsync();
+                UpdateViewAsync();
                 if (wOPages != null)
                 {
                     wOPages.UpdateWO(wOrderModel);
@@ -1300,7 +1300,7 @@ namespace WelveVo.Droid
                 {
                     wOrderModel = _workOrder;
                     wOPages.UpdateWO(wOrderModel);
-                    UpadteViewAsync();
+                    UpdateViewAsync();
                 }
             }
             catch (Exception) { throw; }
@@ -1313,7 +1313,7 @@ namespace WelveVo.Droid
                 this.progress = ProgressBarLoader.show(Activity, "Please wait...");
                 WorkOrderVM wo = await this.wOService.AddAssets(selectedAssets, this.WOID);
                 wOrderModel = wo;
-                UpadteViewAsync();
+                UpdateViewAsync();
                 if (wOPages != null)
                 {
                     wOPages.UpdateWO(wo);

@@ -46,7 +46,7 @@ namespace WelveVo.Droid
             {
                 if (@object is WOInfoFragment info) info.UpdateWO(workOrderVM, canEdit);
                 else if (@object is WOAssetFragment asset) asset.UpdateWO(workOrderVM, canEdit);
-                else if (@object is WOResourceFragment resource) resource.UpdateWOResouce(workOrderVM, canEdit);
+                else if (@object is WOResourceFragment resource) resource.UpdateWOResource(workOrderVM, canEdit);
                 else if (@object is WOPartFragment part) part.UpdateWO(workOrderVM, canEdit);
                 else if (@object is WOMiscellaneousFragment misc) misc.UpdateWO(workOrderVM, canEdit);
                 else if (@object is WOUDFFragment udf) udf.UpdateWO(workOrderVM, canEdit);

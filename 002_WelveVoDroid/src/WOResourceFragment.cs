@@ -284,7 +284,7 @@ namespace WelveVo.Droid
                         // Replaces the whole work order with the one the add screen returns under
                         // "workOrder". A missing extra or bad JSON lands in the catch below.
                         wOrderModel = JsonConvert.DeserializeObject<WorkOrderVM>(data.GetStringExtra("workOrder"));
-                        UpdateWOResouce();
+                        UpdateWOResource();
                         // Sums woResourceVM, which this method does not reload from the new order.
                         SetTotalCost();
                     }
@@ -297,7 +297,7 @@ namespace WelveVo.Droid
             }
         }
 
-        void UpdateWOResouce()
+        void UpdateWOResource()
         {
             // Null when the fragment has no parent. A parent of any other type makes this cast
             // throw.
@@ -310,7 +310,7 @@ namespace WelveVo.Droid
         }
 
         //reuse for different work order
-        internal void UpdateWOResouce(WorkOrderVM _wOrderModel, bool canEdit)
+        internal void UpdateWOResource(WorkOrderVM _wOrderModel, bool canEdit)
         {
             try
             {

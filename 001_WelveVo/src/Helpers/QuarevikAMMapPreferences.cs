@@ -40,7 +40,7 @@ namespace WelveVo.Helpers
 
                 // Only exactly "True" or "true" turns the flag on; any other casing or value is
                 // false.
-                Config.IsArcgGisOnline = _ArcGISOnline == "True" || _ArcGISOnline == "true" ? true : false;
+                Config.IsArcGisOnline = _ArcGISOnline == "True" || _ArcGISOnline == "true" ? true : false;
 
                 Config.EsriTokenUrl = LookupService.GetMapOption("TokenURL");
                 Config.EsriUserName = LookupService.GetMapOption("ArcGISUserName");

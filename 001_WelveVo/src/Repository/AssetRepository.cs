@@ -29,7 +29,7 @@ namespace WelveVo.Repository
         LookupRepository lookupRepository;
         #endregion
 
-        #region Contructor
+        #region Constructor
         public AssetRepository()
         {
             quarevikDB = QuarevikDB.Instance;
@@ -173,9 +173,9 @@ namespace WelveVo.Repository
                     // AssetID.
                     var result = await sqlDatabase.Table<QueueDTO>().Where(q => q.EntityType == EntityType.AssetInventory && q.Status == Status.Pending).ToListAsync();
 
-                    var asetIds = result.Select(a => a.TempID).ToList();
+                    var assetIds = result.Select(a => a.TempID).ToList();
 
-                    query = query.Where(x => asetIds.Contains((int)x.AssetID));
+                    query = query.Where(x => assetIds.Contains((int)x.AssetID));
                 }
 
                 var count = await query.CountAsync();

@@ -72,7 +72,7 @@ namespace WelveVo.Repository
                 items.Add(LookupMappers.Map_CraftDTO_LookupVM(entity));
             return items.ToList();
         }
-        public async Task<TreeVM> GetResourseListAsync(string resource)
+        public async Task<TreeVM> GetResourceListAsync(string resource)
         {
             var roots = new TreeVM();
             var domain = await sqlDatabase.Table<DomainDTO>().Where(t => t.DomainName != null)

@@ -274,7 +274,7 @@ namespace WelveVo.Services
             }
 
         }
-        public async Task<DataSourceResult> FetchPagedconditionAssessments(DataSourceRequest request, string sortBy, string sortDir, string searchFilter = "",bool isUserIdRequired=false)
+        public async Task<DataSourceResult> FetchPagedConditionAssessments(DataSourceRequest request, string sortBy, string sortDir, string searchFilter = "",bool isUserIdRequired=false)
         {
             try
             {

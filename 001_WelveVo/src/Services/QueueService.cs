@@ -310,7 +310,7 @@ namespace WelveVo.Services
                 IQueueEntity result = null;
                 // Runs first so numbers and URL placeholders are fixed and stored before sending.
                 // A retry then reuses them.
-                item = await GetQueuePrequisite(item);
+                item = await GetQueuePrerequisite(item);
 
                 // Attachments are uploaded as raw bytes and marked Success at once, and no server
                 // reply is read. When AttachmentContent is null, the row takes the normal entity
@@ -450,7 +450,7 @@ namespace WelveVo.Services
         /// </summary>
         /// <returns>Task<QueueDTO></returns>
         /// <param name="item">QueueDTO</param>
-        public async Task<QueueDTO> GetQueuePrequisite(QueueDTO item)
+        public async Task<QueueDTO> GetQueuePrerequisite(QueueDTO item)
         {
             try
             {

@@ -221,7 +221,7 @@ namespace WelveVo.Services
             }
         }
 
-        public async Task<PartDetailVM> CreatePatsDetail(int partID, PartDetailVM partsDetailVM)
+        public async Task<PartDetailVM> CreatePartsDetail(int partID, PartDetailVM partsDetailVM)
         {
             try
             {
@@ -644,11 +644,11 @@ namespace WelveVo.Services
             }
         }
 
-        public async Task<bool> CreateRequisition(AGItemRequisitionVM RequsitionVM)
+        public async Task<bool> CreateRequisition(AGItemRequisitionVM requisitionVM)
         {
             try
             {
-                var data = JsonConvert.SerializeObject(RequsitionVM);
+                var data = JsonConvert.SerializeObject(requisitionVM);
                 return await apiService.PostAsync<bool>(@"/api/mobile/WarehouseInventory/PurchaseRequisition/AGIR", data);
             }
             catch (Exception ex)

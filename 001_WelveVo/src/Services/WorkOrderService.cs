@@ -2131,7 +2131,7 @@ namespace WelveVo.Services
             }
         }
 
-        #region Offlole Utility
+        #region Offline Utility
         private async Task<WorkOrderVM> OL_AssetCompleteUpdateWOVM(WorkOrderVM workOrder)
         {
             try
