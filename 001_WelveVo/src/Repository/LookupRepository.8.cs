@@ -37,16 +37,16 @@ namespace WelveVo.Repository
                         causelist = await sqlDatabase.Table<CauseDTO>().Where(cause => cause.DepartmentID == null).Where(t => t.DomainID == domainID).ToListAsync();
                     }
 
-                    List<CauseVM> sdl = new List<CauseVM>();
+                    List<CauseVM> causes = new List<CauseVM>();
 
                     foreach (CauseDTO cause in causelist)
                     {
-                        sdl.Add(LookupMappers.Map_CauseDTO_CauseVM(cause)); 
+                        causes.Add(LookupMappers.Map_CauseDTO_CauseVM(cause)); 
                     }
 
                     // Sorting happens after mapping, so it uses the view model's SortOrder, not
                     // the query order, which SQLite does not guarantee.
-                    return sdl.OrderBy(t => t.SortOrder).ToList();
+                    return causes.OrderBy(t => t.SortOrder).ToList();
                 }
                 catch (Exception)
                 {
@@ -75,16 +75,16 @@ namespace WelveVo.Repository
                         crewList = await sqlDatabase.Table<CrewDTO>().Where(crew => crew.DepartmentID == null).Where(t => t.DomainID == domainID).ToListAsync();
                     }
 
-                    List<LookupVM> sdl = new List<LookupVM>();
+                    List<LookupVM> crews = new List<LookupVM>();
 
-                    foreach (CrewDTO cause in crewList)
+                    foreach (CrewDTO crew in crewList)
                     {
-                        sdl.Add(LookupMappers.Map_CrewDTO_LookupVM(cause));
+                        crews.Add(LookupMappers.Map_CrewDTO_LookupVM(crew));
                     }
 
                     // Crews are ordered alphabetically by display text; ties keep the database
                     // order because OrderBy is stable.
-                    return sdl.OrderBy(t => t.Text).ToList();
+                    return crews.OrderBy(t => t.Text).ToList();
                 }
                 catch (Exception)
                 {
@@ -114,14 +114,14 @@ namespace WelveVo.Repository
                     crewList = await sqlDatabase.Table<CrewDTO>().Where(crew => crew.DepartmentID == null).Where(t => t.DomainID == domainID).ToListAsync();
                 }
 
-                List<LookupVM> sdl = new List<LookupVM>();
+                List<LookupVM> crews = new List<LookupVM>();
 
-                foreach (CrewDTO cause in crewList)
+                foreach (CrewDTO crew in crewList)
                 {
-                    sdl.Add(LookupMappers.Map_CrewDTO_LookupVM(cause));
+                    crews.Add(LookupMappers.Map_CrewDTO_LookupVM(crew));
                 }
 
-                return sdl.OrderBy(t => t.Text).ToList();
+                return crews.OrderBy(t => t.Text).ToList();
             }
             catch (Exception)
             {
@@ -151,15 +151,15 @@ namespace WelveVo.Repository
                         taskList = await sqlDatabase.Table<TaskDTO>().Where(task => task.IsActive == true && task.IsMainTask == true && task.DepartmentID == null).Where(t => t.DomainID == domainID).ToListAsync();
                     }
 
-                    List<TaskVM> sdl = new List<TaskVM>();
+                    List<TaskVM> tasks = new List<TaskVM>();
 
                     foreach (TaskDTO task in taskList)
                     {
-                        sdl.Add(LookupMappers.Map_TaskDTO_TaskVM(task)); 
+                        tasks.Add(LookupMappers.Map_TaskDTO_TaskVM(task)); 
                     }
 
                     // Tasks are ordered by name for display.
-                    return sdl.OrderBy(t => t.TaskName).ToList();
+                    return tasks.OrderBy(t => t.TaskName).ToList();
                 }
                 catch (Exception)
                 {

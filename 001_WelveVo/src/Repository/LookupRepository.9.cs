@@ -70,8 +70,8 @@ namespace WelveVo.Repository
                 woType = woType.OrderBy(t => t.SortOrder).ToList();
 
                 List<LookupVM> objWoTypes = new List<LookupVM>();
-                foreach (WorkOrderTypeDTO workOrder in woType)
-                    objWoTypes.Add(Map_WorkOrderTypeDTO_LookupVM(workOrder));
+                foreach (WorkOrderTypeDTO type in woType)
+                    objWoTypes.Add(Map_WorkOrderTypeDTO_LookupVM(type));
                 return objWoTypes.ToList();
             }
             catch (Exception ex)
@@ -102,8 +102,8 @@ namespace WelveVo.Repository
                 woType = woType.OrderBy(t => t.SortOrder).ToList();
 
                 List<LookupVM> objWoTypes = new List<LookupVM>();
-                foreach (WorkOrderTypeDTO workOrder in woType)
-                    objWoTypes.Add(Map_WorkOrderTypeDTO_LookupVM(workOrder));
+                foreach (WorkOrderTypeDTO type in woType)
+                    objWoTypes.Add(Map_WorkOrderTypeDTO_LookupVM(type));
                 return objWoTypes.ToList();
             }
             catch (Exception ex)

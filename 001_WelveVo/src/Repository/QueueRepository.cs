@@ -155,8 +155,8 @@ namespace WelveVo.Repository
                         item.EntityNumber = wo != null ? wo.WONumber : string.Empty;
                         break;
                     case EntityType.ServiceRequest:
-                        ServiceRequestDTO workOrder = await this.sqlDatabase.Table<ServiceRequestDTO>().Where(t => t.SRID == item.EntityID).FirstOrDefaultAsync();
-                        item.EntityNumber = workOrder != null ? workOrder.SRNumber : string.Empty;
+                        ServiceRequestDTO serviceRequest = await this.sqlDatabase.Table<ServiceRequestDTO>().Where(t => t.SRID == item.EntityID).FirstOrDefaultAsync();
+                        item.EntityNumber = serviceRequest != null ? serviceRequest.SRNumber : string.Empty;
                         break;
                     default:
                         break;

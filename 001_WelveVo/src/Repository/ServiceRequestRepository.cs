@@ -307,10 +307,10 @@ namespace WelveVo.Repository
                 var srList = !string.IsNullOrEmpty(recentSRs) ? JsonConvert.DeserializeObject<List<ServiceRequestListVM>>(recentSRs) : new List<ServiceRequestListVM>();
 
                 // Without a tempID this is 0, so an entry with SRID 0 also matches.
-                var test = tempID ?? 0;
+                var tempIdOrZero = tempID ?? 0;
 
                 //2. Check if SR exists in the list
-                var matchingSR = srList.Where(a => a.SRID == serviceRequest.SRID || a.SRID == test).FirstOrDefault();
+                var matchingSR = srList.Where(a => a.SRID == serviceRequest.SRID || a.SRID == tempIdOrZero).FirstOrDefault();
 
                 // Matching on tempID lets the entry stored under that ID be swapped for
                 // serviceRequest. Only the first match is touched, and any other entry carrying

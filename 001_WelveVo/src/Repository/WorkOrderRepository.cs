@@ -333,10 +333,10 @@ namespace WelveVo.Repository
                 var woList = !string.IsNullOrEmpty(recentWOs) ? JsonConvert.DeserializeObject<List<WorkOrderListVM>>(recentWOs) : new List<WorkOrderListVM>();
 
                 // With no tempID this is 0, so an entry whose WOID is 0 also matches below.
-                var test = tempID ?? 0;
+                var tempIdOrZero = tempID ?? 0;
 
                 //2. Check if WO exists in the list
-                var matchingWO = woList.Where(a => a.WOID == workOrder.WOID || a.WOID == test).FirstOrDefault();
+                var matchingWO = woList.Where(a => a.WOID == workOrder.WOID || a.WOID == tempIdOrZero).FirstOrDefault();
 
                 // Matching on tempID lets an entry stored under that ID be replaced by workOrder.
                 // Only the first match is handled, so a second entry holding the other ID stays.

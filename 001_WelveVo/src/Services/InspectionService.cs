@@ -507,16 +507,16 @@ namespace WelveVo.Services
         {
             try
             {
-                var workOrder = await OL_GetInspection(comment.EntityId);
-                if (workOrder == null)
+                var inspection = await OL_GetInspection(comment.EntityId);
+                if (inspection == null)
                 {
                     return false;
                 }
                 // CommentsVM must not be null here, because ToList throws on a null source.
-                var updatedList = workOrder.CommentsVM.ToList();
+                var updatedList = inspection.CommentsVM.ToList();
                 updatedList.Add(comment);
-                workOrder.CommentsVM = updatedList;
-                await inspectionRepository.UpdateAsync(workOrder);
+                inspection.CommentsVM = updatedList;
+                await inspectionRepository.UpdateAsync(inspection);
                 return true;
             }
             catch (Exception exp)

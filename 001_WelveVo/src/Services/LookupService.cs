@@ -1470,7 +1470,7 @@ namespace WelveVo.Services
 				if (Config.MasterLookups.Tasks != null)
 				{
 					// Main tasks with neither a work order type nor a department are always
-					// offered. At most one more clause is added through Orred. Department and type
+					// offered. At most one more clause is added through Or. Department and type
 					// together select tasks for both. Department alone selects department tasks
 					// without a type. Type alone selects type tasks without a department. A typeId
 					// of 0 or less counts as no type.
@@ -1480,13 +1480,13 @@ namespace WelveVo.Services
 					{
 						if (deptIds != null && deptIds.Any() && typeId != null && typeId.Value > 0)
 						{
-							predicate = predicate.Orred(t => t.IsMainTask == true && deptIds.Contains(t.DepartmentID) && t.WOTypeID == typeId.Value);
+							predicate = predicate.Or(t => t.IsMainTask == true && deptIds.Contains(t.DepartmentID) && t.WOTypeID == typeId.Value);
 						}
 						else
 						{
 							if (deptIds != null && deptIds.Any() && (typeId == null || typeId.Value == 0))
 							{
-								predicate = predicate.Orred(t => t.IsMainTask == true && deptIds.Contains(t.DepartmentID) && t.WOTypeID == null);
+								predicate = predicate.Or(t => t.IsMainTask == true && deptIds.Contains(t.DepartmentID) && t.WOTypeID == null);
 							}
 							else
 							{
@@ -1494,7 +1494,7 @@ namespace WelveVo.Services
 								{
 									if (typeId != null && typeId.Value > 0)
 									{
-										predicate = predicate.Orred(t => t.IsMainTask == true && t.WOTypeID == typeId.Value && t.DepartmentID == null);
+										predicate = predicate.Or(t => t.IsMainTask == true && t.WOTypeID == typeId.Value && t.DepartmentID == null);
 									}
 								}
 							}

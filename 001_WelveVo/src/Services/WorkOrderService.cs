@@ -154,10 +154,10 @@ namespace WelveVo.Services
                         // with PageSize 20 gives 45 % 20 = 5 and 45 / 20 = 2, so 2 + 1 = 3 pages,
                         // and the loop below fetches pages 2 and 3. A PageSize of zero throws
                         // DivideByZeroException here.
-                        int z = datasourceResult.Total % request.PageSize;
-                        int wopagecount = datasourceResult.Total / request.PageSize;
-                        int _plus = z == 0 ? 0 : 1;
-                        int woPageCount = wopagecount + _plus;
+                        int remainder = datasourceResult.Total % request.PageSize;
+                        int quotient = datasourceResult.Total / request.PageSize;
+                        int additionalPage = remainder == 0 ? 0 : 1;
+                        int woPageCount = quotient + additionalPage;
 
                         // Only the first call fans out. The nested calls pass isFirstRequest =
                         // false, so they save their page and stop. request.Page is changed on the

@@ -94,7 +94,7 @@ namespace WelveVo.Helpers.Extensions
             return query;
         }
 
-        public static Expression<Func<T, bool>> Orred<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
+        public static Expression<Func<T, bool>> Or<T>(this Expression<Func<T, bool>> left, Expression<Func<T, bool>> right)
         {
             var body = Expression.OrElse(left.Body, Expression.Invoke(right, left.Parameters));
             return Expression.Lambda<Func<T, bool>>(body, left.Parameters);
