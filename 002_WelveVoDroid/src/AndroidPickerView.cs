@@ -24,7 +24,7 @@ namespace WelveVo.Droid
             _options = new List<LookupVM>();
             _options.Add(new LookupVM { Id = 0, Text = String.Empty });
         }
-        public List<LookupVM> SetStatusPicker(Spinner spinner, List<LookupVM> options, string selectedValue = "", bool setDefaultValue = true, bool isgblOption = false)
+        public List<LookupVM> SetStatusPicker(Spinner spinner, List<LookupVM> options, string selectedValue = "", bool setDefaultValue = true, bool matchByOptionId = false)
         {
             // The blank entry is kept only when setDefaultValue is true. _options builds up across
             // calls, so calling twice on one instance adds the list again after the first.
@@ -39,7 +39,7 @@ namespace WelveVo.Droid
             if (!string.IsNullOrWhiteSpace(selectedValue))
             {
                 int index = -1;
-                if (isgblOption)
+                if (matchByOptionId)
                     index =_options.FindIndex(r => r.OptionID == selectedValue);
                 else
                     index = _options.FindIndex(r => r.Text.Contains(selectedValue));
@@ -49,7 +49,7 @@ namespace WelveVo.Droid
             return _options;
         }
 
-        public List<LookupVM> SetPicker(Spinner spinner, List<LookupVM> options, string selectedValue = "", bool setDefaultValue = true, bool isgblOption = false)
+        public List<LookupVM> SetPicker(Spinner spinner, List<LookupVM> options, string selectedValue = "", bool setDefaultValue = true, bool matchByOptionId = false)
         {
             if (setDefaultValue)
                 _options.AddRange(options);
@@ -62,7 +62,7 @@ namespace WelveVo.Droid
             if (!string.IsNullOrWhiteSpace(selectedValue))
             {
                 int index = -1;
-                if (isgblOption)
+                if (matchByOptionId)
                     index =_options.FindIndex(r => r.OptionID == selectedValue);
                 else
                     index = _options.FindIndex(r => r.Text.Contains(selectedValue));

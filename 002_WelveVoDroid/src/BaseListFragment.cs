@@ -496,9 +496,9 @@ namespace WelveVo.Droid
                 }
                 else if (fragment is AssetListFragment)
                 {
-                    AssetListFragment workOrderList = (AssetListFragment)fragment;
-                    workOrderList.RemoveSearchItem(chip.Text);
-                    await workOrderList.OnRemoveFilter(filterName);
+                    AssetListFragment assetList = (AssetListFragment)fragment;
+                    assetList.RemoveSearchItem(chip.Text);
+                    await assetList.OnRemoveFilter(filterName);
                 }
                 else if (fragment is InspectionListFragment)
                 {

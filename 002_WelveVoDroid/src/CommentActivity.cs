@@ -308,8 +308,8 @@ namespace WelveVo.Droid
                         }
                     case "ConditionAssesment":
                         {
-                            ConditionAssessmentVM inspection = await assessmentService.GetAssessmentForID(entityID);
-                            comments = inspection.CommentsVM as IList<CommentsVM>;
+                            ConditionAssessmentVM assessment = await assessmentService.GetAssessmentForID(entityID);
+                            comments = assessment.CommentsVM as IList<CommentsVM>;
                             break;
                         }
                 }
@@ -426,9 +426,9 @@ namespace WelveVo.Droid
                 // through the mention dialog.
                 if (System.Text.RegularExpressions.Regex.Matches(commentsVM.Body, @"(?<!\w)@\w+").Count > 0 && this.userList.Any())
                 {
-                    foreach (var dictioaneryitem in this.userList)
+                    foreach (var userEntry in this.userList)
                     {
-                        string employeeName = dictioaneryitem.Value;
+                        string employeeName = userEntry.Value;
                         // Names are looked up without "@" and with underscores turned into spaces.
                         // SingleOrDefault throws if two entries share a username, and that error
                         // ends up in the catch below.
@@ -577,8 +577,8 @@ namespace WelveVo.Droid
                 {
                     // Continues only when the character just before the cursor is "@", which means
                     // the dialog opens as soon as "@" is typed, not while the name is typed.
-                    char lastIndex = autoCompleteTextView1.Text.ToCharArray()[selectionIndex - 1];
-                    if (ContainsText(lastIndex.ToString(), "@"))
+                    char lastChar = autoCompleteTextView1.Text.ToCharArray()[selectionIndex - 1];
+                    if (ContainsText(lastChar.ToString(), "@"))
                     {
                         //Get the position of the cursor
                         int mentionSymbolIndex = autoCompleteTextView1.SelectionStart;

@@ -86,7 +86,7 @@ namespace WelveVo.Droid
         /// </summary>
         public static SimpleMarkerSymbol GetWOSymbol(Color markerColor)
         {
-            SimpleMarkerSymbol redStarSymbol = new SimpleMarkerSymbol
+            SimpleMarkerSymbol markerSymbol = new SimpleMarkerSymbol
             {
                 Style = SimpleMarkerSymbolStyle.Triangle,
                 Size = 20,
@@ -98,11 +98,11 @@ namespace WelveVo.Droid
                     Width = 2
                 }
             };
-            return redStarSymbol;
+            return markerSymbol;
         }
         public static SimpleMarkerSymbol GetINSSymbol(Color markerColor)
         {
-            SimpleMarkerSymbol redStarSymbol = new SimpleMarkerSymbol
+            SimpleMarkerSymbol markerSymbol = new SimpleMarkerSymbol
             {
                 Style = SimpleMarkerSymbolStyle.Triangle,
                 Size = 20,
@@ -114,11 +114,11 @@ namespace WelveVo.Droid
                     Width = 2
                 }
             };
-            return redStarSymbol;
+            return markerSymbol;
         }
         public static SimpleMarkerSymbol GetCASymbol(Color markerColor)
         {
-            SimpleMarkerSymbol redStarSymbol = new SimpleMarkerSymbol
+            SimpleMarkerSymbol markerSymbol = new SimpleMarkerSymbol
             {
                 Style = SimpleMarkerSymbolStyle.Triangle,
                 Size = 20,
@@ -130,11 +130,11 @@ namespace WelveVo.Droid
                     Width = 2
                 }
             };
-            return redStarSymbol;
+            return markerSymbol;
         }
         public static SimpleMarkerSymbol GetSRSymbol(Color markerColor)
         {
-            SimpleMarkerSymbol redStarSymbol = new SimpleMarkerSymbol
+            SimpleMarkerSymbol markerSymbol = new SimpleMarkerSymbol
             {
                 Style = SimpleMarkerSymbolStyle.Triangle,
                 Size = 20,
@@ -146,29 +146,29 @@ namespace WelveVo.Droid
                     Width = 2
                 }
             };
-            return redStarSymbol;
+            return markerSymbol;
         }
 
         public static SimpleMarkerSymbol GetPointSymbol(Color markerColor)
         {
-            SimpleMarkerSymbol redSquareSymbol = new SimpleMarkerSymbol
+            SimpleMarkerSymbol pointSymbol = new SimpleMarkerSymbol
             {
                 Style = SimpleMarkerSymbolStyle.Circle,
                 Size = 14,
                 Color = markerColor,
             };
-            return redSquareSymbol;
+            return pointSymbol;
         }
 
         public static SimpleLineSymbol GetLineSymbol(Color markerColor)
         {
-            SimpleLineSymbol blueDiagonalCross = new SimpleLineSymbol
+            SimpleLineSymbol lineSymbol = new SimpleLineSymbol
             {
                 Style = SimpleLineSymbolStyle.Solid,
                 Color = markerColor,
                 Width = 5,
             };
-            return blueDiagonalCross;
+            return lineSymbol;
         }
         public static SimpleFillSymbol GetFillSymbol(Color markerColor)
         {

@@ -1189,10 +1189,10 @@ namespace WelveVo.Droid
                 Department = asset.Department,
                 ImageId = asset.ImageId
             };
-            ConditionAssessmentVM conditionAssesInsped = await conditionAssessmentService.GetAssesment(newAsset.AssetID, this.typeID);
-            if (caDetailListAdapter != null && conditionAssesInsped != null && conditionAssesInsped.CAAssessmentDetails != null)
+            ConditionAssessmentVM assetAssessment = await conditionAssessmentService.GetAssesment(newAsset.AssetID, this.typeID);
+            if (caDetailListAdapter != null && assetAssessment != null && assetAssessment.CAAssessmentDetails != null)
             {
-                caDetailListAdapter = new CADetailListRecyclerAdapter(this, null, conditionAssesInsped.CAAssessmentDetails.ToList(), conditionAssessment, isAddNew, !isAddNew && isEnable == false, true);
+                caDetailListAdapter = new CADetailListRecyclerAdapter(this, null, assetAssessment.CAAssessmentDetails.ToList(), conditionAssessment, isAddNew, !isAddNew && isEnable == false, true);
                 recyclerViewCAListDetails.SetAdapter(caDetailListAdapter);
             }
             else

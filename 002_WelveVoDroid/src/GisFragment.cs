@@ -1029,8 +1029,8 @@ namespace WelveVo.Droid
                     IReadOnlyList<GeocodeResult> searchedLocation = await geocodeTask.GeocodeAsync(searchFilter);
                     if (searchedLocation != null && searchedLocation.Count > 0)
                     {
-                        var drawable = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Mipmap.ic_map_point);
-                        PictureMarkerSymbol markerSymbol = await PictureMarkerSymbol.CreateAsync(ConvertBitMapToStream(drawable));
+                        var bitmap = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Mipmap.ic_map_point);
+                        PictureMarkerSymbol markerSymbol = await PictureMarkerSymbol.CreateAsync(ConvertBitMapToStream(bitmap));
                         markerSymbol.Height = 30;
                         markerSymbol.Width = 30;
 
@@ -1464,8 +1464,8 @@ namespace WelveVo.Droid
                 {
                     graphicsOverlay = new GraphicsOverlay { RenderingMode = GraphicsRenderingMode.Dynamic };
 
-                    var drawable = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Mipmap.ic_map_point);
-                    PictureMarkerSymbol markerSymbol = await PictureMarkerSymbol.CreateAsync(ConvertBitMapToStream(drawable));
+                    var bitmap = BitmapFactory.DecodeResource(this.Activity.Resources, Resource.Mipmap.ic_map_point);
+                    PictureMarkerSymbol markerSymbol = await PictureMarkerSymbol.CreateAsync(ConvertBitMapToStream(bitmap));
                     markerSymbol.Height = 30;
                     markerSymbol.Width = 30;
                     Graphic pointGraphic = new Graphic(mapInputEventArgs.Location, markerSymbol);
@@ -1735,9 +1735,9 @@ namespace WelveVo.Droid
 
                     if (Config.isLayerOffline)
                     {
-                        var bookmarkNode = (feature.FeatureTable as GeodatabaseFeatureTable);
+                        var geodatabaseTable = (feature.FeatureTable as GeodatabaseFeatureTable);
 
-                        featureID = bookmarkNode.ServiceLayerId;
+                        featureID = geodatabaseTable.ServiceLayerId;
                     }
 
                     foreach (var sublayer in gisLayers)

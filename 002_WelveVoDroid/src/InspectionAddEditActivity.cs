@@ -505,11 +505,11 @@ namespace WelveVo.Droid
                             // is set.
                             if ((inspection.Supervisor ?? 0) <= 0)
                             {
-                                var boss = lookupService.GetSupervisor(lead.Id);
-                                if (boss != null)
+                                var leadSupervisor = lookupService.GetSupervisor(lead.Id);
+                                if (leadSupervisor != null)
                                 {
-                                    inspection.Supervisor = boss.EmployeeID;
-                                    inspection.SupervisorName = txtSupervisor.Text = boss.FullName;
+                                    inspection.Supervisor = leadSupervisor.EmployeeID;
+                                    inspection.SupervisorName = txtSupervisor.Text = leadSupervisor.FullName;
                                 }
                             }
                         }

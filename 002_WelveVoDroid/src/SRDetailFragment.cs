@@ -957,9 +957,9 @@ namespace WelveVo.Droid
                 {
                 });
 
-                Dialog logoutDialog = builder.Create();
-                CustomColor.SetRoundedDialog(Activity, logoutDialog, Android.Graphics.Drawables.ShapeType.Rectangle, 30, Resource.Color.defaultPrimaryColor, Resource.Color.dialogList);
-                logoutDialog.Show();
+                Dialog deleteDialog = builder.Create();
+                CustomColor.SetRoundedDialog(Activity, deleteDialog, Android.Graphics.Drawables.ShapeType.Rectangle, 30, Resource.Color.defaultPrimaryColor, Resource.Color.dialogList);
+                deleteDialog.Show();
             }
             catch (Exception ex)
             {

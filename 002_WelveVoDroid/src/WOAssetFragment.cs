@@ -245,10 +245,10 @@ namespace WelveVo.Droid
 
                 // e is the adapter position, which is valid only while workOrderAssets matches the
                 // list the adapter shows.
-                AssetDetailFragment fgmnt1 = new AssetDetailFragment(workOrderAssets[e].AssetID);
+                AssetDetailFragment assetDetailFragment = new AssetDetailFragment(workOrderAssets[e].AssetID);
                 // "WODetailFragment" is only the back-stack entry name. The detail fragment is
                 // looked up elsewhere by the tag "WorkOrderDetailFragment".
-                Activity.SupportFragmentManager.BeginTransaction().AddToBackStack("WODetailFragment").Replace(Resource.Id.woFrameContent, fgmnt1, "AssetDetailFragment").Commit();
+                Activity.SupportFragmentManager.BeginTransaction().AddToBackStack("WODetailFragment").Replace(Resource.Id.woFrameContent, assetDetailFragment, "AssetDetailFragment").Commit();
             }
             catch (Exception ex)
             {
@@ -491,12 +491,12 @@ namespace WelveVo.Droid
                 // empty list is sent, never null.
                 assetIds = workOrderAssets != null && workOrderAssets.Any() ? workOrderAssets.Select(a => a.AssetID).ToList() : new List<int>();
 
-                AssetTreeFragment fgmnt1 = new AssetTreeFragment();
-                fgmnt1.isWOAssetAdd = true;
-                fgmnt1.assetIds = assetIds;
+                AssetTreeFragment assetTreeFragment = new AssetTreeFragment();
+                assetTreeFragment.isWOAssetAdd = true;
+                assetTreeFragment.assetIds = assetIds;
                 // The tag "WorkOrderDetailFragment" is the same name UpdateWODetailview uses to
                 // find the detail screen.
-                Activity.SupportFragmentManager.BeginTransaction().AddToBackStack("WorkOrderDetailFragment").Replace(Resource.Id.woFrameContent, fgmnt1, "AssetTreeFragment").Commit();
+                Activity.SupportFragmentManager.BeginTransaction().AddToBackStack("WorkOrderDetailFragment").Replace(Resource.Id.woFrameContent, assetTreeFragment, "AssetTreeFragment").Commit();
             }
             catch (Exception ex)
             {

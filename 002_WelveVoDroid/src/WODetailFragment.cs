@@ -1043,13 +1043,13 @@ namespace WelveVo.Droid
             {
                 foreach (CustomFieldVM item in wOrderModel.CustomFields)
                 {
-                    string soption = item.strStatus;
-                    if (!string.IsNullOrWhiteSpace(soption))
+                    string statusList = item.strStatus;
+                    if (!string.IsNullOrWhiteSpace(statusList))
                     {
                         // strStatus is a comma-separated list of status IDs, matched exactly with
                         // no trimming, so "Open, Close" does not match "Close" because of the
                         // leading space.
-                        var values = soption.Split(',').ToList();
+                        var values = statusList.Split(',').ToList();
                         if (values.Contains(woStatus))
                         {
                             return true;
@@ -1075,10 +1075,10 @@ namespace WelveVo.Droid
                     // value; only fields with a status list are changed.
                     if (wOrderModel.CustomFields[i].strStatus != null)
                     {
-                        string soption = wOrderModel.CustomFields[i].strStatus;
-                        if (!string.IsNullOrWhiteSpace(soption))
+                        string statusList = wOrderModel.CustomFields[i].strStatus;
+                        if (!string.IsNullOrWhiteSpace(statusList))
                         {
-                            var values = soption.Split(',').ToList();
+                            var values = statusList.Split(',').ToList();
                             if (values.Count > 0 && values.Contains(woStatus))
                             {
                                 wOrderModel.CustomFields[i].IsMandatory = true;
@@ -1125,8 +1125,8 @@ namespace WelveVo.Droid
                         // first one, so the user sees them all together.
                         foreach (var item in udfListReq)
                         {
-                            var sudf = !string.IsNullOrEmpty(item.strStatus) ? item.strStatus.Split(new char[] { ',' }).ToList() : new List<string>();
-                            if (sudf.Contains(status) && string.IsNullOrEmpty(item.FieldData))
+                            var statuses = !string.IsNullOrEmpty(item.strStatus) ? item.strStatus.Split(new char[] { ',' }).ToList() : new List<string>();
+                            if (statuses.Contains(status) && string.IsNullOrEmpty(item.FieldData))
                             {
                                 updateErrors.Add(item.Caption + " is Required in Service Request " + wOrderModel.ServiceRequest.SRNumber);
                             }

@@ -258,9 +258,9 @@ namespace WelveVo.Droid
                 {
                     var bundle = new Bundle();
                     // MiscCostID 0 marks a new cost tied to this work order through EntityID.
-                    MiscCostVM materialResourceVM = new MiscCostVM() { EntityID = wOrderModel.WOID, MiscCostID = 0, Description = "" };
+                    MiscCostVM miscCost = new MiscCostVM() { EntityID = wOrderModel.WOID, MiscCostID = 0, Description = "" };
 
-                    bundle.PutString("MiscCostAdd", JsonConvert.SerializeObject(materialResourceVM));
+                    bundle.PutString("MiscCostAdd", JsonConvert.SerializeObject(miscCost));
                     Intent intent = new Intent(Activity, typeof(AddMiscCostActivity));
                     intent.PutExtra("MiscCostAddBundle", bundle);
                     Activity.StartActivityForResult(intent, (int)Enum.ActivityResult.AddMiscCost);

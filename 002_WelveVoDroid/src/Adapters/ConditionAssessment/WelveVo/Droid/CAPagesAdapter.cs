@@ -29,12 +29,12 @@ namespace WelveVo.Droid.Adapters.ConditionAssessment.WelveVo.Droid
 
         bool isUserAllowed;
         bool canEdit = true;
-        public CAPagesAdapter(FragmentManager fm, ConditionAssessmentVM _serviceRequestVM, int nOfTabs, bool isUserAllowed) : base(fm)
+        public CAPagesAdapter(FragmentManager fm, ConditionAssessmentVM _assessmentVM, int nOfTabs, bool isUserAllowed) : base(fm)
         {
             this.isUserAllowed = isUserAllowed;
 
             this.nOfTabs = nOfTabs;
-            assessmentVM = _serviceRequestVM;
+            assessmentVM = _assessmentVM;
 
             // canEdit is fixed here; UpdateAssessment changes the model but does not recompute
             // editability.
