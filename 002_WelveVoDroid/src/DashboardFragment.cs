@@ -28,7 +28,7 @@ namespace WelveVo.Droid
         ServiceRequestService serviceRequestService;
         Android.Widget.ProgressBar listProgress;
         WorkOrderListAdapter woListAdapter;
-        SRListadapter srListAdapter;
+        SRListAdapter srListAdapter;
         List<WorkOrderListVM> workOrderList;
         List<ServiceRequestListVM> serviceRequestList;
         /// <summary>
@@ -224,7 +224,7 @@ namespace WelveVo.Droid
                 }
                 else
                 {
-                    srListAdapter = new SRListadapter(Activity, serviceRequestList, false);
+                    srListAdapter = new SRListAdapter(Activity, serviceRequestList, false);
                     mySRs.SetAdapter(srListAdapter);
                     srListAdapter.ShowMoreClick += (sender, e) =>
                     {

@@ -22,7 +22,7 @@ namespace WelveVo.Droid
     /// <summary>
     /// The attachments of the map feature that EsriAttachmentHelper holds (found by
     /// EsriAttachmentHelper.HasAttachment for the asset's GIS tab), opened by GISAttributesFragment's
-    /// attachment link with no extras. It lists them (LoadAttachments, GisAttachmentadapter), shows
+    /// attachment link with no extras. It lists them (LoadAttachments, GisAttachmentAdapter), shows
     /// an image attachment, deletes one (DeleteAttachment; the row's delete shows with the layer's
     /// Delete permission) and adds a photo (Addattachment, with the layer's Add permission): the
     /// image file is asked for, starting in the app's Pictures folder, and sized in
@@ -34,7 +34,7 @@ namespace WelveVo.Droid
     {
         private const int RequestImageResize = 411;
 
-        private GisAttachmentadapter adapter;
+        private GisAttachmentAdapter adapter;
         private RecyclerView recyclerView;
         private TextView txtEmpty, btnBack;
         private Button btnAdd;
@@ -131,7 +131,7 @@ namespace WelveVo.Droid
             var attachments = EsriAttachmentHelper.GetAttachments();
             if (adapter == null)
             {
-                adapter = new GisAttachmentadapter(this, attachments);
+                adapter = new GisAttachmentAdapter(this, attachments);
                 adapter.ItemClick += async (sender, position) => await ShowAttachment(position);
                 adapter.DeleteClick += (sender, position) => ConfirmDelete(position);
                 recyclerView.SetAdapter(adapter);

@@ -33,7 +33,7 @@ namespace WelveVo.Droid
         private LookupService lookupService;
 
         private ServiceRequestVM serviceRequestVM;
-        private SRListadapter srListadapter;
+        private SRListAdapter srListAdapter;
 
         /// <summary>
         /// The isUserAllowed argument is never stored; the field is only set from canEdit and the
@@ -194,28 +194,28 @@ namespace WelveVo.Droid
                     bool isNewAdapter = recyclerView.GetAdapter() == null;
                     if (isNewAdapter)
                     {
-                        srListadapter = new SRListadapter(Activity, linkedSR, false);
-                        recyclerView.SetAdapter(srListadapter);
+                        srListAdapter = new SRListAdapter(Activity, linkedSR, false);
+                        recyclerView.SetAdapter(srListAdapter);
                     }
                     else
                     {
-                        srListadapter.UpdateList(linkedSR);
+                        srListAdapter.UpdateList(linkedSR);
                     }
-                    srListadapter.parentSRID = serviceRequestVM.SRID;
+                    srListAdapter.parentSRID = serviceRequestVM.SRID;
                     // This handler is added only when the adapter is created, so a tap runs it
                     // once.
                     if (isNewAdapter)
-                    srListadapter.ShowMoreClick += (sender, e) =>
+                    srListAdapter.ShowMoreClick += (sender, e) =>
                     {
                         try
                         {
                             // viewIds holds the SRIDs of rows that are expanded; the tap flips
                             // membership, and only that row is redrawn.
-                            if (srListadapter.viewIds.Contains(linkedSR[e].SRID))
-                                srListadapter.viewIds.Remove(linkedSR[e].SRID);
-                            else srListadapter.viewIds.Add(linkedSR[e].SRID);
+                            if (srListAdapter.viewIds.Contains(linkedSR[e].SRID))
+                                srListAdapter.viewIds.Remove(linkedSR[e].SRID);
+                            else srListAdapter.viewIds.Add(linkedSR[e].SRID);
 
-                            srListadapter.NotifyItemChanged(e);
+                            srListAdapter.NotifyItemChanged(e);
                         }
                         catch (Exception ex)
                         {
@@ -226,7 +226,7 @@ namespace WelveVo.Droid
                     // Also added only when the adapter is created; tapping the current request
                     // itself, or any row when editing is off, does nothing.
                     if (isNewAdapter)
-                    srListadapter.ItemClick += (sender, e) =>
+                    srListAdapter.ItemClick += (sender, e) =>
                     {
                         if(linkedSR[e].SRID != serviceRequestVM.SRID && canEdit)
                         {
@@ -293,9 +293,9 @@ namespace WelveVo.Droid
                 linkedSR = serviceRequestVM.HierarchicalServiceRequests.ToList().Select(a => ServiceRequestMapper.Map_LinkedSRListVM_ServiceRequestVM(a)).ToList();
                 // The adapter exists only after SetData has seen a chain of two or more; without
                 // it, SetData builds the adapter and wires its handlers.
-                if (srListadapter != null)
+                if (srListAdapter != null)
                 {
-                    srListadapter.UpdateList(linkedSR);
+                    srListAdapter.UpdateList(linkedSR);
                 }
                 else
                 {

@@ -40,7 +40,7 @@ namespace WelveVo.Droid
         ProgressBar progressBar;
         public Boolean wasAdapterSet = false;
         bool isMap = false;
-        SRListadapter srListAdapter;
+        SRListAdapter srListAdapter;
         List<ServiceRequestListVM> srList;
         int totalSRCount = 0;
         bool isListUserIdRestricted = false;
@@ -484,7 +484,7 @@ namespace WelveVo.Droid
                 this.wasAdapterSet = true;
                 // The adapter gets its own copy of srList. Later loads hand it the new data
                 // through UpdateList.
-                srListAdapter = new SRListadapter(Activity, srList.ToList(), isMapViewEnable);
+                srListAdapter = new SRListAdapter(Activity, srList.ToList(), isMapViewEnable);
                 recyclerView.SetAdapter(srListAdapter);
                 srListAdapter.ShowMoreClick += (sender, e) =>
                 {

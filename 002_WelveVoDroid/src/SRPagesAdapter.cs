@@ -51,9 +51,9 @@ namespace WelveVo.Droid
                 var fragment = @object as SRUDFFragment;
                 fragment?.UpdateSR(serviceRequestVM, canEdit);
             }
-            else if(@object is SRWOinfoFragment)
+            else if(@object is SRWOInfoFragment)
             {
-                var fragment = @object as SRWOinfoFragment;
+                var fragment = @object as SRWOInfoFragment;
                 // The work order tab takes no edit flag.
                 fragment?.UpdateSR(serviceRequestVM);
             }
@@ -89,7 +89,7 @@ namespace WelveVo.Droid
                 case 0:
                     return new SRInfoFragment(serviceRequestVM, canEdit, isUserAllowed);
                 case 1:
-                    return new SRWOinfoFragment(serviceRequestVM);
+                    return new SRWOInfoFragment(serviceRequestVM);
                 case 2:
                     return new SRCustomerFragment(serviceRequestVM, canEdit, isUserAllowed);
                 case 3:

@@ -14,7 +14,7 @@ namespace WelveVo.Droid
 {
     // Description  : Service Request Work Order info Fragment
 
-    public class SRWOinfoFragment : Fragment, View.IOnClickListener
+    public class SRWOInfoFragment : Fragment, View.IOnClickListener
     {
         /// <summary>
         /// Shows the work order linked to a service request; tapping the status row opens its
@@ -28,7 +28,7 @@ namespace WelveVo.Droid
         private bool isUserAllowedWO;
 
         // Constructor
-        public SRWOinfoFragment(ServiceRequestVM _serviceRequestVM)
+        public SRWOInfoFragment(ServiceRequestVM _serviceRequestVM)
         {
             serviceRequestVM = _serviceRequestVM;
         }

@@ -9,14 +9,14 @@ using WelveVo.Helpers;
 
 namespace WelveVo.Droid
 {
-    public class GisAttachmentadapter : Android.Support.V7.Widget.RecyclerView.Adapter
+    public class GisAttachmentAdapter : Android.Support.V7.Widget.RecyclerView.Adapter
     {
 
         private List<Attachment> attachmentList;
         private readonly Android.App.Activity context;
         public event EventHandler<int> ItemClick;
         public event EventHandler<int> DeleteClick;
-        public GisAttachmentadapter(Android.App.Activity context, List<Attachment> attachmentList)
+        public GisAttachmentAdapter(Android.App.Activity context, List<Attachment> attachmentList)
         {
             this.attachmentList = attachmentList;
             this.context = context;
@@ -30,21 +30,21 @@ namespace WelveVo.Droid
         {
             try
             {
-                GisAttachmentadapterViewHolder gisAttachmentadapterViewHolder = holder as GisAttachmentadapterViewHolder;
+                GisAttachmentAdapterViewHolder gisAttachmentAdapterViewHolder = holder as GisAttachmentAdapterViewHolder;
                 var attachment = attachmentList[position];
-                gisAttachmentadapterViewHolder.AttachmentName.Text = attachment.Name;
+                gisAttachmentAdapterViewHolder.AttachmentName.Text = attachment.Name;
                 // This is integer division, so 1536 bytes shows "1KB" and anything under 1024
                 // bytes shows "0KB".
-                gisAttachmentadapterViewHolder.AttachmentSize.Text = (attachment.Size / 1024).ToString() + "KB";
+                gisAttachmentAdapterViewHolder.AttachmentSize.Text = (attachment.Size / 1024).ToString() + "KB";
                 // Any content type containing "image" gets a thumbnail. Other rows have their
                 // image cleared.
                 if (attachment.ContentType.Contains("image"))
                 {
-                    LoadImage(position, gisAttachmentadapterViewHolder.AttachmentImg);
+                    LoadImage(position, gisAttachmentAdapterViewHolder.AttachmentImg);
                 }
                 else
                 {
-                    gisAttachmentadapterViewHolder.AttachmentImg.SetImageDrawable(null);
+                    gisAttachmentAdapterViewHolder.AttachmentImg.SetImageDrawable(null);
                 }
 
             }
@@ -93,10 +93,10 @@ namespace WelveVo.Droid
 
         public override RecyclerView.ViewHolder OnCreateViewHolder(ViewGroup parent, int viewType)
         {
-            GisAttachmentadapterViewHolder vh = null;
+            GisAttachmentAdapterViewHolder vh = null;
             try
             {
-                vh = new GisAttachmentadapterViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.row_gis_attachments, parent, false), OnClick, DeleteAttachmentClick);
+                vh = new GisAttachmentAdapterViewHolder(LayoutInflater.From(parent.Context).Inflate(Resource.Layout.row_gis_attachments, parent, false), OnClick, DeleteAttachmentClick);
             }
             catch (Exception ex)
             {
@@ -119,13 +119,13 @@ namespace WelveVo.Droid
     }
 
 
-    public class GisAttachmentadapterViewHolder : Android.Support.V7.Widget.RecyclerView.ViewHolder
+    public class GisAttachmentAdapterViewHolder : Android.Support.V7.Widget.RecyclerView.ViewHolder
     {
         public ImageView AttachmentImg { get; private set; }
         public ImageView AttachmentDel { get; private set; }
         public TextView AttachmentName { get; private set; }
         public TextView AttachmentSize { get; private set; }
-        public GisAttachmentadapterViewHolder(View view, Action<int> listener, Action<int> delListner) : base(view)
+        public GisAttachmentAdapterViewHolder(View view, Action<int> listener, Action<int> delListner) : base(view)
         {
             try
             {

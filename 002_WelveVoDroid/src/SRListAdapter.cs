@@ -13,7 +13,7 @@ namespace WelveVo.Droid
     /// Binds ServiceRequestListVM items to service request cards (SRListItem, SRViewHolder). It
     /// reads the list by reference, so callers pass changes through UpdateList or a Notify method.
     /// </summary>
-    public class SRListadapter : RecyclerView.Adapter
+    public class SRListAdapter : RecyclerView.Adapter
     {
         List<ServiceRequestListVM> serviceRequests;
         Activity context;
@@ -37,7 +37,7 @@ namespace WelveVo.Droid
         public event EventHandler<int> ItemClick;
         public event EventHandler<int> MapClicked;
 
-        public SRListadapter(Activity _context, List<ServiceRequestListVM> _serviceRequests, bool _mapEnabled = false)
+        public SRListAdapter(Activity _context, List<ServiceRequestListVM> _serviceRequests, bool _mapEnabled = false)
         {
             context = _context;
             serviceRequests = _serviceRequests;
