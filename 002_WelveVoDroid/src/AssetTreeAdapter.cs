@@ -72,7 +72,7 @@ namespace WelveVo.Droid
                     if (viewIds == items[position].id)
                     {
                         FontIcons.SetDrawableLeftIcon(context, viewHolder.imgShowMore, Resource.String.quarevik_check, Resource.Color.Secondary, 20, "quarevik.ttf");
-                        CustomColor.SetRoundedTextView(context, viewHolder.imgShowMore, Android.Graphics.Drawables.ShapeType.Oval, 1, 2131034320, Resource.Color.Primary, 0);
+                        CustomColor.SetRoundedTextView(context, viewHolder.imgShowMore, Android.Graphics.Drawables.ShapeType.Oval, 1, Resource.Color.tree_show_more_stroke, Resource.Color.Primary, 0);
                     }
                     else
                     {

@@ -231,22 +231,22 @@ namespace WelveVo.Droid
 				// Icon colors are raw resource ids rather than Resource.Color constants, so they
 				// depend on the generated resource numbering.
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtAssetAddress,
-					Resource.String.material_location, 2131034233, 16, "quarevik.ttf");
+					Resource.String.material_location, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtMap,
-					Resource.String.material_address, 2131034181, 16, "quarevik.ttf");
+					Resource.String.material_address, Resource.Color.map_pin_icon, 16, "quarevik.ttf");
 
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtDepartment,
-					Resource.String.material_department, 2131034233, 16, "quarevik.ttf");
+					Resource.String.material_department, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtDivision,
-					Resource.String.material_department, 2131034233, 16, "quarevik.ttf");
+					Resource.String.material_department, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtSupervisor,
-					Resource.String.material_supervisor, 2131034233, 16, "quarevik.ttf");
+					Resource.String.material_supervisor, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtLead,
-					Resource.String.material_employee, 2131034233, 16, "quarevik.ttf");
+					Resource.String.material_employee, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 			}
 			catch (Exception ex)
 			{

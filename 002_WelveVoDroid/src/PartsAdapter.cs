@@ -260,12 +260,12 @@ namespace WelveVo.Droid
             // Some views are looked up by literal ids instead of Resource.Id constants. These must
             // stay in step with the generated resource ids, or FindViewById returns null and the
             // next line throws.
-            Txt_More = itemview.FindViewById<TextView>(2131231947);
+            Txt_More = itemview.FindViewById<TextView>(Resource.Id.txt_more);
             Txt_More.Background = new FontDrawable(itemview.Context, QuarevikFont.Quarevik_Chevron_Right2,
                                               Color.Gray, 9, "quarevik.ttf");
             PartsDate = itemview.FindViewById<TextView>(Resource.Id.lbl_to_be_complted);
-            LblEstimatedUnits = itemview.FindViewById<TextView>(2131231631);
-            LblActualUnits = itemview.FindViewById<TextView>(2131231620);
+            LblEstimatedUnits = itemview.FindViewById<TextView>(Resource.Id.lbl_estimated_units);
+            LblActualUnits = itemview.FindViewById<TextView>(Resource.Id.lbl_actual_units);
             LblUnitCost = itemview.FindViewById<TextView>(Resource.Id.lbl_date);
             LblTotalCost = itemview.FindViewById<TextView>(Resource.Id.lblscheduledatenonservice);
             PartImage = itemview.FindViewById<ImageView>(Resource.Id.img_header);

@@ -160,13 +160,13 @@ namespace WelveVo.Droid
                 txtAddFeature = FindViewById<TextView>(Resource.Id.txtAddFeature);
                 txtEditFeature = FindViewById<TextView>(Resource.Id.txtEditFeature);
 
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtPoint, 2131689488, 2131034132, 20, "gisnexgen.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtMPoint, 2131689487, 2131034132, 20, "gisnexgen.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtPolygon, 2131689489, 2131034132, 20, "gisnexgen.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtSr, 2131689481, 2131034132, 20, "gisnexgen.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtAttribute, 2131689484, 2131034132, 20, "gisnexgen.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtAddFeature, 2131689611, 2131034132, 20, "quarevik.ttf");
-                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtEditFeature, 2131689606, 2131034132, 20, "quarevik.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtPoint, Resource.String.gis_icon_point, Resource.Color.selection_tool_icon, 20, "gisnexgen.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtMPoint, Resource.String.gis_icon_multipoint, Resource.Color.selection_tool_icon, 20, "gisnexgen.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtPolygon, Resource.String.gis_icon_polygon, Resource.Color.selection_tool_icon, 20, "gisnexgen.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtSr, Resource.String.gis_icon_sr, Resource.Color.selection_tool_icon, 20, "gisnexgen.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtAttribute, Resource.String.gis_icon_attribute, Resource.Color.selection_tool_icon, 20, "gisnexgen.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtAddFeature, Resource.String.gis_icon_add_feature, Resource.Color.selection_tool_icon, 20, "quarevik.ttf");
+                AndroidHelper.FontIcons.SetDrawableLeftIcon(this, txtEditFeature, Resource.String.gis_icon_edit_feature, Resource.Color.selection_tool_icon, 20, "quarevik.ttf");
             }
             catch (Exception ex)
             {
@@ -193,7 +193,7 @@ namespace WelveVo.Droid
             try
             {
                 txt_title = FindViewById<TextView>(Resource.Id.txtTitle);
-                txt_title.SetTextColor(CustomColor.GetColor(this, 2131034131));
+                txt_title.SetTextColor(CustomColor.GetColor(this, Resource.Color.selection_title_text));
                 txt_title.Text = QuarevikAMCaption.Get("GIS", "TitleSelectionTools");
                 txtBack = FindViewById<TextView>(Resource.Id.txtBack);
                 txtBack.SetCompoundDrawables(new FontDrawable(this, QuarevikFont.Quarevik_Chevron_Left2, Color.Black, 20, "quarevik.ttf"), null, null, null);

@@ -49,7 +49,7 @@ namespace WelveVo.Droid
         {
             // The layout is inflated before the try block, so the view is returned even if looking
             // up or styling its children fails.
-            View view = inflater.Inflate(2131427564, container, false);
+            View view = inflater.Inflate(Resource.Layout.wo_mapview, container, false);
             try
             {
                 InitViews(view);
@@ -134,13 +134,13 @@ namespace WelveVo.Droid
                 {
                     // The priority icon and text take the work order's own colour when one is
                     // given. Otherwise the fixed resource colours are used.
-                    AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txt_priority, 2131689614, workOrder.WOPriorityColor, 16);
+                    AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txt_priority, Resource.String.wo_map_icon_priority, workOrder.WOPriorityColor, 16);
                     txt_priority.SetTextColor(Color.ParseColor(workOrder.WOPriorityColor));
                 }
                 else
                 {
-                    AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txt_priority, 2131689614, 2131034244, 16, "quarevik.ttf");
-                    txt_priority.SetTextColor(CustomColor.GetColor(Activity, 2131034247));
+                    AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txt_priority, Resource.String.wo_map_icon_priority, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+                    txt_priority.SetTextColor(CustomColor.GetColor(Activity, Resource.Color.wo_map_priority_text));
                 }
 
                 // The priority is hidden only when both the text and the code are empty. The text
@@ -272,27 +272,27 @@ namespace WelveVo.Droid
             // them.
             try
             {
-                txt_status = itemview.FindViewById<TextView>(2131232280);
-                txt_number = itemview.FindViewById<TextView>(2131232304);
-                txt_task = itemview.FindViewById<TextView>(2131232307);
-                txt_date = itemview.FindViewById<TextView>(2131232300);
-                txt_type = itemview.FindViewById<TextView>(2131232308);
-                txt_priority = itemview.FindViewById<TextView>(2131232305);
-                txt_address = itemview.FindViewById<TextView>(2131232297);
-                txt_address_pin = itemview.FindViewById<TextView>(2131231107);
-                txt_dept = itemview.FindViewById<TextView>(2131232301);
-                txt_asset = itemview.FindViewById<TextView>(2131232298);
-                txt_sup = itemview.FindViewById<TextView>(2131232306);
-                txt_lead = itemview.FindViewById<TextView>(2131232303);
-                txt_desc = itemview.FindViewById<TextView>(2131232302);
-                Lbl_desc = itemview.FindViewById<TextView>(2131231364);
-                txt_more_detail = itemview.FindViewById<TextView>(2131231947);
-                rel_wo_address = itemview.FindViewById<RelativeLayout>(2131231873);
-                rel_wo_Dept = itemview.FindViewById<RelativeLayout>(2131231875);
-                rel_wo_Asset = itemview.FindViewById<RelativeLayout>(2131231874);
-                rel_wo_sup = itemview.FindViewById<RelativeLayout>(2131231877);
-                rel_wo_lead = itemview.FindViewById<RelativeLayout>(2131231876);
-                linear_show_more = itemview.FindViewById<LinearLayout>(2131231665);
+                txt_status = itemview.FindViewById<TextView>(Resource.Id.txt_status);
+                txt_number = itemview.FindViewById<TextView>(Resource.Id.txt_number);
+                txt_task = itemview.FindViewById<TextView>(Resource.Id.txt_task);
+                txt_date = itemview.FindViewById<TextView>(Resource.Id.txt_date);
+                txt_type = itemview.FindViewById<TextView>(Resource.Id.txt_type);
+                txt_priority = itemview.FindViewById<TextView>(Resource.Id.txt_priority);
+                txt_address = itemview.FindViewById<TextView>(Resource.Id.txt_address);
+                txt_address_pin = itemview.FindViewById<TextView>(Resource.Id.txt_address_pin);
+                txt_dept = itemview.FindViewById<TextView>(Resource.Id.txt_dept);
+                txt_asset = itemview.FindViewById<TextView>(Resource.Id.txt_asset);
+                txt_sup = itemview.FindViewById<TextView>(Resource.Id.txt_sup);
+                txt_lead = itemview.FindViewById<TextView>(Resource.Id.txt_lead);
+                txt_desc = itemview.FindViewById<TextView>(Resource.Id.txt_desc);
+                Lbl_desc = itemview.FindViewById<TextView>(Resource.Id.Lbl_desc);
+                txt_more_detail = itemview.FindViewById<TextView>(Resource.Id.txt_more);
+                rel_wo_address = itemview.FindViewById<RelativeLayout>(Resource.Id.rel_wo_address);
+                rel_wo_Dept = itemview.FindViewById<RelativeLayout>(Resource.Id.rel_wo_Dept);
+                rel_wo_Asset = itemview.FindViewById<RelativeLayout>(Resource.Id.rel_wo_Asset);
+                rel_wo_sup = itemview.FindViewById<RelativeLayout>(Resource.Id.rel_wo_sup);
+                rel_wo_lead = itemview.FindViewById<RelativeLayout>(Resource.Id.rel_wo_lead);
+                linear_show_more = itemview.FindViewById<LinearLayout>(Resource.Id.linear_show_more);
                 // Starts the details block collapsed. This matches the bottom-pointing chevron set
                 // in SetDrawableLeftIcon.
                 linear_show_more.Visibility = ViewStates.Gone;
@@ -314,17 +314,17 @@ namespace WelveVo.Droid
         {
             // Uses Activity, not the context parameter, unlike the calls below it.
             txt_more_detail.Background = new FontDrawable(Activity, QuarevikFont.Quarevik_Chevron_Bottom, Color.Gray, 9, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_date, 2131689554, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_type, 2131689499, 2131034244, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_date, Resource.String.wo_map_icon_date, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_type, Resource.String.wo_map_icon_type, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
             // This default priority icon is replaced in SetView once the work order's priority
             // colour is known.
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_priority, 2131689614, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_address, 2131689588, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_address_pin, 2131689588, 2131034181, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_asset, 2131689473, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_sup, 2131689485, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_lead, 2131689500, 2131034244, 16, "quarevik.ttf");
-            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_dept, 2131689475, 2131034244, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_priority, Resource.String.wo_map_icon_priority, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_address, Resource.String.wo_map_icon_address, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_address_pin, Resource.String.wo_map_icon_address, Resource.Color.map_pin_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_asset, Resource.String.wo_map_icon_asset, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_sup, Resource.String.wo_map_icon_supervisor, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_lead, Resource.String.wo_map_icon_lead, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
+            AndroidHelper.FontIcons.SetDrawableLeftIcon(context, txt_dept, Resource.String.wo_map_icon_dept, Resource.Color.wo_map_icon, 16, "quarevik.ttf");
         }
 
     }
