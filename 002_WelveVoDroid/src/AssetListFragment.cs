@@ -1023,7 +1023,7 @@ namespace WelveVo.Droid
 
                 // 210 is the request code used by the add-asset button, and -1 is the OK result.
                 // A successful add does not run the filter-apply block below.
-                if (requestCode == 210 && resultCode == -1 && data != null)
+                if (requestCode == 210 && resultCode == (int)Result.Ok && data != null)
                 {
                     newAsset = JsonConvert.DeserializeObject<AssetVM>(data.GetStringExtra("Assetmodel"));
                     AIDetailNavigation(-1);
@@ -1031,14 +1031,14 @@ namespace WelveVo.Droid
                 // The filter screen reports OK (-1) to apply sort, active flag and tree filters,
                 // then refresh. On cancel (0) only the sort fields are copied back, and nothing is
                 // reloaded.
-                else if (resultCode == -1 && data != null)
+                else if (resultCode == (int)Result.Ok && data != null)
                 {
                     sortBy = data.GetStringExtra("sortBy");
                     sortOrder = data.GetStringExtra("sortOrder");
                     isActive = data.GetBooleanExtra("isActive", false);
                     await OnApplyTreeFilter(QuarevikAMFilter.filters);
                 }
-                else if (resultCode == 0 && data != null)
+                else if (resultCode == (int)Result.Canceled && data != null)
                 {
                     sortBy = data.GetStringExtra("sortBy");
                     sortOrder = data.GetStringExtra("sortOrder");

@@ -28,7 +28,7 @@ namespace WelveVo.Droid
             try
             {
                 var secure = Preferences.Get("IsSSL", Config.HTTP).StartsWith("https", StringComparison.OrdinalIgnoreCase);
-                var uri = new Uri((secure ? "https://" : "http://") + server.Trim().TrimEnd('/'));
+                var uri = new Uri((secure ? Config.HTTPS : Config.HTTP) + server.Trim().TrimEnd('/'));
                 using (var client = new TcpClient())
                     return client.ConnectAsync(uri.Host, uri.Port).Wait(TimeoutMilliseconds) && client.Connected;
             }

@@ -144,7 +144,7 @@ namespace WelveVo.Droid {
                            .Replace(Resource.Id.FragmentSpace, fragment, "AssetListFragment")
                            .Commit();
                         mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(3);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.AssetInventory);
                         break;
                     case Resource.Id.btnServiceRequest:
                         fragment = new SRListFragment(searchString.Trim());
@@ -152,7 +152,7 @@ namespace WelveVo.Droid {
                            .Replace(Resource.Id.FragmentSpace, fragment, "SRListFragment")
                            .Commit();
                         mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(1);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.ServiceRequest);
                         break;
                     case Resource.Id.btnWorkOrder:
                         fragment = new WorkOrderListFragment(searchString.Trim());
@@ -160,7 +160,7 @@ namespace WelveVo.Droid {
                            .Replace(Resource.Id.FragmentSpace, fragment, "WorkOrderListFragment")
                            .Commit();
                         mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(2);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.WorkOrder);
                         break;
                 }
                 // The sheet is dismissed even when no radio button matched and nothing was opened.
@@ -244,7 +244,7 @@ namespace WelveVo.Droid {
                             .Replace(Resource.Id.FragmentSpace, ServiceRequestFragment, "SRListFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(1);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.ServiceRequest);
                         Dialog.Dismiss();
                     } catch (Exception ex) {
                         var msg = QuarevikAMExceptionHelper.Handle(ex);
@@ -259,7 +259,7 @@ namespace WelveVo.Droid {
                             .Replace(Resource.Id.FragmentSpace, fragment, "WorkOrderListFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(2);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.WorkOrder);
                         Dialog.Dismiss();
                     } catch (Exception ex) {
                         var msg = QuarevikAMExceptionHelper.Handle(ex);
@@ -275,7 +275,7 @@ namespace WelveVo.Droid {
                             .Replace(Resource.Id.FragmentSpace, fragment, "AssetListFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(3);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.AssetInventory);
                         Dialog.Dismiss();
                     } catch (Exception ex) {
                         var msg = QuarevikAMExceptionHelper.Handle(ex);
@@ -292,7 +292,7 @@ namespace WelveVo.Droid {
                             .Replace(Resource.Id.FragmentSpace, fragment, "AssetTreeFragment")
                             .Commit();
                         MainActivity mainActivity = (MainActivity)Activity;
-                        mainActivity?.ResetNavItem(3);
+                        mainActivity?.ResetNavItem((int)QuarevikAMModules.AssetInventory);
                         Dialog.Dismiss();
                     } catch (Exception ex) {
                         var msg = QuarevikAMExceptionHelper.Handle(ex);

@@ -1206,16 +1206,16 @@ namespace WelveVo.Droid
                         // work orders 2, assets 3. They must stay in line with the SetModuleView
                         // permission order.
                         case "DashboardFragment":
-                            ResetNavItem(0);
+                            ResetNavItem((int)QuarevikAMModules.Dashboard);
                             break;
                         case "AssetTreeFragment":
-                            ResetNavItem(3);
+                            ResetNavItem((int)QuarevikAMModules.AssetInventory);
                             break;
                         case "SRListFragment":
-                            ResetNavItem(1);
+                            ResetNavItem((int)QuarevikAMModules.ServiceRequest);
                             break;
                         case "WorkOrderListFragment":
-                            ResetNavItem(2);
+                            ResetNavItem((int)QuarevikAMModules.WorkOrder);
                             break;
                     }
                 }
