@@ -276,7 +276,7 @@ namespace WelveVo.Droid
                     generateParameters.LayerOptions.Clear();
                     foreach (var shapeFileVM in selectedOfflineLayers.Where(s => s.ResourceDefinition == offlineLayer.ResourceDefinition).ToList())
                     {
-                        generateParameters.LayerOptions.Add(new GenerateLayerOption((long)shapeFileVM.ShapeFileID));
+                        generateParameters.LayerOptions.Add(new GenerateLayerOption(shapeFileVM.ShapeFileID));
                     }
                     string timeString = GetTimestamp(DateTime.Now);
                     // The second-resolution timestamp makes each file name new. Slashes are

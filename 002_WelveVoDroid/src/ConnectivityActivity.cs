@@ -133,7 +133,7 @@ namespace WelveVo.Droid
                 // Failed items are grouped with pending ones, so the second list shows everything
                 // not yet sent successfully.
                 pendingQueueData = queueData.Where(p => p.Status == Entities.Status.Failure || p.Status == Entities.Status.Pending).ToList();
-                successQueueData = queueData.Where(p => p.Status == Entities.Status.Success).Select(p => p).ToList();
+                successQueueData = queueData.Where(p => p.Status == Entities.Status.Success).ToList();
 
 
                 adapterSuccess = new ConnectivityAdapter(this, successQueueData);

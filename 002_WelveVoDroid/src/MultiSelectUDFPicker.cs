@@ -180,7 +180,7 @@ namespace WelveVo.Droid
                     {
                         // An id with no matching option adds null to itemSelectionList; the save
                         // handler skips null entries when building text.
-                        var data = itemList.Where(arg => arg.FieldOptionID == FieldOptionId).Select(arg => arg).FirstOrDefault();
+                        var data = itemList.Where(arg => arg.FieldOptionID == FieldOptionId).FirstOrDefault();
                         itemSelectionList.Add(data);
                     }
                 }

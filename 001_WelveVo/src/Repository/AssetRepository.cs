@@ -175,7 +175,7 @@ namespace WelveVo.Repository
 
                     var assetIds = result.Select(a => a.TempID).ToList();
 
-                    query = query.Where(x => assetIds.Contains((int)x.AssetID));
+                    query = query.Where(x => assetIds.Contains(x.AssetID));
                 }
 
                 var count = await query.CountAsync();

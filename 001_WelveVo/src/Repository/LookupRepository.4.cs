@@ -335,9 +335,7 @@ namespace WelveVo.Repository
                                 ResourceRoleDTO resourceRole = await sqlDatabase.Table<ResourceRoleDTO>().Where(v => v.ResourceRoleID == vendor.ResourceRoleID).FirstOrDefaultAsync();
                                 if (resourceRole != null)
                                 {
-                                    // The cast throws when the matched role has a null
-                                    // ResourceRoleID.
-                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
+                                    tree.Node.Add(new NodeVM() { Id = resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
                                 }
                             }
                         }
@@ -353,7 +351,7 @@ namespace WelveVo.Repository
                                 ResourceRoleDTO resourceRole = await sqlDatabase.Table<ResourceRoleDTO>().Where(v => v.ResourceRoleID == equipment.ResourceRoleID).FirstOrDefaultAsync();
                                 if (resourceRole != null)
                                 {
-                                    tree.Node.Add(new NodeVM() { Id = (int)resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
+                                    tree.Node.Add(new NodeVM() { Id = resourceRole.ResourceRoleID, Text = resourceRole.RoleName, ParentId = resourceRole.ParentRoleID });
                                 }
                             }
                         }
@@ -380,11 +378,11 @@ namespace WelveVo.Repository
                                     {
                                         if (employeeRole.ResourceRoleID != null && employeeRole.ResourceRoleID > 0)
                                         {
-                                            int resourceRole = (int)employeeRole.ResourceRoleID;
+                                            int resourceRole = employeeRole.ResourceRoleID;
                                             ResourceRoleDTO role = await sqlDatabase.Table<ResourceRoleDTO>().Where(r => r.ResourceRoleID == resourceRole).FirstOrDefaultAsync();
                                             if (role != null)
                                             {
-                                                tree.Node.Add(new NodeVM() { Id = (int)role.ResourceRoleID, Text = role.RoleName, ParentId = role.ParentRoleID });
+                                                tree.Node.Add(new NodeVM() { Id = role.ResourceRoleID, Text = role.RoleName, ParentId = role.ParentRoleID });
                                             }
                                         }
                                     }
