@@ -212,8 +212,7 @@ namespace WelveVo
         {
             get
             {
-                var dateTimeUtc = DateTime.Now;
-                return dateTimeUtc;
+                return DateTime.Now;
             }
         }
     }

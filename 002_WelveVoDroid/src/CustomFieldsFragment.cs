@@ -55,8 +55,7 @@ namespace WelveVo.Droid
         }
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            var root = inflater.Inflate(Resource.Layout.fragment_customfields, container, false);
-            return root;
+            return inflater.Inflate(Resource.Layout.fragment_customfields, container, false);
         }
         public override void OnActivityCreated(Bundle savedInstanceState)
         {

@@ -63,8 +63,7 @@ namespace WelveVo.Droid
 
         public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
         {
-            View view = inflater.Inflate(Resource.Layout.gis_attributes_list, container, false);
-            return view;
+            return inflater.Inflate(Resource.Layout.gis_attributes_list, container, false);
         }
 
         public override void OnActivityCreated(Bundle savedInstanceState)

@@ -223,8 +223,7 @@ namespace WelveVo.Repository
                 // When no caption exists, null is passed to the mapper, so whatever it returns for
                 // null is what the caller gets.
                 var result = await sqlDatabase.Table<EntityCaptionDTO>().Where(e => e.Entity == module && e.Field == field).FirstOrDefaultAsync();
-                var data = LookupMappers.Map_EntityCaptionDTO_EntityCaptionVM(result);
-                return data;
+                return LookupMappers.Map_EntityCaptionDTO_EntityCaptionVM(result);
             }
             catch (Exception e)
             {
@@ -254,8 +253,7 @@ namespace WelveVo.Repository
                 var result = await sqlDatabase.Table<ViewCaptionDTO>().Where(e => e.Module == moduleName && e.Label == field).FirstOrDefaultAsync();
                 // Throws NullReferenceException when no caption row matches, so callers must only
                 // ask for labels that exist.
-                var data = result.Caption;
-                return data;
+                return result.Caption;
             }
             catch (Exception e)
             {
@@ -270,8 +268,7 @@ namespace WelveVo.Repository
                 var result = await sqlDatabase.Table<SystemMessageDTO>().Where(e => e.Code == code).FirstOrDefaultAsync();
                 // Throws NullReferenceException when the code is unknown; there is no default
                 // message.
-                var data = result.Message;
-                return data;
+                return result.Message;
             }
             catch (Exception e)
             {

@@ -238,8 +238,7 @@ namespace WelveVo.Repository
         {
             // Defaults to 0 when no domain is stored, so only parts with DomainID 0 are returned.
             int domainID = Preferences.Get("DomainID", 0);
-            Expression<Func<PartDetailDTO, bool>> predicate = a => a.DomainID == domainID;
-            return predicate;
+            return a => a.DomainID == domainID;
         }
 
         #endregion

@@ -41,8 +41,7 @@ namespace WelveVo.Services
                 // "3,7", and an empty array sends an empty body.
                 string serializedString = (alertIds.Any()) ? string.Join(",", alertIds.Select(p => p.ToString()).ToArray()) : string.Empty;
                 // The bool is appended with bool.ToString, so the path ends in "True" or "False".
-                var result = await apiService.PostAsync<DataSourceRequest>("/api/mobile/Alerts/ReadAlerts/" + setAllRead, serializedString);
-                return result;
+                return await apiService.PostAsync<DataSourceRequest>("/api/mobile/Alerts/ReadAlerts/" + setAllRead, serializedString);
             }
             catch( Exception)
             {
@@ -54,8 +53,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = await apiService.GetAsync<int>("/api/mobile/Alerts/UnreadCount");
-                return result;
+                return await apiService.GetAsync<int>("/api/mobile/Alerts/UnreadCount");
             }
             catch(Exception)
             {

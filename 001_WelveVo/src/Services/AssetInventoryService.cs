@@ -676,8 +676,7 @@ namespace WelveVo.Services
                     return await OL_ValidateReading(assetReadingVM);
                 }
                 string json = JsonConvert.SerializeObject(assetReadingVM);
-                var result = await apiService.PostAsync<MAssetReadingValidVM>("/api/mobile/AssetInventory/ValidateAssetReading", json);
-                return result;
+                return await apiService.PostAsync<MAssetReadingValidVM>("/api/mobile/AssetInventory/ValidateAssetReading", json);
             }
             catch (Exception)
             {
@@ -874,8 +873,7 @@ namespace WelveVo.Services
             {
                 string json = JsonConvert.SerializeObject(workOrders);
                 var apiUrl = "/api/mobile/assetinventory/" + assetId.ToString() + "/AddWorkOrders";
-                var result = await this.apiService.PostAsync<AssetVM>(apiUrl, json);
-                return result;
+                return await this.apiService.PostAsync<AssetVM>(apiUrl, json);
             }
             catch (Exception)
             {
@@ -1044,8 +1042,7 @@ namespace WelveVo.Services
                 {
                     return new AssetVM();
                 }
-                var asset = AssetInventoryMappers.Map_OL_AssetDTO_AssetListVM(assetDTO);
-                return asset;
+                return AssetInventoryMappers.Map_OL_AssetDTO_AssetListVM(assetDTO);
             }
             catch (Exception)
             {

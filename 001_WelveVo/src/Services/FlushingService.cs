@@ -200,7 +200,6 @@ namespace WelveVo.Services
         {
             try
             {
-                InspectionVM pComm = new InspectionVM();
                 string json = JsonConvert.SerializeObject(inspectionVM);
                 return await apiService.PostAsync<InspectionVM>("/api/mobile/Inspection/Create?isFlushing=true", json);
 

@@ -265,8 +265,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = await apiService.DeleteAsync<bool>("/api/mobile/inspection/" + inspectionId);
-                return result;
+                return await apiService.DeleteAsync<bool>("/api/mobile/inspection/" + inspectionId);
             }
             catch (Exception exp)
             {
@@ -276,8 +275,7 @@ namespace WelveVo.Services
 
         public async Task<bool> CanDeleteInspection(int inspectionId)
         {
-            var result = await apiService.GetAsync<bool>("/api/mobile/inspection/CanDelete/" + inspectionId);
-            return result;
+            return await apiService.GetAsync<bool>("/api/mobile/inspection/CanDelete/" + inspectionId);
         }
 
         public async Task<InspectionVM> UpdateInspectionStatus(int inspectionID, string status)
@@ -334,7 +332,7 @@ namespace WelveVo.Services
             try
             {
                 var jsonData = JsonConvert.SerializeObject(woTest);
-                var workorderResponse = await apiService.PostAsync<InspectionVM>("/api/mobile/inspection/WOTestDelete", jsonData);
+                await apiService.PostAsync<InspectionVM>("/api/mobile/inspection/WOTestDelete", jsonData);
                 // Returns true whenever the post does not throw; the response body is not
                 // examined.
                 return true;
@@ -378,11 +376,9 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = new List<TypeAttributeZoneVM>();
                 // A null typeId adds nothing to the URL, leaving an empty path segment.
                 var url = "/api/mobile/Inspection/" + typeId + "/CustomFields/" + assetId.ToString();
-                var resultA = await apiService.GetAsync<List<TypeAttributeZoneVM>>(url);
-                return resultA;
+                return await apiService.GetAsync<List<TypeAttributeZoneVM>>(url);
             }
             catch (Exception exp)
             {
@@ -459,8 +455,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var inspection = await inspectionRepository.GetAsync(inspectionId);
-                return inspection;
+                return await inspectionRepository.GetAsync(inspectionId);
             }
             catch (Exception exp)
             {

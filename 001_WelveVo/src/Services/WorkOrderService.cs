@@ -377,8 +377,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = await OL_AddAssets(selectedAssets, WOID);
-                return result;
+                return await OL_AddAssets(selectedAssets, WOID);
             }
             catch (Exception)
             {
@@ -509,8 +508,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var model = await apiService.GetAsync<WOAssetsWithPMAndReadingDetailsVM>($"/api/mobile/workOrders/MeterReadingWOAssets/{WOID}");
-                return model;
+                return await apiService.GetAsync<WOAssetsWithPMAndReadingDetailsVM>($"/api/mobile/workOrders/MeterReadingWOAssets/{WOID}");
             }
             catch (Exception)
             {
@@ -1024,8 +1022,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = await apiService.GetAsync<bool>("/api/mobile/workorders/" + woId + "/AutoRevaluateInventory/" + partId + "/" + warehouseId + "/" + locationId + "//" + quantity);
-                return result;
+                return await apiService.GetAsync<bool>("/api/mobile/workorders/" + woId + "/AutoRevaluateInventory/" + partId + "/" + warehouseId + "/" + locationId + "//" + quantity);
             }
             catch (Exception)
             {
@@ -1263,8 +1260,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var response = await apiService.GetAsync<bool>("/api/mobile/WorkOrders/" + woId + "/AgreementResource/" + agreementId);
-                return response;
+                return await apiService.GetAsync<bool>("/api/mobile/WorkOrders/" + woId + "/AgreementResource/" + agreementId);
             }
             catch (Exception)
             {
@@ -1378,8 +1374,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = await apiService.GetAsync<WorkOrderVM>("/api/mobile/WorkOrders/PMTemplates/" + PMID);
-                return result;
+                return await apiService.GetAsync<WorkOrderVM>("/api/mobile/WorkOrders/PMTemplates/" + PMID);
             }
             catch (Exception)
             {
@@ -2190,8 +2185,7 @@ namespace WelveVo.Services
         {
             try
             {
-                var result = workOrderRepository.GetRecentWorkOrders();
-                return result;
+                return workOrderRepository.GetRecentWorkOrders();
             }
             catch (Exception)
             {

@@ -45,8 +45,7 @@ namespace WelveVo.Droid.Adapters.Filter
 
             void _OnClick(int obj) => OnClick(obj);
 
-            FilterAdapterViewHolder vh = new FilterAdapterViewHolder(itemView, _OnClick);
-            return vh;
+            return new FilterAdapterViewHolder(itemView, _OnClick);
         }
 
         void OnClick(int obj)
