@@ -290,12 +290,12 @@ namespace WelveVo.Droid
         private string[] disableStatusList = new string[] { "close", "cancel" };
         private bool canEdit = true;
         bool isUserAllowed;
-        public InspectionPagesAdapter(Android.Support.V4.App.FragmentManager fm, Models.Inspection.InspectionVM _serviceRequestVM, int nOfTabs, bool isUserAllowed) : base(fm)
+        public InspectionPagesAdapter(Android.Support.V4.App.FragmentManager fm, Models.Inspection.InspectionVM _inspectionVM, int nOfTabs, bool isUserAllowed) : base(fm)
         {
             // get the number of tabs from constructor
             this.isUserAllowed = isUserAllowed;
             this.nOfTabs = nOfTabs;
-            inspectionVM = _serviceRequestVM;
+            inspectionVM = _inspectionVM;
             // InspectionStatus must be non-null here, or ToLower throws while the adapter is
             // built.
             canEdit = !disableStatusList.Contains(inspectionVM.InspectionStatus.ToLower());
