@@ -79,8 +79,11 @@ namespace WelveVo.Tests.Jobs
             var order = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.WorkOrder.WorkOrderVM>(Newtonsoft.Json.JsonConvert.SerializeObject(template));
             order.WOID = 0; order.SRID = null; order.WONumber = "WO-7001"; order.WODescription = "Made offline";
             order.WorkOrderAssets.Clear(); order.WorkOrderResource.Clear(); order.WorkOrderMiscCost.Clear();
+            var fromRequest = Newtonsoft.Json.JsonConvert.DeserializeObject<Models.WorkOrder.WorkOrderVM>(Newtonsoft.Json.JsonConvert.SerializeObject(order));
+            fromRequest.SRID = 1001; fromRequest.WODescription = "Made offline from SR-1001";
             var made = Off(() => Services.WorkOrderService.Instance.CreateWorkOrder(order));
             Off(() => Services.WorkOrderService.Instance.CreateWOMiscCost(new Models.WorkOrder.MiscCostVM { EntityID = made.WOID, Description = "Barricade hire", MiscUnits = 2, MiscUnitCost = 40, MiscTotalCost = 80, PurchaseDate = DateTime.Today }));
+            Off(() => Services.WorkOrderService.Instance.CreateWorkOrder(fromRequest));
             var srs = Services.ServiceRequestService.Instance;
             var request = Off(() => srs.GetServiceRequest(1005, false));
             request.SRDescription = "Leak reported again offline";
@@ -97,6 +100,8 @@ namespace WelveVo.Tests.Jobs
             var created = server.Store.WorkOrders.Single(w => w.WODescription == "Made offline");
             Assert.NotEqual(0, created.WOID);
             Assert.Equal(80, created.WorkOrderMiscCost.Single().MiscTotalCost);
+            Assert.Equal(1001, server.Store.WorkOrders.Single(w => w.WODescription == "Made offline from SR-1001").SRID);
+            Assert.Equal("SR-1001", server.Store.ServiceRequests.Single(r => r.SRID == 1001).SRNumber);
             var synced = server.Store.ServiceRequests.Single(r => r.SRID == 1005);
             Assert.Equal("Leak reported again offline", synced.SRDescription);
             Assert.Contains(synced.SRResource, r => r.ResourceID == 101 && r.Units == 3);
