@@ -1021,7 +1021,7 @@ namespace WelveVo.Droid
             try
             {
 
-                // 210 is the request code used by the add-asset button, and -1 is the OK result.
+                // 210 is the request code used by the add-asset button.
                 // A successful add does not run the filter-apply block below.
                 if (requestCode == 210 && resultCode == (int)Result.Ok && data != null)
                 {

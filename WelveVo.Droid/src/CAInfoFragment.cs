@@ -228,8 +228,6 @@ namespace WelveVo.Droid
 		{
 			try
 			{
-				// Icon colors are raw resource ids rather than Resource.Color constants, so they
-				// depend on the generated resource numbering.
 				AndroidHelper.FontIcons.SetDrawableLeftIcon(Activity, txtAssetAddress,
 					Resource.String.material_location, Resource.Color.info_icon_gray, 16, "quarevik.ttf");
 

@@ -538,7 +538,7 @@ namespace WelveVo.Droid
                 ProgressBarLoader.Dismiss(progress);
                 string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
                 // The error dialog is given a retry action that runs the whole save again.
-                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"), ex.GetType().ToString(), async () => { await Task.CompletedTask; CreateUpdateCAAsync(); });
+                DialogAlert.Show(this, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"), ex.GetType().ToString(), () => CreateUpdateCAAsync());
                 isValid = false;
             }
 

@@ -390,10 +390,9 @@ namespace WelveVo.Droid
                     if (addResult.IsCompletedSuccessfully)
                     {
                         await ApplyEditAsync();
-                        // Reloading changes the attachment positions, so imageBytes is cleared
-                        // here.
+                        // Reloading changes the attachment positions, and imageBytes is not
+                        // cleared here.
                         await LoadAttachments();
-                        imageBytes.Clear();
                     }
                 }
             }
@@ -419,7 +418,6 @@ namespace WelveVo.Droid
                     {
                         await ApplyEditAsync();
                         await LoadAttachments();
-                        imageBytes.Clear();
                         return true;
                     }
                 }

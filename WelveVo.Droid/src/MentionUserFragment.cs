@@ -134,15 +134,13 @@ namespace WelveVo.Droid
                 {
                     try
                     {
-                        // The query is read from e.Query. An
-                        // empty query leaves the list as it is.
+                        // An empty query leaves the list as it is.
                         if (!string.IsNullOrEmpty(e.Query) && listView.Adapter != null)
                         {
                             // The snapshot is taken on the first submit only, so it keeps the full
                             // list; a second search still narrows the result already filtered.
                             if (tempEmp.Count == 0)
                             {
-                                tempEmp.Clear();
                                 tempEmp.AddRange(employeeList);
                             }
                             // Matches a prefix of the first or last space-separated word, ignoring

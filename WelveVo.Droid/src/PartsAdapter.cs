@@ -257,9 +257,6 @@ namespace WelveVo.Droid
         public PartsAdapterViewHolder(View itemview, Action<int> listener, Action<int> longClickListener)
             : base(itemview)
         {
-            // Some views are looked up by literal ids instead of Resource.Id constants. These must
-            // stay in step with the generated resource ids, or FindViewById returns null and the
-            // next line throws.
             Txt_More = itemview.FindViewById<TextView>(Resource.Id.txt_more);
             Txt_More.Background = new FontDrawable(itemview.Context, QuarevikFont.Quarevik_Chevron_Right2,
                                               Color.Gray, 9, "quarevik.ttf");

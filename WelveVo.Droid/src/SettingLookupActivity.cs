@@ -216,8 +216,7 @@ namespace WelveVo.Droid
             catch (Exception ex)
             {
                 Config.MasterLookups = previousLookups;
-                if (progress != null)
-                    ProgressBarLoader.Dismiss(progress);
+                ProgressBarLoader.Dismiss(progress);
                 string msg = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(this, msg, QuarevikAMCaption.Get(QuarevikAMCaption.KEY_COMMON, QuarevikAMCaption.KEY_COMMON_TITLE_ERROR));
             }
