@@ -11,6 +11,7 @@ using Microsoft.AppCenter.Analytics;
 using Microsoft.AppCenter.Crashes;
 using WelveVo.Helpers;
 using WelveVo.Mappers;
+using Newtonsoft.Json;
 using WelveVo.Models.AssetInventory;
 
 namespace WelveVo.Droid
@@ -32,10 +33,18 @@ namespace WelveVo.Droid
 		public AssetChildFragment(AssetVM _asset)
 		{
 			asset = _asset;
+			var args = new Bundle();
+			args.PutString("asset", JsonConvert.SerializeObject(_asset));
+			Arguments = args;
 		}
 		public override void OnCreate(Bundle savedInstanceState)
 		{
 			base.OnCreate(savedInstanceState);
+			// A fragment recreated by Android takes its asset back from its arguments.
+			if (asset == null && Arguments != null)
+			{
+				asset = JsonConvert.DeserializeObject<AssetVM>(Arguments.GetString("asset"));
+			}
 		}
 		public override View OnCreateView(LayoutInflater inflater, ViewGroup container, Bundle savedInstanceState)
 		{

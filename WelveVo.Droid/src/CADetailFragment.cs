@@ -103,14 +103,20 @@ namespace WelveVo.Droid
 
         #region Constructors
         /// <summary>
-        /// The constructor takes an argument, so Android cannot recreate this fragment by itself,
-        /// and the ID is not saved in a Bundle.
+        /// Android recreates this fragment through the parameterless constructor; the ID is kept
+        /// in its arguments.
         /// </summary>
-        public CADetailFragment(int _AssessmentID)
+        public CADetailFragment()
         {
-            assessmentID = _AssessmentID;
             assessmentService = ConditionAssessmentService.Instance;
             lookupService = LookupService.Instance;
+        }
+        public CADetailFragment(int _AssessmentID) : this()
+        {
+            assessmentID = _AssessmentID;
+            var args = new Bundle();
+            args.PutInt("assessmentID", _AssessmentID);
+            Arguments = args;
         }
         #endregion
 
@@ -118,6 +124,10 @@ namespace WelveVo.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+            {
+                assessmentID = Arguments.GetInt("assessmentID", assessmentID);
+            }
             // Without this flag, Android would not call OnCreateOptionsMenu or
             // OnPrepareOptionsMenu for this fragment.
             HasOptionsMenu = true;
@@ -303,10 +313,8 @@ namespace WelveVo.Droid
                 #region MenuItemCustom
                 caReopen.SetVisible(false);
 
-                // The delete item starts out shown only when online. In the online branch, the
-                // permission check below replaces this setting for assessments that are not
-                // closed.
-                menu.FindItem(Resource.Id.action_delete).SetVisible(!Config.IS_OFFLINE);
+                // The delete item is shown only when online and the user may delete.
+                menu.FindItem(Resource.Id.action_delete).SetVisible(!Config.IS_OFFLINE && WelveVo.Helpers.QuarevikAMPermission.IsUserAllowed("ConditionAssesment", Config.ACTION_DELETE));
                 if (!Config.IS_OFFLINE)
                 {
                     // The close comparison ignores case. CAStatus must not be null here, or the
@@ -495,9 +503,8 @@ namespace WelveVo.Droid
         }
 
         /// <summary>
-        /// async void: UpdateView does not wait for this method, and the rethrow below is not
-        /// caught by UpdateView's handler. The lookups must be fetched before GetOptions returns
-        /// the status list.
+        /// async void: UpdateView does not wait for this method, so its own handler shows any
+        /// error. The lookups must be fetched before GetOptions returns the status list.
         /// </summary>
         private async void InitAssessmentStatus()
         {
@@ -533,8 +540,8 @@ namespace WelveVo.Droid
 
 
                 // Close and cancel both hide the floating menu and clear isEnable, so comments and
-                // attachments cannot be added in either state. This check runs after the block
-                // above, so it overrides the fabMain visibility set there.
+                // attachments cannot be added in either state. Otherwise both follow the modify
+                // permission, as in the block above.
                 var testCompleted = new string[] { "close", "cancel" };
 
                 if (testCompleted.Contains(assessmentVM.CAStatus.ToLower()))
@@ -545,7 +552,7 @@ namespace WelveVo.Droid
                 else
                 {
                     isEnable = isUserAllowed;
-                    fabMain.Visibility = ViewStates.Visible;
+                    fabMain.Visibility = isUserAllowed ? ViewStates.Visible : ViewStates.Gone;
                 }
                 // Fills the spinner and selects the current status. This selection raises
                 // ItemSelected, which the statusTouch counter is there to skip.
@@ -559,7 +566,8 @@ namespace WelveVo.Droid
             }
             catch (Exception ex)
             {
-                throw ex;
+                string msg = QuarevikAMExceptionHelper.Handle(ex);
+                DialogAlert.Show(Activity, msg, QuarevikAMCaption.Get("Common", "TitleError"), null, null);
             }
         }
         private void AddNewWOToCA()

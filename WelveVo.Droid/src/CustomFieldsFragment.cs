@@ -34,6 +34,14 @@ namespace WelveVo.Droid
         MultiSelectUDFPicker picker;
 
         /// <summary>
+        /// Used by Android when it recreates the fragment: no fields are known then, and the
+        /// screen that holds it adds its own again.
+        /// </summary>
+        public CustomFieldsFragment() : this(new List<CustomFieldVM>(), false)
+        {
+        }
+
+        /// <summary>
         /// When _isAddNew is true, the fields are being entered for a new record. When it is false,
         /// an existing record is being viewed or edited. The fields list is kept by reference, and
         /// later edits write into its items.

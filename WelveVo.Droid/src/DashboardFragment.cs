@@ -281,6 +281,8 @@ namespace WelveVo.Droid
                 myWoN = myWos.New;
                 myWoA = myWos.Active;
                 myWoC = myWos.Closed;
+                // woActiveStatus is saved here so that the "Active" filter is built from it.
+                woActiveStatus = myWos.woActiveStatus;
             }
             // The New count is enabled only when the user may view work orders and the count is
             // above zero.

@@ -312,16 +312,14 @@ namespace WelveVo.Droid
                 inspectionMap = menu.FindItem(Resource.Id.action_wmap);
                 insReopen = menu.FindItem(Resource.Id.action_reopeninspection);
                 insReopen.SetVisible(false);
-                // Delete is hidden offline; when online and not closed it is narrowed further
-                // below to users with delete rights.
-                menu.FindItem(Resource.Id.action_deleteinspection).SetVisible(!Config.IS_OFFLINE);
+                // Delete is shown only online, to users with delete rights.
+                menu.FindItem(Resource.Id.action_deleteinspection).SetVisible(!Config.IS_OFFLINE && QuarevikAMPermission.IsUserAllowed("Inspection", Config.ACTION_DELETE));
                 // Before LoadInspection finishes, inspectionVM is null, so only the info item is
                 // hidden; LoadInspection then invalidates the menu so this runs again with data.
                 if (!Config.IS_OFFLINE && inspectionVM != null)
                 {
                     // Comparison is lower-cased, so "Close" and "CLOSE" both count as closed; a
-                    // closed inspection offers Reopen instead of info, add work order and the
-                    // status-dependent delete rule.
+                    // closed inspection offers Reopen instead of info and add work order.
                     if (inspectionVM.InspectionStatus.ToLower().Equals("close"))
                     {
                         inspectionItemInfo.SetVisible(false);
@@ -339,8 +337,7 @@ namespace WelveVo.Droid
                         .SetVisible(
                         QuarevikAMPermission.IsUserAllowed("WorkOrder", Config.ACTION_ADD) &&
                         QuarevikAMPermission.IsUserAllowed("Inspection", Config.ACTION_MODIFY));
-                        // Overrides the offline-based visibility set above with the delete
-                        // permission.
+                        // The same delete permission as above.
                         menu.FindItem(Resource.Id.action_deleteinspection).SetVisible(QuarevikAMPermission.IsUserAllowed("Inspection", Config.ACTION_DELETE));
                         FontIcons.SetMenuIcon(Context, inspectionItemInfo, Resource.String.md_info_outline, Resource.Color.colorPrimary, 24);
                     }
@@ -710,59 +707,66 @@ namespace WelveVo.Droid
 
         /// <summary>
         /// async void: callers such as UpdateView return before the lookups are fetched and the
-        /// spinner is filled, and exceptions here are not caught by their try blocks.
+        /// spinner is filled, so its own handler shows any error.
         /// </summary>
         private async void InitInspectionStatus()
         {
-            await this.lookupService.FetchMasterLookups(false, new string[] { "InspectionStatus" });
-            // A closed inspection locks the status spinner and hides its arrow for every user;
-            // open inspections fall through to the permission check below.
-            if (new string[] { "close" }.Contains(inspectionVM.InspectionStatus.ToLower()))
+            try
             {
-                INSPECTIONStatus = this.lookupService.GetOptions("InspectionStatus").ToList();
-                spnInspectionStatus.Enabled = false;
-                txtArrow.Visibility = ViewStates.Gone;
-            }
-            else
-            {
-                INSPECTIONStatus = this.lookupService.GetOptions("InspectionStatus").ToList();
-                spnInspectionStatus.Enabled = true;
-                txtArrow.Visibility = ViewStates.Visible;
-
-                if (!isUserAllowed)
+                await this.lookupService.FetchMasterLookups(false, new string[] { "InspectionStatus" });
+                // A closed inspection locks the status spinner and hides its arrow for every user;
+                // open inspections fall through to the permission check below.
+                if (new string[] { "close" }.Contains(inspectionVM.InspectionStatus.ToLower()))
                 {
-                    fabMain.Visibility = ViewStates.Gone;
+                    INSPECTIONStatus = this.lookupService.GetOptions("InspectionStatus").ToList();
                     spnInspectionStatus.Enabled = false;
+                    txtArrow.Visibility = ViewStates.Gone;
                 }
                 else
                 {
-                    fabMain.Visibility = ViewStates.Visible;
+                    INSPECTIONStatus = this.lookupService.GetOptions("InspectionStatus").ToList();
                     spnInspectionStatus.Enabled = true;
+                    txtArrow.Visibility = ViewStates.Visible;
+
+                    if (!isUserAllowed)
+                    {
+                        fabMain.Visibility = ViewStates.Gone;
+                        spnInspectionStatus.Enabled = false;
+                    }
+                    else
+                    {
+                        fabMain.Visibility = ViewStates.Visible;
+                        spnInspectionStatus.Enabled = true;
+                    }
                 }
+                // Close and cancel hide the edit button; any other status leaves it to the modify
+                // permission, as in the branch above.
+                if (new string[] { "close", "cancel" }.Contains(inspectionVM.InspectionStatus.ToLower()))
+                {
+                    isEnable = false;
+                    fabMain.Visibility = ViewStates.Gone;
+                }
+                else
+                {
+                    isEnable = true;
+                    fabMain.Visibility = isUserAllowed ? ViewStates.Visible : ViewStates.Gone;
+                }
+
+                // Rebinding the picker here selects the current status, which is why the first
+                // ItemSelected after loading is discarded in Spinner_ItemSelected.
+                new AndroidPickerView(Activity)
+                    .SetStatusPicker(spnInspectionStatus, INSPECTIONStatus, inspectionVM.InspectionStatus);
+
+                CustomColor.SetRoundedTextView(Activity, txtStatusColor, ShapeType.Rectangle, 20f, inspectionVM.InspectionStatusColor, Resource.Color.colorWhite, 0);
+                CustomColor.SpinnerPopupBg(Activity, spnInspectionStatus, ShapeType.Rectangle, 20f, Resource.Color.colorWhite, Resource.Color.colorPrimary, 0);
+
+                ((AppCompatActivity)Activity).InvalidateOptionsMenu();
             }
-            // This runs after the permission branch and overrides its fabMain visibility, so a
-            // user without modify rights still gets the edit button back on any status other than
-            // close or cancel.
-            if (new string[] { "close", "cancel" }.Contains(inspectionVM.InspectionStatus.ToLower()))
+            catch (Exception exception)
             {
-                isEnable = false;
-                fabMain.Visibility = ViewStates.Gone;
+                var message = QuarevikAMExceptionHelper.Handle(exception);
+                DialogAlert.Show(Activity, message, QuarevikAMCaption.Get("Common", "TitleError"));
             }
-            else
-            {
-                isEnable = true;
-                fabMain.Visibility = ViewStates.Visible;
-            }
-
-            // Rebinding the picker here selects the current status, which is why the first
-            // ItemSelected after loading is discarded in Spinner_ItemSelected.
-            new AndroidPickerView(Activity)
-                .SetStatusPicker(spnInspectionStatus, INSPECTIONStatus, inspectionVM.InspectionStatus);
-
-            CustomColor.SetRoundedTextView(Activity, txtStatusColor, ShapeType.Rectangle, 20f, inspectionVM.InspectionStatusColor, Resource.Color.colorWhite, 0);
-            CustomColor.SpinnerPopupBg(Activity, spnInspectionStatus, ShapeType.Rectangle, 20f, Resource.Color.colorWhite, Resource.Color.colorPrimary, 0);
-
-            ((AppCompatActivity)Activity).InvalidateOptionsMenu();
         }
         public void OnClick(View v)
         {

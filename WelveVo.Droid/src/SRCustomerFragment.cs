@@ -412,7 +412,7 @@ namespace WelveVo.Droid
         }
 
         /// <summary>
-        /// When the view has not been created yet, nothing is stored, including canEdit. The list
+        /// The request and canEdit are stored at once, and drawn when the view exists. The list
         /// is not refreshed from serviceRequestVM here, so SetData keeps drawing the current
         /// srCustomers.
         /// </summary>
@@ -420,10 +420,10 @@ namespace WelveVo.Droid
         {
             try
             {
+                this.canEdit = canEdit;
+                this.serviceRequestVM = serviceRequestVM;
                 if (View != null)
                 {
-                    this.canEdit = canEdit;
-                    this.serviceRequestVM = serviceRequestVM;
                     SetData();
 
                 }

@@ -94,12 +94,12 @@ namespace WelveVo.Droid
         internal void UpdateSR(ServiceRequestVM serviceRequestVM, bool canEdit) {
             try
             {
-                // Changes are applied only once the view exists. Calls made before OnCreateView
-                // are dropped, and the constructor values are used instead.
+                // The values are kept at once and shown once the view exists; OnCreateView
+                // draws them otherwise.
+                this.canEdit = canEdit;
+                this.serviceRequestVM = serviceRequestVM;
                 if (this.View != null)
                 {
-                    this.canEdit = canEdit;
-                    this.serviceRequestVM = serviceRequestVM;
                     this.UpdateSRInfo();
                 }
             }

@@ -74,12 +74,12 @@ namespace WelveVo.Droid
         {
             try
             {
-                // Before OnCreateView runs, the view fields are unset, so the call is dropped and
-                // the passed request and edit flag are not stored.
+                // Before OnCreateView runs, the view fields are unset, so only the passed request
+                // and edit flag are stored; OnCreateView draws them.
+                this.canEdit = canEdit;
+                this.serviceRequestVM = serviceRequestVM;
                 if (View != null)
                 {
-                    this.canEdit = canEdit;
-                    this.serviceRequestVM = serviceRequestVM;
                     SetData();
                 }
             }

@@ -75,18 +75,17 @@ namespace WelveVo.Droid
         }
 
         /// <summary>
-        /// Only applied once the view exists. Before that, the call is ignored and the fields are
-        /// not updated, so OnCreateView renders with the values from the constructor or an earlier
-        /// accepted call.
+        /// The request and edit state are kept at once; the view shows them now if it exists, or
+        /// when OnCreateView runs.
         /// </summary>
         internal void UpdateSR(ServiceRequestVM serviceRequestVM, bool canEdit)
         {
             try
             {
+                this.canEdit = canEdit;
+                this.serviceRequestVM = serviceRequestVM;
                 if (View != null)
                 {
-                    this.canEdit = canEdit;
-                    this.serviceRequestVM = serviceRequestVM;
                     SetData();
                 }
             }

@@ -167,10 +167,10 @@ namespace WelveVo.Droid
         {
             try
             {
+                this.canEdit = canEdit;
+                serviceRequest = serviceRequestVM;
                 if (View != null)
                 {
-                    this.canEdit = canEdit;
-                    serviceRequest = serviceRequestVM;
                     SetData();
                 }
             }

@@ -249,11 +249,11 @@ namespace WelveVo.Droid
         {
             try
             {
-                // Skips the update when the view is not created yet, and the new data is not kept
-                // in that case; the fragment shows whatever data it was built with.
+                // The new data is kept at once; the views are updated only once they exist, and
+                // OnCreateView draws it otherwise.
+                this.serviceRequestVM = serviceRequestVM;
                 if (View != null)
                 {
-                    this.serviceRequestVM = serviceRequestVM;
                     // Views are initialised only for permitted users, so updating without
                     // permission would touch null views.
                     if (isUserAllowedWO)

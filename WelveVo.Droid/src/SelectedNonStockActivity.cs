@@ -112,16 +112,16 @@ namespace WelveVo.Droid
                                 var model = adapter.selectedList.ElementAt(i);                    
                                 MaterialResourceVM materialResourceVM = new MaterialResourceVM();                    
                                 materialResourceVM.IsNonStockPart = true;
-                                // The i-th entry of selectedList is paired with the i-th child
-                                // view, so values are read by position; if matView is still null
-                                // the part is sent with no cost or units set.
-                                var matView = recyclerView.GetChildAt(i);
+                                // The i-th entry of selectedList is the row at adapter
+                                // position i, so values are read from that row's view.
+                                var matView = recyclerView.GetLayoutManager().FindViewByPosition(i);
                                 if (matView == null)
                                 {
-                                    // GetChildAt indexes only the attached children, while
-                                    // FindViewByPosition looks up by adapter position; either can
-                                    // return null for a row scrolled out of view.
-                                    matView = recyclerView.GetLayoutManager().FindViewByPosition(i);
+                                    // A row scrolled out of view has no view, so one is bound
+                                    // for it from the values the adapter keeps for the part.
+                                    var holder = adapter.OnCreateViewHolder(recyclerView, 0);
+                                    adapter.OnBindViewHolder(holder, i);
+                                    matView = holder.ItemView;
                                 }
                                 materialResourceVM.WOID = entityId;
                                 materialResourceVM.NSPartNumber = model.PartNumber;

@@ -72,10 +72,10 @@ namespace WelveVo.Droid
             {
                 if (!string.IsNullOrWhiteSpace(ETEstUnits.Text))
                 {
-                    // double.Parse uses the current culture and throws on text it cannot read,
-                    // such as a lone "-" or ".", so a bad value typed in the box makes this click
-                    // fail.
-                    var change = double.Parse(ETEstUnits.Text);
+                    // The text is read in the current culture; text it cannot read, such as a
+                    // lone "-" or ".", counts as 0.
+                    double change;
+                    double.TryParse(ETEstUnits.Text, out change);
                     change++;
                     ChangePartValue objChange = new ChangePartValue();
                     objChange.key = "ETEstUnits";
@@ -83,7 +83,7 @@ namespace WelveVo.Droid
                     // is recycled the report still points to the row now shown.
                     objChange.position = this.LayoutPosition;
                     // "N2" gives two decimals with group separators in the current culture, e.g.
-                    // 1234.5 + 1 becomes "1,235.50". Under an en-US culture, double.Parse reads
+                    // 1234.5 + 1 becomes "1,235.50". Under an en-US culture, TryParse reads
                     // that back as 1235.5 on the next click.
                     objChange.value = change.ToString("N2");
                     EstUnitChange(objChange);
@@ -94,7 +94,8 @@ namespace WelveVo.Droid
             {
                 if (!string.IsNullOrWhiteSpace(ETActUnits.Text))
                 {
-                    var change = double.Parse(ETActUnits.Text);
+                    double change;
+                    double.TryParse(ETActUnits.Text, out change);
                     change++;
                     ChangePartValue objChange = new ChangePartValue();
                     objChange.key = "ETActUnits";
@@ -108,7 +109,8 @@ namespace WelveVo.Droid
             {
                 if (!string.IsNullOrWhiteSpace(ETEstUnits.Text))
                 {
-                    var change = double.Parse(ETEstUnits.Text);
+                    double change;
+                    double.TryParse(ETEstUnits.Text, out change);
                     // Nothing stops the value from going below zero: 0.00 becomes "-1.00".
                     change--;
                     ChangePartValue objChange = new ChangePartValue();
@@ -123,7 +125,8 @@ namespace WelveVo.Droid
             {
                 if (!string.IsNullOrWhiteSpace(ETActUnits.Text))
                 {
-                    var change = double.Parse(ETActUnits.Text);
+                    double change;
+                    double.TryParse(ETActUnits.Text, out change);
                     change--;
                     ChangePartValue objChange = new ChangePartValue();
                     objChange.key = "ETActUnits";

@@ -554,7 +554,8 @@ namespace WelveVo.Droid
                 }
                 await RefreshList();
                 // The query is passed to the server only during this refresh. Clearing it
-                // afterwards means a later plain refresh or page load is not narrowed by it.
+                // afterwards means a later plain refresh is not narrowed by it again; offline,
+                // a page load takes it from the search box.
                 searchFilter = string.Empty;
             }
             catch (Exception ex)
@@ -627,9 +628,9 @@ namespace WelveVo.Droid
                     // requests page 2.
                     dataSourceRequest.Page += 1;
                     dataSourceRequest.PageSize = 35;
-                    // The search text passed here is empty, so appended pages are fetched without
-                    // the query string; the user-id flag is the one used for page 1.
-                    woListMaster = await workOrderService.FetchPagedWorkOrders(dataSourceRequest, sortBy, sortOrder,"", isListUserIdRestricted);
+                    // Online, the search is already a filter in dataSourceRequest; offline it is
+                    // passed again from the search box. The user-id flag is the one used for page 1.
+                    woListMaster = await workOrderService.FetchPagedWorkOrders(dataSourceRequest, sortBy, sortOrder, Config.IS_OFFLINE && isSearchFilterApplied ? searchView.Query.Replace(" ", string.Empty) : "", isListUserIdRestricted);
                     List<WorkOrderListVM> data = woListMaster.Data as List<WorkOrderListVM>;
                     workOrders.AddRange(data);
                     if (workOrders.Count > 0)

@@ -31,9 +31,8 @@ namespace WelveVo.CustomValidator
             // something was entered.
             if (validationRules.FieldType == "Date")
             {
-                // With no format the value is parsed with invariant culture; with any format it
-                // falls back to the device's current culture, and the format text itself is never
-                // applied.
+                // With no format the value is parsed with invariant culture; with a format it
+                // must match that format exactly.
                 if (string.IsNullOrEmpty(format))
                 {
                     RuleFor(propertyExpression).Must(x => x == null || x.ToString() == "" || CheckValidDate(x.ToString()))
@@ -41,7 +40,7 @@ namespace WelveVo.CustomValidator
                 }
                 else
                 {
-                    RuleFor(propertyExpression).Must(x => x == null || x.ToString() == "" || CheckValidDateFromFormat(x.ToString()))
+                    RuleFor(propertyExpression).Must(x => x == null || x.ToString() == "" || CheckValidDateFromFormat(x.ToString(), format))
                     .WithMessage("Enter a valid " + validationRules.Caption);
                 }
             }
@@ -63,10 +62,10 @@ namespace WelveVo.CustomValidator
 
         }
 
-        bool CheckValidDateFromFormat(string value)
+        bool CheckValidDateFromFormat(string value, string format)
         {
             DateTime result;
-            return DateTime.TryParse(value, out result);
+            return DateTime.TryParseExact(value, format, CultureInfo.InvariantCulture, DateTimeStyles.None, out result);
         }
         bool CheckValidDate(string value)
         {

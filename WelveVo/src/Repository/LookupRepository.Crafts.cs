@@ -85,7 +85,7 @@ namespace WelveVo.Repository
             // mixes domains.
             var resourceRoles = await sqlDatabase.Table<ResourceRoleDTO>().Where(t => t.ResourceType == resource).Where(t => t.DomainID == domainID)
                 .ToListAsync();
-            var map = resourceRoles.Select(res => LookupMappers.Map_ResourceRoleDTO_TreeVM(res, resource));
+            var map = resourceRoles.Select(res => LookupMappers.Map_ResourceRoleDTO_TreeVM(res, resource)).ToList();
 
             foreach (var role in map)
             {
@@ -97,28 +97,27 @@ namespace WelveVo.Repository
 
                 //root department
                 var parentRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == null && r.ResourceRoleID == role.id);
-                // A role with no parent is a root. It is added to roots at most once, and then the
-                // loop moves to the next role.
+                // A role with no parent is a root. It is added to roots at most once, and its
+                // children are attached below like any other role's.
                 if (parentRole != null)
                 {
                     var parent = map.FirstOrDefault(n => n.id == parentRole.ResourceRoleID);
                     if (parent != null && !roots.Items.Contains(parent))
                     {
                         roots.Items.Add(parent);
-                        continue;
                     }
                 }
 
                 var parentItem = map.FirstOrDefault(n => n.id == role.id);
                 if (parentItem == null)
                     continue;
-                // If no role names this one as its parent, fall back to the role itself.
-                var childrenRole = resourceRoles.FirstOrDefault(r => r.ParentRoleID == parentItem.id) ?? resourceRoles.FirstOrDefault(r => r.ResourceRoleID == role.id);
-                if (childrenRole == null)
-                    continue;
-                var children = map.FirstOrDefault(n => n.id == childrenRole.ResourceRoleID);
-                if (children != null)
-                    parentItem.Items.Add(children);
+                // Every role that names this one as its parent is attached as its child.
+                foreach (var childrenRole in resourceRoles.Where(r => r.ParentRoleID == parentItem.id))
+                {
+                    var children = map.FirstOrDefault(n => n.id == childrenRole.ResourceRoleID);
+                    if (children != null)
+                        parentItem.Items.Add(children);
+                }
             }
             // Only the first root is returned. The result is null when no parentless role was
             // found.

@@ -251,9 +251,8 @@ namespace WelveVo.Repository
             try
             {
                 var result = await sqlDatabase.Table<ViewCaptionDTO>().Where(e => e.Module == moduleName && e.Label == field).FirstOrDefaultAsync();
-                // Throws NullReferenceException when no caption row matches, so callers must only
-                // ask for labels that exist.
-                return result.Caption;
+                // With no caption row for the label the caption is empty.
+                return result?.Caption ?? string.Empty;
             }
             catch (Exception e)
             {

@@ -365,9 +365,9 @@ namespace WelveVo.Repository
                 Expression<Func<QueueDTO, bool>> exp = null;
                 // Cross-type pairs are added by process type and status, without checking
                 // EntityID. For a service request add, only pending WO_FROM_SR work order items
-                // whose payload holds the temporary SRID are added; otherwise every pending
-                // WO_FROM_SR or WO_FROM_INS item of the paired type gets the new IDs written into
-                // its payload.
+                // whose payload holds the temporary SRID are added, and for a work order only
+                // the pending WO_FROM_INS items whose WOIds hold its temporary ID; a work order's
+                // WO_FROM_SR sync adds every pending WO_FROM_SR service request item.
                 if (item.EntityType == EntityType.ServiceRequest && item.ProcessType == ProcessType.ADD)
                 {
                     string srKeyComma = "\"SRID\":" + item.TempID + ",";
@@ -392,9 +392,11 @@ namespace WelveVo.Repository
                 {
                     Expression<Func<QueueDTO, bool>> exp1 = null;
 
+                    string woKey = "\"WOIds\":[" + item.TempID + "]";
                     exp1 = a => a.ProcessType == ProcessType.WO_FROM_INS
                                 && a.EntityType == EntityType.Inspection
-                                && a.Status == Status.Pending;
+                                && a.Status == Status.Pending
+                                && a.APIData.Contains(woKey);
 
                     if (exp1 != null)
                     {
