@@ -192,6 +192,8 @@ namespace WelveVo.Tests.Jobs
             var number = Line(phone.Execute("tap workOrderToolbar"), "row 0:").Split('|')[1].Trim();
 
             Assert.Contains("| " + number + " |", Line(phone.Execute("menu mnuDashboard"), "row 0:"));
+            // The active count's list is filtered by the domain's active statuses.
+            Assert.Contains("- Chip \"Open\"", phone.Execute("tap myWoActive"));
         }
 
         [Theory]

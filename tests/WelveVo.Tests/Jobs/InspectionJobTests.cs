@@ -89,6 +89,41 @@ namespace WelveVo.Tests.Jobs
         }
 
         [Fact]
+        public void DetailsHideDeleteAndTheFloatingMenuWithoutThePermissions()
+        {
+            var inspection = server.Store.Roles["Administrator"]["Inspection"];
+            var assessmentRole = server.Store.Roles["Administrator"]["ConditionAssesment"];
+            var closedInspection = server.Store.Inspections.Single(i => i.InspectionNumber == "INS-502");
+            var assessment = Newtonsoft.Json.JsonConvert.DeserializeObject<WelveVo.Models.ConditionAssessment.ConditionAssessmentVM>(
+                Newtonsoft.Json.JsonConvert.SerializeObject(server.Store.ConditionAssessments.Single(c => c.AssesmentID == 602)));
+            (assessment.AssesmentID, assessment.AssesmentNumber, assessment.DomainID, assessment.CAStatus) = (699, "CA-699", 1, "Open");
+            server.Store.ConditionAssessments.Add(assessment);
+            inspection["Delete"] = inspection["Modify"] = assessmentRole["Delete"] = assessmentRole["Modify"] = false;
+            try
+            {
+                using (var phone = Open("nav_inspection"))
+                {
+                    var closed = phone.Execute("row inspection_list " + RowOf(phone.Screen(), "| INS-502 |"));
+                    Assert.DoesNotContain("action_deleteinspection", Line(closed, "menu:"));
+                    closedInspection.InspectionStatus = "Open";
+                    phone.Execute("back");
+                    Assert.DoesNotContain("fab_main ", phone.Execute("row inspection_list " + RowOf(phone.Screen(), "| INS-502 |")));
+                }
+                using var assessments = Open("nav_condition");
+                Assert.DoesNotContain("fabMain ", assessments.Execute("row scrollView " + RowOf(assessments.Screen(), "| CA-699 |")));
+                assessment.CAStatus = "Close";
+                assessments.Execute("back");
+                Assert.DoesNotContain("action_delete(", Line(assessments.Execute("row scrollView " + RowOf(assessments.Screen(), "| CA-699 |")), "menu:"));
+            }
+            finally
+            {
+                inspection["Delete"] = inspection["Modify"] = assessmentRole["Delete"] = assessmentRole["Modify"] = true;
+                server.Store.ConditionAssessments.Remove(assessment);
+                closedInspection.InspectionStatus = "Close";
+            }
+        }
+
+        [Fact]
         public void BrowsingAssessmentsListsTheDomainsAssessments()
         {
             using var phone = Open("nav_condition");

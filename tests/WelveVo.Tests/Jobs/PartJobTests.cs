@@ -45,6 +45,8 @@ namespace WelveVo.Tests.Jobs
             var picker = phone.Execute("dialog Stock Item");
             phone.Execute("row rVPartsList " + RowOf(picker, "rVPartsList", "P-702"));
             phone.Execute("tap btn_done");
+            phone.Execute("type etestunit -");
+            Assert.DoesNotContain("!!", phone.Execute("tap txtestunitinc"));
             phone.Execute("type etestunit 3");
             phone.Execute("type etActestunit 2");
             var before = Stock(7021).InStock;

@@ -28,6 +28,16 @@ namespace WelveVo.Tests.Library
         }
 
         [Fact]
+        public void ADateRuleWithAFormatTakesOnlyThatFormat()
+        {
+            var validator = new QuarevikValidator<CustomFieldDataVM>();
+            validator.AddValidations(d => d.FieldValue, new EntityCaptionVM { Caption = "Install date", FieldType = "Date" }, "dd/MM/yyyy");
+
+            Assert.True(validator.Validate(new CustomFieldDataVM { FieldValue = "31/12/2026" }).IsValid);
+            Assert.False(validator.Validate(new CustomFieldDataVM { FieldValue = "2026-12-31" }).IsValid);
+        }
+
+        [Fact]
         public void WorkOrderListRowTakesTheAddressText()
         {
             var row = WorkOrderMapper.Map_WorkOrderVM_WorkOrderListVM(new WorkOrderVM { WONumber = "WO-1", Address = new AddressVM { Address = "12 Main St" } });
