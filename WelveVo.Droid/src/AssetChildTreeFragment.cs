@@ -39,11 +39,17 @@ namespace WelveVo.Droid
         private bool fromListView;
         private bool loadFailed;
 
-        public AssetChildTreeFragment(string _selectedTab, TreeVM _parentItem)
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public AssetChildTreeFragment()
+        {
+            assetInventoryService = AssetInventoryService.Instance;
+        }
+        public AssetChildTreeFragment(string _selectedTab, TreeVM _parentItem) : this()
         {
             selectedTab = _selectedTab;
             parentItem = _parentItem;
-            assetInventoryService = AssetInventoryService.Instance;
         }
 
         public override void OnCreate(Bundle savedInstanceState)

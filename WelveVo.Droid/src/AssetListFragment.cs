@@ -62,6 +62,13 @@ namespace WelveVo.Droid
         private FloatingActionButton fab_add_asset;
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its tree filters or
+        /// search.
+        /// </summary>
+        public AssetListFragment() : this(new List<EntityFilter>())
+        {
+        }
+        /// <summary>
         /// The list starts sorted by asset name, ascending. A non-empty search filter makes the
         /// first load a server search.
         /// </summary>
@@ -640,9 +647,9 @@ namespace WelveVo.Droid
                     // The page size must match the 35 used in RefreshList, or Page no longer lines
                     // up with the number of rows already loaded.
                     dataSourceRequest.PageSize = 35;
-                    // Later pages are fetched with an empty search string. Any narrowing comes
-                    // only from dataSourceRequest.
-                    var dsResult = await assetInventoryService.FetchPagedAssets(dataSourceRequest, sortBy, sortOrder, "", false);
+                    // Online, the search is already a filter in dataSourceRequest; offline it is
+                    // passed again from the search box.
+                    var dsResult = await assetInventoryService.FetchPagedAssets(dataSourceRequest, sortBy, sortOrder, Config.IS_OFFLINE ? searchView.Query.Trim() : "", false);
                     if (assetList == null)
                     {
                         assetList = new List<AssetListVM>();

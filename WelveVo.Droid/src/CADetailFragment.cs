@@ -511,6 +511,8 @@ namespace WelveVo.Droid
             try
             {
                 await lookupService.FetchMasterLookups(false, new[] { "CAStatus" });
+                // Detached while the lookups were fetched: nothing is left to draw on.
+                if (Activity == null) return;
                 var listCompleted = new string[] { "close" };
 
                 // A closed assessment locks the spinner and hides the arrow. Any other status
@@ -1063,7 +1065,7 @@ namespace WelveVo.Droid
                 {
                     if (!string.IsNullOrWhiteSpace(data.GetStringExtra("workorder")))
                     {
-                        var progress = ProgressBarLoader.show(this.Activity, "Please wait...");
+                        progress = ProgressBarLoader.show(this.Activity, "Please wait...");
                         var workOrder = JsonConvert.DeserializeObject<WorkOrderListVM>(data.GetStringExtra("workorder"));
                         List<int> woIds = new List<int>();
                         woIds.Add(workOrder.WOID);
@@ -1081,8 +1083,7 @@ namespace WelveVo.Droid
             }
             catch (Exception ex)
             {
-                // The error path closes the field progress, not the local dialog opened above, so
-                // that dialog can stay on screen.
+                // The dialog opened above is the field progress, so the error path closes it.
                 ProgressBarLoader.Dismiss(this.progress);
                 string msg = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(Activity, msg, QuarevikAMCaption.Get("Common", "TitleError"), null, null);

@@ -42,19 +42,25 @@ namespace WelveVo.Droid
 		ConditionAssessmentService conditionAssessmentService;
 
 		/// <summary>
+		/// Android re-creates the fragment through this constructor, without its record.
+		/// </summary>
+		public CADetailListTabFragment()
+		{
+			conditionAssessmentService = ConditionAssessmentService.Instance;
+		}
+		/// <summary>
 		/// All state arrives through this constructor, so a fragment recreated by the system with
 		/// the default constructor would have a null assessmentVM. The _list argument is not
 		/// stored; rows come from assessmentVM.CAAssessmentDetails.
 		/// </summary>
 		public CADetailListTabFragment(Android.App.Activity _context, List<AssessmentDetailVM> _list, ConditionAssessmentVM _conditionAssessmentVM, bool _isAddnew, bool _canEdit, bool _isUserAllowed,
-			bool _enableADEdit = false)
+			bool _enableADEdit = false) : this()
 		{
 			assessmentVM = _conditionAssessmentVM;
 			canEdit = _canEdit;
 			isAddNew = _isAddnew;
 			isUserAllowed = _isUserAllowed;
 			enableADEdit = _enableADEdit;
-			conditionAssessmentService = ConditionAssessmentService.Instance;
 		}
 
 		private RecyclerView recyclerViewCAListDetails;

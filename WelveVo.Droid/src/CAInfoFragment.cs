@@ -39,16 +39,22 @@ namespace WelveVo.Droid
 		TextView lblDept, lblSup, lblLead, lblDesc, lblDivision, lblAddress;
 		TextView editAdress, editdesc, editAssessment;
 		/// <summary>
-		/// canEdit defaults to true in its field declaration but is always overwritten here. All
-		/// state arrives through this constructor, as in the list tab.
+		/// Android re-creates the fragment through this constructor, without its record.
 		/// </summary>
-		public CAInfoFragment(ConditionAssessmentVM assessmentVM, bool canEdit, bool isUserAllowed)
+		public CAInfoFragment()
+		{
+			lookupService = LookupService.Instance;
+			assessmentService = ConditionAssessmentService.Instance;
+		}
+		/// <summary>
+		/// canEdit defaults to true in its field declaration but is always overwritten here. All
+		/// state arrives through this constructor, as in the list tab; a re-created one has none.
+		/// </summary>
+		public CAInfoFragment(ConditionAssessmentVM assessmentVM, bool canEdit, bool isUserAllowed) : this()
 		{
 			this.assessmentVM = assessmentVM;
 			this.canEdit = canEdit;
 			this.isUserAllowed = isUserAllowed;
-			lookupService = LookupService.Instance;
-			assessmentService = ConditionAssessmentService.Instance;
 		}
 
 		/// <summary>

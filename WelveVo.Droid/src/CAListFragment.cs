@@ -74,6 +74,12 @@ namespace WelveVo.Droid
         #region Constructor
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its search.
+        /// </summary>
+        public CAListFragment() : this("")
+        {
+        }
+        /// <summary>
         /// A non-empty search string makes OnActivityCreated submit it through the search view
         /// instead of loading the unfiltered list.
         /// </summary>

@@ -39,6 +39,12 @@ namespace WelveVo.Droid
         public Dictionary<string, string> previousCustomFields = new Dictionary<string, string>();
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its attributes.
+        /// </summary>
+        public CustomAttributeFragment() : this(new List<AssetAttributesVM>(), false)
+        {
+        }
+        /// <summary>
         /// The attribute list is used as given. _isAddNew decides whether the controls can be
         /// edited at all.
         /// </summary>

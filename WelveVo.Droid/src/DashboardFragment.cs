@@ -757,6 +757,9 @@ namespace WelveVo.Droid
             }
             catch (Exception ex)
             {
+                // A failed fetch leaves the loading state too, as the success path does.
+                listProgress.Visibility = Android.Views.ViewStates.Gone;
+                listVw.Visibility = Android.Views.ViewStates.Visible;
                 string errorMessage = QuarevikAMExceptionHelper.Handle(ex);
                 DialogAlert.Show(Activity, errorMessage, QuarevikAMCaption.Get("Common", "TitleError"));
             }

@@ -88,6 +88,12 @@ namespace WelveVo.Droid
 
         public AssetInventoryService assetService;
 
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its module.
+        /// </summary>
+        public GisFragment() : this(string.Empty)
+        {
+        }
         public GisFragment(string module)
         {
             this.moduleName = module;

@@ -31,8 +31,8 @@ namespace WelveVo.Droid
     using static Android.Support.Design.Widget.TabLayout;
 
     /// <summary>
-    /// Detail screen for one inspection; the id is passed through the constructor, so the fragment
-    /// cannot be re-created by the system from its arguments alone.
+    /// Detail screen for one inspection; the id is kept in the arguments, so the system can
+    /// re-create the fragment through the parameterless constructor.
     /// </summary>
     public class InspectionDetailFragment : Android.Support.V4.App.Fragment, View.IOnClickListener
     {
@@ -73,16 +73,27 @@ namespace WelveVo.Droid
         private bool isEnable = true;
         private List<LookupVM> INSPECTIONStatus = new List<LookupVM>();
 
-        public InspectionDetailFragment(int _INSPECTIONID)
+        public InspectionDetailFragment()
         {
-            inspectionID = _INSPECTIONID;
             inspectionService = InspectionService.Instance;
             lookupService = LookupService.Instance;
+        }
+
+        public InspectionDetailFragment(int _INSPECTIONID) : this()
+        {
+            inspectionID = _INSPECTIONID;
+            var args = new Bundle();
+            args.PutInt("inspectionID", _INSPECTIONID);
+            Arguments = args;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+            {
+                inspectionID = Arguments.GetInt("inspectionID", inspectionID);
+            }
             HasOptionsMenu = true;
         }
 
@@ -714,6 +725,8 @@ namespace WelveVo.Droid
             try
             {
                 await this.lookupService.FetchMasterLookups(false, new string[] { "InspectionStatus" });
+                // Detached while the lookups were fetched: nothing is left to draw on.
+                if (Activity == null) return;
                 // A closed inspection locks the status spinner and hides its arrow for every user;
                 // open inspections fall through to the permission check below.
                 if (new string[] { "close" }.Contains(inspectionVM.InspectionStatus.ToLower()))

@@ -58,6 +58,12 @@ namespace WelveVo.Droid
         private GisFragment gisFragment;
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its search.
+        /// </summary>
+        public InspectionListFragment() : this("")
+        {
+        }
+        /// <summary>
         /// Sorting starts with the newest inspection date first. A non-empty search string is kept
         /// in searchFilter and submitted once the activity exists.
         /// </summary>

@@ -40,6 +40,11 @@ namespace WelveVo.Droid
         List<AssetAttributesVM> attributeCells = new List<AssetAttributesVM>();
 
         bool canEdit = true;
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public InspectionUDFFragment() {
+        }
         public InspectionUDFFragment(InspectionVM _inspection, bool _canEdit , bool isUserAllowed ) {
             this.isUserAllowed = isUserAllowed;
             inspection = _inspection;

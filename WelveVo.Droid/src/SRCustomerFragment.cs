@@ -44,14 +44,20 @@ namespace WelveVo.Droid
         ServiceRequestService serviceRequestService;
         string phoneNumber;
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public SRCustomerFragment()
+        {
+            serviceRequestService = ServiceRequestService.Instance;
+        }
+        /// <summary>
         /// The constructor copies the request's customers into a fresh list, so later sorting or
         /// replacing srCustomers does not touch _serviceRequestVM.SRCustomer. serviceRequestVM
         /// itself stays null until a save result or UpdateSR sets it.
         /// </summary>
-        public SRCustomerFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed)
+        public SRCustomerFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed) : this()
         {
             this.isUserAllowed = isUserAllowed;
-            serviceRequestService = ServiceRequestService.Instance;
             srCustomers = _serviceRequestVM.SRCustomer.ToList();
             SRID = _serviceRequestVM.SRID;
             canEdit = _canEdit;

@@ -79,16 +79,27 @@ namespace WelveVo.Droid
         private ServiceRequestService serviceRequestService = null;
         #endregion
 
-        public SRDetailFragment(int _SRID)
+        public SRDetailFragment()
         {
-            SRID = _SRID;
             serviceRequestService = ServiceRequestService.Instance;
             lookupService = LookupService.Instance;
+        }
+
+        public SRDetailFragment(int _SRID) : this()
+        {
+            SRID = _SRID;
+            var args = new Bundle();
+            args.PutInt("SRID", _SRID);
+            Arguments = args;
         }
 
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+            {
+                SRID = Arguments.GetInt("SRID", SRID);
+            }
             //Allows create multiple selection menu-item 
             HasOptionsMenu = true;
         }

@@ -44,14 +44,20 @@ namespace WelveVo.Droid
         bool canEdit = true;
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public SRInfoFragment()
+        {
+            lookupService = LookupService.Instance;
+            serviceRequestService = ServiceRequestService.Instance;
+        }
+        /// <summary>
         /// Takes the request model and both flags up front, because OnCreateView fills the fields
         /// from them straight away.
         /// </summary>
-        public SRInfoFragment( ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed)
+        public SRInfoFragment( ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed) : this()
         {
             this.isUserAllowed = isUserAllowed;
-            lookupService = LookupService.Instance;
-            serviceRequestService = ServiceRequestService.Instance;
             serviceRequestVM = _serviceRequestVM;
             canEdit = _canEdit;
         }

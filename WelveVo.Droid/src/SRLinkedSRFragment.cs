@@ -36,13 +36,19 @@ namespace WelveVo.Droid
         private SRListAdapter srListAdapter;
 
         /// <summary>
-        /// The isUserAllowed argument is never stored; the field is only set from canEdit and the
-        /// permission check in InItViews.
+        /// Android re-creates the fragment through this constructor, without its record.
         /// </summary>
-        public SRLinkedSRFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed)
+        public SRLinkedSRFragment()
         {
             lookupService = LookupService.Instance;
             serviceRequestService = ServiceRequestService.Instance;
+        }
+        /// <summary>
+        /// The isUserAllowed argument is never stored; the field is only set from canEdit and the
+        /// permission check in InItViews.
+        /// </summary>
+        public SRLinkedSRFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed) : this()
+        {
             serviceRequestVM = _serviceRequestVM;
             canEdit = _canEdit;
         }

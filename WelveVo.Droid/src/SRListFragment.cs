@@ -59,6 +59,12 @@ namespace WelveVo.Droid
         GisFragment gisFragment;
         #endregion
         // default constructor   
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its search.
+        /// </summary>
+        public SRListFragment() : this("")
+        {
+        }
         public SRListFragment(string _searchString = "")
         {
             //The sortOptions Array must only contain the names of the fields as in the view-model/model

@@ -41,13 +41,19 @@ namespace WelveVo.Droid
         bool canEdit = true;
 
         /// <summary>
-        /// isUserAllowed decides whether the add control is shown at all, and canEdit decides
-        /// whether it is enabled. Both must be true before a row opens for editing.
+        /// Android re-creates the fragment through this constructor, without its record.
         /// </summary>
-        public SRResourceFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed)
+        public SRResourceFragment()
         {
             lookupService = LookupService.Instance;
             serviceRequestService = ServiceRequestService.Instance;
+        }
+        /// <summary>
+        /// isUserAllowed decides whether the add control is shown at all, and canEdit decides
+        /// whether it is enabled. Both must be true before a row opens for editing.
+        /// </summary>
+        public SRResourceFragment(ServiceRequestVM _serviceRequestVM, bool _canEdit, bool isUserAllowed) : this()
+        {
             serviceRequestVM = _serviceRequestVM;
             canEdit = _canEdit;
             this.isUserAllowed = isUserAllowed;

@@ -28,6 +28,12 @@ namespace WelveVo.Droid
         private bool canEdit = true;
         private bool isUserAllowed = false;
 
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public SRUDFFragment()
+        {
+        }
         public SRUDFFragment(ServiceRequestVM _serviceRequest, bool _canEdit, bool isUserAllowed)
         {
             this.serviceRequest = _serviceRequest;

@@ -28,6 +28,12 @@ namespace WelveVo.Droid
         private bool isUserAllowedWO;
 
         // Constructor
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public SRWOInfoFragment()
+        {
+        }
         public SRWOInfoFragment(ServiceRequestVM _serviceRequestVM)
         {
             serviceRequestVM = _serviceRequestVM;

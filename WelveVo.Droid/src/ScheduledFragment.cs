@@ -34,11 +34,17 @@ namespace WelveVo.Droid
         private RecyclerView taskListView;
         private ScheduledAdapter scheduledAdapter;
 
-        public ScheduledFragment(WorkOrderVM wOrderModel)
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public ScheduledFragment()
         {
-            this.workOrder = wOrderModel;
             workOrderService = WorkOrderService.Instance;
             lookupService = LookupService.Instance;
+        }
+        public ScheduledFragment(WorkOrderVM wOrderModel) : this()
+        {
+            this.workOrder = wOrderModel;
         }
 
         public override void OnAttach(Context context)

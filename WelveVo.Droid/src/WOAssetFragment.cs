@@ -64,15 +64,21 @@ namespace WelveVo.Droid
         #endregion
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOAssetFragment()
+        {
+            workOrderService = WorkOrderService.Instance;
+            lookupService = LookupService.Instance;
+        }
+        /// <summary>
         /// Constructor of WOAssetFragment
         /// </summary>
-        public WOAssetFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed)
+        public WOAssetFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed) : this()
         {
             // The work order and both flags are captured here; UpdateWO can later replace the work
             // order and canEdit, but isUserAllowed stays as given.
             this.isUserAllowed = isUserAllowed;
-            workOrderService = WorkOrderService.Instance;
-            lookupService = LookupService.Instance;
             WorkOrder = wOrderModel;
             canEdit = _canEdit;
         }

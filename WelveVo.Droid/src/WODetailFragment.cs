@@ -84,11 +84,18 @@ namespace WelveVo.Droid
 
         #region "Constructors"
 
-        public WODetailFragment(int wOID)
+        public WODetailFragment()
         {
-            WOID = wOID;
             wOService = WorkOrderService.Instance;
             lookupService = LookupService.Instance;
+        }
+
+        public WODetailFragment(int wOID) : this()
+        {
+            WOID = wOID;
+            var args = new Bundle();
+            args.PutInt("WOID", wOID);
+            Arguments = args;
         }
 
         #endregion "Constructors"
@@ -98,6 +105,10 @@ namespace WelveVo.Droid
         public override void OnCreate(Bundle savedInstanceState)
         {
             base.OnCreate(savedInstanceState);
+            if (Arguments != null)
+            {
+                WOID = Arguments.GetInt("WOID", WOID);
+            }
             HasOptionsMenu = true;
         }
 

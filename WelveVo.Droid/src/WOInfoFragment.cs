@@ -43,12 +43,18 @@ namespace WelveVo.Droid
                     LblBusinessImpact, LblBusiness, LblDownTime;
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOInfoFragment()
+        {
+            lookupService = LookupService.Instance;
+        }
+        /// <summary>
         /// canEdit controls whether the order may be modified. isUserAllowed controls whether the
         /// user may edit at all. Editing requires both.
         /// </summary>
-        public WOInfoFragment(WorkOrderVM _workOrderVM, bool _canEdit, bool isUserAllowed)
+        public WOInfoFragment(WorkOrderVM _workOrderVM, bool _canEdit, bool isUserAllowed) : this()
         {
-            lookupService = LookupService.Instance;
             this.workOrderVM = _workOrderVM;
             this.canEdit = _canEdit;
             this.isUserAllowed = isUserAllowed;

@@ -52,16 +52,22 @@ namespace WelveVo.Droid
 
 #region [ Constructor ]
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOMiscellaneousFragment()
+        {
+            this.workOrderService = WorkOrderService.Instance;
+            this.lookupService = LookupService.Instance;
+        }
+        /// <summary>
         /// _canEdit only changes how the add control looks and whether taps act. isUserAllowed also
         /// hides the add controls entirely.
         /// </summary>
-        public WOMiscellaneousFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed)
+        public WOMiscellaneousFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed) : this()
         {
             this.isUserAllowed = isUserAllowed;
             this.canEdit = _canEdit;
             this.wOrderModel = wOrderModel;
-            this.workOrderService = WorkOrderService.Instance;
-            this.lookupService = LookupService.Instance;
         }
 #endregion
 

@@ -47,12 +47,18 @@ namespace WelveVo.Droid
 #endregion
 
 #region [ Constructor ]
-        public WOPartFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed)
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOPartFragment()
+        {
+            lookupService = LookupService.Instance;
+            workOrderService = WorkOrderService.Instance;
+        }
+        public WOPartFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed) : this()
         {
             this.canEdit = _canEdit;
             this.wOrderModel = wOrderModel;
-            lookupService = LookupService.Instance;
-            workOrderService = WorkOrderService.Instance;
             this.isUserAllowed = isUserAllowed;
         }
 #endregion

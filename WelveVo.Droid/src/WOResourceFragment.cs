@@ -35,13 +35,19 @@ namespace WelveVo.Droid
         bool canEdit = true,isUserAllowed;
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOResourceFragment()
+        {
+            lookupService = LookupService.Instance;
+        }
+        /// <summary>
         /// canEdit only greys the add controls and total. isUserAllowed hides the add controls
         /// entirely, and both must be true before any add or edit screen opens.
         /// </summary>
-        public WOResourceFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed)
+        public WOResourceFragment(WorkOrderVM wOrderModel, bool _canEdit, bool isUserAllowed) : this()
         {
             this.wOrderModel = wOrderModel;
-            lookupService = LookupService.Instance;
             canEdit = _canEdit;
             this.isUserAllowed = isUserAllowed;
         }

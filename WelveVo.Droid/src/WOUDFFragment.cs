@@ -32,6 +32,12 @@ namespace WelveVo.Droid
         private bool canEdit = true;
         private bool isUserAllowed = false;
 
+        /// <summary>
+        /// Android re-creates the fragment through this constructor, without its record.
+        /// </summary>
+        public WOUDFFragment()
+        {
+        }
         public WOUDFFragment(WorkOrderVM _workOrder, bool _canEdit, bool isUserAllowed)
         {
             this.isUserAllowed = isUserAllowed;

@@ -59,6 +59,12 @@ namespace WelveVo.Droid
         #endregion
 
         /// <summary>
+        /// Android re-creates the fragment through this constructor, without its search.
+        /// </summary>
+        public WorkOrderListFragment() : this("")
+        {
+        }
+        /// <summary>
         /// An optional search string is submitted once the view is ready. The list defaults to
         /// WODate, newest first.
         /// </summary>

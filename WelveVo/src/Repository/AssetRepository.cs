@@ -145,13 +145,16 @@ namespace WelveVo.Repository
         /// Total is counted before paging, so it is the full filtered count, not the page size.
         /// This call removes class and category filters from request.CustomFilters.
         /// </summary>
-        public async Task<DataSourceResult> FetchAsync(DataSourceRequest request, bool isUnsynced=false)
+        public async Task<DataSourceResult> FetchAsync(DataSourceRequest request, bool isUnsynced=false, string searchFilter = "")
         {
             var predicate = await SetClassCategoryFilter(request);
 
             var query = sqlDatabase.Table<AssetDTO>().Where(GetDomainPredicate()).Where(a => a.IsActive == true);
             if (predicate != null)
                 query = query.Where(predicate);
+            // The search text matches AssetNumber or AssetName, as the online search does.
+            if (!string.IsNullOrEmpty(searchFilter))
+                query = query.Where(a => a.AssetNumber.Contains(searchFilter) || a.AssetName.Contains(searchFilter));
             
             //Sort
             switch (request.Sort.Property.ToUpper())

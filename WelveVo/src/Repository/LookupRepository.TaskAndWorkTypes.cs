@@ -81,8 +81,8 @@ namespace WelveVo.Repository
         }
 
         /// <summary>
-        /// Same as GetTasks but for work order types. Requires IsActive, and an empty list falls
-        /// back to shared entries only.
+        /// Same as GetTaskLookups but for work order types. Requires IsActive, and an empty list
+        /// falls back to shared entries only.
         /// </summary>
         public async Task<IList<LookupVM>> GetWoType_CSS(List<int?> deptIds)
         {

@@ -110,8 +110,8 @@ namespace WelveVo.Services
                     // Offline sorting is applied locally. Any sortDir other than exactly "asc"
                     // sorts descending.
                     request.Sort = new SortDescriptor { Member = sortBy, SortDirection = sortDir == "asc" ? ListSortDirection.Ascending : ListSortDirection.Descending };
-                    DataSourceResult assetsResult = await assetRepository.FetchAsync(request, isUnsynced);
-                    // The search text is passed only on this path so it appears among the applied
+                    DataSourceResult assetsResult = await assetRepository.FetchAsync(request, isUnsynced, searchFilter);
+                    // The search text is also passed here so it appears among the applied
                     // filters. Online it is already in CustomFilters with FilterType "Search".
                     assetDataSource = BuildSelectedFilters(request, assetsResult, searchFilter);
                 }
