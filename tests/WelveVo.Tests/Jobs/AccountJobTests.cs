@@ -194,6 +194,13 @@ namespace WelveVo.Tests.Jobs
             Assert.Contains("| " + number + " |", Line(phone.Execute("menu mnuDashboard"), "row 0:"));
             // The active count's list is filtered by the domain's active statuses.
             Assert.Contains("- Chip \"Open\"", phone.Execute("tap myWoActive"));
+
+            // A server that doesn't answer ends the loading state with the error.
+            phone.Execute("pref ServerUrl 127.0.0.1:1");
+            var failed = phone.Execute("start MainActivity");
+            Assert.Contains("-- dialog: Error", failed);
+            Assert.DoesNotContain("list_progress", failed);
+            Line(failed, "listVw");
         }
 
         [Theory]

@@ -37,12 +37,13 @@ namespace WelveVo.Tests.Jobs
             Assert.InRange(rows, 1, server.Store.WorkOrders.Count(w => w.DomainID == 1));
             Assert.Contains("\"Sync\"", Line(phone.Execute("menu hotSpot"), "lblOffline"));
 
-            // The quick panel's asset search opens the list with no class or category filter.
+            // The quick panel's asset search opens the list with no class or category filter and
+            // only the assets whose number or name holds the text.
             phone.Execute("tap btnAsset");
             phone.Execute("type search_src_text HYD");
             var assets = phone.Execute("enter search_src_text");
             Assert.DoesNotContain("-- dialog", assets);
-            Assert.Equal(server.Store.Assets.Count(a => a.DomainID == 1 && a.IsActive), Rows(assets, "recyclerView_id"));
+            Assert.Equal(server.Store.Assets.Count(a => a.DomainID == 1 && a.IsActive && (a.AssetNumber + " " + a.AssetName).Contains("HYD", StringComparison.OrdinalIgnoreCase)), Rows(assets, "recyclerView_id"));
         }
 
         [Fact]
